@@ -1,0 +1,4 @@
+/// <summary>
+/// Event with no data; only its type is used.
+/// </summary>
+public class DailyFreePurchasesEvent : EventManager.IEvent { }

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Data
+{
+    public abstract class AssetWrapper<T> : ScriptableObject where T : class
+    {
+        [SerializeField] public T Value;
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no data and serves only as a marker on serialized fields.
+/// </summary>
+public class EnumFlagsAttribute : PropertyAttribute
+{
+}

@@ -1,0 +1,9 @@
+namespace Events
+{
+    public class BattleFlotillasEndedEvent : EventManager.IEvent
+    {
+        public BattleFlotillasEndedEvent()
+        {
+        }
+    }
+}

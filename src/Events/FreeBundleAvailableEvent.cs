@@ -1,0 +1,12 @@
+namespace Events
+{
+    public class FreeBundleAvailableEvent : EventManager.IEvent
+    {
+        public bool Available { get; private set; }
+
+        public FreeBundleAvailableEvent(bool available)
+        {
+            Available = available;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Events
+{
+    public class FreeBundleTakenEvent : EventManager.IEvent
+    {
+        public FreeBundleTakenEvent()
+        {
+        }
+    }
+}

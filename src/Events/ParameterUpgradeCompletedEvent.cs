@@ -1,0 +1,9 @@
+namespace Events
+{
+    public class ParameterUpgradeCompletedEvent : EventManager.IEvent
+    {
+        public ParameterUpgradeCompletedEvent()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Events.Purchase
+{
+    public class GalaxyCoordinatesSlotPurchasedEvent : EventManager.IEvent
+    {
+        public GalaxyCoordinatesSlotPurchasedEvent()
+        {
+        }
+    }
+}

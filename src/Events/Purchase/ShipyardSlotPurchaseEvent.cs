@@ -1,0 +1,9 @@
+namespace Events.Purchase
+{
+    public class ShipyardSlotPurchaseEvent : PurchaseEvent
+    {
+        public ShipyardSlotPurchaseEvent()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Events
+{
+    public class ScannerEnergyRestoredEvent : EventManager.IEvent
+    {
+        public ScannerEnergyRestoredEvent()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Events
+{
+    public class TechUnlockedEvent : EventManager.IEvent
+    {
+        public string Tech { get; private set; }
+
+        public TechUnlockedEvent(string tech)
+        {
+            Tech = tech;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Events
+{
+    public class UndoListForShipChangedEvent : EventManager.IEvent
+    {
+        public UndoListForShipChangedEvent()
+        {
+        }
+    }
+}

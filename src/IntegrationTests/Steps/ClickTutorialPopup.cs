@@ -1,0 +1,18 @@
+using System.Collections;
+using System.Linq;
+using UnityEngine;
+
+namespace IntegrationTests.Steps
+{
+	public class ClickTutorialPopup : WaitForTutorialPopupHide
+	{
+		protected override IEnumerator InternalExecute()
+		{
+			var foundName = Names.FirstOrDefault(x => GameObject.Find(x) != null);
+			// The popup is captured before the tap, so the wait below checks that same object.
+			var tutorial = GameObject.Find(foundName);
+			yield return AddSubStep(new ClickCenterStep());
+            yield return new WaitUntil(() => tutorial == null || !tutorial.activeInHierarchy);
+		}
+	}
+}

@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using ShipBuilding.Projectiles;
+using UnityEngine;
+
+/// <summary>
+/// Pools projectile instances per prefab. Inactive instances are free for reuse, so callers return
+/// one by deactivating it.
+/// </summary>
+public class ProjectileCache : NonPersistentSingleton<ProjectileCache>
+{
+	private Dictionary<int, List<Projectile>> m_pool = new Dictionary<int, List<Projectile>>();
+
+	[SerializeField]
+	private List<Projectile> m_poolList;
+
+	public Projectile Spawn(Projectile projectile, Transform parent)
+	{
+		// The key is the prefab's index in m_poolList. A prefab missing from the list gets -1, so
+		// all such prefabs share one bucket.
+		int index = m_poolList.IndexOf(projectile);
+		AssertPool(projectile);
+		foreach (Projectile item in m_pool[index])
+		{
+			if (!item.gameObject.activeSelf)
+			{
+				item.transform.parent = parent;
+				item.gameObject.SetActive(value: true);
+				return item;
+			}
+		}
+		// Every pooled instance is in use, so the pool grows by one and never shrinks.
+		Projectile newProjectile = Object.Instantiate(projectile);
+		newProjectile.transform.parent = parent;
+		m_pool[index].Add(newProjectile);
+		return newProjectile;
+	}
+
+	private void AssertPool(Projectile projectile)
+	{
+		int index = m_poolList.IndexOf(projectile);
+		if (!m_pool.ContainsKey(index))
+		{
+			m_pool.Add(index, new List<Projectile>());
+		}
+	}
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Event carrying the new rating.
+/// </summary>
+public class RatingChangedEvent : EventManager.IEvent
+{
+    public int Rating;
+}

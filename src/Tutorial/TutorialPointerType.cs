@@ -1,0 +1,11 @@
+namespace Tutorial
+{
+    /// <summary>
+    /// TutorialManager matches these values against its pointer prefabs.
+    /// </summary>
+    public enum TutorialPointerType
+    {
+        Selector,
+        Hand
+    }
+}
