@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
+using Battle;
 using Data;
 using UnityEngine;
-using Players.ShipTechs;
 using Serializer;
 using Newtonsoft.Json;
 using System;

@@ -1,7 +1,6 @@
 using System.Collections;
 using Battle;
 using Data;
-using Tracker;
 using UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -9,15 +9,11 @@ using Campaign;
 using Data;
 using Data.Modules;
 using Events;
-using FirstTimePlayer;
-using ServerCrashFix;
 using ShipBuilding.Modules;
-using Shipdump;
 using UI;
 using UI.Popup;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Utils.Extensions;
 using Zenject;
 using Random = UnityEngine.Random;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using BestHTTP.JSON;
 using Campaign;
+using Data;
 using DG.Tweening;
 using JetBrains.Annotations;
 using Leagues;
@@ -419,7 +420,7 @@ public class BattleResultPopup : NonPersistentSingleton<BattleResultPopup>, IPop
         {
             EventManager.Send(_replayFinishedEvent);
         }
-        BehaviourSingleton<Tracker.TrackerManager>.Instance.SendTutorialBattleEnd();
+        BehaviourSingleton<TrackerManager>.Instance.SendTutorialBattleEnd();
 
         BehaviourSingleton<Doors>.Instance.Close(null);
 

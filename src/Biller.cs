@@ -9,7 +9,6 @@ using UnityEngine.Purchasing;
 using UnityEngine.Purchasing.Extension;
 using UnityEngine.SceneManagement;
 using Zenject;
-using DebugWrapper = Services.DebugWrapper;
 
 public interface IBiller
 {
@@ -17,6 +16,7 @@ public interface IBiller
     string GetLocalizedPriceFull(string iapId);
     bool IsNonConsumable(string bundleId);
     bool PurchaseTransactionExists { get; }
+    bool IsPurchaseInTransaction(string bundleId);
     event Action<string> PurchaseConfirmed;
 }
 
@@ -296,8 +296,8 @@ public class Biller: MonoBehaviour, IStoreListener, IBiller
         _buyList.Remove(product.definition.id);
 
         EventManager.Send(new BundlePurchaseFailedEvent(product.definition.id,
-          failureReason== PurchaseFailureReason.UserCancelled? BundlePurchaseFailureReason.DublicateTransaction
-                                                             : BundlePurchaseFailureReason.Undefined));
+          failureReason== PurchaseFailureReason.UserCancelled? BundlePurchaseFailureReason.UserCanceled
+                                                             : BundlePurchaseFailureReason.PurchaseFailed));
     }
 
     private PurchaseProcessingResult PurchaseProcessingVerify(PurchaseEventArgs args)
@@ -310,8 +310,8 @@ public class Biller: MonoBehaviour, IStoreListener, IBiller
             Platform = "google", Product = args.purchasedProduct
         };
 
-        Services.DebugWrapper.Log($"purchasedProduct: {args.purchasedProduct.definition.id}");
-        Services.DebugWrapper.Log($"receipt: {receipt}");
+        DebugWrapper.Log($"purchasedProduct: {args.purchasedProduct.definition.id}");
+        DebugWrapper.Log($"receipt: {receipt}");
 
         if (BehaviourSingleton<FirstTimeFlow>.Instance.IsCompleted() &&
             SceneUtils.IsCurrentSceneAnyOf(SceneName.PlayerMenu, SceneName.BlackMarket))

@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using ElnoRel;
 using TMPro;
-using UI.Hardware;
-using UI.Inventory;
 using UnityEngine;
 using UnityEngine.UI;
-using UtilsAndExtensions;
 
 /// <summary>
 /// Hosts a list of named per-frame counters; each registered counter gets its own line under the

@@ -6,7 +6,7 @@ public class EnemyShipLoaded : EventManager.IEvent
     /// <summary>
     /// Deserializes the JSON into OpponentData, then calls the other constructor.
     /// </summary>
-    public EnemyShipLoaded(string enemyJson, int rerollPrice, int rating) : this(CustomSerializer.Deserialize<OpponentData>(enemyJson), rerollPrice, rating) { }
+    public EnemyShipLoaded(string enemyJson, int rerollPrice = 0, int rating = 0) : this(CustomSerializer.Deserialize<OpponentData>(enemyJson), rerollPrice, rating) { }
     
     public EnemyShipLoaded(OpponentData enemyData, int rerollPrice, int rating)
     {

@@ -19,6 +19,11 @@ public static class EnumExtension
 		return (Convert.ToUInt64(variable) & bits) == bits;
 	}
 
+	public static bool HasFlag(this int variable, int value)
+	{
+		return (variable & value) == value;
+	}
+
 	/// <summary>
 	/// Checks if the specifed variable equals any of the provided values.
 	/// </summary>

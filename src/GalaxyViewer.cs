@@ -13,7 +13,7 @@ public class GalaxyViewer : MonoBehaviour
     [SerializeField] private Button _galaxyButtonPrefab;
     [SerializeField] private RectTransform _buttonContainer;
 
-    [Inject] private readonly GameSettings.Settings _settings;
+    [Inject] private readonly Settings _settings;
     [Inject] private readonly Utils.Localization.Localizer _localizer;
     [Inject] private readonly GalaxyRenderer _galaxyRenderer;
 

@@ -24,7 +24,7 @@ public class IntroAnimator : MonoBehaviour
 
     void Awake()
     {
-        EventManager.Attach<Server.Request.SocialLoginEvent>(OnFBLogin);
+        EventManager.Attach<SocialLoginEvent>(OnFBLogin);
         m_loadingCircle.SetActive(false);
         m_tapToContinue.gameObject.SetActive(false);
     }

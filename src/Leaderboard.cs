@@ -50,15 +50,15 @@ public class Leaderboard : NonPersistentSingleton<Leaderboard>
 
     private void Start()
     {
-        EventManager.Attach<Server.Request.LeaderboardLoadedEvent>(OnLeaderboardLoaded);
+        EventManager.Attach<LeaderboardLoadedEvent>(OnLeaderboardLoaded);
     }
 
     private void OnDestroy()
     {
-        EventManager.Detach<Server.Request.LeaderboardLoadedEvent>(OnLeaderboardLoaded);
+        EventManager.Detach<LeaderboardLoadedEvent>(OnLeaderboardLoaded);
     }
 
-    private void OnLeaderboardLoaded(Server.Request.LeaderboardLoadedEvent e)
+    private void OnLeaderboardLoaded(LeaderboardLoadedEvent e)
     {
         if (_player.Leaderboard != null)
         {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Data.ModuleSettings;
+using static Data.ModuleSettings;
 using Data.Modules;
 using UI.ModuleInfo;
 using Zenject;

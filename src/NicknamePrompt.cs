@@ -8,7 +8,6 @@ using Extensions;
 using Serializer;
 using Server;
 using Server.Request;
-using Smooth.Collections;
 using UI;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;

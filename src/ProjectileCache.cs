@@ -13,7 +13,7 @@ public class ProjectileCache : NonPersistentSingleton<ProjectileCache>
 	[SerializeField]
 	private List<Projectile> m_poolList;
 
-	public Projectile Spawn(Projectile projectile, Transform parent)
+	public Projectile Spawn(Projectile projectile, Transform parent = null)
 	{
 		// The key is the prefab's index in m_poolList. A prefab missing from the list gets -1, so
 		// all such prefabs share one bucket.

@@ -698,6 +698,20 @@ public class ServerManager : BehaviourSingleton<ServerManager>, IServerManager
 
     public void Cheat<T>(CheatType type, string id = "", int value = 0) where T : BaseRequest, new()
     {
+        Dictionary<string, string> parameters = GetBaseParameters();
+        parameters["type"] = ((int)type).ToString();
+        parameters["id"] = id;
+        parameters["value"] = value.ToString();
+        StartRequest(parameters, "Cheat", true, response => StartCoroutine(RefreshAfterCheat(new T(), response)),
+            error => EventManager.Send(new Cheats.CheatCompleteEvent(false, error)));
+    }
+
+    private IEnumerator RefreshAfterCheat(BaseRequest request, string message)
+    {
+        _container.Inject(request);
+        request.AddParameters(GetBaseParameters());
+        yield return StartCoroutine(CreatePostRequest(request));
+        EventManager.Send(new Cheats.CheatCompleteEvent(true, message));
     }
 
     public void FetchBattle(int slot, bool isPractice = false, bool isReroll = false, bool isForAd = false,

@@ -1,4 +1,5 @@
 using System.Linq;
+using DG.Tweening;
 using Extensions;
 
 public class Ship : UnityEngine.MonoBehaviour
@@ -1061,7 +1062,7 @@ public class Ship : UnityEngine.MonoBehaviour
             {
                 if (CheckBounds(i, j))
                 {
-                    if (_grid[i, j] is ShipBuilding.Modules.ShipBattleCell b)
+                    if (_grid[i, j] is ShipBuilding.ShipBattleCell b)
                     {
                         b.FlashDamage();
                     }
@@ -1080,7 +1081,7 @@ public class Ship : UnityEngine.MonoBehaviour
             {
                 if (CheckBounds(i, j))
                 {
-                    if (_grid[i, j] is ShipBuilding.Modules.ShipBattleCell b)
+                    if (_grid[i, j] is ShipBuilding.ShipBattleCell b)
                     {
                         b.isOffline = isOffline;
                     }
@@ -1659,7 +1660,7 @@ public class Ship : UnityEngine.MonoBehaviour
                 );
     }
 
-    public void CancelHighlight(bool instant)
+    public void CancelHighlight(bool instant = false)
     {
         InvokeOnRealCells<ShipBuilding.Modules.ShipBuildCell>(
                 cell => cell.CancelHighlight(instant)

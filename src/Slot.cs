@@ -111,7 +111,7 @@ public class Slot
 		var data = support.GetShipSaveData();
 		for (var i = 1; i < varsInSlot; i++) {
 			Ship sup = Supports[i];
-			sup.ReloadModules(data, forceReloadModules: true);
+			sup.ReloadModules(data, clearUndo: true);
 			sup.RenameShip(false, i + 1);
 			sup.IsTrial = support.IsTrial;
 			sup.ShipTrialId = support.ShipTrialId;

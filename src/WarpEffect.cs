@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Audio;
-using Audio.AudioControllers;
 using UnityEngine;
 using UnityEngine.Serialization;
 

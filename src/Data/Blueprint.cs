@@ -215,7 +215,7 @@ namespace Data
             return _database.LocalizedFullName(this, delimiter);
         }
 
-        public string GetLocalizedClassName(bool colorize)
+        public string GetLocalizedClassName(bool colorize = false)
         {
             return _database.LocalizedClassName(Class, colorize);
         }

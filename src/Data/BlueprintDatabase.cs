@@ -102,7 +102,7 @@ namespace Data
             return fullName;
         }
 
-        internal string LocalizedClassName(ShipClass shipClass, bool colorize)
+        internal string LocalizedClassName(ShipClass shipClass, bool colorize = false)
         {
             var className = _localizer.Convert(_classLocalizationId[shipClass]);
             if (colorize)

@@ -9,7 +9,6 @@ using Data.SpecialOffer;
 using DailyQuests;
 using GalaxyExploration;
 using Leagues;
-using Rewards;
 using ShipBuilding.Modules;
 using System.Collections.Generic;
 using Tutorial.Situational;

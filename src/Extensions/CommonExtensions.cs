@@ -148,6 +148,41 @@ namespace Extensions
             return (int)value;
         }
 
+        /// <summary>
+        /// Localizes the text through the active locale; text that is no key comes back as it is.
+        /// </summary>
+        public static string Convert(this string input, params object[] args)
+        {
+            return BehaviourSingleton<Utils.Localization.Localizer>.Instance.Convert(input, args);
+        }
+
+        public static int ToInt(this long? value)
+        {
+            return (value ?? 0).ToInt();
+        }
+
+        /// <summary>
+        /// True when bit number index is set, e.g. 5 has bits 0 and 2.
+        /// </summary>
+        public static bool HasBit(this int value, int index)
+        {
+            return (value & (1 << index)) != 0;
+        }
+
+        /// <summary>
+        /// Index of the highest set bit, e.g. 8 gives 3; -1 for 0.
+        /// </summary>
+        public static int FloorLog2(this int value)
+        {
+            var result = -1;
+            for (var rest = (uint)value; rest != 0; rest >>= 1)
+            {
+                result++;
+            }
+
+            return result;
+        }
+
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static void SafeStop(this AudioSource input)
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Server;
 using Server.Request;
 using Data;
-using UI.MainWindow.Friends;
 
 namespace Friends
 {

@@ -5,7 +5,6 @@ using Data;
 using Data.Purchases;
 using Services;
 using UnityEngine;
-using Utilities;
 using System.Linq;
 
 namespace GalaxyExploration

@@ -17,7 +17,6 @@ using PushNotification;
 using MobileNative.Popups;
 using Services;
 using Purchases;
-using Biller = Purchases.Biller;
 using FreeOffers;
 using Utils;
 using Battle;

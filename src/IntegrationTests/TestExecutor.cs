@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using IntegrationTests.Steps;
 using IO;
 using NUnit.Framework;
 using UnityEngine;

@@ -63,7 +63,7 @@ namespace IntegrationTests
 				yield return AddSubStep(new WaitFrames(10));
 				// The wait frames above give BuildUi time to appear before FindObjectOfType is
 				// called.
-				FindObjectOfType<BuildUi>().FillShipWithRandomModules();
+				UnityEngine.Object.FindObjectOfType<BuildUi>().FillShipWithRandomModules();
 				yield return AddSubStep(new ClickButtonStep("BuildUI/EditButtonsPanel/Accept"));
 				yield return AddSubStep(new WaitForLoadingPopupStep());
 				yield return AddSubStep(new WaitFrames(1));

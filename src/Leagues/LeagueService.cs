@@ -3,7 +3,6 @@ using Data;
 using UnityEngine.Assertions;
 using Utils.Localization;
 using Zenject;
-using static Data.GameResources;
 
 namespace Leagues
 {

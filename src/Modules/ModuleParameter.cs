@@ -114,7 +114,7 @@ namespace Modules
         {
             var moduleLevel = moduleData?.Level ?? _moduleLevel;
             var level = GetLevel(moduleData);
-            var levelsCount = Settings.Upgrade.SettingsForModuleLevels.GetClosestSettings(moduleLevel)?.LevelsCount ?? 1;
+            var levelsCount = SettingsForModuleLevel.GetClosestSettings(Settings.Upgrade.SettingsForModuleLevels, moduleLevel)?.LevelsCount ?? 1;
             // Counts as upgraded when the parameter level reaches this module level's step count,
             // 1 if no settings match.
             return level >= levelsCount;

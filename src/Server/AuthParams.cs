@@ -36,7 +36,7 @@ namespace Server
 				dictionary[DeviceIdParam] = DeviceId;
 			}
 
-			if (GameServiceType != GameServiceType.NONE)
+			if (GameServiceType != GameServiceType.None)
 			{
 				dictionary[GameServiceTypeParam] = GameServiceType.ToString();
 			}
@@ -46,7 +46,7 @@ namespace Server
 				dictionary[GameServiceIdParam] = GameServiceId;
 			}
 
-			if (SocialType != SocialType.NONE)
+			if (SocialType != SocialType.None)
 			{
 				dictionary[SocialTypeParam] = SocialType.ToString();
 			}

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Effects;
-using ShipBuilding.CameraTilt;
-using ShipEditor;
 using UnityEngine;
 
 namespace ShipBuilding

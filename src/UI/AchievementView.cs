@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Achievements;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils.Localization;
@@ -22,7 +21,7 @@ namespace UI
 
     public void Setup()
     {
-      foreach (var achievement in Achievements.Achievements.achievements)
+      foreach (var achievement in Achievements.achievements)
       {
         // The template itself stays in the scene as a source and is hidden after the loop.
         var newRecievement = Instantiate(m_achievementTemplate);
@@ -32,7 +31,7 @@ namespace UI
         var backgroundImage = newRecievement.GetComponent<Image>();
         tilteText.text = BehaviourSingleton<Localizer>.Instance.Convert(achievement.title);
         descText.text = BehaviourSingleton<Localizer>.Instance.Convert(achievement.description);
-        if (BehaviourSingleton<Achievements.Achievements>.Instance.IsUnlocked(achievement.id))
+        if (BehaviourSingleton<Achievements>.Instance.IsUnlocked(achievement.id))
         {
           backgroundImage.sprite = m_unlockedAchievement;
         }
@@ -46,7 +45,7 @@ namespace UI
       // placed in it without automatic sizing.
       var containerSize = m_container.GetComponent<RectTransform>().sizeDelta;
       m_container.GetComponent<RectTransform>().sizeDelta = new Vector2(containerSize.x,
-        m_achievementTemplate.sizeDelta.y * ( Achievements.Achievements.achievements.Count ) );
+        m_achievementTemplate.sizeDelta.y * ( Achievements.achievements.Count ) );
       // A normalized y of 1 scrolls the list to the top.
       m_scrollRect.normalizedPosition = new Vector2(0, 1);
       m_achievementTemplate.gameObject.SetActive(false);

@@ -201,7 +201,7 @@ namespace UI
 				AnalyticsManager.Instance.TrackCurrencyUse("LockedShip", price, ship.BlueprintId);
 				TrackerManager.Instance.SendBuyShipEvent(ship.BlueprintId, price);
 				_popupManager.ShowLoadPopup();
-				_serverManager.PurchaseShip(ship.BlueprintId, BuyIntoSlot, isHardBuy: true);
+				_serverManager.PurchaseShip(ship.BlueprintId, BuyIntoSlot, isLockedPurchase: true);
 			}
 			else
 				_popupManager.ShowNotEnoughHard();

@@ -4,7 +4,6 @@ using Audio;
 using ShipBuilding.Modules;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Scripting;
 using UnityEngine.UI;
 using Utils;
 using Zenject;

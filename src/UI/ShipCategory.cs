@@ -108,7 +108,7 @@ namespace UI
         private void OnDoorsClosed()
         {
             _shipyardUi.UpdateShips(_ships);
-            _shipyardUi.PositionShips();
+            _shipyardUi.PositionShips(buying: true);
             _shipyardUi.ShowBuyUI();
             // An empty name is passed when no new ship is in this class.
             _shipyardUi.ShopSlotWithShip(_shipToGoTo);

@@ -68,7 +68,7 @@ namespace UI
         private void OnDoorsClosed()
         {
             _shipyardUi.UpdateShips(_ships);
-            _shipyardUi.PositionShips();
+            _shipyardUi.PositionShips(buying: true);
             _shipyardUi.ShowBuyUI();
             _shipyardUi.ShopSlotWithShip(_shipToGoTo);
             ShipPurchaseCategorySelector.Instance.HideInstant();

@@ -2,24 +2,18 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Advertising;
 using Battle;
 using Data;
 using DG.Tweening;
 using Extensions;
 using JetBrains.Annotations;
-using Quests;
-using Quests.Popups;
 using Services;
 using ShipBuilding;
 using ShipBuilding.Modules;
-using Telemetry;
 using UI.Buttons;
 using UI.Controls;
 using UI.Popup;
-using UI.Ship;
 using UI.ShipInfo;
-using UI.Tooltips;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
@@ -308,7 +302,7 @@ namespace UI
 		public void ShowBuyUI()
 		{
 			CurrentTab = ShipyardTabType.Buy;
-			Achievements.Instance.SetSeenShip(ShipyardTabType.Buy);
+			Achievements.Instance.SetSeenShip((int)ShipyardTabType.Buy);
 			FTFHighlighter.Instance.StopHighlight();
 			m_shipInfoPanel.gameObject.SetActive(true);
 			_showShipGridAtStop = true;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Utils {
   public static class CollectionUtils {
-    public static T[,] CreateTwoDimensionalArray<T>(IList<T[]> arrays) {
+    public static T[,] CreateTwoDimensionalArray<T>(this IList<T[]> arrays) {
       // An empty list gives a 0×0 array.
       if (arrays.IsEmpty()) {
         return new T[0,0];

@@ -12,7 +12,7 @@ namespace Data.Purchases
 		public readonly long Chips;
 		public readonly long GoldChips;
 
-		public Price(long soft, long hard, long chips = 0, long goldChips = 0)
+		public Price(long soft = 0, long hard = 0, long chips = 0, long goldChips = 0)
 		{
 			Soft = soft;
 			Hard = hard;

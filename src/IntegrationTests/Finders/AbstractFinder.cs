@@ -50,7 +50,7 @@ namespace IntegrationTests.Finders
         /// Records the caller and index only so that ToString and assert messages can show where
         /// the lookup came from.
         /// </summary>
-        public T Find(object parent, int currentIndex, bool includeInactive = false)
+        public T Find(object parent, int currentIndex = 0, bool includeInactive = false)
         {
             Parent = parent;
             Index  = currentIndex;

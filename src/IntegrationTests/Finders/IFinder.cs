@@ -8,7 +8,7 @@ namespace IntegrationTests.Finders
 	public interface IFinder<out T>
 		where T : UnityEngine.Object
 	{
-		T Find(object parent, int currentIndex, bool includeInactive = false);
+		T Find(object parent, int currentIndex = 0, bool includeInactive = false);
 		T Find(bool includeInactive = false);
 	}
 }

@@ -31,8 +31,8 @@ namespace IntegrationTests.Steps
             Assert.IsTrue(destModule != null, "Destination module is null");
 
             Assert.AreEqual(
-                sourcePrefab.name.Remove("(Clone)"),
-                destModule.name.Remove("(Clone)"),
+                sourcePrefab.name.Replace("(Clone)", string.Empty),
+                destModule.name.Replace("(Clone)", string.Empty),
                 "Module drop failed!"
             );
         }

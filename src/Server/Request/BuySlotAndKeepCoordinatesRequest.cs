@@ -1,4 +1,3 @@
-using Analytics;
 using Data;
 using Data.Purchases;
 using Events.Purchase;

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Analytics;
 using Data;
 using Data.Boosters;
 using Events;
 using Extensions;
 using Serializer;
-using Stores;
-using Tweaks;
 using UI.Popup;
 using Zenject;
 

@@ -1,13 +1,11 @@
 using Data;
 using Events;
 using Extensions;
-using Models;
 using Server.Response;
 using UI;
 using UI.Popup;
 using UnityEngine;
 using Zenject;
-using DefaultPopup = Extensions.CommonExtensions.DefaultPopup;
 
 namespace Server.Request
 {

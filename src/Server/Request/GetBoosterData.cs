@@ -1,6 +1,5 @@
 using Data;
 using Data.Boosters;
-using Stores;
 using Zenject;
 
 namespace Server.Request

@@ -1,7 +1,5 @@
 using Data;
 using Data.Matchmaking;
-using Models;
-using Tweaks;
 using Zenject;
 
 namespace Server.Request

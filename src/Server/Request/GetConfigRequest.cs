@@ -4,7 +4,6 @@ using System.Security.Cryptography;
 using Data;
 using Serializer;
 using Server.Response;
-using Tweaks;
 using UnityEngine;
 using Zenject;
 using Debug = UnityEngine.Debug;

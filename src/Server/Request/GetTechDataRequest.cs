@@ -1,6 +1,5 @@
 using Data;
 using Server.Response;
-using Stores;
 using Zenject;
 
 namespace Server.Request

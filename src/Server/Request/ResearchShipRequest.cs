@@ -1,5 +1,4 @@
 using System;
-using Analytics;
 using Data;
 using Server.Response;
 using UnityEngine;

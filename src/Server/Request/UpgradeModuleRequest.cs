@@ -1,7 +1,7 @@
 using System.Linq;
 using Data;
 using Data.Purchases;
-using Data.ModuleSettings;
+using static Data.ModuleSettings;
 using Events.Purchase;
 using UnityEngine;
 using Zenject;

@@ -4,12 +4,12 @@ using System.Linq;
 using Audio;
 using Data;
 using Data.Modules;
-using ShipBuilding.UI.ModuleInfo.ParametersDataProviders;
+using UI.ModuleInfo.ParametersDataProviders;
 using DG.Tweening;
 using Extensions;
 using UnityEngine;
 using UnityEngine.Serialization;
-using ShipBuilding.Effects;
+using Effects;
 using UnityEngine.UI;
 using ShipBuilding;
 using Modules;
@@ -292,7 +292,7 @@ namespace ShipBuilding.Modules
 
     bool _lastOffline;
 
-    internal void Init(bool isBattle)
+    internal void Init(bool isBattle = false)
     {
       // The label canvas is only built outside battle and only when a modification text exists.
       if (isBattle || this.Modification.IsNullOrEmpty())

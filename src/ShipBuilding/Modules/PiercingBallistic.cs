@@ -70,7 +70,7 @@ namespace ShipBuilding.Modules
                             // where the shot leaves the ship. If nothing is found, the exit cell
                             // stays at the origin.
                             Vector2 vector2 = raycastHit2D.point + (Vector2) (p2 * component.GridSize.magnitude);
-                            foreach (RaycastHit2D raycastHit3 in Physics2D.RaycastAll(vector2, (Vector2) -p2))
+                            foreach (RaycastHit2D raycastHit3 in Physics2D.RaycastAll(vector2, (Vector2) (-p2)))
                             {
                                 if ((Object) raycastHit3.collider != (Object) null &&
                                     (Object) raycastHit3.collider.gameObject == (Object) component.gameObject)

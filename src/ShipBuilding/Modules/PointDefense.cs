@@ -110,7 +110,7 @@ namespace ShipBuilding.Modules
                 return;
             switch (component)
             {
-                case Missile missile:
+                case Projectiles.Missile missile:
                     if ((double) Random.value < (double) this.ShootDownChanceMissile)
                     {
                         this.ShootBeam(this.Transform.position, missile.transform.position);
@@ -121,7 +121,7 @@ namespace ShipBuilding.Modules
                     // full delay.
                     this.m_shootTimer = this.ShootDelay;
                     break;
-                case Torpedo torpedo:
+                case Projectiles.Torpedo torpedo:
                     if ((double) Random.value < (double) this.ShootDownChanceTorpedo)
                     {
                         this.ShootBeam(this.Transform.position, torpedo.transform.position);

@@ -1,4 +1,4 @@
-using ShipBuilding.Effects;
+using Effects;
 using System.Collections;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using Campaign.Settings;
 using IntegrationTests.Finders;
-using TooltipMenu;
 using UI.Popup;
 using UnityEngine;
 using Zenject;

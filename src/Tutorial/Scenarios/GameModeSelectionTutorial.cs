@@ -3,7 +3,6 @@ using System.Collections;
 using Campaign.Settings;
 using IntegrationTests.Finders;
 using JetBrains.Annotations;
-using TooltipMenu;
 using UI;
 using UI.BattleSelection;
 using UI.Popup;

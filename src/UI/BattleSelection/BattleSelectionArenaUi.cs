@@ -2,7 +2,6 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using Logger = Utils.Logger;
 
 namespace UI.BattleSelection
 {

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Utils;
 using Zenject;
-using YieldInstructions = Utils.YieldInstructions;
 
 namespace UI.BattleSelection
 {

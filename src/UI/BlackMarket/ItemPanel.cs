@@ -4,7 +4,6 @@ using Data;
 using Data.Purchases;
 using JetBrains.Annotations;
 using ShipBuilding.Modules;
-using ShipBuilding.Modules.Mods;
 using UI.Labels;
 using UI.Popup;
 using UnityEngine;

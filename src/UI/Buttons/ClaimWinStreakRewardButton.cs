@@ -1,5 +1,4 @@
 using Data;
-using Data.Ships;
 using UI.Popup;
 using UnityEngine;
 using UnityEngine.UI;

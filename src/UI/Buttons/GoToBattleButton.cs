@@ -80,7 +80,7 @@ namespace UI.Buttons
                 return;
             }
 
-            if (_shipyard.CurrentShipReadyStatus != ShipReadyStatus.ReadyToBattle)
+            if (_shipyard.CurrentShipReadyStatus != Shipyard.SlotReadyStatus.Ready)
             {
                 _button.interactable = false;
 

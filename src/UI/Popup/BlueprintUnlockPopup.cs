@@ -1,5 +1,4 @@
 using Data;
-using UI.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using Data;
 using Server.Request;
 using Services;
 using UI.Shop;
-using UI.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils.Localization;
@@ -24,7 +23,7 @@ namespace UI.Popup
         [Inject] private readonly ShipService _shipService;
         [Inject] private readonly Localizer _localizer;
         
-        private ShipTrial.ShipTrialSettings _settings;
+        private Data.ShipTrial.ShipTrialSettings _settings;
         private Action _cancelCallback;
 
         private void Start()

@@ -1,8 +1,6 @@
 using System.Collections;
 using Battle;
 using DG.Tweening;
-using Original.RandomNumbers;
-using UI.Tips;
 using UnityEngine;
 using UnityEngine.UI;
 

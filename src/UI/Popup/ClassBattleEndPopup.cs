@@ -3,8 +3,6 @@ using System.Collections;
 using Battle;
 using Data;
 using DG.Tweening;
-using Original.RandomNumbers;
-using UI.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils.Localization;

@@ -4,7 +4,6 @@ using System.Linq;
 using Battle;
 using DG.Tweening;
 using GalaxyExploration;
-using Rewards;
 using UI.Rewards;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,8 +1,5 @@
 using System;
-using Analytics;
 using Data;
-using GameServices.Util;
-using UI.Trading;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using UI.Resources;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;

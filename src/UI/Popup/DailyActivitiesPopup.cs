@@ -4,7 +4,6 @@ using DailyQuests;
 using DG.Tweening;
 using Extensions;
 using Services;
-using UI.Main;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;

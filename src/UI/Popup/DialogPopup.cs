@@ -3,7 +3,6 @@ using Audio;
 using Campaign.Settings;
 using DG.Tweening;
 using Extensions;
-using UI.Resources;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

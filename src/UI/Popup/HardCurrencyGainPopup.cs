@@ -1,4 +1,3 @@
-using Player;
 
 namespace UI.Popup
 {

@@ -1,5 +1,6 @@
 using JetBrains.Annotations;
 using Server;
+using LoginType = Server.LoginConflictResolve;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils.GamesService;

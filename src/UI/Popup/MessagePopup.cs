@@ -1,7 +1,6 @@
 using System;
 using Audio;
 using DG.Tweening;
-using UI.TutorialEvents;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using lib;
 using UnityEngine;
 using Zenject;
 

@@ -139,7 +139,7 @@ namespace UI.Popup
 			_popupQueue.Add(() => ShowDailyRewardPopup(hard, soft, xp, moduleId), null);
 		}
 
-		public DailyRewardPopup ShowDailyRewardPopup(int hard, int soft, long xp, [CanBeNull] string moduleId = null)
+		public DailyRewardPopup ShowDailyRewardPopup(int hard, int soft, long xp = 0, [CanBeNull] string moduleId = null)
 		{
 			var popup = CreatePopup<DailyRewardPopup>();
 

@@ -95,7 +95,7 @@ namespace UI.Rewards
         /// Each call creates a new ship and replaces _ship and _demonstrativeFlight without
         /// destroying the previous ship.
         /// </summary>
-        public Ship StartShipFlow(string blueprintId, ModulesData modulesData, int modMask)
+        public Ship StartShipFlow(string blueprintId, ModulesData modulesData = null, int modMask = 0)
         {
             Blueprint blueprint = _blueprintDatabase.GetBlueprint(blueprintId);
 

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using Serialization;
 using UnityEngine;
-using Utils.ColorPalette;
-using Utils.Threading;
 
 namespace Utils.Localization
 {

@@ -3,7 +3,7 @@ using ShipBuilding;
 using ShipBuilding.Modules;
 using System;
 using System.Collections.Generic;
-using Modules = ShipBuilding.Modules.Module;
+using Module = ShipBuilding.Modules.Module;
 using UnityEngine;
 
 namespace UI.ModuleInfo.ParametersDataProviders
@@ -42,7 +42,7 @@ namespace UI.ModuleInfo.ParametersDataProviders
         /// Turns the stored per-shot interval into shots per second. Returns 0 if the module is not
         /// a Gun. An interval of 0 gives an infinite rate outside burst mode.
         /// </summary>
-        private static float CalculateFireRate(Modules module,float value)
+        private static float CalculateFireRate(Module module,float value)
         {
             var gun = module as Gun;
             if (gun == null)

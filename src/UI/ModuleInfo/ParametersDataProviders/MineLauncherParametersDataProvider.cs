@@ -2,7 +2,6 @@ using Data.Modules;
 using ShipBuilding;
 using ShipBuilding.Modules;
 using System.Collections.Generic;
-using Modules = ShipBuilding.Modules.Module;
 
 namespace UI.ModuleInfo.ParametersDataProviders
 {

@@ -3,7 +3,7 @@ using ShipBuilding;
 using ShipBuilding.Modules;
 using System;
 using System.Collections.Generic;
-using Modules = ShipBuilding.Modules.Module;
+using Module = ShipBuilding.Modules.Module;
 
 namespace UI.ModuleInfo.ParametersDataProviders
 {
@@ -11,9 +11,9 @@ namespace UI.ModuleInfo.ParametersDataProviders
     /// Common stats every module shows. Kind-specific providers take this one as their parent, so
     /// these rows come first in the list.
     /// </summary>
-    public class ModuleParametersDataProvider : ParametersDataProvider<Modules>
+    public class ModuleParametersDataProvider : ParametersDataProvider<Module>
     {
-        public ModuleParametersDataProvider(Modules module, IParametersDataProvider parentDataProvider = null) : base(module, parentDataProvider)
+        public ModuleParametersDataProvider(Module module, IParametersDataProvider parentDataProvider = null) : base(module, parentDataProvider)
         {
             AddParameterSettings(ModuleParameterType.MaxHealth, "%HEALTH%", "Health");
             AddParameterSettings(ModuleParameterType.Armor, "%ARMOR%", "Armor");

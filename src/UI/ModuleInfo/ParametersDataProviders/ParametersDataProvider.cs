@@ -3,7 +3,6 @@ using ShipBuilding;
 using ShipBuilding.Modules;
 using System;
 using System.Collections.Generic;
-using Modules = ShipBuilding.Modules.Module;
 using UnityEngine;
 using Module = ShipBuilding.Modules.Module;
 
@@ -14,7 +13,7 @@ namespace UI.ModuleInfo.ParametersDataProviders
     /// chains to an optional parent provider, and builds rows that compare the module with its
     /// parent module.
     /// </summary>
-    public abstract class ParametersDataProvider<T>: IParametersDataProvider where T : Modules
+    public abstract class ParametersDataProvider<T>: IParametersDataProvider where T : Module
     {
         protected const string CellsKey = "%CELLS%";
         protected const string SecKey = "%SEC%";

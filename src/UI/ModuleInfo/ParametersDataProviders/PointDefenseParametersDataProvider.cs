@@ -2,7 +2,7 @@ using Data.Modules;
 using ShipBuilding;
 using ShipBuilding.Modules;
 using System.Collections.Generic;
-using Modules = ShipBuilding.Modules.Module;
+using Module = ShipBuilding.Modules.Module;
 
 namespace UI.ModuleInfo.ParametersDataProviders
 {
@@ -32,7 +32,7 @@ namespace UI.ModuleInfo.ParametersDataProviders
         /// Turns a fraction into percent, for example 0.35 into 35. Despite the name, the result is
         /// not rounded to a whole number.
         /// </summary>
-        private static float PercentsToInt(Modules module, float p)
+        private static float PercentsToInt(Module module, float p)
         {
             return p * 100;
         }

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Advertisement
+{
+    public class AdData
+    {
+        [JsonProperty("nrt")]
+        public int NextResetTime { get; private set; }
+    }
+}

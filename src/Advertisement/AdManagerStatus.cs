@@ -1,0 +1,12 @@
+namespace Advertisement
+{
+    public enum AdManagerStatus
+    {
+        None,
+        Preloading,
+        Ready,
+        Failed,
+        Playing,
+        Finished,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Advertisement
+{
+    public enum AdManagerType
+    {
+        None,
+        Unity,
+        Fyber,
+    }
+}

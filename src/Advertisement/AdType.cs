@@ -1,0 +1,9 @@
+namespace Advertisement
+{
+    public enum AdType
+    {
+        RewardedVideo,
+        Interstitial,
+        OfferWall,
+    }
+}

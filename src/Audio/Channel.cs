@@ -1,0 +1,13 @@
+namespace Audio
+{
+    public enum Channel
+    {
+        UI,
+        Music,
+        SoundEffectsShoot,
+        SoundEffectsImpact,
+        SoundEffectsLaser,
+        SoundEffectsGeneric,
+        SoundEffectsExplosion,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Audio
+{
+    public enum Music
+    {
+        Menu,
+        Battle,
+        BattleVictory,
+        BattleDefeat,
+
+        Victory = BattleVictory,
+        Defeat = BattleDefeat,
+    }
+}

@@ -1,0 +1,12 @@
+namespace Battle
+{
+    public enum BattleType
+    {
+        Classic,
+        Practice,
+        Mission,
+        Class,
+
+        Battle = Classic,
+    }
+}

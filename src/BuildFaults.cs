@@ -1,0 +1,8 @@
+public enum BuildFaults
+{
+    Valid = 0,
+    NotFull,
+    NoPower,
+    NoGuns,
+    NoEngine,
+}

@@ -1,0 +1,9 @@
+namespace Campaign.Data
+{
+    public enum CampaignActionState
+    {
+        Unavailable,
+        Available,
+        Completed,
+    }
+}

@@ -1,0 +1,4 @@
+public static class CellType
+{
+    public const ModuleTypes Empty = ModuleTypes.Blank;
+}

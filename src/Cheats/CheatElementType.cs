@@ -1,0 +1,9 @@
+namespace Cheats
+{
+    public enum CheatElementType
+    {
+        CheatButton,
+        CheatInputButton,
+        CheatOutput,
+    }
+}

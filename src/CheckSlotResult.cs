@@ -1,0 +1,8 @@
+public enum CheckSlotResult
+{
+    Empty,
+    Locked,
+    NonReplaceable,
+    Obtainable,
+    Replaceable,
+}

@@ -1,0 +1,9 @@
+namespace Data.Boosters
+{
+    public enum BoosterType
+    {
+        ModuleUpgradeProbability,
+        ModuleParameterUpgradeSoftPrice,
+        ModuleParameterUpgradeChipsPrice,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Data
+{
+    public enum Genders
+    {
+        Unknown = 0,
+        Male,
+        Female,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Data.Purchases
+{
+    public enum RateType
+    {
+        None,
+        Popular,
+        BestPrice,
+        SpecialProduct,
+    }
+}

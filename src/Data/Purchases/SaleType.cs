@@ -1,0 +1,9 @@
+namespace Data.Purchases
+{
+    public enum SaleType
+    {
+        None,
+        Sale,
+        Antisale,
+    }
+}

@@ -1,0 +1,15 @@
+namespace Data
+{
+    public enum ShipClass
+    {
+        None,
+        Fighter,
+        Corvette,
+        Frigate,
+        Cruiser,
+        Battleship,
+        Carrier,
+        Supercarrier,
+        Hidden,
+    }
+}

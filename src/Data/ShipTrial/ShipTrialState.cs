@@ -1,0 +1,12 @@
+namespace Data.ShipTrial
+{
+    public enum ShipTrialState
+    {
+        Preview,
+        AvailableToTry,
+        Trial,
+        AvailableToBuy,
+        NotAvailable,
+        Unavailable,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Data
+{
+    public enum ShipVisibility
+    {
+        Shop,
+        Special,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Data.SpecialOffer
+{
+    public enum MainIconType
+    {
+        ModuleId,
+        ShipId,
+        SimpleIcon,
+    }
+}

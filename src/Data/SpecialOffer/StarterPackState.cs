@@ -1,0 +1,10 @@
+namespace Data.SpecialOffer
+{
+    public enum StarterPackState
+    {
+        Unavailable,
+        Available,
+        Obtained,
+        ChestExpired,
+    }
+}

@@ -1,0 +1,6 @@
+public partial class EventManager
+{
+    public interface IEvent
+    {
+    }
+}

@@ -1,0 +1,4 @@
+public class ExplosionOccuredEvent : EventManager.IEvent
+{
+    public float explosionRadius;
+}

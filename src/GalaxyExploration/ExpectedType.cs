@@ -1,0 +1,8 @@
+namespace GalaxyExploration
+{
+    public enum ExpectedType
+    {
+        Guaranteed,
+        Possible,
+    }
+}

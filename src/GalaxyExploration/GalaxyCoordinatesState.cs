@@ -1,0 +1,9 @@
+namespace GalaxyExploration
+{
+    public enum GalaxyCoordinatesState
+    {
+        Normal,
+        Excess,
+        Pending,
+    }
+}

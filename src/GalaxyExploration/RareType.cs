@@ -1,0 +1,8 @@
+namespace GalaxyExploration
+{
+    public enum RareType
+    {
+        Common,
+        Rare,
+    }
+}

@@ -1,0 +1,4 @@
+namespace GridSearch
+{
+    public delegate bool CellMatchDelegate<in T>(T cell);
+}

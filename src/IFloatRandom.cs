@@ -1,0 +1,5 @@
+public interface IFloatRandom
+{
+    float Range(float minValue, float maxValue);
+    float NextFloat();
+}

@@ -1,0 +1,4 @@
+public interface IIntRandom
+{
+    int Range(int minValue, int maxValue);
+}

@@ -1,0 +1,3 @@
+public interface IRandom : IIntRandom, IFloatRandom
+{
+}

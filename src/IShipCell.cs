@@ -1,0 +1,4 @@
+public interface IShipCell
+{
+    bool IsEmpty { get; }
+}

@@ -1,0 +1,6 @@
+public enum LoadVariantsMode
+{
+    NoChange,
+    SingleVariant,
+    AllDataVariants,
+}

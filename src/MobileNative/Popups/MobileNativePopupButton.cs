@@ -1,0 +1,10 @@
+using System;
+
+namespace MobileNative.Popups
+{
+    public class MobileNativePopupButton
+    {
+        public string Text;
+        public Action Action;
+    }
+}

@@ -1,0 +1,7 @@
+namespace MobileNative.Popups
+{
+    public enum MobileNativePopupType
+    {
+        Alert,
+    }
+}

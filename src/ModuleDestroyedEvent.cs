@@ -1,0 +1,6 @@
+using ShipBuilding.Modules;
+
+public class ModuleDestroyedEvent : EventManager.IEvent
+{
+    public Module module;
+}

@@ -1,0 +1,6 @@
+using ShipBuilding.Modules;
+
+public class ModuleLostHalfHealth : EventManager.IEvent
+{
+    public Module module;
+}

@@ -1,0 +1,6 @@
+public enum ModulePlacement
+{
+    Valid,
+    BlockedByOthers,
+    Invalid,
+}

@@ -1,0 +1,8 @@
+public enum ParameterUpgradeState
+{
+    Available,
+    Locked,
+    Unavailable,
+    Upgraded,
+    UpgradesNotExists,
+}

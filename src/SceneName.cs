@@ -1,0 +1,12 @@
+public enum SceneName
+{
+    None,
+    LoadShipyard,
+    IntroScene,
+    NamePrompt,
+    PlayerMenu,
+    RerollScene,
+    PrepareMission,
+    BattleScene,
+    BlackMarket,
+}

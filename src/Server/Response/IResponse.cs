@@ -1,0 +1,6 @@
+namespace Server.Response
+{
+    public interface IResponse
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Server
+{
+    public enum ServerType
+    {
+        Local,
+        Development,
+        Production,
+        Beta,
+        Default,
+    }
+}

@@ -1,0 +1,6 @@
+public enum ShipKind
+{
+    Build,
+    Battle,
+    Demo,
+}

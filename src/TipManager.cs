@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Utils.Localization;
+
+/// <summary>
+/// Picks a localized tip after a lost battle: one of the tips set for the category of the module
+/// that dealt the killing blow, or a general tip (%TIP_1% .. %TIP_n%) when none is set.
+/// </summary>
+public class TipManager : NonPersistentSingleton<TipManager>
+{
+    [Serializable]
+    public class CategoryTips
+    {
+        public ModuleCategories Category;
+        public string[] Tips = new string[0];
+    }
+
+    [SerializeField] private List<CategoryTips> _categoryTips = new List<CategoryTips>();
+    [SerializeField] private int _generalTipCount = 83;
+
+    public string GetTip(ModuleCategories category)
+    {
+        var tips = _categoryTips
+            .Where(x => x != null && x.Tips != null && (x.Category & category) != 0)
+            .SelectMany(x => x.Tips)
+            .Where(x => !string.IsNullOrEmpty(x))
+            .ToList();
+
+        var key = tips.Count > 0
+            ? tips[UnityEngine.Random.Range(0, tips.Count)]
+            : $"%TIP_{UnityEngine.Random.Range(1, _generalTipCount + 1)}%";
+
+        var localizer = BehaviourSingleton<Localizer>.Instance;
+        return localizer != null ? localizer.Convert(key) : key;
+    }
+}

@@ -1,0 +1,46 @@
+// Stand-in for the engine's UnityEngine.Social and UnityEngine.SocialPlatforms (the active games-service platform and its local user).
+using UnityEngine.SocialPlatforms;
+
+namespace UnityEngine.SocialPlatforms
+{
+    public interface IUserProfile
+    {
+        string id { get; }
+        string userName { get; }
+    }
+
+    public interface ILocalUser : IUserProfile
+    {
+        bool authenticated { get; }
+    }
+
+    public interface ISocialPlatform
+    {
+        ILocalUser localUser { get; }
+    }
+
+    // The platform in use until a games-service plug-in activates its own: nobody is signed in.
+    internal class LocalSocialPlatform : ISocialPlatform, ILocalUser
+    {
+        public ILocalUser localUser => this;
+        public string id => string.Empty;
+        public string userName => string.Empty;
+        public bool authenticated => false;
+    }
+}
+
+namespace UnityEngine
+{
+    public static class Social
+    {
+        private static ISocialPlatform _active;
+
+        public static ISocialPlatform Active
+        {
+            get => _active ??= new LocalSocialPlatform();
+            set => _active = value;
+        }
+
+        public static ILocalUser localUser => Active.localUser;
+    }
+}

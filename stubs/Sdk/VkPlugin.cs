@@ -1,0 +1,107 @@
+// Stand-in for the VK plug-in's own types (VkApi, VKToken, VKRequest, VKList, Error, GlobalErrorHandler): local sign-in with a token made here, API calls answer an empty list.
+using System;
+using System.Collections.Generic;
+using StandIns;
+using UnityEngine;
+
+namespace com.calroRix.VkUnityPlugin
+{
+    public class Error
+    {
+        public int error_code;
+        public string error_msg;
+        public string fullJson;
+    }
+
+    public class VKToken
+    {
+        public string access_token;
+        public string user_id;
+        public int expires_in;
+        public DateTime tokenRecievedTime;
+
+        public bool IsValid() => !string.IsNullOrEmpty(access_token) &&
+                                 (expires_in == 0 || DateTime.UtcNow < tokenRecievedTime.AddSeconds(expires_in));
+
+        public static void ResetToken()
+        {
+            VkApi.CurrentToken = new VKToken();
+        }
+    }
+
+    public class VKRequest
+    {
+        public string url;
+        public int attempt;
+        public Action<VKRequest> CallBackFunction;
+        public string response;
+        public Error error;
+    }
+
+    public class VKList<T>
+    {
+        public int count;
+        public List<T> items = new List<T>();
+    }
+
+    public class GlobalErrorHandler : MonoBehaviour
+    {
+    }
+
+    public class VkApi : MonoBehaviour
+    {
+        private const string UserIdKey = "StandIn.Vk.UserId";
+
+        public static VkApi VkApiInstance { get; private set; }
+        public static VKToken CurrentToken { get; internal set; } = new VKToken();
+
+        public event Action LoggedIn;
+        public event EventHandler<Error> AccessDenied;
+
+        public bool IsUserLoggedIn => CurrentToken != null && CurrentToken.IsValid();
+
+        private void Awake()
+        {
+            VkApiInstance = this;
+        }
+
+        public void Login()
+        {
+            SdkLoop.Post(() =>
+            {
+                CurrentToken = new VKToken
+                {
+                    access_token = Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N"),
+                    user_id = StandInIds.Persistent(UserIdKey, r => r.Next(1000000, 999999999).ToString()),
+                    expires_in = 0,
+                    tokenRecievedTime = DateTime.UtcNow
+                };
+                Debug.Log("[VK stand-in] logged in as " + CurrentToken.user_id);
+                LoggedIn?.Invoke();
+            });
+        }
+
+        public void Logout()
+        {
+            VKToken.ResetToken();
+        }
+
+        public void Call(VKRequest request)
+        {
+            SdkLoop.Post(() =>
+            {
+                if (!IsUserLoggedIn)
+                {
+                    const string json = "{\"error\":{\"error_code\":5,\"error_msg\":\"User authorization failed\"}}";
+                    request.error = new Error { error_code = 5, error_msg = "User authorization failed", fullJson = json };
+                }
+                else
+                {
+                    request.error = null;
+                    request.response = "{\"response\":{\"count\":0,\"items\":[]}}";
+                }
+                request.CallBackFunction?.Invoke(request);
+            });
+        }
+    }
+}

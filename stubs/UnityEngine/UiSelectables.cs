@@ -1,0 +1,909 @@
+// Stand-in for the engine's UnityEngine.UI selectables: Selectable, Button, Toggle, ToggleGroup, Slider, Scrollbar, InputField, Dropdown (engine not available here).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [Serializable]
+    public struct ColorBlock
+    {
+        public Color normalColor;
+        public Color highlightedColor;
+        public Color pressedColor;
+        public Color selectedColor;
+        public Color disabledColor;
+        public float colorMultiplier;
+        public float fadeDuration;
+
+        public static ColorBlock defaultColorBlock => new ColorBlock
+        {
+            normalColor = new Color(1f, 1f, 1f, 1f),
+            highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
+            pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
+            selectedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
+            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
+            colorMultiplier = 1f,
+            fadeDuration = 0.1f
+        };
+    }
+
+    [Serializable]
+    public struct SpriteState
+    {
+        public Sprite highlightedSprite;
+        public Sprite pressedSprite;
+        public Sprite selectedSprite;
+        public Sprite disabledSprite;
+    }
+
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    {
+        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+
+        protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
+
+        [SerializeField] private Transition m_Transition = Transition.ColorTint;
+        [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+        [SerializeField] private SpriteState m_SpriteState;
+        [SerializeField] private Graphic m_TargetGraphic;
+        [SerializeField] private bool m_Interactable = true;
+        [NonSerialized] private bool m_PointerInside;
+        [NonSerialized] private bool m_PointerDown;
+        [NonSerialized] private bool m_HasSelection;
+
+        public Transition transition { get => m_Transition; set { m_Transition = value; OnSetProperty(); } }
+        public ColorBlock colors { get => m_Colors; set { m_Colors = value; OnSetProperty(); } }
+        public SpriteState spriteState { get => m_SpriteState; set { m_SpriteState = value; OnSetProperty(); } }
+        public Graphic targetGraphic { get => m_TargetGraphic; set { m_TargetGraphic = value; OnSetProperty(); } }
+        public Image image { get => m_TargetGraphic as Image; set => targetGraphic = value; }
+
+        public bool interactable
+        {
+            get => m_Interactable;
+            set
+            {
+                if (m_Interactable == value)
+                {
+                    return;
+                }
+                m_Interactable = value;
+                var system = EventSystem.current;
+                if (!value && system != null && system.currentSelectedGameObject == gameObject)
+                {
+                    system.SetSelectedGameObject(null);
+                }
+                OnSetProperty();
+            }
+        }
+
+        protected SelectionState currentSelectionState =>
+            !IsInteractable() ? SelectionState.Disabled :
+            m_PointerDown ? SelectionState.Pressed :
+            m_HasSelection ? SelectionState.Selected :
+            m_PointerInside ? SelectionState.Highlighted : SelectionState.Normal;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            if (m_TargetGraphic == null)
+            {
+                m_TargetGraphic = GetComponent<Graphic>();
+            }
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            var system = EventSystem.current;
+            m_HasSelection = system != null && system.currentSelectedGameObject == gameObject;
+            m_PointerDown = false;
+            DoStateTransition(currentSelectionState, true);
+        }
+
+        protected override void OnDisable()
+        {
+            m_PointerInside = false;
+            m_PointerDown = false;
+            m_HasSelection = false;
+            DoStateTransition(SelectionState.Normal, true);
+            base.OnDisable();
+        }
+
+        // Interactable unless switched off here or on a CanvasGroup above (up to one that ignores its parents).
+        public virtual bool IsInteractable() => m_Interactable && GroupsAllowInteraction();
+
+        private bool GroupsAllowInteraction()
+        {
+            for (var t = transform; t != null; t = t.parent)
+            {
+                foreach (var group in t.GetComponents<CanvasGroup>())
+                {
+                    if (!group.enabled)
+                    {
+                        continue;
+                    }
+                    if (!group.interactable)
+                    {
+                        return false;
+                    }
+                    if (group.ignoreParentGroups)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return true;
+        }
+
+        private void OnSetProperty()
+        {
+            if (IsActive())
+            {
+                DoStateTransition(currentSelectionState, false);
+            }
+        }
+
+        private void Evaluate()
+        {
+            if (IsActive() && IsInteractable())
+            {
+                DoStateTransition(currentSelectionState, false);
+            }
+        }
+
+        protected virtual void DoStateTransition(SelectionState state, bool instant)
+        {
+            if (m_TargetGraphic == null || m_Transition == Transition.None || m_Transition == Transition.Animation)
+            {
+                return;
+            }
+            if (m_Transition == Transition.ColorTint)
+            {
+                var tint = state switch
+                {
+                    SelectionState.Highlighted => m_Colors.highlightedColor,
+                    SelectionState.Pressed => m_Colors.pressedColor,
+                    SelectionState.Selected => m_Colors.selectedColor,
+                    SelectionState.Disabled => m_Colors.disabledColor,
+                    _ => m_Colors.normalColor
+                };
+                m_TargetGraphic.CrossFadeColor(tint * m_Colors.colorMultiplier, instant ? 0f : m_Colors.fadeDuration, true, true);
+            }
+            else if (image != null)
+            {
+                image.overrideSprite = state switch
+                {
+                    SelectionState.Highlighted => m_SpriteState.highlightedSprite,
+                    SelectionState.Pressed => m_SpriteState.pressedSprite,
+                    SelectionState.Selected => m_SpriteState.selectedSprite,
+                    SelectionState.Disabled => m_SpriteState.disabledSprite,
+                    _ => null
+                };
+            }
+        }
+
+        public virtual void Select()
+        {
+            var system = EventSystem.current;
+            if (system == null || system.alreadySelecting)
+            {
+                return;
+            }
+            system.SetSelectedGameObject(gameObject);
+        }
+
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left)
+            {
+                return;
+            }
+            var system = EventSystem.current;
+            if (IsInteractable() && system != null)
+            {
+                system.SetSelectedGameObject(gameObject, eventData);
+            }
+            m_PointerDown = true;
+            Evaluate();
+        }
+
+        public virtual void OnPointerUp(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left)
+            {
+                return;
+            }
+            m_PointerDown = false;
+            Evaluate();
+        }
+
+        public virtual void OnPointerEnter(PointerEventData eventData)
+        {
+            m_PointerInside = true;
+            Evaluate();
+        }
+
+        public virtual void OnPointerExit(PointerEventData eventData)
+        {
+            m_PointerInside = false;
+            Evaluate();
+        }
+
+        public virtual void OnSelect(BaseEventData eventData)
+        {
+            m_HasSelection = true;
+            Evaluate();
+        }
+
+        public virtual void OnDeselect(BaseEventData eventData)
+        {
+            m_HasSelection = false;
+            Evaluate();
+        }
+    }
+
+    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+
+        private void Press()
+        {
+            if (!IsActive() || !IsInteractable())
+            {
+                return;
+            }
+            m_OnClick.Invoke();
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left)
+            {
+                return;
+            }
+            Press();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData) => Press();
+    }
+
+    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class ToggleEvent : UnityEvent<bool>
+        {
+        }
+
+        public Graphic graphic;
+        [SerializeField] private ToggleGroup m_Group;
+        [SerializeField] private bool m_IsOn;
+        public ToggleEvent onValueChanged = new ToggleEvent();
+
+        public ToggleGroup group
+        {
+            get => m_Group;
+            set
+            {
+                SetToggleGroup(value, true);
+                PlayEffect();
+            }
+        }
+
+        public bool isOn
+        {
+            get => m_IsOn;
+            set => Set(value, true);
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            SetToggleGroup(m_Group, false);
+            PlayEffect();
+        }
+
+        protected override void OnDisable()
+        {
+            SetToggleGroup(null, false);
+            base.OnDisable();
+        }
+
+        private void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
+        {
+            if (m_Group != null)
+            {
+                m_Group.UnregisterToggle(this);
+            }
+            if (setMemberValue)
+            {
+                m_Group = newGroup;
+            }
+            if (newGroup != null && IsActive())
+            {
+                newGroup.RegisterToggle(this);
+                if (m_IsOn)
+                {
+                    newGroup.NotifyToggleOn(this);
+                }
+            }
+        }
+
+        internal void Set(bool value, bool sendCallback)
+        {
+            if (m_IsOn == value)
+            {
+                return;
+            }
+            m_IsOn = value;
+            if (m_Group != null && m_Group.isActiveAndEnabled && IsActive())
+            {
+                if (m_IsOn || !m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)
+                {
+                    m_IsOn = true;
+                    m_Group.NotifyToggleOn(this, sendCallback);
+                }
+            }
+            PlayEffect();
+            if (sendCallback)
+            {
+                onValueChanged.Invoke(m_IsOn);
+            }
+        }
+
+        private void PlayEffect()
+        {
+            if (graphic != null)
+            {
+                graphic.CrossFadeAlpha(m_IsOn ? 1f : 0f, 0f, true);
+            }
+        }
+
+        private void InternalToggle()
+        {
+            if (!IsActive() || !IsInteractable())
+            {
+                return;
+            }
+            isOn = !isOn;
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left)
+            {
+                InternalToggle();
+            }
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        [SerializeField] private bool m_AllowSwitchOff;
+        [NonSerialized] private readonly List<Toggle> m_Toggles = new List<Toggle>();
+
+        public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
+
+        protected override void Start()
+        {
+            EnsureValidState();
+            base.Start();
+        }
+
+        public void RegisterToggle(Toggle toggle)
+        {
+            if (!m_Toggles.Contains(toggle))
+            {
+                m_Toggles.Add(toggle);
+            }
+        }
+
+        public void UnregisterToggle(Toggle toggle) => m_Toggles.Remove(toggle);
+
+        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        {
+            foreach (var other in m_Toggles.ToArray())
+            {
+                if (other == toggle)
+                {
+                    continue;
+                }
+                if (sendCallback)
+                {
+                    other.isOn = false;
+                }
+                else
+                {
+                    other.Set(false, false);
+                }
+            }
+        }
+
+        public bool AnyTogglesOn() => m_Toggles.Any(t => t.isOn);
+
+        private void EnsureValidState()
+        {
+            if (!m_AllowSwitchOff && !AnyTogglesOn() && m_Toggles.Count != 0)
+            {
+                m_Toggles[0].isOn = true;
+                NotifyToggleOn(m_Toggles[0]);
+            }
+            var on = m_Toggles.Where(t => t.isOn).ToList();
+            if (on.Count > 1)
+            {
+                NotifyToggleOn(on[0]);
+            }
+        }
+    }
+
+    public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
+    {
+        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+
+        [Serializable]
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        [SerializeField] private Direction m_Direction = Direction.LeftToRight;
+        [SerializeField] private float m_MinValue;
+        [SerializeField] private float m_MaxValue = 1f;
+        [SerializeField] private bool m_WholeNumbers;
+        [SerializeField] protected float m_Value;
+        [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
+
+        public Direction direction { get => m_Direction; set => m_Direction = value; }
+        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
+        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
+        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value); } }
+        public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+
+        public virtual float value
+        {
+            get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
+            set => Set(value);
+        }
+
+        protected virtual void Set(float input, bool sendCallback = true)
+        {
+            var newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            if (m_WholeNumbers)
+            {
+                newValue = Mathf.Round(newValue);
+            }
+            if (m_Value == newValue)
+            {
+                return;
+            }
+            m_Value = newValue;
+            if (sendCallback)
+            {
+                m_OnValueChanged.Invoke(newValue);
+            }
+        }
+
+        private bool MayDrag(PointerEventData eventData) => IsActive() && IsInteractable() && eventData.button == PointerEventData.InputButton.Left;
+
+        // The pointer's place along the slider's own rect sets the value.
+        private void UpdateDrag(PointerEventData eventData)
+        {
+            var rect = (RectTransform)transform;
+            if (!DragFraction(rect, eventData, m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft, 0f, out var t))
+            {
+                return;
+            }
+            if (m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom)
+            {
+                t = 1f - t;
+            }
+            value = Mathf.Lerp(m_MinValue, m_MaxValue, t);
+        }
+
+        // Fraction (0..1) of the pointer along a rect's axis, leaving out a handle of handleSize (fraction of the length).
+        internal static bool DragFraction(RectTransform rect, PointerEventData eventData, bool horizontal, float handleSize, out float fraction)
+        {
+            fraction = 0f;
+            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, eventData.pressEventCamera, out var local))
+            {
+                return false;
+            }
+            var r = rect.rect;
+            var length = horizontal ? r.width : r.height;
+            var travel = length * (1f - handleSize);
+            if (travel <= 0f)
+            {
+                return false;
+            }
+            var offset = (horizontal ? local.x - r.xMin : local.y - r.yMin) - length * handleSize * 0.5f;
+            fraction = Mathf.Clamp01(offset / travel);
+            return true;
+        }
+
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            if (!MayDrag(eventData))
+            {
+                return;
+            }
+            base.OnPointerDown(eventData);
+            UpdateDrag(eventData);
+        }
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            if (MayDrag(eventData))
+            {
+                UpdateDrag(eventData);
+            }
+        }
+
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData) => eventData.useDragThreshold = false;
+    }
+
+    public class Scrollbar : Selectable, IBeginDragHandler, IDragHandler, IInitializePotentialDragHandler
+    {
+        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+
+        [Serializable]
+        public class ScrollEvent : UnityEvent<float>
+        {
+        }
+
+        [SerializeField] private Direction m_Direction = Direction.LeftToRight;
+        [SerializeField] private float m_Value;
+        [SerializeField] private float m_Size = 0.2f;
+        [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
+
+        public Direction direction { get => m_Direction; set => m_Direction = value; }
+        public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
+        public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+
+        public float value
+        {
+            get => m_Value;
+            set
+            {
+                var newValue = Mathf.Clamp01(value);
+                if (m_Value == newValue)
+                {
+                    return;
+                }
+                m_Value = newValue;
+                m_OnValueChanged.Invoke(newValue);
+            }
+        }
+
+        private void UpdateDrag(PointerEventData eventData)
+        {
+            if (!IsActive() || !IsInteractable() || eventData.button != PointerEventData.InputButton.Left)
+            {
+                return;
+            }
+            var horizontal = m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft;
+            if (Slider.DragFraction((RectTransform)transform, eventData, horizontal, m_Size, out var t))
+            {
+                value = m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom ? 1f - t : t;
+            }
+        }
+
+        public virtual void OnBeginDrag(PointerEventData eventData) => UpdateDrag(eventData);
+
+        public virtual void OnDrag(PointerEventData eventData) => UpdateDrag(eventData);
+
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData) => eventData.useDragThreshold = false;
+    }
+
+    public class InputField : Selectable, IPointerClickHandler, ISubmitHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
+    {
+        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+
+        [Serializable]
+        public class OnChangeEvent : UnityEvent<string>
+        {
+        }
+
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string>
+        {
+        }
+
+        [SerializeField] protected Text m_TextComponent;
+        [SerializeField] protected Graphic m_Placeholder;
+        [SerializeField] private ContentType m_ContentType;
+        [SerializeField] private int m_CharacterLimit;
+        [SerializeField] protected string m_Text = "";
+        [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
+        [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [NonSerialized] private bool m_Focused;
+
+        public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
+        public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; UpdateLabel(); } }
+        public ContentType contentType { get => m_ContentType; set => m_ContentType = value; }
+        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
+        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+
+        public int characterLimit
+        {
+            get => m_CharacterLimit;
+            set
+            {
+                m_CharacterLimit = Math.Max(0, value);
+                if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit)
+                {
+                    text = m_Text.Substring(0, m_CharacterLimit);
+                }
+            }
+        }
+
+        // Single-line text filtered by the content type and cut at the character limit; onValueChanged when it changes.
+        public string text
+        {
+            get => m_Text;
+            set
+            {
+                var input = (value ?? "").Replace("\0", "").Replace("\n", "").Replace("\t", "");
+                var result = new StringBuilder();
+                foreach (var c in input)
+                {
+                    if (m_CharacterLimit > 0 && result.Length >= m_CharacterLimit)
+                    {
+                        break;
+                    }
+                    var accepted = Validate(result.ToString(), result.Length, c);
+                    if (accepted != '\0')
+                    {
+                        result.Append(accepted);
+                    }
+                }
+                var newText = result.ToString();
+                if (m_Text == newText)
+                {
+                    return;
+                }
+                m_Text = newText;
+                UpdateLabel();
+                m_OnValueChanged.Invoke(m_Text);
+            }
+        }
+
+        protected override void Start()
+        {
+            base.Start();
+            UpdateLabel();
+        }
+
+        // The character to insert at pos, or '\0' when the content type rejects it.
+        private char Validate(string current, int pos, char ch)
+        {
+            switch (m_ContentType)
+            {
+                case ContentType.IntegerNumber:
+                case ContentType.Pin:
+                case ContentType.DecimalNumber:
+                    if (ch >= '0' && ch <= '9')
+                    {
+                        return ch;
+                    }
+                    if (ch == '-' && pos == 0 && m_ContentType != ContentType.Pin)
+                    {
+                        return ch;
+                    }
+                    if ((ch == '.' || ch == ',') && m_ContentType == ContentType.DecimalNumber && !current.Contains('.') && !current.Contains(','))
+                    {
+                        return ch;
+                    }
+                    return '\0';
+                case ContentType.Alphanumeric:
+                    return ch >= 'A' && ch <= 'Z' || ch >= 'a' && ch <= 'z' || ch >= '0' && ch <= '9' ? ch : '\0';
+                case ContentType.Name:
+                    if (char.IsLetter(ch))
+                    {
+                        return pos == 0 || current[pos - 1] == ' ' ? char.ToUpper(ch) : ch;
+                    }
+                    return (ch == ' ' || ch == '\'') && pos > 0 && current[pos - 1] != ' ' && current[pos - 1] != '\'' ? ch : '\0';
+                case ContentType.EmailAddress:
+                    if (char.IsLetterOrDigit(ch) && ch < 128 || "!#$%&'*+-/=?^_`{|}~".IndexOf(ch) >= 0)
+                    {
+                        return ch;
+                    }
+                    if (ch == '@' && !current.Contains('@'))
+                    {
+                        return ch;
+                    }
+                    return ch == '.' && pos > 0 && current[pos - 1] != '.' ? ch : '\0';
+                default:
+                    return ch;
+            }
+        }
+
+        private void UpdateLabel()
+        {
+            if (m_TextComponent != null)
+            {
+                var hidden = m_ContentType == ContentType.Password || m_ContentType == ContentType.Pin;
+                m_TextComponent.text = hidden ? new string('*', m_Text.Length) : m_Text;
+            }
+            if (m_Placeholder != null)
+            {
+                m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
+            }
+        }
+
+        // Editing starts on select/click and ends (onEndEdit) on deselect or DeactivateInputField.
+        public void ActivateInputField()
+        {
+            if (IsActive() && IsInteractable())
+            {
+                m_Focused = true;
+            }
+        }
+
+        public void DeactivateInputField()
+        {
+            if (!m_Focused)
+            {
+                return;
+            }
+            m_Focused = false;
+            m_OnEndEdit.Invoke(m_Text);
+        }
+
+        public override void OnSelect(BaseEventData eventData)
+        {
+            base.OnSelect(eventData);
+            ActivateInputField();
+        }
+
+        public override void OnDeselect(BaseEventData eventData)
+        {
+            DeactivateInputField();
+            base.OnDeselect(eventData);
+        }
+
+        protected override void OnDisable()
+        {
+            DeactivateInputField();
+            base.OnDisable();
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left)
+            {
+                ActivateInputField();
+            }
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            if (m_Focused)
+            {
+                DeactivateInputField();
+            }
+            else
+            {
+                ActivateInputField();
+            }
+        }
+
+        public virtual void OnBeginDrag(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnEndDrag(PointerEventData eventData)
+        {
+        }
+    }
+
+    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class OptionData
+        {
+            [SerializeField] private string m_Text;
+            [SerializeField] private Sprite m_Image;
+
+            public OptionData()
+            {
+            }
+
+            public OptionData(string text)
+            {
+                m_Text = text;
+            }
+
+            public OptionData(string text, Sprite image)
+            {
+                m_Text = text;
+                m_Image = image;
+            }
+
+            public string text { get => m_Text; set => m_Text = value; }
+            public Sprite image { get => m_Image; set => m_Image = value; }
+        }
+
+        [Serializable]
+        public class DropdownEvent : UnityEvent<int>
+        {
+        }
+
+        [SerializeField] private Text m_CaptionText;
+        [SerializeField] private int m_Value;
+        [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
+        [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
+
+        public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
+        public List<OptionData> options { get => m_Options; set { m_Options = value ?? new List<OptionData>(); RefreshShownValue(); } }
+        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+
+        // Clamped to the options; the caption shows the chosen option and onValueChanged is raised.
+        public int value
+        {
+            get => m_Value;
+            set
+            {
+                if (value == m_Value || m_Options.Count == 0)
+                {
+                    return;
+                }
+                m_Value = Mathf.Clamp(value, 0, m_Options.Count - 1);
+                RefreshShownValue();
+                m_OnValueChanged.Invoke(m_Value);
+            }
+        }
+
+        protected override void Start()
+        {
+            base.Start();
+            RefreshShownValue();
+        }
+
+        public void RefreshShownValue()
+        {
+            if (m_CaptionText != null)
+            {
+                m_CaptionText.text = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)].text ?? "" : "";
+            }
+        }
+
+        public void AddOptions(List<OptionData> options)
+        {
+            m_Options.AddRange(options);
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<string> options) => AddOptions(options.Select(o => new OptionData(o)).ToList());
+
+        public void ClearOptions()
+        {
+            m_Options.Clear();
+            m_Value = 0;
+            RefreshShownValue();
+        }
+
+        // The option list is not drawn; a host picks an option by setting value.
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+        }
+    }
+}
