@@ -22,7 +22,7 @@ namespace Tracking
                 }
             }
 
-            public void SetProperty(string key, object value) => FirebaseAnalytics.SetUserProperty(key, value.ToString());
+            public void SetProperty(string key, object value) => FirebaseAnalytics.SetUserProperty(key, value?.ToString());
 
             public void IncreaseProperty(string key, int value = 1) {
             }

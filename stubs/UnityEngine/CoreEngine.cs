@@ -488,6 +488,27 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Destroys every object, kept ones too, and drops all that is pending: a fresh start.</summary>
+        public static void Reset()
+        {
+            foreach (var go in _gameObjects.ToArray())
+            {
+                if (!go._destroyed && go.transform.parent is null)
+                {
+                    DestroyNow(go);
+                }
+            }
+            _gameObjects.Clear();
+            _behaviours.Clear();
+            _coroutines.Clear();
+            _invokes.Clear();
+            _pendingDestroy.Clear();
+            _pendingAwake.Clear();
+            _deferDepth = 0;
+            _prefabDepth = 0;
+            QuitRequested = false;
+        }
+
         public static void Step(float seconds)
         {
             Time.BeginFrame(seconds);

@@ -168,7 +168,8 @@ namespace UnityEngine
             names[2] = "Ignore Raycast";
             names[4] = "Water";
             names[5] = "UI";
-            names[8] = "Projectile";
+            // 8 and 9 are the battle sides and 10 and 11 their shields (BattleManager, EnergyShield).
+            names[12] = "Projectile";
             return names;
         }
 

@@ -70,7 +70,7 @@ namespace UnityEngine
 
         private static void Write(LogType type, object message)
         {
-            var text = message?.ToString() ?? "Null";
+            var text = message is Exception exception ? $"{exception.GetType().Name}: {exception.Message}" : message?.ToString() ?? "Null";
             var stack = message is Exception e ? e.StackTrace ?? "" : "";
             Application.RaiseLog(text, stack, type);
         }

@@ -1,0 +1,115 @@
+// Host (the engine's part): the assets and prefabs that the project's scenes and Resources would hold, built in code.
+using System;
+using System.Linq;
+using Data;
+using Installers;
+using IO;
+using Operations;
+using UI;
+using UI.Popup;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Utils.GamesService;
+using Zenject;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    public static class Assets
+    {
+        public static void Register()
+        {
+            Catalogue.RegisterResources();
+            Resources.Register("ProjectContext", ProjectContextPrefab());
+            Resources.Register("EventSystem", EventSystemPrefab("EventSystem"));
+            Resources.Register("SubstituteEventSystem", EventSystemPrefab("SubstituteEventSystem"));
+            Resources.Register("GamesService", Placeholders.Prefab<GamesServiceController>().gameObject);
+            Resources.Placeholder = (path, type) =>
+                type == typeof(Sprite) ? Placeholders.BlankSprite
+                : typeof(Component).IsAssignableFrom(type) ? Placeholders.Prefab(type, name: path)
+                : null;
+        }
+
+        private static GameObject EventSystemPrefab(string name)
+        {
+            EngineLoop.BeginPrefab();
+            try
+            {
+                return new GameObject(name, typeof(EventSystem), typeof(CustomInputModule));
+            }
+            finally
+            {
+                EngineLoop.EndPrefab();
+            }
+        }
+
+        /// <summary>
+        /// The ProjectContext prefab with ProjectInstaller and the prefabs and assets of its fields.
+        /// </summary>
+        private static GameObject ProjectContextPrefab()
+        {
+            var settings = ScriptableObject.CreateInstance<Settings>();
+            settings.bundleIdHACK = Application.identifier;
+            settings.bundleVersionCode = "1";
+            var visualSettings = ScriptableObject.CreateInstance<VisualSettingsAsset>();
+            Placeholders.Set(settings, "_visualSettings", visualSettings);
+            Placeholders.Set(settings, "_galaxyExploration", ScriptableObject.CreateInstance<GalaxyExploration.GalaxyExplorationAsset>());
+            Placeholders.Set(settings, "_classBattles", ScriptableObject.CreateInstance<Data.Matchmaking.ClassBattlesAsset>());
+            Placeholders.Set(settings, "_exchangeSettings", ScriptableObject.CreateInstance<Data.Purchases.ExchangeSettingsAsset>());
+            AssetData.Apply(settings, visualSettings, Placeholders.Get<ScriptableObject>(settings, "_galaxyExploration"),
+                Placeholders.Get<ScriptableObject>(settings, "_classBattles"), Placeholders.Get<ScriptableObject>(settings, "_exchangeSettings"));
+
+            EngineLoop.BeginPrefab();
+            try
+            {
+                var go = new GameObject("ProjectContext");
+                var context = go.AddComponent<ProjectContext>();
+                var installer = go.AddComponent<ProjectInstaller>();
+                context.Installers.Add(installer);
+                foreach (var name in new[]
+                         {
+                             "_vkErrors", "_vkApi", "_serverManager", "_localizer", "_biller", "_battleManager", "_shipyard",
+                             "_notificationController", "_galaxyRenderer", "_audioManager", "_tutorialManager"
+                         })
+                {
+                    var field = typeof(ProjectInstaller).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                    field.SetValue(installer, Placeholders.Create(field.FieldType));
+                }
+                Placeholders.Set(installer, "_popupManager", PopupManagerPrefab());
+                var audio = Placeholders.Get<Audio.AudioManager>(installer, "_audioManager");
+                var channels = Enum.GetValues(typeof(Audio.Channel)).Cast<Audio.Channel>().ToList();
+                Placeholders.Set(audio, "_mixerChannels", channels);
+                Placeholders.Set(audio, "_mixerGroups", channels.Select(c => new UnityEngine.Audio.AudioMixerGroup { name = c.ToString() }).ToList());
+                Placeholders.Set(installer, "_firstTimeFlow", FirstTimeFlowPrefab());
+                Placeholders.Set(installer, "_visualSettings", visualSettings);
+                Placeholders.Set(installer, "_scriptableObjects", new ScriptableObject[]
+                {
+                    settings, Catalogue.BuildBlueprintDatabase(), Catalogue.BuildModuleDatabase(), ScriptableObject.CreateInstance<ImageFactory>()
+                });
+                return go;
+            }
+            finally
+            {
+                EngineLoop.EndPrefab();
+            }
+        }
+
+        private static PopupManager PopupManagerPrefab()
+        {
+            return Placeholders.Create<PopupManager>(setup: manager =>
+            {
+                Placeholders.Set(manager, "m_loadingPopup", Placeholders.Create<LoadingPopup>(manager.transform));
+                Placeholders.Set(manager, "_popupPrefabs", typeof(Popup).Assembly.GetTypes()
+                    .Where(t => typeof(Popup).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
+                    .Select(t => (Popup)Placeholders.Prefab(t))
+                    .ToArray());
+            });
+        }
+
+        private static FirstTimeFlow FirstTimeFlowPrefab()
+        {
+            return Placeholders.Create<FirstTimeFlow>(setup: flow =>
+                Placeholders.Set(flow, "m_enemyShips", Resources.LoadAll<TextAsset>("EnemyShips").Take(3).ToArray()));
+        }
+    }
+}

@@ -1,0 +1,66 @@
+// Host (the engine's part): the PlayerMenu scene's objects, built in code.
+using System;
+using System.Linq;
+using Installers;
+using UI;
+using UI.ShipInfo;
+using UnityEngine;
+using Zenject;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        /// <summary>
+        /// The menu with its tabs: ShipyardUI is the shipyard tab; the other tabs are PlayerMenuTab
+        /// objects holding their screen. The installer hands the scene's objects to injection.
+        /// </summary>
+        private static MonoInstaller[] PlayerMenu()
+        {
+            MainCamera();
+            var menu = Placeholders.Create<PlayerMenu>();
+            var shipyard = Placeholders.Create<ShipyardUI>(menu.transform, name: "Shipyard");
+            Tab(menu, PlayerMenuTabType.Ffa, typeof(FFASetup));
+            Tab(menu, PlayerMenuTabType.Tech, typeof(UI.TechTree.TechTree));
+            Tab(menu, PlayerMenuTabType.Campaign, typeof(Campaigns.UI.CampaignsMenu));
+            Tab(menu, PlayerMenuTabType.Social, typeof(FriendsList), typeof(Leaderboard));
+            Tab(menu, PlayerMenuTabType.Options, typeof(Options));
+            Tab(menu, PlayerMenuTabType.Profile, typeof(ProfileFormExt));
+
+            var installer = new GameObject("PlayerMenuInstaller").AddComponent<PlayerMenuInstaller>();
+            Placeholders.Set(installer, "_playerMenu", menu);
+            Placeholders.Set(installer, "_shipyardUi", shipyard);
+            Placeholders.Set(installer, "_shipInfoPanel", Find<ShipInfoPanel>(menu));
+            Placeholders.Set(installer, "_helpModuleDrag", Find<HelpModuleDrag>(menu));
+            Placeholders.Set(installer, "_moduleUiHandler", Find<ModuleUIHandler>(menu));
+            Placeholders.Set(installer, "_modulePicker", Find<ModulePicker>(menu));
+            Placeholders.Set(installer, "_buildArea", Find<BuildArea>(menu));
+            Placeholders.Set(installer, "_buildCamera", Find<BuildCamera>(menu));
+            Placeholders.Set(installer, "_buildCameraController", Find<BuildCameraController>(menu));
+            Placeholders.Set(installer, "_buildHelper", Find<BuildHelper>(menu));
+            return new MonoInstaller[] { installer };
+        }
+
+        private static void Tab(PlayerMenu menu, PlayerMenuTabType type, params Type[] screens)
+        {
+            var tab = Placeholders.Create<PlayerMenuTab>(menu.transform, name: type.ToString(), setup: t => Placeholders.Set(t, "_type", type));
+            foreach (var screen in screens)
+            {
+                Placeholders.Create(screen, tab.transform);
+            }
+            tab.gameObject.SetActive(false);
+        }
+
+        /// <summary>The scene's one object of that type, made beside the menu when no field made it.</summary>
+        private static T Find<T>(PlayerMenu menu) where T : Component =>
+            menu.GetComponentInChildren<T>(true) ?? Placeholders.Create<T>(menu.transform);
+
+        private static Camera MainCamera()
+        {
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            camera.orthographicSize = 10f;
+            camera.transform.position = new Vector3(0, 0, -15f);
+            return camera;
+        }
+    }
+}

@@ -1,0 +1,214 @@
+// Host (the engine's part): a text display and typed input in place of a screen and a touch panel.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UI.Popup;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    /// <summary>
+    /// Prints scene changes and popups as they open; runs commands that look at the UI tree and
+    /// act on it: tree, click NAME, drag NAME NAME, type NAME TEXT, wait N | Ns, quit.
+    /// </summary>
+    public class TextConsole
+    {
+        private readonly GameHost _host;
+        private readonly Action<string> _write;
+
+        public TextConsole(GameHost host, Action<string> write)
+        {
+            _host = host;
+            _write = write;
+            SceneManager.sceneLoaded += (scene, mode) => _write($"== scene {scene.name}");
+        }
+
+        /// <summary>Watches the popup manager, which lives from the first scene on.</summary>
+        public void WatchPopups()
+        {
+            var popups = BehaviourSingleton<PopupManager>.Instance;
+            if (popups != null && _watched != popups)
+            {
+                _watched = popups;
+                popups.PopupShown += popup =>
+                {
+                    if (popup is Popup shown)
+                    {
+                        _write($"== popup {shown.GetType().Name}: {string.Join(" | ", Texts(shown.gameObject))}");
+                    }
+                };
+            }
+        }
+
+        private PopupManager _watched;
+
+        /// <summary>Runs one command; false when the command was quit.</summary>
+        public bool Run(string line)
+        {
+            var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || parts[0].StartsWith("#"))
+            {
+                return true;
+            }
+            try
+            {
+                switch (parts[0])
+                {
+                    case "tree":
+                        _write(Tree(parts.Length > 1 ? parts[1] : null));
+                        break;
+                    case "click":
+                        Click(Find(parts[1]));
+                        _host.Step();
+                        break;
+                    case "drag":
+                        Drag(Find(parts[1]), Find(parts[2]));
+                        _host.Step();
+                        break;
+                    case "type":
+                        Type(Find(parts[1]), parts.Length > 2 ? parts[2] : "");
+                        _host.Step();
+                        break;
+                    case "wait":
+                        Wait(parts[1]);
+                        break;
+                    case "quit":
+                        Application.Quit();
+                        return false;
+                    default:
+                        _write("commands: tree [NAME], click NAME, drag NAME NAME, type NAME TEXT, wait N | Ns, quit");
+                        break;
+                }
+            }
+            catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException)
+            {
+                _write("! " + e.Message);
+            }
+            WatchPopups();
+            return !EngineLoop.QuitRequested;
+        }
+
+        /// <summary>Waits N frames or N seconds, in real time, so that the server's answers come in.</summary>
+        private void Wait(string amount)
+        {
+            var frames = amount.EndsWith("s")
+                ? (int)(float.Parse(amount.TrimEnd('s'), CultureInfo.InvariantCulture) / GameHost.FrameSeconds)
+                : int.Parse(amount);
+            for (var i = 0; i < frames && !EngineLoop.QuitRequested; i++)
+            {
+                _host.Step();
+                System.Threading.Thread.Sleep((int)(GameHost.FrameSeconds * 1000));
+            }
+        }
+
+        /// <summary>The active object of that name, or at that path (A/B/C), front-most first.</summary>
+        public static GameObject Find(string nameOrPath)
+        {
+            var name = nameOrPath.Split('/').Last();
+            var found = Resources.FindObjectsOfTypeAll<GameObject>()
+                .Where(go => go.activeInHierarchy && go.name == name && Path(go).EndsWith(nameOrPath))
+                .LastOrDefault();
+            return found ?? throw new ArgumentException($"no active object '{nameOrPath}'");
+        }
+
+        public static void Click(GameObject target)
+        {
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 };
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler);
+        }
+
+        public static void Drag(GameObject source, GameObject target)
+        {
+            var data = new PointerEventData(EventSystem.current)
+            {
+                button = PointerEventData.InputButton.Left,
+                position = Screen(source),
+                pressPosition = Screen(source),
+            };
+            data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(source) ?? source;
+            ExecuteEvents.ExecuteHierarchy(source, data, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
+            data.dragging = true;
+            data.position = Screen(target);
+            data.pointerCurrentRaycast = new RaycastResult { gameObject = target };
+            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.dropHandler);
+            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
+            ExecuteEvents.ExecuteHierarchy(source, data, ExecuteEvents.pointerUpHandler);
+        }
+
+        private static Vector2 Screen(GameObject go)
+        {
+            var camera = Camera.main;
+            var position = go.transform.position;
+            return go.transform is RectTransform || camera == null ? (Vector2)position : (Vector2)camera.WorldToScreenPoint(position);
+        }
+
+        public static void Type(GameObject target, string text)
+        {
+            var field = target.GetComponent<InputField>() ?? throw new ArgumentException($"'{target.name}' is no input field");
+            field.text = text;
+            field.onEndEdit.Invoke(text);
+        }
+
+        public static string Tree(string root = null)
+        {
+            var roots = root == null
+                ? EngineLoop.RootGameObjects(-1).Concat(SceneManager.GetActiveScene().GetRootGameObjects())
+                : new[] { Find(root) };
+            var text = new StringBuilder();
+            foreach (var go in roots.Distinct())
+            {
+                Describe(go, 0, text);
+            }
+            return text.ToString();
+        }
+
+        private static void Describe(GameObject go, int depth, StringBuilder text)
+        {
+            if (!go.activeInHierarchy)
+            {
+                return;
+            }
+            var parts = new List<string> { go.name };
+            if (go.GetComponent<Text>() is Text label && !string.IsNullOrEmpty(label.text))
+            {
+                parts.Add($"\"{label.text}\"");
+            }
+            if (go.GetComponent<InputField>() is InputField field)
+            {
+                parts.Add($"[input \"{field.text}\"]");
+            }
+            if (go.GetComponent<Selectable>() is Selectable selectable)
+            {
+                parts.Add(selectable.IsInteractable() ? $"[{selectable.GetType().Name.ToLowerInvariant()}]" : $"[{selectable.GetType().Name.ToLowerInvariant()}, off]");
+            }
+            text.Append(new string(' ', depth * 2)).AppendLine(string.Join(" ", parts));
+            foreach (Transform child in go.transform)
+            {
+                Describe(child.gameObject, depth + 1, text);
+            }
+        }
+
+        private static IEnumerable<string> Texts(GameObject go) =>
+            go.GetComponentsInChildren<Text>().Select(t => t.text).Where(t => !string.IsNullOrEmpty(t));
+
+        private static string Path(GameObject go)
+        {
+            var names = new List<string>();
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                names.Insert(0, t.name);
+            }
+            return string.Join("/", names);
+        }
+    }
+}
