@@ -20,6 +20,10 @@ namespace Host
             MainCamera();
             var menu = Placeholders.Create<PlayerMenu>();
             var shipyard = Placeholders.Create<ShipyardUI>(menu.transform, name: "Shipyard");
+            foreach (var screen in new[] { typeof(CurrencyBar), typeof(UI.ShipPurchaseCategorySelector), typeof(FTFHighlighter) })
+            {
+                Placeholders.Create(screen, menu.transform);
+            }
             Tab(menu, PlayerMenuTabType.Ffa, typeof(FFASetup));
             Tab(menu, PlayerMenuTabType.Tech, typeof(UI.TechTree.TechTree));
             Tab(menu, PlayerMenuTabType.Campaign, typeof(Campaigns.UI.CampaignsMenu));

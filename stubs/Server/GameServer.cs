@@ -196,6 +196,12 @@ namespace GameServer
                     Save();
                     return e.Code.ToString();
                 }
+                catch (Exception e) when (!(e is IOException))
+                {
+                    // A request the stand-in cannot handle: the client's "unexpected error" popup offers a retry.
+                    Console.Error.WriteLine($"GameServer: {endpoint} -> 3 ({e})");
+                    return "3";
+                }
             }
         }
 
