@@ -15,7 +15,7 @@ using Object = UnityEngine.Object;
 
 namespace Host
 {
-    public static class Assets
+    public static partial class Assets
     {
         public static void Register()
         {
@@ -76,6 +76,12 @@ namespace Host
                     field.SetValue(installer, Placeholders.Create(field.FieldType));
                 }
                 Placeholders.Set(installer, "_popupManager", PopupManagerPrefab());
+                ConfigureShipyard(installer);
+                ConfigureBattles(installer);
+                ConfigureEconomy(installer);
+                ConfigureSocial(installer);
+                ConfigureTools(installer);
+                ConfigureTutorial(installer);
                 var audio = Placeholders.Get<Audio.AudioManager>(installer, "_audioManager");
                 var channels = Enum.GetValues(typeof(Audio.Channel)).Cast<Audio.Channel>().ToList();
                 Placeholders.Set(audio, "_mixerChannels", channels);
@@ -93,6 +99,14 @@ namespace Host
                 EngineLoop.EndPrefab();
             }
         }
+
+        // The project prefabs' settings, each in the file of its area.
+        static partial void ConfigureShipyard(ProjectInstaller installer);
+        static partial void ConfigureBattles(ProjectInstaller installer);
+        static partial void ConfigureEconomy(ProjectInstaller installer);
+        static partial void ConfigureSocial(ProjectInstaller installer);
+        static partial void ConfigureTools(ProjectInstaller installer);
+        static partial void ConfigureTutorial(ProjectInstaller installer);
 
         private static PopupManager PopupManagerPrefab()
         {

@@ -31,6 +31,12 @@ namespace Host
             Tab(menu, PlayerMenuTabType.Options, typeof(Options));
             Tab(menu, PlayerMenuTabType.Profile, typeof(ProfileFormExt));
 
+            AddShipyardParts(menu, shipyard);
+            AddEconomyParts(menu, shipyard);
+            AddSocialParts(menu);
+            AddToolParts(menu);
+            AddTutorialParts(menu);
+
             var installer = new GameObject("PlayerMenuInstaller").AddComponent<PlayerMenuInstaller>();
             Placeholders.Set(installer, "_playerMenu", menu);
             Placeholders.Set(installer, "_shipyardUi", shipyard);
@@ -44,6 +50,13 @@ namespace Host
             Placeholders.Set(installer, "_buildHelper", Find<BuildHelper>(menu));
             return new MonoInstaller[] { installer };
         }
+
+        // The parts of the menu's screens, each in the file of its area.
+        static partial void AddShipyardParts(PlayerMenu menu, ShipyardUI shipyard);
+        static partial void AddEconomyParts(PlayerMenu menu, ShipyardUI shipyard);
+        static partial void AddSocialParts(PlayerMenu menu);
+        static partial void AddToolParts(PlayerMenu menu);
+        static partial void AddTutorialParts(PlayerMenu menu);
 
         private static void Tab(PlayerMenu menu, PlayerMenuTabType type, params Type[] screens)
         {

@@ -24,7 +24,14 @@ namespace Host
             SceneManager.RegisterBuilder(nameof(SceneName.IntroScene), () => Build(IntroScene));
             SceneManager.RegisterBuilder(nameof(SceneName.NamePrompt), () => Build(NamePrompt));
             SceneManager.RegisterBuilder(nameof(SceneName.PlayerMenu), () => Build(PlayerMenu));
+            RegisterBattleScenes();
+            RegisterShopScenes();
         }
+
+        // The battle scenes (RerollScene, PrepareMission, BattleScene) and the BlackMarket scene,
+        // each in the file of its area.
+        static partial void RegisterBattleScenes();
+        static partial void RegisterShopScenes();
 
         /// <summary>
         /// Every scene has a SceneContext, which runs once its objects stand, and a DoorOpener.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Data;
 using NUnit.Framework;
 using Operations;
 using UnityEngine;
@@ -86,6 +87,36 @@ namespace Game.Tests
 
             Assert.IsTrue(completed);
             Assert.IsTrue(manager == null, "the manager removes itself when done");
+        }
+    
+        [Test]
+        public void ProjectInstaller_InstallsTheProjectContext_WithItsServicesAndAssets()
+        {
+            using var game = GameSession.Start();
+            Assert.IsTrue(game.WaitFor(() => Zenject.ProjectContext.HasInstance));
+
+            var container = Zenject.ProjectContext.Instance.Container;
+            Assert.IsNotNull(Settings.Instance, "Settings set by IInitializable");
+            Assert.IsNotNull(ModuleDatabase.Instance.GetModulePrefab("Ballistic1x1"));
+            Assert.IsNotNull(BlueprintDatabase.Instance.GetBlueprint("Drone"));
+            Assert.AreSame(UI.Popup.PopupManager.Instance, container.Resolve<UI.Popup.PopupManager>());
+            Assert.IsNotNull(Object.FindObjectOfType<ServerManager>(), "NonLazy objects exist without being asked for");
+            Assert.IsNotNull(Object.FindObjectOfType<Audio.AudioManager>());
+        }
+
+        [Test]
+        public void Doors_CloseAndChangeScene_LoadsTheSceneBetweenBeginAndEndEvents()
+        {
+            var events = new List<string>();
+            void Begin(UI.BeginSceneChangingEvent e) => events.Add($"begin {e.NewScene} {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name}");
+            void End(UI.EndSceneChangingEvent e) => events.Add($"end {e.NewScene} {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name}");
+            using var game = GameSession.Start();
+            EventManager.Attach<UI.BeginSceneChangingEvent>(Begin);
+            EventManager.Attach<UI.EndSceneChangingEvent>(End);
+
+            Assert.IsTrue(game.WaitForScene(SceneName.IntroScene));
+
+            CollectionAssert.AreEqual(new[] { "begin IntroScene LoadShipyard", "end IntroScene IntroScene" }, events);
         }
     }
 }
