@@ -81,12 +81,12 @@ namespace Host
                 ConfigureEconomy(installer);
                 ConfigureSocial(installer);
                 ConfigureTools(installer);
-                ConfigureTutorial(installer);
                 var audio = Placeholders.Get<Audio.AudioManager>(installer, "_audioManager");
                 var channels = Enum.GetValues(typeof(Audio.Channel)).Cast<Audio.Channel>().ToList();
                 Placeholders.Set(audio, "_mixerChannels", channels);
                 Placeholders.Set(audio, "_mixerGroups", channels.Select(c => new UnityEngine.Audio.AudioMixerGroup { name = c.ToString() }).ToList());
                 Placeholders.Set(installer, "_firstTimeFlow", FirstTimeFlowPrefab());
+                ConfigureTutorial(installer);
                 Placeholders.Set(installer, "_visualSettings", visualSettings);
                 Placeholders.Set(installer, "_scriptableObjects", new ScriptableObject[]
                 {

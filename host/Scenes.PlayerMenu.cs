@@ -32,6 +32,7 @@ namespace Host
             Tab(menu, PlayerMenuTabType.Profile, typeof(ProfileFormExt));
 
             AddShipyardParts(menu, shipyard);
+            AddBattleParts(menu, shipyard);
             AddEconomyParts(menu, shipyard);
             AddSocialParts(menu);
             AddToolParts(menu);
@@ -53,6 +54,7 @@ namespace Host
 
         // The parts of the menu's screens, each in the file of its area.
         static partial void AddShipyardParts(PlayerMenu menu, ShipyardUI shipyard);
+        static partial void AddBattleParts(PlayerMenu menu, ShipyardUI shipyard);
         static partial void AddEconomyParts(PlayerMenu menu, ShipyardUI shipyard);
         static partial void AddSocialParts(PlayerMenu menu);
         static partial void AddToolParts(PlayerMenu menu);

@@ -85,23 +85,58 @@ namespace Host
             return Array.Empty<MonoInstaller>();
         }
 
+        /// <summary>
+        /// The name prompt laid out as the game's own test scenario finds it: Group/Panel/NamePrompt
+        /// (the input field, NicknamePrompt's prompt window), Group/Panel/Confirm, and the gender
+        /// buttons Group/PortraitMask/Man and Woman over the portraits.
+        /// </summary>
         private static MonoInstaller[] NamePrompt()
         {
-            var prompt = Placeholders.Create<NicknamePrompt>();
-            var window = Placeholders.Get<GameObject>(prompt, "m_promptWindow");
-            window.AddComponent<InputField>();
-            window.name = "Nickname";
-            var male = Placeholders.Create<NamePromptGenderButton>(window.transform, name: "Male");
-            var female = Placeholders.Create<NamePromptGenderButton>(window.transform, name: "Female");
+            InputField input = null;
+            var prompt = Placeholders.Create<NicknamePrompt>(name: "NamePromptCanvas", setup: p =>
+            {
+                var panel = Child(Child(p.transform, "Group"), "Panel");
+                input = Placeholders.Create<InputField>(panel, name: "NamePrompt");
+                input.textComponent = Placeholders.Create<Text>(input.transform, name: "Text");
+                Placeholders.Set(p, "m_promptWindow", input.gameObject);
+            });
+            var group = prompt.transform.Find("Group");
+            var portraits = Child(group, "PortraitMask");
+            var male = GenderButton(portraits, "Man");
+            var female = GenderButton(portraits, "Woman");
+            var selector = Placeholders.Create<PortraitSelector>(portraits, setup: s =>
+            {
+                Placeholders.Set(s, "_maleImage", male.GetComponent<Image>());
+                Placeholders.Set(s, "_femaleImage", female.GetComponent<Image>());
+            });
             foreach (var (button, gender, pair) in new[] { (male, Genders.Male, female), (female, Genders.Female, male) })
             {
                 Placeholders.Set(button, "m_gender", gender);
                 Placeholders.Set(button, "m_namePromprt", prompt);
                 Placeholders.Set(button, "m_pair", pair);
+                Placeholders.Set(button, "m_portraitSelector", selector);
                 button.gameObject.AddComponent<Button>().onClick.AddPersistentListener(button, nameof(NamePromptGenderButton.Choose));
             }
-            Button(window.transform, "Confirm", prompt, nameof(NicknamePrompt.TryName));
+            Button(input.transform.parent, "Confirm", prompt, nameof(NicknamePrompt.TryName));
             return Array.Empty<MonoInstaller>();
+
+            // The button is its portrait's image; its fields are set here, not filled with placeholders.
+            static NamePromptGenderButton GenderButton(Transform parent, string name)
+            {
+                var image = Placeholders.Create<Image>(parent, name: name);
+                var button = image.gameObject.AddComponent<NamePromptGenderButton>();
+                Placeholders.Set(button, "m_image", image);
+                Placeholders.Set(button, "m_activeSprite", Placeholders.BlankSprite);
+                Placeholders.Set(button, "m_inactiveSprite", Placeholders.BlankSprite);
+                return button;
+            }
+
+            static Transform Child(Transform parent, string name)
+            {
+                var child = new GameObject(name).transform;
+                child.SetParent(parent, false);
+                return child;
+            }
         }
 
         public static Button Button(Transform parent, string name, Object target, string method)

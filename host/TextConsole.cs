@@ -15,7 +15,8 @@ namespace Host
 {
     /// <summary>
     /// Prints scene changes and popups as they open; runs commands that look at the UI tree and
-    /// act on it: tree, click NAME, drag NAME NAME, type NAME TEXT, wait N | Ns, quit.
+    /// act on it: tree, click NAME, drag NAME NAME [HOLDs], type NAME TEXT, wait N | Ns, pause, resume (the app going to
+    /// the background and back), quit.
     /// </summary>
     public class TextConsole
     {
@@ -68,8 +69,8 @@ namespace Host
                         _host.Step();
                         break;
                     case "drag":
-                        Drag(Find(parts[1]), Find(parts[2]));
-                        _host.Step();
+                        var target = parts[2].Split(' ');
+                        Drag(_host, Find(parts[1]), Find(target[0]), target.Length > 1 ? float.Parse(target[1].TrimEnd('s'), CultureInfo.InvariantCulture) : 0f);
                         break;
                     case "type":
                         Type(Find(parts[1]), parts.Length > 2 ? parts[2] : "");
@@ -78,11 +79,16 @@ namespace Host
                     case "wait":
                         Wait(parts[1]);
                         break;
+                    case "pause":
+                    case "resume":
+                        EngineLoop.SetPaused(parts[0] == "pause");
+                        _host.Step();
+                        break;
                     case "quit":
                         Application.Quit();
                         return false;
                     default:
-                        _write("commands: tree [NAME], click NAME, drag NAME NAME, type NAME TEXT, wait N | Ns, quit");
+                        _write("commands: tree [NAME], click NAME, drag NAME NAME [HOLDs], type NAME TEXT, wait N | Ns, pause, resume, quit");
                         break;
                 }
             }
@@ -125,32 +131,32 @@ namespace Host
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler);
         }
 
-        public static void Drag(GameObject source, GameObject target)
+        /// <summary>
+        /// A finger on the touch panel: down on the source, held, moved over frames onto the target,
+        /// lifted; the input module and the screens that read the input see it as a player's drag.
+        /// </summary>
+        public static void Drag(GameHost host, GameObject source, GameObject target, float holdSeconds = 0f)
         {
-            var data = new PointerEventData(EventSystem.current)
+            var from = ScreenOf(source);
+            var to = ScreenOf(target);
+            Input.mousePosition = from;
+            host.Step(2);
+            Input.SetMouseButton(0, true);
+            host.Step(1 + (int)(holdSeconds / GameHost.FrameSeconds));
+            for (var i = 1; i <= 8; i++)
             {
-                button = PointerEventData.InputButton.Left,
-                position = Screen(source),
-                pressPosition = Screen(source),
-            };
-            data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(source) ?? source;
-            ExecuteEvents.ExecuteHierarchy(source, data, ExecuteEvents.pointerDownHandler);
-            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
-            data.dragging = true;
-            data.position = Screen(target);
-            data.pointerCurrentRaycast = new RaycastResult { gameObject = target };
-            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
-            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.dropHandler);
-            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
-            ExecuteEvents.ExecuteHierarchy(source, data, ExecuteEvents.pointerUpHandler);
+                Input.mousePosition = Vector2.Lerp(from, to, i / 8f);
+                host.Step();
+            }
+            Input.SetMouseButton(0, false);
+            host.Step(2);
         }
 
-        private static Vector2 Screen(GameObject go)
-        {
-            var camera = Camera.main;
-            var position = go.transform.position;
-            return go.transform is RectTransform || camera == null ? (Vector2)position : (Vector2)camera.WorldToScreenPoint(position);
-        }
+        /// <summary>Where the object is on the screen: UI objects by their position, others through the camera.</summary>
+        public static Vector2 ScreenOf(GameObject go) =>
+            go.transform is RectTransform && go.GetComponentInParent<Ship>() == null || Camera.main == null
+                ? (Vector2)go.transform.position
+                : (Vector2)Camera.main.WorldToScreenPoint(go.transform.position);
 
         public static void Type(GameObject target, string text)
         {

@@ -1,6 +1,7 @@
 // Stand-in for the Facebook SDK (Facebook.Unity): local sign-in with a token made here, empty Graph answers, no app link unless a test sets one.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using StandIns;
 
 namespace Facebook.Unity
@@ -111,6 +112,9 @@ namespace Facebook.Unity
         // Test hook: the deep link GetAppLink reports (none by default).
         public static string StandInAppLinkUrl { get; set; }
 
+        // Test hook: the user ids of the signed-in user's friends that /me/friends reports (none by default).
+        public static List<string> StandInFriendIds { get; } = new List<string>();
+
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
             SdkLoop.Post(() =>
@@ -162,8 +166,9 @@ namespace Facebook.Unity
                 }
                 else
                 {
-                    result.RawResult = "{\"data\":[]}";
-                    result.ResultDictionary["data"] = new List<object>();
+                    var friends = query.StartsWith("/me/friends", StringComparison.Ordinal) ? StandInFriendIds : new List<string>();
+                    result.RawResult = "{\"data\":[" + string.Join(",", friends.Select(id => $"{{\"id\":\"{id}\",\"name\":\"Friend {id}\"}}")) + "]}";
+                    result.ResultDictionary["data"] = friends.Select(id => (object)new Dictionary<string, object> { ["id"] = id }).ToList();
                 }
                 callback?.Invoke(result);
             });
@@ -234,7 +239,8 @@ namespace Facebook.Unity
 
         private static AccessToken NewToken(string userId, IEnumerable<string> permissions)
         {
-            return new AccessToken("EAA" + Guid.NewGuid().ToString("N"), userId, DateTime.UtcNow.AddDays(60), permissions);
+            // The token ends with ".<user id>", so the server stand-in can tell whose token it is, as the real server asks Facebook.
+            return new AccessToken("EAA" + Guid.NewGuid().ToString("N") + "." + userId, userId, DateTime.UtcNow.AddDays(60), permissions);
         }
     }
 }

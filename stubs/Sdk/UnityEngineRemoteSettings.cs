@@ -11,19 +11,15 @@ namespace UnityEngine
 
         private static readonly Dictionary<string, object> _values = new Dictionary<string, object>();
         private static UpdatedEventHandler _updated;
-        private static bool _fetched;
 
-        // The first subscriber starts the initial fetch, as the engine fetches the settings at start-up.
+        // A subscriber starts a fetch, as the engine fetches the settings at each start; it
+        // completes on the next frame.
         public static event UpdatedEventHandler Updated
         {
             add
             {
                 _updated += value;
-                if (!_fetched)
-                {
-                    _fetched = true;
-                    ForceUpdate();
-                }
+                ForceUpdate();
             }
             remove => _updated -= value;
         }

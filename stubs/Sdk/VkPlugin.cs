@@ -69,10 +69,12 @@ namespace com.calroRix.VkUnityPlugin
         {
             SdkLoop.Post(() =>
             {
+                // The token ends with ".<user id>", so the server stand-in can tell whose token it is.
+                var userId = StandInIds.Persistent(UserIdKey, r => r.Next(1000000, 999999999).ToString());
                 CurrentToken = new VKToken
                 {
-                    access_token = Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N"),
-                    user_id = StandInIds.Persistent(UserIdKey, r => r.Next(1000000, 999999999).ToString()),
+                    access_token = Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N") + "." + userId,
+                    user_id = userId,
                     expires_in = 0,
                     tokenRecievedTime = DateTime.UtcNow
                 };

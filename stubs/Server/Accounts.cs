@@ -90,7 +90,7 @@ namespace GameServer
             var device = c["deviceId"];
             var primary = byId ?? (device == null ? null : _state.Players.FirstOrDefault(p => p.DeviceId == device));
             var gameLink = c["gameServiceType"] != null && c["gameServiceId"] != null ? c["gameServiceType"] + ":" + c["gameServiceId"] : null;
-            var socialLink = c["socialType"] != null && c["socialToken"] != null ? c["socialType"] + ":" + c["socialToken"] : null;
+            var socialLink = c["socialType"] != null && c["socialToken"] != null ? c["socialType"] + ":" + SocialUser(c["socialToken"]) : null;
             var social = Linked(socialLink);
             var game = Linked(gameLink);
             var resolve = c.Int("conflictResolveCode");

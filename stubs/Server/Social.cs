@@ -19,6 +19,9 @@ namespace GameServer
             Route("GetTournamentTable", Tournament);
         }
 
+        // The social user a token belongs to (the real server asks the network): the stand-ins' tokens end with ".<user id>".
+        private static string SocialUser(string token) => token.Substring(token.LastIndexOf('.') + 1);
+
         private static IEnumerable<PlayerState> Ranked(IEnumerable<PlayerState> players) =>
             players.OrderByDescending(p => p.Rating).ThenBy(p => long.Parse(p.Id));
 

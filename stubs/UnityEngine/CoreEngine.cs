@@ -549,6 +549,21 @@ namespace UnityEngine
             Time.EndFrame();
         }
 
+        /// <summary>
+        /// The application goes to the background (true) or comes back (false): every live, active
+        /// behaviour gets OnApplicationPause(paused), as the engine sends it.
+        /// </summary>
+        public static void SetPaused(bool paused)
+        {
+            foreach (var behaviour in _behaviours.ToArray())
+            {
+                if (behaviour._awoken && behaviour.isActiveAndEnabled && FindMethod(behaviour.GetType(), "OnApplicationPause") != null)
+                {
+                    CallMessage(behaviour, "OnApplicationPause", paused);
+                }
+            }
+        }
+
         private static void Broadcast(string message)
         {
             foreach (var behaviour in _behaviours.ToArray())
@@ -569,10 +584,14 @@ namespace UnityEngine
     {
         private static float _deltaTime;
 
+        private static readonly System.Diagnostics.Stopwatch Clock = System.Diagnostics.Stopwatch.StartNew();
+
+        // Scaled game time moves by the frames the host steps; unscaled time is the real clock, as
+        // the engine's is, so that times derived from it agree with the server's.
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup { get; private set; }
+        public static float realtimeSinceStartup => (float)Clock.Elapsed.TotalSeconds;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime { get; internal set; }
         public static float fixedUnscaledDeltaTime => fixedDeltaTime;
@@ -588,9 +607,9 @@ namespace UnityEngine
 
         internal static void BeginFrame(float seconds)
         {
-            unscaledDeltaTime = seconds;
-            realtimeSinceStartup += seconds;
-            unscaledTime += seconds;
+            var now = realtimeSinceStartup;
+            unscaledDeltaTime = now - unscaledTime;
+            unscaledTime = now;
             _deltaTime = Math.Min(seconds, maximumDeltaTime) * timeScale;
             time += _deltaTime;
         }

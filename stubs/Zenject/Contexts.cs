@@ -107,6 +107,15 @@ namespace Zenject
             RunInstall(new DiContainer { DefaultParent = transform }, installers);
         }
 
+        // As the library does: the context's own objects (the prefab's children) are injected too.
+        protected override void InjectOwnObjects()
+        {
+            foreach (var behaviour in GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                Container.InjectOnce(behaviour);
+            }
+        }
+
         protected override void OnDestroy()
         {
             base.OnDestroy();

@@ -37,7 +37,7 @@ namespace Game.Tests
         }
 
         [Test]
-        public void TimerUpdater_CallsEverySecondOfGameTime_AndDropsACallbackThatThrows()
+        public void TimerUpdater_CallsEachSecondOfGameTime_AndDropsACallbackThatThrows()
         {
             var timer = new GameObject("Timer").AddComponent<TimerUpdater>();
             var ticks = 0;
@@ -45,7 +45,7 @@ namespace Game.Tests
             timer.Subscribe(() => ticks++, realtime: false);
             timer.Subscribe(() => { failing++; throw new System.InvalidOperationException(); }, realtime: false);
 
-            for (var i = 0; i < 90; i++)
+            for (var i = 0; i < 75; i++)
             {
                 EngineLoop.Step(1f / 30f);
             }

@@ -82,6 +82,8 @@ namespace Game.Tests
         private static void ResetProcessState()
         {
             EngineLoop.Reset();
+            // A new process has no log listeners (ErrorSender of an earlier run keeps its own).
+            typeof(Application).GetField(nameof(Application.logMessageReceived), BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
             foreach (var map in new[] { "HandlersMap", "SimpleHandlersMap" })
             {
                 ((IDictionary)typeof(EventManager).GetField(map, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();

@@ -1,0 +1,73 @@
+// Host (the engine's part): the economy's prefabs: the shop with its bundle buttons, the free bundle and the exchange button.
+using System.Collections.Generic;
+using System.Linq;
+using Installers;
+using UI.Buttons;
+using UI.Controls;
+using UI.Popup;
+using UI.Shop;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static partial class Assets
+    {
+        static partial void ConfigureEconomy(ProjectInstaller installer)
+        {
+            var manager = Placeholders.Get<PopupManager>(installer, "_popupManager");
+            var prefabs = Placeholders.Get<Popup[]>(manager, "_popupPrefabs");
+            for (var i = 0; i < prefabs.Length; i++)
+            {
+                if (prefabs[i] is ShopPopup)
+                {
+                    prefabs[i] = ShopPopupPrefab();
+                }
+                else if (prefabs[i] is ExchangePopup exchange)
+                {
+                    // Each pack's button is the pack itself.
+                    Placeholders.Set(exchange, "_buttonPrefab", Placeholders.Prefab<ExchangeButton>(name: "ExchangeButton",
+                        setup: b => Placeholders.Set(b, "_button", b.gameObject.AddComponent<Button>())));
+                }
+            }
+            // Purchase results are shown in every scene, so their monitor lives with the project context.
+            Placeholders.Create<Purchases.PurchasesMonitor>(installer.transform);
+        }
+
+        /// <summary>
+        /// The shop: one button per store product of the catalogue that the settings sell (each
+        /// named by its product through its effect, e.g. "usd4"), the free bundle, the exchange
+        /// and scheme-selling buttons, and the sale button last.
+        /// </summary>
+        private static ShopPopup ShopPopupPrefab() => Placeholders.Prefab<ShopPopup>(setup: shop =>
+        {
+            var panel = new GameObject("_shopButtonsPanel").AddComponent<RectTransform>();
+            panel.SetParent(shop.transform, false);
+            var free = Placeholders.Create<FreeBundleButton>(panel, name: "FreeBundleButton");
+            new GameObject("SaleButton").transform.SetParent(panel, false);
+            Placeholders.Set(shop, "_shopButtonsPanel", panel);
+            Placeholders.Set(shop, "_moveToEndOfList", new List<Transform> { free.transform });
+            Placeholders.Set(shop, "_shopButtonPrefab", Placeholders.Prefab<ShopButton>(name: "ShopButton",
+                setup: b =>
+                {
+                    // The shop's buttons get their bundle from the shop, not a default of their own.
+                    Placeholders.Set(b, "_defaultBundleId", "");
+                    b.GetComponent<Button>().onClick.AddPersistentListener(b, nameof(ShopButton.OnButton));
+                }));
+            Placeholders.Set(shop, "_openExchangeButton", Placeholders.Prefab<OpenExchangeButton>(name: "OpenExchangeButton",
+                setup: b => Placeholders.Set(b, "_button", b.gameObject.AddComponent<Button>())));
+            Placeholders.Set(shop, "_openSellSchemesButton", Placeholders.Prefab<OpenSellSchemesButton>(name: "OpenSellSchemesButton",
+                setup: b => Placeholders.Set(b, "_button", b.gameObject.AddComponent<Button>())));
+            Placeholders.Set(shop, "_bundleGraphics", ProductCatalog.LoadDefaultCatalog().allProducts
+                .Where(p => p.id.Contains(".usd") && !p.id.EndsWith("sale"))
+                .Select(p => new ShopPopup.BandleGraphic
+                {
+                    BundleId = p.id,
+                    Picture = Placeholders.BlankSprite,
+                    Effect = Placeholders.Prefab<RectTransform>(name: p.id.Substring(p.id.LastIndexOf('.') + 1)),
+                })
+                .ToList());
+        });
+    }
+}

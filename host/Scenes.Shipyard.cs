@@ -1,0 +1,121 @@
+// Host (the engine's part): the shipyard's scene objects (yard, build, mods and buy tabs, the build area,
+// the module picker, the build camera), wired as the scene file would wire them.
+using Data;
+using UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        static partial void AddShipyardParts(PlayerMenu menu, ShipyardUI shipyard)
+        {
+            // The tab control sits on the shipyard object, so the build, mods and buy tabs are its children.
+            var tabs = shipyard.gameObject.AddComponent<ShipyardTabControl>();
+            foreach (var owner in new Component[] { shipyard, menu })
+            {
+                Object.DestroyImmediate(Placeholders.Get<ShipyardTabControl>(owner, "_shipyardTabControl").gameObject);
+                Placeholders.Set(owner, "_shipyardTabControl", tabs);
+            }
+
+            // The buttons' calls that the scene sets (the code names them [UsedImplicitly]).
+            Persistent(shipyard, "m_editButton", nameof(ShipyardUI.EditShip));
+            Persistent(shipyard, "m_yardLeftButton", nameof(ShipyardUI.PreviousShip));
+            Persistent(shipyard, "m_yardRightButton", nameof(ShipyardUI.NextShip));
+            Persistent(shipyard, "m_buyLeftButton", nameof(ShipyardUI.PreviousShip));
+            Persistent(shipyard, "m_buyRightButton", nameof(ShipyardUI.NextShip));
+            Persistent(shipyard, "m_unlockSlotButton", nameof(ShipyardUI.BuyShipyardSlot));
+
+            // The category buttons are named after their ship class, so a tap can name them.
+            var selector = menu.GetComponentInChildren<ShipPurchaseCategorySelector>(true);
+            if (selector != null)
+            {
+                Placeholders.Get<ShipCategory>(selector, "_categoryTemplate").gameObject.AddComponent<NamedAfterText>().Prefix = "Category";
+            }
+
+            // The build area covers the screen (screen pixels: 1280 x 720) behind the module picker;
+            // the code finds it by the name "BuildArea".
+            var area = Placeholders.Create<BuildArea>(menu.transform, name: "BuildArea");
+            var areaImage = area.gameObject.AddComponent<Image>();
+            areaImage.rectTransform.sizeDelta = new Vector2(Screen.width, Screen.height);
+            area.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+            area.transform.SetAsFirstSibling();
+
+            // The module picker belongs to the build tab (it lists the unlocked modules each time the tab opens):
+            // a row of module buttons along the bottom edge, each named after its module.
+            Placeholders.Create<ModulePicker>(Placeholders.Get<BuildUi>(shipyard, "_buildUi").transform, setup: picker =>
+                Placeholders.Set(picker, "_moduleCategoryPrefab", Placeholders.Prefab<ModuleCategory>(setup: category =>
+                    Placeholders.Set(category, "_moduleButtonPrefab", Placeholders.Prefab<ModuleButton>(setup: button =>
+                    {
+                        button.gameObject.AddComponent<Image>();
+                        button.gameObject.AddComponent<PickerSlot>();
+                    })))));
+            Placeholders.Create<PowerMeter>(menu.transform);
+
+            // The build camera is the main camera.
+            var camera = Camera.main;
+            Placeholders.Create<BuildCamera>(menu.transform, setup: c =>
+            {
+                Placeholders.Set(c, "_camera", camera);
+                Placeholders.Set(c, "_transform", camera.transform);
+            });
+            Placeholders.Create<BuildCameraController>(menu.transform, setup: c => Placeholders.Set(c, "_camera", camera));
+
+            // The build ship's cells are named after their grid place (Cell<x>_<y>), so a touch can name them.
+            var cell = Placeholders.Get<ShipCell>(Placeholders.Get<Ship>(CustomScriptableObject<BlueprintDatabase>.Instance, "_buildShipPrefab"), "_cellPrefab");
+            if (cell.GetComponent<CellName>() == null)
+            {
+                EngineLoop.BeginPrefab();
+                cell.gameObject.AddComponent<CellName>();
+                EngineLoop.EndPrefab();
+            }
+        }
+
+        private static void Persistent(Component owner, string field, string method)
+        {
+            var button = Placeholders.Get<Button>(owner, field);
+            button?.onClick.AddPersistentListener(owner, method);
+        }
+    }
+
+    /// <summary>Lays a picker's module button out in a row along the screen's bottom edge, named after its module.</summary>
+    public class PickerSlot : MonoBehaviour
+    {
+        private void LateUpdate()
+        {
+            var button = GetComponent<ModuleButton>();
+            if (button.GetModulePrefab() != null)
+            {
+                name = button.ModuleName;
+            }
+            transform.position = new Vector3(80f + 110f * transform.GetSiblingIndex(), 60f, 0f);
+        }
+    }
+
+    /// <summary>Names a ship cell after its grid place.</summary>
+    public class CellName : MonoBehaviour
+    {
+        private void LateUpdate()
+        {
+            var position = GetComponent<ShipCell>().GridPosition;
+            name = $"Cell{position.x}_{position.y}";
+        }
+    }
+
+    /// <summary>Names the object after the text it shows, so the text console can name it.</summary>
+    public class NamedAfterText : MonoBehaviour
+    {
+        public string Prefix;
+
+        private void LateUpdate()
+        {
+            var text = GetComponentInChildren<Text>();
+            if (text != null && !string.IsNullOrEmpty(text.text))
+            {
+                name = Prefix + text.text;
+            }
+        }
+    }
+}

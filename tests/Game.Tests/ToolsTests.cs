@@ -1,0 +1,95 @@
+using System.IO;
+using System.Linq;
+using Data;
+using NUnit.Framework;
+using UnityEngine;
+using Utils.ReplayRecord;
+
+namespace Game.Tests
+{
+    /// <summary>J32 cheats, J34 replay recording, J35 error report.</summary>
+    public class ToolsTests
+    {
+        private static GameSession LoggedIn()
+        {
+            var game = GameSession.Start();
+            Assert.IsTrue(game.WaitForScene(SceneName.IntroScene));
+            game.Click("GuestLogin");
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            return game;
+        }
+
+        private static bool Cheat(GameSession game, string name, string value)
+        {
+            var done = false;
+            void Complete(Cheats.CheatCompleteEvent e) => done = e.IsSuccess;
+            EventManager.Attach<Cheats.CheatCompleteEvent>(Complete);
+            game.Type(name + "Input", value);
+            game.Click(name + "Button");
+            game.WaitFor(() => done, 5);
+            EventManager.Detach<Cheats.CheatCompleteEvent>(Complete);
+            return done;
+        }
+
+        [Test]
+        public void CheatPanel_ChangesThePlayersValues_AndLevelThreeSkipsTheTutorial()
+        {
+            using var game = LoggedIn();
+            game.Click("Cheats");
+            StringAssert.Contains("CommonTab", game.Tree("CheatPanel"));
+            game.Click("OtherTabButton");
+            StringAssert.Contains("ChipsButton", game.Tree("CheatPanel"), "the Other tab shows");
+            StringAssert.DoesNotContain("SoftButton", game.Tree("CheatPanel"));
+            game.Click("CommonTabButton");
+
+            Assert.IsTrue(Cheat(game, "Level", "2"), "CheatCompleteEvent follows the cheat");
+            game.Restart();
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            Assert.AreEqual(FlowState.AllDone, FirstTimeFlow.Instance.GetCurrentState(), "level 3 skips the first-time flow");
+
+            game.Click("Cheats");
+            Assert.IsTrue(Cheat(game, "Soft", "1000"));
+            Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.SoftCurrency == 6000, 5));
+            Assert.IsTrue(game.WaitFor(() => game.Tree("CurrencyBar").Contains("m_softText \"6.000\""), 5), "the currency bar counts up to the new value");
+            StringAssert.Contains("Level 3, soft 6000, hard 50", game.Tree("Output"));
+        }
+
+        [Test]
+        public void ErrorSender_ReportsTheFirstErrorWithTheLog_OncePerRun()
+        {
+            using var game = LoggedIn();
+            Debug.Log("before the fault");
+            Debug.LogError("first fault");
+            Debug.LogError("second fault");
+            var log = Path.Combine(game.DataFolder, "client-errors.log");
+            Assert.IsTrue(game.WaitFor(() => File.Exists(log), 5), "UploadClientError reached the server");
+            game.Host.Step(10);
+
+            var lines = File.ReadAllLines(log);
+            Assert.AreEqual(1, lines.Length);
+            StringAssert.Contains("error=first fault", lines[0]);
+            StringAssert.Contains("before the fault", lines[0]);
+            StringAssert.DoesNotContain("second fault", lines[0]);
+        }
+
+        [Test]
+        public void ReplayRecording_RecordsABattleOnlyWhenSwitchedOnInOptions()
+        {
+            using var game = LoggedIn();
+            Assert.IsFalse(Settings.RecordingEnabled, "off by default");
+            Settings.RecordingEnabled = true;
+            game.Restart();
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            Assert.IsTrue(ReplayRecordManager.Instance.IsEnabled());
+
+            ReplayRecordManager.Instance.Init();
+            new GameObject("BattleStart").AddComponent<ReplayRecordEventHelper>();
+            game.Host.Step(2);
+            Assert.AreEqual(1, PlayerPrefs.GetInt("CheckRecordingId"), "recording started");
+
+            EventManager.Send(new ReplayRecordController.OnRecordFinishEvent { battleResult = "Win", opName = "Foe" });
+            Assert.IsTrue(ReplayRecordManager.Instance.IsRecorded());
+            Assert.AreEqual(0, PlayerPrefs.GetInt("CheckRecordingId"), "recording stopped");
+        }
+    }
+}
