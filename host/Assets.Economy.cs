@@ -1,4 +1,4 @@
-// Host (the engine's part): the economy's prefabs: the shop with its bundle buttons, the free bundle and the exchange button.
+// Host (the engine's part): the economy's prefabs: the shop with its bundle buttons, the free bundle and the exchange button; the daily tasks; the galaxy models.
 using System.Collections.Generic;
 using System.Linq;
 using Installers;
@@ -30,6 +30,21 @@ namespace Host
                     Placeholders.Set(exchange, "_buttonPrefab", Placeholders.Prefab<ExchangeButton>(name: "ExchangeButton",
                         setup: b => Placeholders.Set(b, "_button", b.gameObject.AddComponent<Button>())));
                 }
+            }
+            // The daily tasks: one task per quest number the tasks count (DailyTask.UpdateButtons).
+            Placeholders.Set(manager, "_dailyActivitiesPopup", Placeholders.Prefab<DailyActivitiesPopup>(name: "DailyActivitiesPopup", setup: popup =>
+            {
+                foreach (var number in new[] { 1, 2, 3, 5, 6, 7 })
+                {
+                    Placeholders.Create<DailyTask>(popup.transform, name: "DailyTask" + number, setup: t => Placeholders.Set(t, "_dailyNumber", number));
+                }
+            }));
+            // The galaxy models the coordinates' popups show (Resources "Galaxies/<iconId>"), one per
+            // coordinates kind of the game data.
+            var config = Newtonsoft.Json.Linq.JObject.Parse(Resources.Load<TextAsset>("newModuleConfig-2-0").text);
+            foreach (var coordinates in config["galaxyExploration"]?["coords"] ?? new Newtonsoft.Json.Linq.JArray())
+            {
+                Resources.Register("Galaxies/" + coordinates["i"], Placeholders.Prefab<Transform>(name: "Galaxy_" + coordinates["i"]).gameObject);
             }
             // Purchase results are shown in every scene, so their monitor lives with the project context.
             Placeholders.Create<Purchases.PurchasesMonitor>(installer.transform);

@@ -1,5 +1,8 @@
 // Host (the engine's part): the tools that live on the ProjectContext for the whole run: the error report and the replay recorder.
 using Installers;
+using IntegrationTests;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Utils.ReplayRecord;
 
 namespace Host
@@ -14,6 +17,16 @@ namespace Host
         {
             installer.gameObject.AddComponent<ErrorSender>();
             installer.gameObject.AddComponent<ReplayRecordController>();
+            EngineLoop.BeginPrefab();
+            try
+            {
+                // The event system TestExecutor swaps in: its input module reads the simulated touches of TestInput.
+                Resources.Register("TestEventSystem", new GameObject("TestEventSystem", typeof(EventSystem), typeof(TestInput), typeof(TestInputModule)));
+            }
+            finally
+            {
+                EngineLoop.EndPrefab();
+            }
         }
     }
 }

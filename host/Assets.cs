@@ -90,7 +90,7 @@ namespace Host
                 Placeholders.Set(installer, "_visualSettings", visualSettings);
                 Placeholders.Set(installer, "_scriptableObjects", new ScriptableObject[]
                 {
-                    settings, Catalogue.BuildBlueprintDatabase(), Catalogue.BuildModuleDatabase(), ScriptableObject.CreateInstance<ImageFactory>()
+                    settings, Catalogue.BuildBlueprintDatabase(), Catalogue.BuildModuleDatabase(), ImageFactoryAsset()
                 });
                 return go;
             }
@@ -107,6 +107,14 @@ namespace Host
         static partial void ConfigureSocial(ProjectInstaller installer);
         static partial void ConfigureTools(ProjectInstaller installer);
         static partial void ConfigureTutorial(ProjectInstaller installer);
+
+        /// <summary>The icon factory with its icon prefabs; its sprites are missing art.</summary>
+        private static ImageFactory ImageFactoryAsset()
+        {
+            var factory = ScriptableObject.CreateInstance<ImageFactory>();
+            Placeholders.Fill(factory, 3);
+            return factory;
+        }
 
         private static PopupManager PopupManagerPrefab()
         {

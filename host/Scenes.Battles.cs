@@ -33,7 +33,7 @@ namespace Host
             Placeholders.Create<RerollManager>(canvas.transform, setup: manager =>
             {
                 Placeholders.Set(manager, "_enemyView", EnemyView(manager.transform));
-                Placeholders.Set(manager, "_fightButton", UiButton(manager.transform, "Fight"));
+                Placeholders.Set(manager, "_fightButton", UiButton(Layer(Child(manager.transform, "Buttons")), "Fight"));
                 Placeholders.Set(manager, "_enemyRatingText", Placeholders.Create<Text>(manager.transform, name: "EnemyRating"));
                 Placeholders.Set(manager, "_loadingGraphic", new GameObject("Loading"));
             });
@@ -141,6 +141,7 @@ namespace Host
                     child.SetParent(content, false);
                 }
             }
+            ok.transform.SetAsLastSibling(); // the button lies over the window's other parts
             ok.onClick.AddPersistentListener(popup, nameof(BattleResultPopup.OkButtonPressed));
             popup.transform.Find("Bg/Mask/Contain/CanvasGroup/Restart").GetComponent<Button>()
                 .onClick.AddPersistentListener(popup, nameof(BattleResultPopup.RestartButtonPressed));
@@ -153,6 +154,22 @@ namespace Host
         }
 
         /// <summary>A button with its image as the target graphic, as the UI's buttons have.</summary>
+        private static Transform Child(Transform parent, string name)
+        {
+            var child = new GameObject(name, typeof(RectTransform)).transform;
+            child.SetParent(parent, false);
+            return child;
+        }
+
+        /// <summary>A bar of buttons on its own canvas, above the screen's other graphics.</summary>
+        private static Transform Layer(Transform bar)
+        {
+            var canvas = bar.gameObject.AddComponent<Canvas>();
+            canvas.overrideSorting = true;
+            canvas.sortingOrder = 1;
+            return bar;
+        }
+
         private static Button UiButton(Transform parent, string name)
         {
             var button = Placeholders.Create<Button>(parent, name: name);
@@ -170,7 +187,7 @@ namespace Host
         {
             var tabs = Placeholders.Get<ShipyardTabControl>(shipyard, "_shipyardTabControl").transform;
             var yard = Placeholders.Create<ShipyardTab>(tabs, name: "YardBattle", setup: t => Placeholders.Set(t, "_type", ShipyardTabType.Yard));
-            UiButton(yard.transform, "GoToBattle").gameObject.AddComponent<GoToBattleButton>();
+            UiButton(Layer(Child(yard.transform, "BottomNav")), "BattleButton").gameObject.AddComponent<GoToBattleButton>();
             Placeholders.Create<ClaimWinStreakRewardButton>(yard.transform, name: "WinStreakReward", setup: claim =>
             {
                 var content = new GameObject("WinStreakContent", typeof(RectTransform));

@@ -1,4 +1,4 @@
-// Host (the engine's part): the player menu's economy parts: the shop button.
+// Host (the engine's part): the player menu's economy parts: the shop button, the monitors, the rewarded video, offer wall, try-ship, cancel-trial, special offer, free offer, chest, referred ship, daily task and galaxy scanner buttons.
 using UI;
 
 namespace Host
@@ -18,6 +18,44 @@ namespace Host
                      })
             {
                 Placeholders.Create(monitor, menu.transform);
+            }
+            // The rewarded video button and the offer wall button (J23).
+            Placeholders.Create<ShowRewardVideo>(menu.transform, name: "RewardVideoButton");
+            Placeholders.Create<OfferWallButton>(menu.transform, name: "OfferWallButton");
+            // Ship trials (J22): the try button of the menu and the yard's cancel button.
+            Placeholders.Create<TryShipButton>(menu.transform, name: "TryShipButton");
+            Placeholders.Create<UI.Buttons.CancelTrialButton>(shipyard.transform, name: "CancelTrialButton");
+            // Special offers (J17): the menu's offer button, and the link the app was opened with.
+            Placeholders.Create<UI.SpecialOffers.SpecialOfferButton>(menu.transform, name: "SpecialOfferButton");
+            Placeholders.Create<global::Assets.Scripts.UI.SpecialOfferChestButton>(menu.transform, name: "SpecialOfferChestButton");
+            menu.gameObject.AddComponent<AppLinkOpener>();
+            // Galaxy exploration (J21): the scanner's button.
+            Placeholders.Create<UI.Buttons.GalaxyCoordinatesScannerButton>(menu.transform, name: "GalaxyScannerButton");
+            // The daily tasks (J20).
+            Placeholders.Create<ShowButtonDailyQuest>(menu.transform, name: "DailyQuestButton");
+            // Free offers and their chests (J18).
+            Placeholders.Create<UI.Controls.FreeOfferButton>(menu.transform, name: "FreeOfferButton");
+            Placeholders.Create<UI.Controls.FreeOfferChestButton>(menu.transform, name: "FreeOfferChestButton");
+            // Referred ships (J19): bought ships waiting for the player's level or a free slot.
+            Placeholders.Create<UI.Controls.ReferredShipTakeButton>(menu.transform, name: "ReferredShipTakeButton");
+        }
+    }
+
+    /// <summary>
+    /// The system's part of opening the app through a link (GAME_APP_LINK, e.g.
+    /// "spacearena://open?offer=starter"): once per run, the player menu's deep link handler gets it.
+    /// </summary>
+    public class AppLinkOpener : UnityEngine.MonoBehaviour
+    {
+        private static bool _opened;
+
+        private void Start()
+        {
+            var link = System.Environment.GetEnvironmentVariable("GAME_APP_LINK");
+            if (!_opened && !string.IsNullOrEmpty(link))
+            {
+                _opened = true;
+                FindObjectOfType<Tracking.FBDeepLink>()?.ProcessDeeplink(link);
             }
         }
     }

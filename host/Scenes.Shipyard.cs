@@ -1,5 +1,6 @@
 // Host (the engine's part): the shipyard's scene objects (yard, build, mods and buy tabs, the build area,
 // the module picker, the build camera), wired as the scene file would wire them.
+using System.Linq;
 using Data;
 using UI;
 using UnityEngine;
@@ -53,6 +54,29 @@ namespace Host
                         button.gameObject.AddComponent<PickerSlot>();
                     })))));
             Placeholders.Create<PowerMeter>(menu.transform);
+
+            // The build panel holds one toggle per build variant (Build1..Build3).
+            var buildUi = Placeholders.Get<BuildUi>(shipyard, "_buildUi");
+            var buildPanel = Placeholders.Get<RectTransform>(buildUi, "_buildPanel");
+            Placeholders.Set(buildUi, "_buildButtons", System.Linq.Enumerable.Range(1, 3).Select(n =>
+            {
+                var go = new GameObject("Build" + n, typeof(RectTransform), typeof(Button));
+                go.transform.SetParent(buildPanel, false);
+                return go.AddComponent<UI.Buttons.SimpleToggle>();
+            }).ToArray());
+
+            // The tech tab: the menu bar button opens it; the tree scrolls, and a tap on a tech button
+            // (TechTreeButton<module>/_button) shows its info.
+            MenuBarButton(menu, "m_techTreeButton", PlayerMenuTabType.Tech);
+            var tree = menu.GetComponentInChildren<UI.TechTree.TechTree>(true);
+            if (tree.GetComponent<ScrollRect>() == null)
+            {
+                tree.gameObject.AddComponent<ScrollRect>();
+            }
+            var template = Placeholders.Get<UI.TechTree.TechTreeButton>(tree, "_techTemplate");
+            Placeholders.Get<Button>(template, "_button").onClick.AddPersistentListener(template, nameof(UI.TechTree.TechTreeButton.ShowInfo));
+            template.gameObject.SetActive(false);
+            Placeholders.Get<Component>(tree, "_emptyTemplate").gameObject.SetActive(false);
 
             // The build camera is the main camera.
             var camera = Camera.main;

@@ -40,6 +40,29 @@ namespace Host
         }
     }
 
+    public static partial class Scenes
+    {
+        /// <summary>
+        /// The in-game test runner that EntryPoint instantiates and keeps for the whole run: a
+        /// "TestRunner" toggle button, the list of scenario lines ("Tests", each line a "Name" text and
+        /// a "Run" button) and the log ("TestLog", one text block per part of the log).
+        /// </summary>
+        private static IntegrationTests.InGameTestRunner TestRunnerPrefab() =>
+            Placeholders.Prefab<IntegrationTests.InGameTestRunner>(name: "InGameTestRunner", setup: runner =>
+            {
+                Placeholders.Set(runner, "_canvas", runner.gameObject.AddComponent<Canvas>());
+                Placeholders.Set(runner, "_toggleButton", Button(runner.transform, "TestRunner", runner, nameof(IntegrationTests.InGameTestRunner.ToggleState)).gameObject);
+                Placeholders.Set(runner, "_testContainer", Placeholders.Create<RectTransform>(runner.transform, name: "Tests"));
+                Placeholders.Set(runner, "_outputTransform", Placeholders.Create<RectTransform>(runner.transform, name: "TestLog"));
+                Placeholders.Set(runner, "_outputTextPrefab", Placeholders.Prefab<Text>(name: "LogText"));
+                Placeholders.Set(runner, "_linePrefab", Placeholders.Prefab<IntegrationTests.InGameTestLine>(name: "TestLine", setup: line =>
+                {
+                    Placeholders.Create<Text>(line.transform, name: "Name");
+                    Placeholders.Create<Button>(line.transform, name: "Run");
+                }));
+            });
+    }
+
     /// <summary>The panel's elements, and the button that shows and hides it.</summary>
     public class CheatPanel : MonoBehaviour
     {

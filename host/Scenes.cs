@@ -46,13 +46,7 @@ namespace Host
 
         private static MonoInstaller[] LoadShipyard()
         {
-            Placeholders.Create<EntryPoint>(setup: entry => Placeholders.Set(entry, "_inGameTestRunner",
-                Placeholders.Create<IntegrationTests.InGameTestRunner>(entry.transform, setup: runner =>
-                    Placeholders.Set(runner, "_linePrefab", Placeholders.Prefab<IntegrationTests.InGameTestLine>(setup: line =>
-                    {
-                        Placeholders.Create<Text>(line.transform);
-                        Placeholders.Create<Button>(line.transform);
-                    })))));
+            Placeholders.Create<EntryPoint>(setup: entry => Placeholders.Set(entry, "_inGameTestRunner", TestRunnerPrefab()));
             var singletons = new GameObject("SingletonManager").AddComponent<SingletonManager>();
             Placeholders.Set(singletons, "_singletones", new[]
             {
@@ -95,6 +89,7 @@ namespace Host
             InputField input = null;
             var prompt = Placeholders.Create<NicknamePrompt>(name: "NamePromptCanvas", setup: p =>
             {
+                p.gameObject.AddComponent<Canvas>();
                 var panel = Child(Child(p.transform, "Group"), "Panel");
                 input = Placeholders.Create<InputField>(panel, name: "NamePrompt");
                 input.textComponent = Placeholders.Create<Text>(input.transform, name: "Text");
@@ -117,7 +112,14 @@ namespace Host
                 Placeholders.Set(button, "m_portraitSelector", selector);
                 button.gameObject.AddComponent<Button>().onClick.AddPersistentListener(button, nameof(NamePromptGenderButton.Choose));
             }
-            Button(input.transform.parent, "Confirm", prompt, nameof(NicknamePrompt.TryName));
+            var confirm = Button(input.transform.parent, "Confirm", prompt, nameof(NicknamePrompt.TryName));
+            confirm.gameObject.AddComponent<Image>();
+            // Laid out apart on the screen, so a touch finds each of them.
+            foreach (var (rect, x, y) in new[] { (male.transform, 200f, 600f), (female.transform, 400f, 600f), (input.transform, 300f, 400f), (confirm.transform, 300f, 250f) })
+            {
+                rect.position = new Vector3(x, y, 0f);
+                ((RectTransform)rect).sizeDelta = new Vector2(160f, 80f);
+            }
             return Array.Empty<MonoInstaller>();
 
             // The button is its portrait's image; its fields are set here, not filled with placeholders.

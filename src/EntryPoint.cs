@@ -19,6 +19,7 @@ public class EntryPoint : MonoBehaviour
         Application.targetFrameRate = 30;
 
         EventSystemInstantiator.InstantiateNormal(false);
+        InstantiatePrefab(_inGameTestRunner);
     }
 
     private void InstantiatePrefab<T>(T prefab) where T : MonoBehaviour

@@ -145,7 +145,8 @@ namespace GameServer
                 ["id"] = player.Id,
                 ["conversion"] = player.Conversion,
                 ["sessionID"] = sessionId,
-                // "" rather than null: TrackerManager.OnLoginCompleted calls ToString on the nickname.
+                // "" rather than null: BattleManager.VersusRoutine calls Nickname.Equals("default") in every battle,
+                // the tutorial's first ones included, before the player has a name.
                 ["nickname"] = player.Nickname ?? "",
                 ["rating"] = player.Rating,
                 ["serverTime"] = now,
@@ -210,7 +211,7 @@ namespace GameServer
         {
             var name = (c["nickname"] ?? "").Trim();
             // The client's own limits (NicknamePrompt: 3..16 characters, no spaces) and its NickFilter black list.
-            if (name.Length < 3 || name.Length > 16 || !name.All(ch => char.IsLetterOrDigit(ch) || ch == '_' || ch == '-')
+            if (name.Length < 3 || name.Length > 16 || name.Contains(' ')
                 || Rules.BlackList.Any(word => name.IndexOf(word, StringComparison.OrdinalIgnoreCase) >= 0))
             {
                 return "10";

@@ -132,9 +132,8 @@ namespace GameServer
                     p.Soft += purchase.Soft + (first ? purchase.CreditsOnFirst : 0);
                     p.Hard += purchase.Hard;
                     Rules.AddTech(p, purchase.Modules);
-                    if (!string.IsNullOrEmpty(purchase.ShipId))
+                    if (!string.IsNullOrEmpty(purchase.ShipId) && PlaceOrRefer(p, slot, purchase.ShipId, bundle))
                     {
-                        Rules.PlaceShip(p, slot, purchase.ShipId);
                         shipsIds.Add(purchase.ShipId);
                     }
                     AddChest(p.Purchases.Chests, bundle, purchase.ChestSettings, c.Now);
@@ -145,9 +144,8 @@ namespace GameServer
                     p.Soft += reward.SoftCurrency;
                     p.Hard += reward.HardCurrency;
                     Rules.AddTech(p, reward.ModuleIds);
-                    foreach (var ship in reward.ShipIds)
+                    foreach (var ship in reward.ShipIds.Where(ship => PlaceOrRefer(p, shipsIds.Count == 0 ? slot : -1, ship, bundle)))
                     {
-                        Rules.PlaceShip(p, shipsIds.Count == 0 ? slot : -1, ship);
                         shipsIds.Add(ship);
                     }
                     p.Referred.ModifyShipIds.AddRange(reward.ModifyShipIds.Except(p.Referred.ModifyShipIds));
@@ -159,9 +157,8 @@ namespace GameServer
                     offer.State = StarterPackState.Obtained;
                     offer.Obtained = c.Now;
                 }
-                if (trial != null)
+                if (trial != null && BuyTrialShip(p, trial.Id, trial.ShipId, slot))
                 {
-                    BuyTrialShip(p, trial.Id, trial.ShipId, slot);
                     shipsIds.Add(trial.ShipId);
                 }
                 p.PurchaseCount++;
@@ -185,7 +182,21 @@ namespace GameServer
             return Json(answer);
         }
 
-        private void BuyTrialShip(PlayerState p, string trialId, string ship, int slot)
+        // A bought ship the player's level does not allow yet (the bundle's shipRequiredLevel), or one
+        // with no open slot, waits among the referred ships (TakeReferredShip); false then.
+        private bool PlaceOrRefer(PlayerState p, int slot, string ship, string bundle)
+        {
+            var required = Rules.C.Purchases.FirstOrDefault(x => x.BundleId == bundle)?.ShipRequiredLevel ?? 0;
+            if (p.Level < required || ((slot < 0 || slot >= p.Slots.Count) && p.Slots.All(s => s.Data != null)))
+            {
+                p.Referred.Ships.Add(new Data.ReferredItems.ReferredShip { Id = ship, BundleId = bundle });
+                return false;
+            }
+            Rules.PlaceShip(p, slot, ship);
+            return true;
+        }
+
+        private bool BuyTrialShip(PlayerState p, string trialId, string ship, int slot)
         {
             var t = p.Trials.FirstOrDefault(x => x.Id == trialId);
             var s = p.Slots.FirstOrDefault(x => x.TrialId == trialId);
@@ -197,14 +208,11 @@ namespace GameServer
                 s.Durability = Rules.NeedBp(ship).d;
                 s.RepairEnd = 0;
             }
-            else
-            {
-                Rules.PlaceShip(p, slot, ship);
-            }
             if (t != null)
             {
                 t.State = ShipTrialState.NotAvailable;
             }
+            return s != null || PlaceOrRefer(p, slot, ship, trialId);
         }
 
         private string OpenChest(Call c)

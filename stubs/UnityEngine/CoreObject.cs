@@ -251,8 +251,25 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A name, or a path (A/B/C) matched from the object up through its parents; a leading '/' anchors it at a root.</summary>
         public static GameObject Find(string name) =>
-            EngineLoop.AllGameObjects().FirstOrDefault(go => go.activeInHierarchy && go.name == name);
+            EngineLoop.AllGameObjects().FirstOrDefault(go => go.activeInHierarchy && MatchesPath(go, name));
+
+        private static bool MatchesPath(GameObject go, string path)
+        {
+            var parts = path.Split('/');
+            var rooted = parts[0].Length == 0 && parts.Length > 1;
+            var transform = go.transform;
+            for (var i = parts.Length - 1; i >= (rooted ? 1 : 0); i--)
+            {
+                if (transform == null || transform.gameObject.name != parts[i])
+                {
+                    return false;
+                }
+                transform = transform.parent;
+            }
+            return !rooted || transform == null;
+        }
 
         public static GameObject FindWithTag(string tag) =>
             EngineLoop.AllGameObjects().FirstOrDefault(go => go.activeInHierarchy && go.tag == tag);

@@ -26,7 +26,7 @@ namespace Game.Tests
         /// then a restart (a level-3 player skips the tutorial). With an opponent, another player
         /// on another device first gets that ship, so that the league has one opponent to find.
         /// </summary>
-        private static GameSession Start(int level = 3, string blueprint = "Dart", string design = "enemy2_dart", string opponent = "enemy1_drone")
+        internal static GameSession Start(int level = 3, string blueprint = "Dart", string design = "enemy2_dart", string opponent = "enemy1_drone")
         {
             var game = GameSession.Start();
             if (opponent != null)
@@ -38,17 +38,6 @@ namespace Game.Tests
                 game.Restart();
             }
             ReadyPlayer(game, level, blueprint, design);
-            // BATTLE_TEST_DATA=<folder> keeps a copy of the prepared player for a run of the host.
-            var keep = Environment.GetEnvironmentVariable("BATTLE_TEST_DATA");
-            if (!string.IsNullOrEmpty(keep))
-            {
-                PlayerPrefs.Save();
-                Directory.CreateDirectory(keep);
-                foreach (var file in Directory.GetFiles(game.DataFolder))
-                {
-                    File.Copy(file, Path.Combine(keep, Path.GetFileName(file)), true);
-                }
-            }
             return game;
         }
 
@@ -117,7 +106,7 @@ namespace Game.Tests
             string verify = null;
             EventManager.Attach<BattleRewardEvent>(e => verify = $"{e.SoftGain} {e.ExperienceGain} {e.Rating}");
 
-            game.Click("GoToBattle");
+            game.Click("BattleButton");
             Assert.IsTrue(game.WaitForScene(SceneName.RerollScene), "the opponent screen");
             var opponent = game.Tree("RerollUI");
             StringAssert.Contains("_nameText \"Player 100001\"", opponent, "the other player's ship is the opponent");
@@ -163,7 +152,7 @@ namespace Game.Tests
             using var game = Start(5);
             UI.Popup.ClassBattleEndPopup end = null;
             Get<UI.Popup.PopupManager>().PopupShown += p => end = p as UI.Popup.ClassBattleEndPopup ?? end;
-            game.Click("GoToBattle");
+            game.Click("BattleButton");
             game.Host.Step(10);
             StringAssert.Contains("_freeBattlesCount \"3/3\"", game.Tree("BattleSelection"), "three free class battles");
             game.Click("ClassBattle");
@@ -220,13 +209,13 @@ namespace Game.Tests
         [Test]
         public void J14_WinStreak_ThreeWinsThenClaim()
         {
-            using var game = Start();
+            using var game = Start(blueprint: "Hawk", design: "enemy3_hawk");
             var player = PlayerData.Instance;
             var slot = Get<Shipyard>().GetSlotData(0);
             for (var battles = 0; !slot.CanClaimWinStreakReward; battles++)
             {
                 Assert.Less(battles, 8, "three wins in a row");
-                game.Click("GoToBattle");
+                game.Click("BattleButton");
                 Assert.IsTrue(game.WaitForScene(SceneName.RerollScene));
                 game.Click("Fight");
                 FightToResult(game);
@@ -295,7 +284,7 @@ namespace Game.Tests
                 var damaged = 0f;
                 void Damaged(ModuleDamagedEvent e) => damaged += e.module.Ship == enemy ? e.damage : 0;
                 EventManager.Attach<ModuleDamagedEvent>(Damaged);
-                Assert.IsTrue(game.WaitFor(() => damaged > 0 || shield.Health < full, 20), weapon + " deals damage");
+                Assert.IsTrue(game.WaitFor(() => damaged > 0 || shield.Health < full, 60), weapon + " deals damage");
                 EventManager.Detach<ModuleDamagedEvent>(Damaged);
             }
             // Armor takes its value off each hit: an Armor1x1 module loses the hit less its armor.

@@ -13,24 +13,18 @@ namespace Game.Tests
     /// <summary>J15–J23: the shop, exchange, offers, chests, daily quests, galaxy exploration, ship trials and ads.</summary>
     public class EconomyTests
     {
-        /// <summary>A guest raised to level 3 through the game's cheat request, so the first-time flow is done after a restart.</summary>
-        private static GameSession Veteran()
-        {
-            var game = GameSession.Start();
-            Assert.IsTrue(game.WaitForScene(SceneName.IntroScene));
-            game.Click("GuestLogin");
-            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
-            var done = false;
-            EventManager.Attach<CheatCompleteEvent>(_ => done = true);
-            ServerManager.Instance.Cheat<GetPlayerValuesRequest>(CheatType.Level, "", 2);
-            Assert.IsTrue(game.WaitFor(() => done), "the level cheat answers");
-            game.Restart();
-            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
-            Assert.IsTrue(BehaviourSingleton<FirstTimeFlow>.Instance.IsCompleted(), "past the first-time flow");
-            return game;
-        }
+        private static GameSession Veteran() => GameSession.StartVeteran(5000, 50);
 
         private static PlayerData Player => PlayerData.Instance;
+
+        private static void Open<T>(GameSession game, string button, string message = null) where T : Object
+        {
+            game.Click(button);
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<T>() != null), message ?? typeof(T).Name);
+            game.Host.Step(2);
+        }
+
+        private static bool Shown(GameSession game, string text) => game.WaitFor(() => game.Tree("PlayerMenu").Contains(text));
 
         [TearDown]
         public void NoPayment() => StandInStore.NextPurchasePays = false;
@@ -39,9 +33,7 @@ namespace Game.Tests
         public void J15_Shop_ShowsCataloguePrices_UnpaidPurchaseFailsAndGrantsNothing_PaidOneGrantsTheBundle()
         {
             using var game = Veteran();
-            game.Click("_shopButton");
-            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<UI.Popup.ShopPopup>() != null));
-            game.Host.Step(2);
+            Open<UI.Popup.ShopPopup>(game, "_shopButton");
             var shop = game.Tree("ShopPopup(Clone)");
             StringAssert.Contains("_hard \"550\"", shop, "the bundle's hard amount from the settings");
             StringAssert.Contains("_price \"4.99 USD\"", shop, "the price from the store catalogue");
@@ -81,6 +73,35 @@ namespace Game.Tests
             .First(b => b.GetComponentsInChildren<UnityEngine.UI.Text>().Any(t => t.text == reward)).gameObject;
 
         [Test]
+        public void J17_SpecialOffer_FromItsLink_UnpaidFails_PaidGrantsTheReward_ThenItsChestOpens()
+        {
+            using var game = Veteran();
+            // The link the app is opened with, as the Facebook SDK hands it to the menu's handler.
+            Object.FindObjectOfType<Tracking.FBDeepLink>().ProcessDeeplink("spacearena://open?offer=starter");
+            Assert.IsTrue(Shown(game, "SpecialOfferButton [button]"), "the offer opens");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("SpecialOfferButton").Contains("_timeLeft \"47:59:")), "for its 48 hours");
+            Open<UI.Popup.SpecialOfferPopup>(game, "SpecialOfferButton");
+            StringAssert.Contains("_saleValue \"-70%\"", game.Tree("SpecialOfferPopup(Clone)"));
+            int soft = Player.SoftCurrency, hard = Player.HardCurrency;
+
+            game.Click("SpecialOfferPopup(Clone)/Yes");
+            Assert.IsTrue(game.WaitFor(() => game.Tree().Contains("Purchase failed")), "the store answers unpaid");
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            Assert.AreEqual(hard, Player.HardCurrency, "nothing is granted");
+
+            StandInStore.NextPurchasePays = true;
+            Open<UI.Popup.SpecialOfferPopup>(game, "SpecialOfferButton");
+            game.Click("SpecialOfferPopup(Clone)/Yes");
+            Assert.IsTrue(game.WaitFor(() => Player.HardCurrency == hard + 300 && Player.SoftCurrency == soft + 10000), "the offer's reward");
+            Assert.IsTrue(Shown(game, "SpecialOfferChestButton [button]"), "its chest can be opened");
+            StringAssert.DoesNotContain("SpecialOfferButton", game.Tree("PlayerMenu"), "an obtained offer is not offered again");
+
+            game.Click("SpecialOfferChestButton");
+            Assert.IsTrue(game.WaitFor(() => Player.HardCurrency == hard + 310 && Player.SoftCurrency == soft + 11000), "the chest pays");
+            Assert.IsTrue(Shown(game, "SpecialOfferChestButton [button, off]"), "then waits for its restoration");
+        }
+
+        [Test]
         public void J18_FreeBundle_PaysOnce_ThenWaitsForItsCooldown()
         {
             using var game = Veteran();
@@ -95,7 +116,64 @@ namespace Game.Tests
             game.Host.Step(3);
             StringAssert.Contains("FreeBundleButton [button, off]", game.Tree("ShopPopup(Clone)"), "locked during the cooldown");
         }
-    
+
+        [Test]
+        public void J18_FreeOffer_TakenOnce_ItsChestPaysDaily()
+        {
+            using var game = Veteran();
+            Assert.IsTrue(Shown(game, "FreeOfferButton [button]"), "the welcome offer from level 2");
+            Open<UI.Popup.FreeOfferPopup>(game, "FreeOfferButton");
+            StringAssert.Contains("_nameText \"Shield Generator\"", game.Tree("FreeOfferPopup(Clone)"));
+            int soft = Player.SoftCurrency, hard = Player.HardCurrency;
+
+            game.Click("FreeOfferPopup(Clone)/Yes");
+            Assert.IsTrue(Shown(game, "FreeOfferChestButton [button]"), "taken: its chest can be opened");
+            StringAssert.DoesNotContain("FreeOfferButton", game.Tree("PlayerMenu"), "a taken offer is not offered again");
+
+            game.Click("FreeOfferChestButton");
+            Assert.IsTrue(game.WaitFor(() => Player.SoftCurrency == soft + 500 && Player.HardCurrency == hard + 5), "the chest pays");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("FreeOfferChestButton").StartsWith("FreeOfferChestButton [button, off]")
+                                             && game.Tree("FreeOfferChestButton").Contains("_timeLeft \"23:59:")), "then waits a day");
+        }
+
+        [Test]
+        public void J19_BoughtShipAboveThePlayersLevel_WaitsAsReferred_ThenTakeReferredShipPutsItInTheSlot()
+        {
+            using var game = Veteran();
+            Assert.IsTrue(Shown(game, "TryShipButton [button]"));
+            Open<UI.Popup.TryShipPopup>(game, "TryShipButton");
+            StandInStore.NextPurchasePays = true;
+            game.Click("_buyButton");
+            Assert.IsTrue(game.WaitFor(() => Player.ReferredShips.Ships.Count == 1), "the Valkyrie needs level 5: it waits");
+            Assert.IsNull(Yard.GetSlotData(0));
+
+            game.Cheat(CheatType.Level, 2);
+            Assert.IsTrue(Shown(game, "ReferredShipTakeButton [button]"), "at level 5 it can be taken");
+            Open<UI.Popup.ReferredShipPopup>(game, "ReferredShipTakeButton");
+            game.Click("ReferredShipPopup(Clone)/Yes");
+            Assert.IsTrue(game.WaitFor(() => Yard?.GetSlotData(0)?.Blueprint == "Valkyrie" && UI.Doors.Instance.IsOpen), "the ship is in the slot");
+            Assert.AreEqual(0, Player.ReferredShips.Ships.Count);
+        }
+
+        [Test]
+        public void J20_DailyTasks_TheFreeBundleCompletesTask7_ItsClaimPays()
+        {
+            using var game = Veteran();
+            game.Click("_shopButton");
+            game.Host.Step(3);
+            var soft = Player.SoftCurrency;
+            game.Click("FreeBundleButton");
+            Assert.IsTrue(game.WaitFor(() => Player.SoftCurrency > soft), "the free bundle");
+            Open<UI.Popup.DailyActivitiesPopup>(game, "DailyQuestButton");
+            var task = game.Tree("DailyTask7");
+            StringAssert.Contains("_buttonClaim [button]", task, "a free purchase completes task 7");
+            StringAssert.Contains("_counter \"1/1\"", task);
+            soft = Player.SoftCurrency;
+
+            game.Click("DailyTask7/_buttonClaim");
+            Assert.IsTrue(game.WaitFor(() => Player.SoftCurrency == soft + 1400), "task 7 pays 1400 soft below level 5");
+            StringAssert.Contains("_completed", game.Tree("DailyTask7"));
+        }
 
         [Test]
         public void J20_DailyQuestReward_PaysOnce_ByPlayerLevel()
@@ -110,7 +188,7 @@ namespace Game.Tests
         }
 
         [Test]
-        public void J21_GalaxyScan_UsesEnergy_GrantsTheCoordinatesResources()
+        public void J21_GalaxyScan_UsesEnergy_GrantsTheCoordinatesResources_RestoreEnergyPays()
         {
             using var game = Veteran();
             var galaxy = Zenject.ProjectContext.Instance.Container.Resolve<GalaxyExploration.GalaxyExplorationService>();
@@ -123,6 +201,85 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitFor(() => Player.GalaxyExplorationData.Coordinates.Count == 0), "the scanned coordinates are used up");
             Assert.AreEqual(energy - settings.ScanningCost, Player.GalaxyExplorationData.ScannerEnergy, "the scan costs energy");
             Assert.GreaterOrEqual(Player.SoftCurrency, soft + 500, "the guaranteed soft of the coordinates");
+
+            var hard = Player.HardCurrency;
+            Open<UI.Popup.GalaxyCoordinatesPopup>(game, "GalaxyScannerButton");
+            Open<UI.Popup.RefillEnergyPopup>(game, "_rechargeButton");
+            game.Click("RefillEnergyPopup(Clone)/Yes");
+            Assert.IsTrue(game.WaitFor(() => Player.GalaxyExplorationData.ScannerEnergy == energy), "the scanner is full again");
+            Assert.AreEqual(hard - settings.ScanningCost * 10, Player.HardCurrency, "for 10 hard an energy unit");
+        }
+
+        [Test]
+        public void J22_ShipTrial_BuyUnpaidFails_TryPutsItInTheSlotWithItsDurability_CancelEndsIt()
+        {
+            using var game = Veteran();
+            Assert.IsTrue(Shown(game, "TryShipButton [button]"), "the trial is offered");
+            Open<UI.Popup.TryShipPopup>(game, "TryShipButton");
+            StringAssert.Contains("Try this ship for 3 battles for free!", game.Tree("TryShipPopup(Clone)"));
+            StringAssert.Contains("_price \"4.99 USD\"", game.Tree("TryShipPopup(Clone)"));
+
+            game.Click("_buyButton");
+            Assert.IsTrue(game.WaitFor(() => game.Tree().Contains("Purchase failed")), "the store answers unpaid");
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            Assert.IsNull(Yard.GetSlotData(0), "nothing is granted");
+
+            Assert.IsTrue(Shown(game, "TryShipButton [button]"));
+            Open<UI.Popup.TryShipPopup>(game, "TryShipButton");
+            game.Click("_tryButton");
+            Assert.IsTrue(game.WaitFor(() => Yard?.GetSlotData(0)?.IsTrial == true && UI.Doors.Instance.IsOpen), "the trial ship is in the slot");
+            Assert.AreEqual(3, Yard.GetDurability(0), "with the trial's durability");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("Shipyard").Contains("CancelTrialButton [button]")));
+
+            game.Click("CancelTrialButton");
+            game.Click("Yes");
+            Assert.IsTrue(game.WaitFor(() => Yard?.GetSlotData(0) == null && UI.Doors.Instance.IsOpen), "the trial ends and the slot is empty");
+            StringAssert.DoesNotContain("TryShipButton", game.Tree("PlayerMenu"), "a cancelled trial is not offered again");
+        }
+
+        private static Shipyard Yard => Object.FindObjectOfType<Shipyard>();
+
+        [Test]
+        public void J23_RewardedVideo_PaysThroughGrantAdReward_UntilTheLimit_ThenWaits()
+        {
+            using var game = Veteran();
+            var hard = Player.HardCurrency;
+            for (var i = 1; i <= 3; i++)
+            {
+                Assert.IsTrue(game.WaitFor(() => game.Tree("RewardVideoButton").StartsWith("RewardVideoButton [button]")));
+                game.Click("RewardVideoButton");
+                Assert.IsTrue(game.WaitFor(() => Player.HardCurrency == hard + 5 * i), "video " + i + " pays 5 hard below level 10");
+            }
+            Assert.IsTrue(game.WaitFor(() => game.Tree("RewardVideoButton").StartsWith("RewardVideoButton [button, off]")), "three videos, then the cooldown");
+            StringAssert.IsMatch("_timer \"00:(30:0.|29:..)\"", game.Tree("RewardVideoButton"), "30 minutes to wait");
+            Assert.IsFalse(Zenject.ProjectContext.Instance.Container.Resolve<Advertisement.AdService>().IsRewardVideoAllowed);
+        }
+
+        [Test]
+        public void J21_PendingCoordinates_RemoveOne_BuyASlotToKeepTheNext()
+        {
+            using var game = Veteran();
+            for (var i = 1; i <= 3; i++)
+            {
+                ServerManager.Instance.CheatAddGalacticCoordinates("coords_common");
+                Assert.IsTrue(game.WaitFor(() => Player.GalaxyExplorationData.Coordinates.Count == i));
+            }
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<UI.Popup.PendingCoordinatesPopup>() != null), "the third is pending beyond the two free slots");
+            game.Host.Step(2);
+            game.Click("_deleteCoordinatesButton");
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<UI.Popup.ConfirmationPopup>() != null), "asks first");
+            game.Click("ConfirmationPopup(Clone)/_yesButton");
+            Assert.IsTrue(game.WaitFor(() => !Player.GalaxyExplorationData.PendingCoordinates.Any()), "removed");
+            Assert.AreEqual(2, Player.GalaxyExplorationData.NormalCoordinates.Count);
+
+            ServerManager.Instance.CheatAddGalacticCoordinates("coords_common");
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<UI.Popup.PendingCoordinatesPopup>() != null), "the next one is pending");
+            game.Host.Step(2);
+            int soft = Player.SoftCurrency, hard = Player.HardCurrency;
+            Open<UI.Popup.BuySlotAndKeepCoordinatesPopup>(game, "_buySlotButton");
+            game.Click("BuySlotAndKeepCoordinatesPopup(Clone)/Yes");
+            Assert.IsTrue(game.WaitFor(() => Player.GalaxyExplorationData.NormalCoordinates.Count == 3 && Player.GalaxyExplorationData.PurchasedSlotsCount == 1), "a bought slot keeps it");
+            Assert.IsTrue(Player.SoftCurrency < soft || Player.HardCurrency < hard, "the slot is paid for");
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Host;
+using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -35,6 +36,38 @@ namespace Game.Tests
         {
             ResetProcessState();
             Host = GameHost.Start(new HostOptions { DataFolder = DataFolder, Port = 0 });
+        }
+
+        /// <summary>
+        /// A player past the first-time flow: guest login, then the game's cheat path raises the level
+        /// to 3 (players from level 3 skip the flow) and sets the currency; a restart loads it.
+        /// </summary>
+        public static GameSession StartVeteran(int soft = 100000, int hard = 10000)
+        {
+            // The yard's last shown slot is static: a new process starts at slot 0.
+            typeof(UI.ShipyardUI).GetField("_lastSlot", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+            var game = Start();
+            Assert.IsTrue(game.WaitForScene(SceneName.IntroScene));
+            game.Click("GuestLogin");
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            game.Cheat(Server.Request.CheatType.Level, 2);
+            game.Restart();
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            Assert.IsTrue(BehaviourSingleton<FirstTimeFlow>.Instance.IsCompleted(), "past the first-time flow");
+            game.Cheat(Server.Request.CheatType.Soft, soft - Data.PlayerData.Instance.SoftCurrency);
+            game.Cheat(Server.Request.CheatType.Hard, hard - Data.PlayerData.Instance.HardCurrency);
+            return game;
+        }
+
+        /// <summary>The cheat panel's path: ServerManager.Cheat, then the wait for CheatCompleteEvent.</summary>
+        public void Cheat(Server.Request.CheatType type, int value, string id = "")
+        {
+            var done = false;
+            Action<Cheats.CheatCompleteEvent> handler = e => done = true;
+            EventManager.Attach(handler);
+            BehaviourSingleton<ServerManager>.Instance.Cheat<Server.Request.GetPlayerValuesRequest>(type, id, value);
+            Assert.IsTrue(WaitFor(() => done), "cheat " + type);
+            EventManager.Detach(handler);
         }
 
         /// <summary>Quits and starts again with the same data, as a returning player does.</summary>

@@ -13,34 +13,6 @@ namespace Game.Tests
     /// <summary>J4–J8: the shipyard, building, variants, buying and research, slots and repair, tech and modules.</summary>
     public class ShipyardTests
     {
-        /// <summary>A player past the first-time flow: guest login, then the game's cheat path raises the
-        /// level to 3 (players from level 3 skip the flow) and gives currency; a restart loads it.</summary>
-        internal static GameSession StartVeteran(int soft = 100000, int hard = 10000)
-        {
-            // The yard's last shown slot is static: a new process starts at slot 0.
-            typeof(ShipyardUI).GetField("_lastSlot", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0);
-            var game = GameSession.Start();
-            Assert.IsTrue(game.WaitForScene(SceneName.IntroScene));
-            game.Click("GuestLogin");
-            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
-            Cheat(game, CheatType.Level, 2);
-            game.Restart();
-            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
-            Cheat(game, CheatType.Soft, soft - PlayerData.Instance.SoftCurrency);
-            Cheat(game, CheatType.Hard, hard - PlayerData.Instance.HardCurrency);
-            return game;
-        }
-
-        internal static void Cheat(GameSession game, CheatType type, int value, string id = "")
-        {
-            var done = false;
-            Action<CheatCompleteEvent> handler = e => done = true;
-            EventManager.Attach(handler);
-            BehaviourSingleton<ServerManager>.Instance.Cheat<GetPlayerValuesRequest>(type, id, value);
-            Assert.IsTrue(game.WaitFor(() => done), "cheat " + type);
-            EventManager.Detach(handler);
-        }
-
         internal static void BuyShip(GameSession game, ShipClass shipClass)
         {
             game.Click("_buyShipButton");
@@ -67,7 +39,7 @@ namespace Game.Tests
         /// <summary>A veteran with a Drone in slot 0 and four modules unlocked, in build mode.</summary>
         private static GameSession StartBuilding()
         {
-            var game = StartVeteran();
+            var game = GameSession.StartVeteran();
             BuyShip(game, ShipClass.Fighter);
             Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0) != null && UI.Doors.Instance.IsOpen));
             Unlock(game, "Ballistic1x1", "Reactor1x1", "Engine1x1", "Armor1x1");
@@ -116,6 +88,119 @@ namespace Game.Tests
             Assert.IsTrue(Yard.CurrentShipReadyStatus == Shipyard.SlotReadyStatus.Ready);
         }
 
+        /// <summary>A full Drone: gun, engine, reactor and armor on every other cell (a tap repeats the last module).</summary>
+        private static void BuildValidDrone(GameSession game)
+        {
+            Drag(game, "Ballistic1x1", "Cell1_2");
+            Drag(game, "Engine1x1", "Cell1_0");
+            Drag(game, "Reactor1x1", "Cell1_1");
+            Drag(game, "Armor1x1", "Cell0_1");
+            foreach (var cell in new[] { "Cell2_1", "Cell1_3", "Cell1_4" })
+            {
+                Tap(game, cell);
+            }
+            Assert.AreEqual(7, Modules);
+        }
+
+        private static void BuildMenu(GameSession game, string button)
+        {
+            game.Click("_buildMenuButton");
+            Assert.IsTrue(game.WaitFor(() => UnityEngine.Object.FindObjectOfType<UI.Popup.ShipBuildPopup>() != null));
+            game.Click(button);
+            game.Click("_yesButton");
+        }
+
+        [Test]
+        public void J5_BuildVariants_CopyClearAndSwitchFollowTheServer()
+        {
+            using var game = StartBuilding();
+            BuildValidDrone(game);
+            BuildMenu(game, "CopyTo2"); // the edited build is uploaded into build 2
+            Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0).Builds[1].Main.Cells.Count == 7), "copied into build 2");
+            game.Click("_closeButton");
+
+            game.Click("Build2");
+            Assert.IsTrue(game.WaitFor(() => GameObject.Find("Build2").GetComponent<UI.Buttons.SimpleToggle>().IsSelected), "switched after the upload");
+            Assert.AreEqual(7, Modules, "build 2 holds the copy");
+            BuildMenu(game, "Clear1");
+            Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0).Builds[0].Main.Cells.Count == 0), "build 1 cleared");
+            game.Click("_closeButton");
+
+            var changed = false;
+            EventManager.Attach<ShipUploadCompleteEvent>(e => changed = e.BuildIndex == 1);
+            game.Click("_acceptButton"); // accepted on another build: ChangeActiveBuild
+            Assert.IsTrue(game.WaitFor(() => changed && ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard));
+            game.Restart();
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            var slot = Yard.GetSlotData(0);
+            Assert.AreEqual(1, slot.BuildIndex, "the server keeps build 2 active");
+            Assert.AreEqual(0, slot.Builds[0].Main.Cells.Count);
+            Assert.AreEqual(7, slot.Builds[1].Main.Cells.Count);
+        }
+
+        private static T Popup<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+
+        private static void TapTech(GameSession game, string module)
+        {
+            Assert.IsTrue(game.WaitFor(() => GameObject.Find("TechTreeButton" + module) != null));
+            game.Click("TechTreeButton" + module + "/_button");
+        }
+
+        [Test]
+        public void J8_UnlockATech_UpgradeItsParameters_WithAndWithoutBoosters_ThenTheModule()
+        {
+            using var game = GameSession.StartVeteran();
+            game.Cheat(CheatType.AddBooster, 1, "booster_credits");
+            game.Cheat(CheatType.Chips, 100);
+            game.Cheat(CheatType.GoldChips, 100);
+            BuyShip(game, ShipClass.Fighter);
+            Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0) != null && UI.Doors.Instance.IsOpen));
+            game.Click("m_techTreeButton");
+            TapTech(game, "Ballistic1x1");
+            Assert.IsTrue(game.WaitFor(() => Popup<UI.Popup.ModuleInfoPopup>() != null), "module info");
+            StringAssert.Contains("_price \"100\"", game.Tree("ModuleInfoPopup(Clone)"));
+            game.Click("_buyButton"); // TechUnlockRequest → UnlockTech
+            Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.IsTechUnlocked("Ballistic1x1")));
+            Assert.AreEqual(99900, PlayerData.Instance.SoftCurrency);
+
+            TapTech(game, "Ballistic1x1"); // an unlocked tech opens its upgrades
+            Assert.IsTrue(game.WaitFor(() => Popup<UI.ModuleParameterUpgrade.ModuleUpgradesPopup>() != null));
+            StringAssert.Contains("_value \"20\"", game.Tree("_pickedParameterPanel"), "damage at level 0");
+            game.Click("_upgradeParameterButton");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("_pickedParameterPanel").Contains("_value \"22\"")), "recomputed from level 1");
+            Assert.AreEqual(99700, PlayerData.Instance.SoftCurrency, "the first step's price");
+
+            game.Click("_softBoosterButton");
+            Assert.IsTrue(game.WaitFor(() => Popup<UI.Popup.BoosterSelectionPopup>() != null));
+            game.Click("BoosterPanelbooster_credits_SelectButton");
+            game.Click("BoosterSelectionPopup(Clone)/_okButton");
+            Assert.IsTrue(game.WaitFor(() => Popup<UI.Popup.BoosterSelectionPopup>() == null));
+            game.Click("_upgradeParameterButton"); // the credit saver takes 20% off
+            Assert.IsTrue(game.WaitFor(() => game.Tree("_pickedParameterPanel").Contains("_value \"24\"")), "level 2");
+            Assert.AreEqual(99540, PlayerData.Instance.SoftCurrency, "200 less 20%");
+            Assert.IsFalse(PlayerData.Instance.Boosters.Boosters.Any(b => b.Id == "booster_credits" && b.Count > 0), "the booster is spent");
+
+            // Every parameter at its cap: the module itself can be upgraded.
+            game.Cheat(CheatType.UpgradeModuleParameters, 0, "Ballistic1x1");
+            game.Restart();
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            game.Click("m_techTreeButton");
+            TapTech(game, "Ballistic1x1");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("ModuleUpgradesPopup(Clone)").Contains("_upgradeModuleButton [")));
+            game.Click("_upgradeModuleButton");
+            Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.ModulesData.Modules.Any(m => m.ModuleId == "Ballistic1x1" && m.Level == 2)));
+            Assert.AreEqual(90, PlayerData.Instance.GoldChips, "the level's price");
+            game.Click("ModuleUpgradesPopup(Clone)/_backButton");
+            TapTech(game, "Ballistic1x1");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("ModuleUpgradesPopup(Clone)").Contains("\"lv.2\""), 3f), "shown at its new level");
+
+            game.Click("ModuleUpgradesPopup(Clone)/_backButton");
+            game.Click("m_shipyardButton");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("Shipyard").Contains("m_editButton [button]")));
+            game.Click("m_editButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("Ballistic1x1") != null), "the unlocked module is in the picker");
+        }
+
         [Test]
         public void Placement_MissingAndOccupiedCells_EachFault_AndUndoDepth()
         {
@@ -151,7 +236,7 @@ namespace Game.Tests
         [Test]
         public void J6_BuyAShip_TakesItsPrice_AndTooLittleCurrencyAsksForAnExchange()
         {
-            using var game = StartVeteran(soft: 500);
+            using var game = GameSession.StartVeteran(soft: 500);
             void OpenFighters()
             {
                 Assert.IsTrue(game.WaitFor(() => UI.Doors.Instance.IsOpen && game.Tree("Shipyard").Contains("_buyShipButton [button]")));
@@ -168,7 +253,7 @@ namespace Game.Tests
             Assert.AreEqual(500, PlayerData.Instance.SoftCurrency);
             Assert.IsNull(Yard.GetSlotData(0));
 
-            Cheat(game, CheatType.Soft, 1000);
+            game.Cheat(CheatType.Soft, 1000);
             game.Click("_closeButton");
             OpenFighters();
             game.Click("_buyButton");
@@ -179,9 +264,77 @@ namespace Game.Tests
         }
 
         [Test]
+        public void J6_ShipMod_GatesItsCells_NeedsItsPrice_ThenOpensThem()
+        {
+            using var game = GameSession.StartVeteran(hard: 20);
+            BuyShip(game, ShipClass.Corvette); // the Hawk
+            Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0) != null && UI.Doors.Instance.IsOpen && game.Tree("Shipyard").Contains("m_modButton [button]")));
+            Unlock(game, "Armor1x1");
+            StringAssert.Contains("_cells \"19\"", game.Tree("m_shipInfoPanel"));
+            Assert.IsTrue(game.WaitFor(() => UI.Doors.Instance.IsOpen && game.Tree("Shipyard").Contains("m_editButton [button]")));
+            game.Click("m_editButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("Armor1x1") != null));
+            Drag(game, "Armor1x1", "Cell0_3");
+            Assert.AreEqual(0, Modules, "a side pod cell without the mod takes nothing");
+            Drag(game, "Armor1x1", "Cell1_3");
+            Assert.AreEqual(1, Modules, "the cell beside it does");
+            game.Click("_cancelButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard && UI.Doors.Instance.IsOpen));
+
+            game.Click("m_modButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Mods));
+            game.Click("ModButton(Clone)/_button");
+            StringAssert.Contains("_cost \"30\"", game.Tree("_modUi"));
+            game.Click("_purchaseButton");
+            Assert.IsTrue(game.WaitFor(() => Popup<UI.Popup.NotEnoughHardPopup>() != null), "30 asked, 20 held");
+            Assert.AreEqual(20, PlayerData.Instance.HardCurrency);
+            Assert.IsFalse(game.Tree("_modUi").Contains("(Owned)"));
+            Popup<UI.Popup.NotEnoughHardPopup>().Close(); // its close button's call
+            game.Cheat(CheatType.Hard, 100);
+            game.Click("_purchaseButton");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("_modUi").Contains("(Owned)")), "with enough hard the mod is bought");
+            Assert.AreEqual(120 - 30, PlayerData.Instance.HardCurrency);
+            game.Click("_modUi/_backButton");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("m_shipInfoPanel").Contains("_cells \"21\"")), "the side pods' two cells are open");
+        }
+
+        [Test]
+        public void J7_TheReadyStatusGatesBattle()
+        {
+            using var game = StartBuilding();
+            var battle = Resources.FindObjectsOfTypeAll<UI.Buttons.GoToBattleButton>().First().GetComponent<UnityEngine.UI.Button>();
+            Assert.AreEqual(Shipyard.SlotReadyStatus.NotReady, Yard.CurrentShipReadyStatus, "an empty design");
+            Assert.IsFalse(battle.interactable);
+            BuildValidDrone(game);
+            game.Click("_acceptButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard && UI.Doors.Instance.IsOpen));
+            Assert.AreEqual(Shipyard.SlotReadyStatus.Ready, Yard.CurrentShipReadyStatus);
+            Assert.IsTrue(game.WaitFor(() => battle.interactable), "a ready ship may go to battle");
+        }
+
+        [Test]
+        public void J6_SellShipSchemes_ForSoftCurrency()
+        {
+            using var game = GameSession.StartVeteran();
+            game.Cheat(CheatType.Schemes, 5, "Hawk");
+            game.Restart(); // the schemes come with the login
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            game.Click("_shopButton");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("PopupManager").Contains("OpenSellSchemesButton(Clone)")));
+            game.Click("OpenSellSchemesButton(Clone)");
+            Assert.IsTrue(game.WaitFor(() => Popup<UI.Popup.SellSchemesPopup>() != null));
+            StringAssert.Contains("_amountText \"x5\"", game.Tree("SellSchemesPopup(Clone)"));
+            game.Click("_sellButton");
+            StringAssert.Contains("_costText \"500\"", game.Tree("ConfirmSellSchemePopup(Clone)"));
+            game.Click("ConfirmSellSchemePopup(Clone)/_yesButton"); // SchemeService → SellShipSchemes
+            Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.SoftCurrency == 100500));
+            Assert.IsFalse(PlayerData.Instance.ShipSchemes.Schemes.Any(x => x.Count > 0), "every Hawk scheme sold");
+        }
+
+        [Test]
         public void J7_BuyASlot_TakesItsPrice_AndTooLittleHardShowsThePopup()
         {
-            using var game = StartVeteran(hard: 60);
+            using var game = GameSession.StartVeteran(hard: 60);
             Assert.AreEqual(2, Yard.SlotsOpen);
             game.Click("m_yardRightButton");
             game.Click("m_yardRightButton");

@@ -27,18 +27,7 @@ namespace Game.Tests
             NotificationManager.CancelAll();
         }
 
-        /// <summary>A player past the first-time flow: guest login, the cheat raises the level to 3 (level 3 skips the tutorial), a restart.</summary>
-        private static GameSession Veteran()
-        {
-            var game = GameSession.Start();
-            Assert.IsTrue(game.WaitForScene(SceneName.IntroScene));
-            game.Click("GuestLogin");
-            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
-            CallServer("Cheat", new Dictionary<string, string> { ["type"] = ((int)CheatType.Level).ToString(), ["value"] = "2" }, game);
-            game.Restart();
-            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
-            return game;
-        }
+        private static GameSession Veteran() => GameSession.StartVeteran(5000, 50);
 
         private static string CallServer(string endpoint, Dictionary<string, string> form, GameSession game)
         {

@@ -1,13 +1,17 @@
 using System.IO;
 using System.Linq;
 using Data;
+using IntegrationTests;
+using IntegrationTests.Scenarios.Tutorial;
 using NUnit.Framework;
 using UnityEngine;
+using UnityEngine.UI;
+using Utils;
 using Utils.ReplayRecord;
 
 namespace Game.Tests
 {
-    /// <summary>J32 cheats, J34 replay recording, J35 error report.</summary>
+    /// <summary>J32 cheats, J33 in-game test runner, J34 replay recording, J35 error report.</summary>
     public class ToolsTests
     {
         private static GameSession LoggedIn()
@@ -90,6 +94,38 @@ namespace Game.Tests
             EventManager.Send(new ReplayRecordController.OnRecordFinishEvent { battleResult = "Win", opName = "Foe" });
             Assert.IsTrue(ReplayRecordManager.Instance.IsRecorded());
             Assert.AreEqual(0, PlayerPrefs.GetInt("CheckRecordingId"), "recording stopped");
+        }
+
+        [Test]
+        public void TestRunner_ListsTheScenarios_AndRunsABattleFromItsLine()
+        {
+            using var game = BattleTests.Start(blueprint: "Hawk", design: "enemy3_hawk");
+            game.Click("TestRunner");
+            var lines = Object.FindObjectsOfType<InGameTestLine>().Select(l => l.GetComponentInChildren<Text>().text);
+            CollectionAssert.AreEquivalent(new[] { "TutorialScenario", "RunSingleBattle", "RunBattles(5)" }, lines);
+
+            var line = Object.FindObjectsOfType<InGameTestLine>().First(l => l.GetComponentInChildren<Text>().text == "RunSingleBattle");
+            Host.TextConsole.Click(line.GetComponentInChildren<Button>().gameObject);
+            Assert.IsTrue(game.WaitFor(() => game.Tree("TestLog").Contains("RunSingleBattle completed!"), 90));
+            var log = game.Tree("TestLog");
+            StringAssert.Contains("RunSingleBattle started!", log);
+            StringAssert.DoesNotContain("threw an exception", log);
+            Assert.AreEqual(nameof(SceneName.PlayerMenu), GameSession.Scene, "the battle was fought and left");
+        }
+
+        [Test]
+        public void TestExecutor_RunsTheNamePromptScenario_ByClicksAndTyping()
+        {
+            using var game = GameSession.Start();
+            TutorialTests.NewPlayerAtNamePrompt(game);
+            PlayerPrefs.SetString("device", "bot#TestAce");
+
+            string result = null;
+            CoroutineRunner.Run(TestExecutor.Create().Append(new NamePromptScenario()).Execute(() => result ??= "pass", e => result = e.Message), "Scenario");
+            Assert.IsTrue(game.WaitFor(() => result != null, 10));
+            Assert.AreEqual("pass", result);
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            Assert.AreEqual("bot#TestAce", PlayerData.Instance.Nickname);
         }
     }
 }

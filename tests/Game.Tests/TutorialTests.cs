@@ -1,5 +1,8 @@
 using System.IO;
+using System.Linq;
 using Data;
+using UI;
+using UI.Popup;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,7 +16,7 @@ namespace Game.Tests
         /// A new player, guest login, then the flow saved at Nickname (where Battle3's end leaves
         /// it) and a restart: the game resumes at the name prompt.
         /// </summary>
-        private static void NewPlayerAtNamePrompt(GameSession game)
+        internal static void NewPlayerAtNamePrompt(GameSession game)
         {
             Assert.IsTrue(game.WaitForScene(SceneName.IntroScene));
             game.Click("GuestLogin");
@@ -61,6 +64,50 @@ namespace Game.Tests
             game.Click("Woman");
             Assert.AreEqual("This name is taken.", TryName(game, "redace"));
             Assert.AreEqual(nameof(SceneName.NamePrompt), GameSession.Scene);
+        }
+
+        /// <summary>Taps every open tutorial popup away (a tap anywhere on it closes it).</summary>
+        private static void TapPopups(GameSession game)
+        {
+            for (var i = 0; i < 5 && Object.FindObjectOfType<TutorialPopup>() != null; i++)
+            {
+                Host.TextConsole.Click(Object.FindObjectOfType<TutorialPopup>().gameObject);
+                game.Host.Step(30);
+            }
+        }
+
+        private static FlowState State => FirstTimeFlow.Instance.GetCurrentState();
+
+        /// <summary>
+        /// J31 as far as the screens allow: Buy1 (dialog) → the bought Drone → Build1, the first
+        /// guided module placed; the state is kept in "ftf" and survives a restart. (Further on,
+        /// the guided Reactor1x1 is not placed by a drag yet: see the closing report.)
+        /// </summary>
+        [Test]
+        public void FirstTimeFlow_LeadsANewPlayerFromBuyingToBuilding_AndResumesAfterARestart()
+        {
+            using var game = GameSession.Start();
+            Assert.IsTrue(game.WaitForScene(SceneName.IntroScene));
+            game.Click("GuestLogin");
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            Assert.AreEqual(FlowState.Buy1, State);
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<TutorialPopup>() != null, 5), "the first dialog shows");
+            TapPopups(game);
+            ShipyardTests.BuyShip(game, ShipClass.Fighter);
+            Assert.IsTrue(game.WaitFor(() => State == FlowState.Build1, 5), "buying the ship leads on to building it");
+
+            TapPopups(game);
+            Assert.IsTrue(game.WaitFor(() => game.Tree("Shipyard").Contains("m_editButton [button]"), 5));
+            game.Click("m_editButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("Ballistic1x1") != null, 5));
+            TapPopups(game);
+            Host.TextConsole.Drag(game.Host, Host.TextConsole.Find("Ballistic1x1"), Host.TextConsole.Find("Cell1_2"));
+            Assert.AreEqual(1, ShipyardUI.Instance.CurrentSlot.Main.GetShipSaveData().Cells.Count, "the guided gun is placed");
+            Assert.AreEqual(1, FirstTimeFlow.Instance.data.shipBuildIndex);
+
+            game.Restart();
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            Assert.AreEqual(FlowState.Build1, State, "the flow resumes where it was");
         }
     }
 }
