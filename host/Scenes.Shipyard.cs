@@ -78,6 +78,9 @@ namespace Host
             template.gameObject.SetActive(false);
             Placeholders.Get<Component>(tree, "_emptyTemplate").gameObject.SetActive(false);
 
+            // The repair timer of the shown ship: its countdown, instant-repair price and button.
+            Placeholders.Create<RepairTimer>(shipyard.transform, name: "RepairTimer");
+
             // The build camera is the main camera.
             var camera = Camera.main;
             Placeholders.Create<BuildCamera>(menu.transform, setup: c =>

@@ -325,6 +325,21 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Coroutines waiting on an operation go on as it completes (a loaded scene's: after its
+        /// objects' Awake and OnEnable, before their Start), as the engine resumes them.
+        /// </summary>
+        internal static void ResumeWaitingOn(object instruction)
+        {
+            foreach (var coroutine in _coroutines.ToArray())
+            {
+                if (!coroutine.IsDone && coroutine.Waiting == instruction && !coroutine.Owner._destroyed && coroutine.Owner.gameObject.activeInHierarchy)
+                {
+                    Advance(coroutine);
+                }
+            }
+        }
+
         private static bool Ready(Coroutine coroutine, bool endOfFrame)
         {
             switch (coroutine.Waiting)

@@ -96,6 +96,7 @@ namespace UnityEngine.SceneManagement
                 EngineLoop.FrameEnd -= Load;
                 LoadScene(sceneName, mode);
                 operation.Complete();
+                EngineLoop.ResumeWaitingOn(operation);
             }
             EngineLoop.FrameEnd += Load;
             return operation;

@@ -351,5 +351,46 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitFor(() => UnityEngine.Object.FindObjectOfType<UI.Popup.NotEnoughHardPopup>() != null));
             Assert.AreEqual(3, Yard.SlotsOpen);
         }
+
+        [Test]
+        public void J7_BattlesWearTheShip_RepairTimerGatesBattle_InstantRepairPays()
+        {
+            using var game = BattleTests.Start(); // a Dart: durability 10, repair 60 min or 100 hard
+            for (var battles = 0; Yard.GetTimeToRepairCurrent() <= 0; battles++)
+            {
+                Assert.Less(battles, 10, "each battle wears the ship by 1 (win) or 2 (loss)");
+                var durability = Yard.GetDurability(0);
+                game.Click("BattleButton");
+                Assert.IsTrue(game.WaitForScene(SceneName.RerollScene));
+                game.Click("Fight");
+                Assert.IsTrue(game.WaitForScene(SceneName.BattleScene));
+                Assert.IsTrue(game.WaitFor(() => BattleResultPopup.isReadyToEscapeWindow, 60));
+                game.Host.Step(30);
+                game.Click("OkButton");
+                Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+                Assert.IsTrue(game.WaitFor(() => Yard.GetDurability(0) < durability), "the server's durability comes back");
+            }
+            Assert.AreEqual(0, Yard.GetDurability(0));
+            Assert.IsTrue(Yard.IsRepairRequired());
+            var battle = GameObject.Find("BattleButton").GetComponent<UnityEngine.UI.Button>();
+            Assert.IsTrue(game.WaitFor(() => !battle.interactable), "no battle while the repair runs");
+            var timer = game.Tree("RepairTimer");
+            StringAssert.Contains("_timeText \"", timer);
+            StringAssert.Contains("_costText \"100\"", timer, "the Dart's full repair price");
+            var hard = PlayerData.Instance.HardCurrency;
+            Assert.Less(hard, 100);
+            game.Click("RepairTimer/_instantRepairButton"); // RepairCurrentShip
+            Assert.IsTrue(game.WaitFor(() => Popup<UI.Popup.NotEnoughHardPopup>() != null), "too little hard");
+            Popup<UI.Popup.NotEnoughHardPopup>().Close();
+            game.Cheat(CheatType.Hard, 100);
+            var repairPopup = Host.Placeholders.Get<UI.Popup.Popup>(Yard, "_repairPopup").name + "(Clone)";
+            var repaired = false;
+            BehaviourSingleton<UI.Popup.PopupManager>.Instance.PopupShown += p => repaired |= ((Component)p).name == repairPopup;
+            game.Click("RepairTimer/_instantRepairButton"); // → InstantRepair
+            Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.HardCurrency == hard, 5), "the price is taken");
+            Assert.IsTrue(game.WaitFor(() => battle.interactable && repaired), "the repair popup, and ready again");
+            Assert.AreEqual(10, Yard.GetDurability(0));
+            StringAssert.Contains("_costText \"0\"", game.Tree("RepairTimer"), "the timer stops");
+        }
     }
 }

@@ -76,15 +76,36 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Drags a module from the picker onto a cell; the guided step moves on.</summary>
+        private static void Place(GameSession game, string module, string cell, int step)
+        {
+            TapPopups(game);
+            Host.TextConsole.Drag(game.Host, Host.TextConsole.Find("_containerRectTransform/" + module), Host.TextConsole.Find(cell));
+            Assert.AreEqual(step, FirstTimeFlow.Instance.data.shipBuildIndex, module + " is placed on " + cell);
+            Assert.AreEqual(step, ShipyardUI.Instance.CurrentSlot.Main.GetShipSaveData().Cells.Count);
+        }
+
+        /// <summary>A tutorial battle from the yard's battle button to the result's OK, back in the menu.</summary>
+        private static void Battle(GameSession game, SceneName then = SceneName.PlayerMenu)
+        {
+            TapPopups(game);
+            game.Click("BattleButton");
+            Assert.IsTrue(game.WaitForScene(SceneName.BattleScene), "a battle against the flow's enemy");
+            Assert.IsTrue(game.WaitFor(() => BattleResultPopup.isReadyToEscapeWindow, 60), "the battle ends and its result shows");
+            game.Host.Step(30);
+            game.Click("OkButton");
+            Assert.IsTrue(game.WaitForScene(then));
+        }
+
         private static FlowState State => FirstTimeFlow.Instance.GetCurrentState();
 
         /// <summary>
-        /// J31 as far as the screens allow: Buy1 (dialog) → the bought Drone → Build1, the first
-        /// guided module placed; the state is kept in "ftf" and survives a restart. (Further on,
-        /// the guided Reactor1x1 is not placed by a drag yet: see the closing report.)
+        /// J31: Buy1 (the Drone) → Build1 (the guided placements, taps, accept) → Battle1 → Tech1
+        /// (Ballistic1x2) → Build2 → Battle2 → Buy2 (the Dart) → Build3 → Battle3 → Nickname →
+        /// AfterFlow; the state is kept in "ftf" and survives a restart.
         /// </summary>
         [Test]
-        public void FirstTimeFlow_LeadsANewPlayerFromBuyingToBuilding_AndResumesAfterARestart()
+        public void FirstTimeFlow_LeadsANewPlayerFromBuyingToTheNamePrompt_AndResumesAfterARestart()
         {
             using var game = GameSession.Start();
             Assert.IsTrue(game.WaitForScene(SceneName.IntroScene));
@@ -101,13 +122,87 @@ namespace Game.Tests
             game.Click("m_editButton");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("Ballistic1x1") != null, 5));
             TapPopups(game);
-            Host.TextConsole.Drag(game.Host, Host.TextConsole.Find("Ballistic1x1"), Host.TextConsole.Find("Cell1_2"));
-            Assert.AreEqual(1, ShipyardUI.Instance.CurrentSlot.Main.GetShipSaveData().Cells.Count, "the guided gun is placed");
-            Assert.AreEqual(1, FirstTimeFlow.Instance.data.shipBuildIndex);
+            Place(game, "Ballistic1x1", "Cell1_2", 1);
+            Place(game, "Ballistic1x1", "Cell1_3", 2);
+            Place(game, "Reactor1x1", "Cell1_1", 3);
+            Place(game, "Engine1x1", "Cell1_0", 4);
+            Place(game, "Armor1x1", "Cell0_1", 5);
+            foreach (var cell in new[] { "Cell1_4", "Cell2_1" })
+            {
+                TapPopups(game);
+                Host.TextConsole.Drag(game.Host, Host.TextConsole.Find(cell), Host.TextConsole.Find(cell));
+            }
+            Assert.AreEqual(7, ShipyardUI.Instance.CurrentSlot.Main.GetShipSaveData().Cells.Count, "a tap repeats the armour");
+            TapPopups(game);
+            game.Click("_acceptButton");
+            Assert.IsTrue(game.WaitFor(() => State == FlowState.Battle1, 5), "the built ship leads on to the first battle");
+            Battle(game);
+            Assert.AreEqual(FlowState.Tech1, State, "the battle leads on to the tech tree");
+            TapPopups(game);
+            game.Click("m_techTreeButton");
+            TapPopups(game);
+            Assert.IsTrue(game.WaitFor(() => GameObject.Find("TechTreeButtonBallistic1x2") != null));
+            game.Click("TechTreeButtonBallistic1x2/_button");
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<ModuleInfoPopup>() != null));
+            game.Click("_buyButton");
+            Assert.IsTrue(game.WaitFor(() => State == FlowState.Build2, 5), "the unlocked tech leads on to the second build");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("TechTreeButtonBallistic1x2").Contains("_actionText \"Upgrade\""), 5), "the tech shows as bought");
+            TapPopups(game);
+            game.Click("m_shipyardButton");
+            TapPopups(game);
+            Assert.IsTrue(game.WaitFor(() => game.Tree("Shipyard").Contains("m_editButton [button]"), 5));
+            game.Click("m_editButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("_containerRectTransform/Ballistic1x2") != null, 5));
+            TapPopups(game);
+            Host.TextConsole.Drag(game.Host, Host.TextConsole.Find("_containerRectTransform/Ballistic1x2"), Host.TextConsole.Find("Cell1_2"));
+            Assert.AreEqual(6, ShipyardUI.Instance.CurrentSlot.Main.GetShipSaveData().Cells.Count, "the long gun takes the two guns' place");
+            TapPopups(game);
+            game.Click("_acceptButton");
+            Assert.IsTrue(game.WaitFor(() => State == FlowState.Battle2, 5), "the rebuilt ship leads on to the second battle");
+            Battle(game);
+            Assert.AreEqual(FlowState.Buy2, State, "the second battle leads on to buying a second ship");
+            TapPopups(game);
+            game.Click("_buyShipButton");
+            game.Click("CategoryFighter/_button");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Buy && UI.Doors.Instance.IsOpen));
+            TapPopups(game);
+            game.Click("m_buyRightButton");
+            game.Host.Step(30);
+            TapPopups(game);
+            StringAssert.Contains("Dart", game.Tree("m_shipInfoPanel"));
+            game.Click("_buyButton");
+            Assert.IsTrue(game.WaitFor(() => State == FlowState.Build3, 5), "buying the second ship leads on to building it");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance != null && ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard && UI.Doors.Instance.IsOpen, 10));
+            TapPopups(game);
+            game.Click("m_editButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("_containerRectTransform/Ballistic1x1") != null, 5));
+            TapPopups(game);
+            game.Click("_containerRectTransform/Ballistic1x1"); // the guided tap on a module shows its info
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<ModuleInfoPopup>() != null, 5));
+            Object.FindObjectOfType<ModuleInfoPopup>().Close();
+            game.Host.Step(30);
+            foreach (var (module, cell) in new[] { ("Ballistic1x1", "Cell1_2"), ("Ballistic1x1", "Cell1_3"), ("Ballistic1x1", "Cell1_4"), ("Ballistic1x1", "Cell2_2"),
+                         ("Ballistic1x1", "Cell2_3"), ("Ballistic1x1", "Cell2_4"), ("Reactor1x1", "Cell1_1"), ("Reactor1x1", "Cell2_1"),
+                         ("Engine1x1", "Cell1_0"), ("Engine1x1", "Cell2_0"), ("Armor1x1", "Cell0_1"), ("Armor1x1", "Cell3_1") })
+            {
+                TapPopups(game);
+                Host.TextConsole.Drag(game.Host, Host.TextConsole.Find("_containerRectTransform/" + module), Host.TextConsole.Find(cell));
+            }
+            Assert.AreEqual(12, ShipyardUI.Instance.CurrentSlot.Main.GetShipSaveData().Cells.Count, "the second ship is filled");
+            TapPopups(game);
+            game.Click("_acceptButton");
+            Assert.IsTrue(game.WaitFor(() => State == FlowState.Battle3, 5), "the second ship built leads on to the third battle");
+            Battle(game, SceneName.NamePrompt);
+            Assert.AreEqual(FlowState.Nickname, State, "the third battle leads on to the name prompt");
+            game.Click("Man");
+            Assert.AreEqual("", TryName(game, "RedAce"));
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            Assert.AreEqual(FlowState.AfterFlow, State);
+            Assert.AreEqual("RedAce", PlayerData.Instance.Nickname);
 
             game.Restart();
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
-            Assert.AreEqual(FlowState.Build1, State, "the flow resumes where it was");
+            Assert.AreEqual(FlowState.AfterFlow, State, "the flow resumes where it was");
         }
     }
 }
