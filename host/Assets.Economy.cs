@@ -17,20 +17,10 @@ namespace Host
         static partial void ConfigureEconomy(ProjectInstaller installer)
         {
             var manager = Placeholders.Get<PopupManager>(installer, "_popupManager");
-            var prefabs = Placeholders.Get<Popup[]>(manager, "_popupPrefabs");
-            for (var i = 0; i < prefabs.Length; i++)
-            {
-                if (prefabs[i] is ShopPopup)
-                {
-                    prefabs[i] = ShopPopupPrefab();
-                }
-                else if (prefabs[i] is ExchangePopup exchange)
-                {
-                    // Each pack's button is the pack itself.
-                    Placeholders.Set(exchange, "_buttonPrefab", Placeholders.Prefab<ExchangeButton>(name: "ExchangeButton",
-                        setup: b => Placeholders.Set(b, "_button", b.gameObject.AddComponent<Button>())));
-                }
-            }
+            ReplacePopupPrefab(installer, ShopPopupPrefab);
+            // Each pack's button is the pack itself.
+            Placeholders.Set(PopupPrefab<ExchangePopup>(installer), "_buttonPrefab", Placeholders.Prefab<ExchangeButton>(name: "ExchangeButton",
+                setup: b => Placeholders.Set(b, "_button", b.gameObject.AddComponent<Button>())));
             // The daily tasks: one task per quest number the tasks count (DailyTask.UpdateButtons).
             Placeholders.Set(manager, "_dailyActivitiesPopup", Placeholders.Prefab<DailyActivitiesPopup>(name: "DailyActivitiesPopup", setup: popup =>
             {

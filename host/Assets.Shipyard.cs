@@ -13,58 +13,44 @@ namespace Host
     {
         static partial void ConfigureShipyard(ProjectInstaller installer)
         {
-            var manager = Placeholders.Get<PopupManager>(installer, "_popupManager");
-            var prefabs = Placeholders.Get<Popup[]>(manager, "_popupPrefabs");
-            for (var i = 0; i < prefabs.Length; i++)
+            // The parameter panel prefab holds its panel.
+            Placeholders.Set(PopupPrefab<ModuleInfoPopup>(installer), "_parameterPanelPrefab", Placeholders.Prefab<UI.ModuleInfo.ModuleParameterPanel>().gameObject);
+
+            // The parameter scheme holds four parameter toggles (Parameter1..Parameter4).
+            ReplacePopupPrefab(installer, () => Placeholders.Prefab<UI.ModuleParameterUpgrade.ModuleUpgradesPopup>(setup: popup =>
+                Placeholders.Set(popup, "_moduleParametersUpgradePanel", Placeholders.Create<UI.ModuleParameterUpgrade.ModuleParametersUpgradePanel>(
+                    popup.transform, name: "_moduleParametersUpgradePanel", setup: scheme =>
+                        Placeholders.Set(scheme, "_moduleParameters", Enumerable.Range(1, 4).Select(n =>
+                            Placeholders.Create<UI.ModuleParameterUpgrade.ModuleParameterUpgradePanel>(scheme.transform, name: "Parameter" + n,
+                                setup: panel => panel.gameObject.AddComponent<Toggle>())).ToList())))));
+
+            // The back button (none selected) and the OK button (some selected) close the selection.
+            ReplacePopupPrefab(installer, () => Placeholders.Prefab<BoosterSelectionPopup>(setup: popup =>
             {
-                if (prefabs[i] is ModuleInfoPopup info)
+                foreach (var field in new[] { "_backButton", "_okButton" })
                 {
-                    // The parameter panel prefab holds its panel.
-                    Placeholders.Set(info, "_parameterPanelPrefab", Placeholders.Prefab<UI.ModuleInfo.ModuleParameterPanel>().gameObject);
+                    var button = new GameObject(field, typeof(RectTransform)).AddComponent<Button>();
+                    button.transform.SetParent(popup.transform, false);
+                    button.onClick.AddPersistentListener(popup, nameof(Popup.Close));
+                    Placeholders.Set(popup, field, button.gameObject);
                 }
-                else if (prefabs[i] is UI.ModuleParameterUpgrade.ModuleUpgradesPopup)
+            }));
+
+            // One copy and one clear button per build, named by the build's number.
+            ReplacePopupPrefab(installer, () => Placeholders.Prefab<ShipBuildPopup>(setup: popup =>
+            {
+                List<Button> Buttons(string prefix) => Enumerable.Range(1, 3).Select(n =>
                 {
-                    // The parameter scheme holds four parameter toggles (Parameter1..Parameter4).
-                    prefabs[i] = Placeholders.Prefab<UI.ModuleParameterUpgrade.ModuleUpgradesPopup>(setup: popup =>
-                        Placeholders.Set(popup, "_moduleParametersUpgradePanel", Placeholders.Create<UI.ModuleParameterUpgrade.ModuleParametersUpgradePanel>(
-                            popup.transform, name: "_moduleParametersUpgradePanel", setup: scheme =>
-                                Placeholders.Set(scheme, "_moduleParameters", Enumerable.Range(1, 4).Select(n =>
-                                    Placeholders.Create<UI.ModuleParameterUpgrade.ModuleParameterUpgradePanel>(scheme.transform, name: "Parameter" + n,
-                                        setup: panel => panel.gameObject.AddComponent<Toggle>())).ToList()))));
-                }
-                else if (prefabs[i] is BoosterSelectionPopup)
-                {
-                    // The back button (none selected) and the OK button (some selected) close the selection.
-                    prefabs[i] = Placeholders.Prefab<BoosterSelectionPopup>(setup: popup =>
-                    {
-                        foreach (var field in new[] { "_backButton", "_okButton" })
-                        {
-                            var button = new GameObject(field, typeof(RectTransform)).AddComponent<Button>();
-                            button.transform.SetParent(popup.transform, false);
-                            button.onClick.AddPersistentListener(popup, nameof(Popup.Close));
-                            Placeholders.Set(popup, field, button.gameObject);
-                        }
-                    });
-                }
-                else if (prefabs[i] is ShipBuildPopup)
-                {
-                    // One copy and one clear button per build, named by the build's number.
-                    prefabs[i] = Placeholders.Prefab<ShipBuildPopup>(setup: popup =>
-                    {
-                        List<Button> Buttons(string prefix) => Enumerable.Range(1, 3).Select(n =>
-                        {
-                            var go = new GameObject(prefix + n, typeof(RectTransform));
-                            go.transform.SetParent(popup.transform, false);
-                            return go.AddComponent<Button>();
-                        }).ToList();
-                        Placeholders.Set(popup, "_copyButtons", Buttons("CopyTo"));
-                        Placeholders.Set(popup, "_clearButtons", Buttons("Clear"));
-                        var close = new GameObject("_closeButton", typeof(RectTransform)).AddComponent<Button>();
-                        close.transform.SetParent(popup.transform, false);
-                        close.onClick.AddPersistentListener(popup, nameof(Popup.Close));
-                    });
-                }
-            }
+                    var go = new GameObject(prefix + n, typeof(RectTransform));
+                    go.transform.SetParent(popup.transform, false);
+                    return go.AddComponent<Button>();
+                }).ToList();
+                Placeholders.Set(popup, "_copyButtons", Buttons("CopyTo"));
+                Placeholders.Set(popup, "_clearButtons", Buttons("Clear"));
+                var close = new GameObject("_closeButton", typeof(RectTransform)).AddComponent<Button>();
+                close.transform.SetParent(popup.transform, false);
+                close.onClick.AddPersistentListener(popup, nameof(Popup.Close));
+            }));
         }
     }
 }

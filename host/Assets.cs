@@ -116,6 +116,19 @@ namespace Host
             return factory;
         }
 
+        private static Popup[] PopupPrefabs(ProjectInstaller installer) =>
+            Placeholders.Get<Popup[]>(Placeholders.Get<PopupManager>(installer, "_popupManager"), "_popupPrefabs");
+
+        /// <summary>The popup prefab of type T among PopupManager's prefabs (one per type).</summary>
+        private static T PopupPrefab<T>(ProjectInstaller installer) where T : Popup => PopupPrefabs(installer).OfType<T>().Single();
+
+        /// <summary>Puts in place of the blank popup prefab of type T the one that build makes.</summary>
+        private static void ReplacePopupPrefab<T>(ProjectInstaller installer, Func<T> build) where T : Popup
+        {
+            var prefabs = PopupPrefabs(installer);
+            prefabs[Array.FindIndex(prefabs, p => p is T)] = build();
+        }
+
         private static PopupManager PopupManagerPrefab()
         {
             return Placeholders.Create<PopupManager>(setup: manager =>
