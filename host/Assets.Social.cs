@@ -43,6 +43,10 @@ namespace Host
                 }
             }));
 
+            // The VK invite popup lists the friends on plates, each with its invite button.
+            ReplacePopupPrefab(installer, () => Placeholders.Prefab<InviteFriendsPopup>(setup: popup =>
+                Placeholders.Set(popup, "_friendPlatePrefab", Placeholders.Prefab<FriendPanel>(name: "FriendPlate").transform)));
+
             // The notifications on the controller's object: come-back reminders after one and three days.
             var notifications = Placeholders.Get<PushNotificationController>(installer, "_notificationController");
             var comeback = notifications.gameObject.AddComponent<UserComebackPushNotification>();

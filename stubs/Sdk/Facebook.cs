@@ -115,6 +115,9 @@ namespace Facebook.Unity
         // Test hook: the user ids of the signed-in user's friends that /me/friends reports (none by default).
         public static List<string> StandInFriendIds { get; } = new List<string>();
 
+        // Test hook: the dialogs opened (invites and shares), one line each.
+        public static List<string> StandInDialogs { get; } = new List<string>();
+
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
             SdkLoop.Post(() =>
@@ -178,6 +181,8 @@ namespace Facebook.Unity
             IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "",
             FacebookDelegate<IAppRequestResult> callback = null)
         {
+            UnityEngine.Debug.Log($"[FB stand-in] app request: {title}");
+            StandInDialogs.Add($"AppRequest \"{title}\" \"{message}\" filters {string.Join(",", filters ?? Array.Empty<object>())}");
             SdkLoop.Post(() =>
             {
                 var result = new FacebookResult();
@@ -198,6 +203,7 @@ namespace Facebook.Unity
             string linkDescription = "", Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null)
         {
             UnityEngine.Debug.Log($"[FB stand-in] feed share: {linkName} {link}");
+            StandInDialogs.Add($"FeedShare \"{linkName}\" \"{linkCaption}\" {link} {picture}");
             SdkLoop.Post(() =>
             {
                 var result = new FacebookResult { Cancelled = true, RawResult = "{\"cancelled\":true}" };

@@ -1,4 +1,4 @@
-// Stand-in for the VK plug-in's own types (VkApi, VKToken, VKRequest, VKList, Error, GlobalErrorHandler): local sign-in with a token made here, API calls answer an empty list.
+// Stand-in for the VK plug-in's own types (VkApi, VKToken, VKRequest, VKList, Error, GlobalErrorHandler): local sign-in with a token made here, API calls answer the friends a test sets (none by default).
 using System;
 using System.Collections.Generic;
 using StandIns;
@@ -55,6 +55,10 @@ namespace com.calroRix.VkUnityPlugin
         public static VkApi VkApiInstance { get; private set; }
         public static VKToken CurrentToken { get; internal set; } = new VKToken();
 
+        // Test hooks: the signed-in user's friends (ids; named "Friend <id>") and the API methods called, with their parameters.
+        public static List<string> StandInFriendIds { get; } = new List<string>();
+        public static List<string> StandInCalls { get; } = new List<string>();
+
         public event Action LoggedIn;
         public event EventHandler<Error> AccessDenied;
 
@@ -100,7 +104,12 @@ namespace com.calroRix.VkUnityPlugin
                 else
                 {
                     request.error = null;
-                    request.response = "{\"response\":{\"count\":0,\"items\":[]}}";
+                    StandInCalls.Add(request.url);
+                    Debug.Log("[VK stand-in] call " + request.url);
+                    var items = request.url.StartsWith("friends.get", StringComparison.Ordinal) ? StandInFriendIds.ConvertAll(id => $"\"{id}\"")
+                        : request.url.StartsWith("apps.getFriendsList", StringComparison.Ordinal) ? StandInFriendIds.ConvertAll(id => $"{{\"id\":\"{id}\",\"first_name\":\"Friend\",\"last_name\":\"{id}\"}}")
+                        : new List<string>();
+                    request.response = $"{{\"response\":{{\"count\":{items.Count},\"items\":[{string.Join(",", items)}]}}}}";
                 }
                 request.CallBackFunction?.Invoke(request);
             });

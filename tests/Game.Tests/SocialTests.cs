@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using com.calroRix.VkUnityPlugin;
 using Data;
 using Facebook.Unity;
 using Leagues;
@@ -24,25 +25,23 @@ namespace Game.Tests
         {
             FB.LogOut();
             FB.StandInFriendIds.Clear();
+            FB.StandInDialogs.Clear();
+            VKToken.ResetToken();
+            VkApi.StandInFriendIds.Clear();
+            VkApi.StandInCalls.Clear();
             NotificationManager.CancelAll();
         }
 
         private static GameSession Veteran() => GameSession.StartVeteran(5000, 50);
 
-        private static string CallServer(string endpoint, Dictionary<string, string> form, GameSession game)
-        {
-            form["sessionID"] = PlayerData.Instance?.SessionId;
-            return game.Host.Server.Handle(endpoint, form);
-        }
-
-        /// <summary>Another account of the server, signed in with Facebook as that user (its link) at that rating.</summary>
-        private static void OtherPlayer(GameSession game, string device, string facebookUser, int rating)
+        /// <summary>Another account of the server, signed in with the network (Facebook, Vkontakte) as that user (its link) at that rating.</summary>
+        private static void OtherPlayer(GameSession game, string device, string socialUser, int rating, string network = "Facebook")
         {
             var form = new Dictionary<string, string> { ["deviceId"] = device };
-            if (facebookUser != null)
+            if (socialUser != null)
             {
-                form["socialType"] = "Facebook";
-                form["socialToken"] = "token." + facebookUser;
+                form["socialType"] = network;
+                form["socialToken"] = "token." + socialUser;
             }
             var session = Newtonsoft.Json.Linq.JObject.Parse(game.Host.Server.Handle("AuthenticationServer", form))["sessionID"].ToString();
             game.Host.Server.Handle("Cheat", new Dictionary<string, string> { ["sessionID"] = session, ["type"] = ((int)CheatType.Rating).ToString(), ["value"] = rating.ToString() });
@@ -88,11 +87,54 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitFor(() => game.Tree("Social").Contains("ClaimFriendsReward [button, off]")), "the reward's cooldown starts");
             StringAssert.Contains("_claimLockedState", game.Tree("Social"), "the locked state with its countdown");
 
+            game.Click("InviteFriends");
+            Assert.AreEqual("AppRequest \"Join me!\" \"Build ships and fight with me.\" filters app_non_users", FB.StandInDialogs.Single(), "Facebook's invite dialog");
+            PopupManager.Instance.ShowLeagueUpPopup(Settings.Instance.LeagueConfig.Leagues[1]); // as a won battle's result shows it
+            game.Click("_shareButton");
+            Assert.AreEqual("FeedShare \"Silver league\" \"New league! Silver league\" http://game-site.example/ http://game-site.example/leagues/silver.png", FB.StandInDialogs.Last());
+            StringAssert.DoesNotContain("_shareButton", game.Tree("LeagueUp(Clone)"), "one share per league");
+            game.Click("_closeButton");
+
             FB.LogOut(); // a new process starts signed out of Facebook
             game.Restart();
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
             Assert.AreEqual(playerId, PlayerData.Instance.PlayerId, "a later start logs in with the social account");
             Assert.IsTrue(FB.IsLoggedIn);
+        }
+
+        [Test]
+        public void J24_VkLogin_LinksTheAccount_FindsFriends_AndInvitesThem()
+        {
+            using var game = Veteran();
+            DismissRatePrompt(game);
+            OtherPlayer(game, "friend-device", "777", 900, "Vkontakte");
+            VkApi.StandInFriendIds.Add("777");
+            var playerId = PlayerData.Instance.PlayerId;
+
+            game.Click("m_optionsButton");
+            game.Click("SocialConnect");
+            game.Click("VkButton");
+            game.Click("Yes");
+            Assert.IsTrue(game.WaitFor(() => Resolve<Friends.FriendService>().Friends.Count == 1), "the VK friend's account, from GetFriendData");
+            Assert.AreEqual(Server.LoginType.Vkontakte, ServerManager.Instance.GetLoginType());
+            Assert.AreEqual(playerId, PlayerData.Instance.PlayerId, "the guest account got the link");
+            StringAssert.Contains("_socialNetworkLabel \"Connected\"", game.Tree("Options"));
+
+            game.Click("m_socialButton");
+            game.Click("InviteFriends"); // VK invites from the game's own list
+            Assert.IsTrue(game.WaitFor(() => game.Tree("InviteFriendsPopup(Clone)").Contains("_name \"Friend 777\"")));
+            game.Host.Step(); // the plate starts (and listens) the frame after it is made
+            game.Click("_inviteButton");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("InviteFriendsPopup(Clone)").Contains("_inviteButton [button, off]")), "invited once");
+            StringAssert.StartsWith("apps.sendRequest?type=invite&user_id=777&text=Build ships", VkApi.StandInCalls.Last());
+
+            VKToken.ResetToken(); // a new process starts without the token
+            game.Restart();
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            Assert.AreEqual(playerId, PlayerData.Instance.PlayerId, "a later start logs in with VK");
+            Assert.IsTrue(VkApi.VkApiInstance.IsUserLoggedIn);
+            var device = new Dictionary<string, string> { ["deviceId"] = "new-device", ["socialType"] = "Vkontakte", ["socialToken"] = VkApi.CurrentToken.access_token };
+            StringAssert.Contains($"\"id\":\"{playerId}\"", game.Host.Server.Handle("AuthenticationServer", device), "another device finds the account by VK");
         }
 
         [Test]
