@@ -36,6 +36,25 @@ namespace Host
                 Placeholders.Get<ShipCategory>(selector, "_categoryTemplate").gameObject.AddComponent<NamedAfterText>().Prefix = "Category";
             }
 
+            // The buy tab's states hold their own parts (BuyUI.SetState shows one state): the buy button and
+            // price, the purchase above the player's level, the research button.
+            var buyUi = Placeholders.Get<BuyUI>(shipyard, "_buyUI");
+            foreach (var (state, parts) in new[]
+            {
+                ("_normalState", new[] { "_buyButton", "_buyPrice" }),
+                ("_lockedState", new[] { "_buyLockedButton", "_buyLockedPrice", "_lockedText" }),
+                ("_researchState", new[] { "_researchButton" }),
+            })
+            {
+                foreach (var part in parts)
+                {
+                    Placeholders.Get<Component>(buyUi, part).transform.SetParent(Placeholders.Get<GameObject>(buyUi, state).transform, false);
+                }
+            }
+
+            // The helper's messages (BuildHelper, one for the scene) show over every shipyard tab, not only the build tab.
+            Placeholders.Get<BuildHelper>(Placeholders.Get<BuildUi>(shipyard, "_buildUi"), "_buildHelper").transform.SetParent(shipyard.transform, false);
+
             // The build area covers the screen (screen pixels: 1280 x 720) behind the module picker;
             // the code finds it by the name "BuildArea".
             var area = Placeholders.Create<BuildArea>(menu.transform, name: "BuildArea");

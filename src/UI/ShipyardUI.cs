@@ -253,7 +253,6 @@ namespace UI
 		internal void ShowYardUi()
 		{
 			CurrentTab = ShipyardTabType.Yard;
-            _showShipGridAtStop = false;
             m_shipInfoPanel.gameObject.SetActive(_firstTimeFlow.IsAfterFlow());
 			m_shipInfoPanel.Move(-245f);
 			PositionShips(buying: false);

@@ -108,7 +108,9 @@ namespace GameServer
             }
             else
             {
-                if (p.Level < bp.lr)
+                // As BuyUI shows it: the level requirement holds for free ships only; a researched ship is
+                // bought at any level.
+                if (bp.SchemeCost == 0 && p.Level < bp.lr)
                 {
                     throw Reject(bp.name + " needs level " + bp.lr);
                 }

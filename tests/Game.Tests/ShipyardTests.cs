@@ -13,12 +13,15 @@ namespace Game.Tests
     /// <summary>J4–J8: the shipyard, building, variants, buying and research, slots and repair, tech and modules.</summary>
     public class ShipyardTests
     {
-        internal static void BuyShip(GameSession game, ShipClass shipClass)
+        internal static void BuyShip(GameSession game, ShipClass shipClass, bool buy = true)
         {
             game.Click("_buyShipButton");
             game.Click("Category" + shipClass + "/_button");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Buy && UI.Doors.Instance.IsOpen));
-            game.Click("_buyButton");
+            if (buy)
+            {
+                game.Click("_buyButton");
+            }
         }
 
         internal static void Unlock(GameSession game, params string[] modules)
@@ -264,12 +267,12 @@ namespace Game.Tests
         }
 
         [Test]
-        public void J6_ShipMod_GatesItsCells_NeedsItsPrice_ThenOpensThem()
+        public void J6_ShipMod_GatesItsCells_NeedsItsPrice_ThenOpensThemToTheDesign()
         {
             using var game = GameSession.StartVeteran(hard: 20);
             BuyShip(game, ShipClass.Corvette); // the Hawk
             Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0) != null && UI.Doors.Instance.IsOpen && game.Tree("Shipyard").Contains("m_modButton [button]")));
-            Unlock(game, "Armor1x1");
+            Unlock(game, "Armor1x1", "Ballistic1x1", "Reactor1x1", "Engine1x1");
             StringAssert.Contains("_cells \"19\"", game.Tree("m_shipInfoPanel"));
             Assert.IsTrue(game.WaitFor(() => UI.Doors.Instance.IsOpen && game.Tree("Shipyard").Contains("m_editButton [button]")));
             game.Click("m_editButton");
@@ -296,6 +299,25 @@ namespace Game.Tests
             Assert.AreEqual(120 - 30, PlayerData.Instance.HardCurrency);
             game.Click("_modUi/_backButton");
             Assert.IsTrue(game.WaitFor(() => game.Tree("m_shipInfoPanel").Contains("_cells \"21\"")), "the side pods' two cells are open");
+
+            // The grid hidden when the mods tab closes shows again once the yard's camera stops.
+            Assert.IsTrue(game.WaitFor(() => GameObject.Find("Cell0_3") != null && game.Tree("Shipyard").Contains("m_editButton [button]")));
+            game.Click("m_editButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("Reactor1x1") != null && GameObject.Find("Cell2_5") != null), "the rows show top last");
+            Drag(game, "Armor1x1", "Cell0_3");
+            Assert.AreEqual(1, Modules, "the opened side pod cell takes a module");
+            Drag(game, "Ballistic1x1", "Cell2_5");
+            Drag(game, "Engine1x1", "Cell1_0");
+            Drag(game, "Reactor1x1", "Cell3_0");
+            Drag(game, "_containerRectTransform/Armor1x1", "Cell4_3"); // the picker's, not the placed one
+            foreach (var cell in new[] { "1_4", "2_4", "3_4", "1_3", "2_3", "3_3" }.Concat(from y in new[] { 1, 2 } from x in Enumerable.Range(0, 5) select x + "_" + y))
+            {
+                Tap(game, "Cell" + cell);
+            }
+            Assert.AreEqual(21, Modules);
+            game.Click("_acceptButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard), "a full design is saved: " + Helper);
+            Assert.IsTrue(Yard.GetSlotData(0).CurrentBuildData.Main.Cells.Any(c => c.X == 0 && c.Y == 3 && c.Module == "Armor1x1"), "with the side pod's module");
         }
 
         [Test]
@@ -329,6 +351,50 @@ namespace Game.Tests
             game.Click("ConfirmSellSchemePopup(Clone)/_yesButton"); // SchemeService → SellShipSchemes
             Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.SoftCurrency == 100500));
             Assert.IsFalse(PlayerData.Instance.ShipSchemes.Schemes.Any(x => x.Count > 0), "every Hawk scheme sold");
+        }
+
+        [Test]
+        public void J6_ResearchTheValkyrieAndItsWings_TooFewSchemesShowTheHelper_ThenBothAreBought()
+        {
+            using var game = GameSession.StartVeteran(); // level 3; the Valkyrie (level 5) asks 5 schemes, its wings 3
+            void WithSchemes(int count)
+            {
+                game.Cheat(CheatType.Schemes, count, "Valkyrie");
+                game.Restart(); // the schemes come with the login
+                Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+                BuyShip(game, ShipClass.Frigate, buy: false);
+            }
+            int Schemes() => PlayerData.Instance.ShipSchemes.Schemes.Where(x => x.Id == "Valkyrie").Sum(x => x.Count);
+
+            WithSchemes(4);
+            StringAssert.Contains("_counter \"4/5\"", game.Tree("_buyUI"));
+            StringAssert.DoesNotContain("_buyButton", game.Tree("_buyUI"), "only research is offered");
+            game.Click("_researchState/_researchButton");
+            StringAssert.Contains("Not enough ship schemes", game.Tree("_buildHelper"), "the helper over the buy tab");
+            Assert.IsEmpty(PlayerData.Instance.ShipSchemes.UnlockedShips);
+
+            WithSchemes(4); // 5 for the ship, 3 for its wings
+            game.Click("_researchState/_researchButton"); // ResearchShip
+            Assert.IsTrue(game.WaitFor(() => game.Tree("_buyUI").Contains("_buyPrice \"20.000\"")), "researched: it is bought for credits");
+            Assert.AreEqual(3, Schemes());
+            game.Click("_buyButton");
+            Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0)?.Blueprint == "Valkyrie" && UI.Doors.Instance.IsOpen && game.Tree("Shipyard").Contains("m_modButton [button]")));
+            Assert.AreEqual(80000, PlayerData.Instance.SoftCurrency);
+
+            game.Click("m_modButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardTabType.Mods == ShipyardUI.Instance.CurrentTab));
+            game.Click("ModButton(Clone)/_button"); // the second: the wings
+            var mod = game.Tree("_modUi");
+            StringAssert.Contains("_modName \"Wings\"", mod);
+            StringAssert.Contains("3</color>/3\"", mod, "the research price");
+            StringAssert.DoesNotContain("_purchaseButton", mod);
+            game.Click("_modUi/_researchButton"); // ResearchShipMod
+            Assert.IsTrue(game.WaitFor(() => game.Tree("_modUi").Contains("_purchaseButton")), "researched: it is bought for hard");
+            Assert.AreEqual(0, Schemes());
+            Assert.AreEqual(2, PlayerData.Instance.ShipSchemes.UnlockedShips.Single().ModMask);
+            game.Click("_purchaseButton");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("_modUi").Contains("(Owned)")));
+            Assert.AreEqual(10000 - 80, PlayerData.Instance.HardCurrency);
         }
 
         [Test]
