@@ -1,4 +1,4 @@
-// Host (the engine's part): the player menu's economy parts: the shop button, the monitors, the rewarded video, offer wall, try-ship, cancel-trial, special offer, free offer, chest, referred ship, daily task and galaxy scanner buttons.
+// Host (the engine's part): the player menu's economy parts: the shop button, the monitors, the rewarded video, offer wall, try-ship, cancel-trial, special offer, free offer, chest, free repair, referred ship, daily task and galaxy scanner buttons.
 using UI;
 
 namespace Host
@@ -36,6 +36,9 @@ namespace Host
             // Free offers and their chests (J18).
             Placeholders.Create<UI.Controls.FreeOfferButton>(menu.transform, name: "FreeOfferButton");
             Placeholders.Create<UI.Controls.FreeOfferChestButton>(menu.transform, name: "FreeOfferChestButton");
+            // A chest's free repairs: with the instant repair, in the yard's repair view that shows while a repair runs.
+            var repairView = Placeholders.Get<UnityEngine.GameObject>(shipyard.GetComponentInChildren<RepairTimer>(true), "_container");
+            Placeholders.Create<UI.Controls.FreeRepairButton>(repairView.transform, name: "FreeRepairButton");
             // Referred ships (J19): bought ships waiting for the player's level or a free slot.
             Placeholders.Create<UI.Controls.ReferredShipTakeButton>(menu.transform, name: "ReferredShipTakeButton");
         }

@@ -251,7 +251,7 @@ namespace GameServer
             if (now >= p.DailyReset)
             {
                 p.DailyWasReset = p.DailyReset > 0;
-                p.DailyReset = Rules.NextDay(now);
+                p.DailyReset = NextDailyReset(now);
                 p.DailyClaimed.Clear();
             }
             if (now >= p.ClassReset)

@@ -89,7 +89,7 @@ namespace Game.Tests
         }
 
         /// <summary>Steps the battle to its result window (the player's ship is built first).</summary>
-        private static string FightToResult(GameSession game)
+        internal static string FightToResult(GameSession game)
         {
             Assert.IsTrue(game.WaitForScene(SceneName.BattleScene), "the battle scene");
             Assert.IsTrue(game.WaitFor(() => BattleResultPopup.isReadyToEscapeWindow, 60), "the battle ends and its result shows");

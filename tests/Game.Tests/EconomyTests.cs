@@ -27,7 +27,11 @@ namespace Game.Tests
         private static bool Shown(GameSession game, string text) => game.WaitFor(() => game.Tree("PlayerMenu").Contains(text));
 
         [TearDown]
-        public void NoPayment() => StandInStore.NextPurchasePays = false;
+        public void Defaults()
+        {
+            StandInStore.NextPurchasePays = false;
+            GameServer.GameServer.DailyQuestDay = GameServer.GameServer.DefaultDailyQuestDay;
+        }
 
         [Test]
         public void J15_Shop_ShowsCataloguePrices_UnpaidPurchaseFailsAndGrantsNothing_PaidOneGrantsTheBundle()
@@ -102,6 +106,19 @@ namespace Game.Tests
         }
 
         [Test]
+        public void J17_SpecialOffer_WhenItsTimeRunsOut_LeavesThePopupAndTheMenu()
+        {
+            using var game = Veteran();
+            // The server's own config gives the offer 3 seconds instead of 48 hours.
+            game.Host.Server.Rules.C.SpecialOffersSettings.Offers[0].Conditions.AvailableTime = 3;
+            Object.FindObjectOfType<Tracking.FBDeepLink>().ProcessDeeplink("spacearena://open?offer=starter");
+            Assert.IsTrue(Shown(game, "SpecialOfferButton [button]"));
+            Open<UI.Popup.SpecialOfferPopup>(game, "SpecialOfferButton");
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<UI.Popup.SpecialOfferPopup>() == null), "the popup closes when the time is up");
+            StringAssert.DoesNotContain("SpecialOfferButton", game.Tree("PlayerMenu"), "the offer leaves the menu");
+        }
+
+        [Test]
         public void J18_FreeBundle_PaysOnce_ThenWaitsForItsCooldown()
         {
             using var game = Veteran();
@@ -137,6 +154,76 @@ namespace Game.Tests
         }
 
         [Test]
+        public void J18_J23_ChestRerollsAndRepairsForFree_InterstitialEveryThirdWinUntilThePlayerPays()
+        {
+            using var game = BattleTests.Start(4); // a level-4 Dart: interstitials from level 4, every 3rd win
+            var ads = 0;
+            Application.logMessageReceived += (text, _, _) => ads += text.StartsWith("[Ads stand-in] showing video ") ? 1 : 0;
+            Open<UI.Popup.FreeOfferPopup>(game, "FreeOfferButton");
+            game.Click("FreeOfferPopup(Clone)/Yes");
+            Assert.IsTrue(Shown(game, "FreeOfferChestButton [button]"));
+            Open<UI.Popup.Chest2OpenedPopup>(game, "FreeOfferChestButton");
+            StringAssert.IsMatch("_repairsCount \"1\"[^$]*_rerollsCount \"1\"", game.Tree("Chest2OpenedPopup(Clone)"), "one free repair and reroll");
+            Back(game);
+            int hard = Player.HardCurrency, wins = 0, paidWins = 0;
+            for (var battle = 0; paidWins < 3 || Player.FreeOffersData.Chests.Single().FreeRepairsCountLeft > 0; battle++)
+            {
+                if (Yard.IsRepairRequired())
+                {
+                    Assert.IsTrue(game.WaitFor(() => game.Tree("RepairTimer").Contains("FreeRepairButton [button]")), "the chest's repair");
+                    game.Click("FreeRepairButton");
+                    Assert.IsTrue(game.WaitFor(() => Yard.GetDurability(0) == 10 && !Yard.IsRepairRequired()), "repaired for free");
+                    Assert.AreEqual(0, Player.FreeOffersData.Chests.Single().FreeRepairsCountLeft);
+                    Back(game); // the repair popup
+                }
+                var durability = Yard.GetDurability(0);
+                game.Click("BattleButton");
+                game.Host.Step(5);
+                game.Click("ArenaBattle"); // the battle selection page
+                Assert.IsTrue(game.WaitForScene(SceneName.RerollScene));
+                if (battle == 0)
+                {
+                    Assert.IsTrue(game.WaitFor(() => game.Tree("RerollUI").Contains("FreeReroll [button]")), "the chest's reroll");
+                    game.Click("FreeReroll");
+                    Assert.IsTrue(game.WaitFor(() => Player.FreeOffersData.Chests.Single().FreeOpponentsAvoidLeft == 0), "rerolled for free");
+                    Assert.AreEqual(hard, Player.HardCurrency);
+                    game.Host.Step(5);
+                }
+                game.Click("Fight");
+                BattleTests.FightToResult(game);
+                game.Click("OkButton");
+                Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+                Assert.IsTrue(game.WaitFor(() => Yard.GetDurability(0) < durability));
+                var won = Yard.GetDurability(0) == durability - 1;
+                wins += won && !Player.IsPremium ? 1 : 0;
+                paidWins += won && Player.IsPremium ? 1 : 0;
+                Assert.AreEqual(wins / 3, ads, "an interstitial after every third win while the player has not paid, none after");
+                if (wins == 3 && !Player.IsPremium)
+                {
+                    StandInStore.NextPurchasePays = true;
+                    game.Click("_shopButton");
+                    game.Host.Step(3);
+                    game.Click("usd4(Clone)");
+                    Assert.IsTrue(game.WaitFor(() => Player.IsPremium), "a paying player");
+                    game.Host.Step(10);
+                    Back(game);
+                }
+            }
+        }
+
+        /// <summary>The back button, until no popup is open.</summary>
+        private static void Back(GameSession game)
+        {
+            for (var i = 0; i < 5 && UI.Popup.PopupManager.Instance.IsAnyPopupOpened(); i++)
+            {
+                Input.PressKey(KeyCode.Escape);
+                game.Host.Step();
+                Input.ReleaseKey(KeyCode.Escape);
+                game.Host.Step(5);
+            }
+        }
+
+        [Test]
         public void J19_BoughtShipAboveThePlayersLevel_WaitsAsReferred_ThenTakeReferredShipPutsItInTheSlot()
         {
             using var game = Veteran();
@@ -156,9 +243,13 @@ namespace Game.Tests
         }
 
         [Test]
-        public void J20_DailyTasks_TheFreeBundleCompletesTask7_ItsClaimPays()
+        public void J20_DailyTasks_TheFreeBundleCompletesTask7_ItsClaimPays_AfterTheResetTimeTheDayStartsAfresh()
         {
+            GameServer.GameServer.DailyQuestDay = 8; // the server stand-in's day, shortened
             using var game = Veteran();
+            var daily = Zenject.ProjectContext.Instance.Container.Resolve<DailyQuests.DailyQuestService>();
+            var next = daily.NextResetTime;
+            Assert.IsTrue(game.WaitFor(() => daily.NextResetTime > next), "at the reset time the client asks again");
             game.Click("_shopButton");
             game.Host.Step(3);
             var soft = Player.SoftCurrency;
@@ -173,6 +264,11 @@ namespace Game.Tests
             game.Click("DailyTask7/_buttonClaim");
             Assert.IsTrue(game.WaitFor(() => Player.SoftCurrency == soft + 1400), "task 7 pays 1400 soft below level 5");
             StringAssert.Contains("_completed", game.Tree("DailyTask7"));
+
+            next = daily.NextResetTime;
+            Assert.IsTrue(game.WaitFor(() => daily.NextResetTime > next && Player.DailyQuestClaimed.Count == 0), "the next day: nothing claimed");
+            game.Host.Step(2);
+            StringAssert.Contains("_counter \"0/1\"", game.Tree("DailyTask7"), "task 7 starts again");
         }
 
         [Test]

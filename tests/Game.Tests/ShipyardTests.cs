@@ -429,9 +429,7 @@ namespace Game.Tests
                 game.Click("BattleButton");
                 Assert.IsTrue(game.WaitForScene(SceneName.RerollScene));
                 game.Click("Fight");
-                Assert.IsTrue(game.WaitForScene(SceneName.BattleScene));
-                Assert.IsTrue(game.WaitFor(() => BattleResultPopup.isReadyToEscapeWindow, 60));
-                game.Host.Step(30);
+                BattleTests.FightToResult(game);
                 game.Click("OkButton");
                 Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
                 Assert.IsTrue(game.WaitFor(() => Yard.GetDurability(0) < durability), "the server's durability comes back");
