@@ -401,21 +401,19 @@ namespace Game.Tests
         public void J7_BuyASlot_TakesItsPrice_AndTooLittleHardShowsThePopup()
         {
             using var game = GameSession.StartVeteran(hard: 60);
-            Assert.AreEqual(2, Yard.SlotsOpen);
-            game.Click("m_yardRightButton");
+            Assert.AreEqual(1, Yard.SlotsOpen);
             game.Click("m_yardRightButton");
             StringAssert.Contains("m_unlockCostText \"50\"", game.Tree("Shipyard"), "the locked slot shows its price");
             game.Click("m_unlockSlotButton");
-            Assert.IsTrue(game.WaitFor(() => Yard.SlotsOpen == 3));
+            Assert.IsTrue(game.WaitFor(() => Yard.SlotsOpen == 2));
             Assert.AreEqual(10, PlayerData.Instance.HardCurrency);
 
             game.WaitFor(() => UI.Doors.Instance.IsOpen);
             game.Click("m_yardRightButton");
             game.Click("m_yardRightButton");
-            game.Click("m_yardRightButton");
             game.Click("m_unlockSlotButton");
             Assert.IsTrue(game.WaitFor(() => UnityEngine.Object.FindObjectOfType<UI.Popup.NotEnoughHardPopup>() != null));
-            Assert.AreEqual(3, Yard.SlotsOpen);
+            Assert.AreEqual(2, Yard.SlotsOpen);
         }
 
         [Test]

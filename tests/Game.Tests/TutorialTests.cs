@@ -99,6 +99,9 @@ namespace Game.Tests
 
         private static FlowState State => FirstTimeFlow.Instance.GetCurrentState();
 
+        /// <summary>What the highlighter's pulsar glows over (null when it is off).</summary>
+        private static string Glow => Host.Placeholders.Get<TutorialPulsarSettings>(Object.FindObjectOfType<TutorialPulsar>(), "_settings")?.Target.name;
+
         /// <summary>
         /// J31: Buy1 (the Drone) → Build1 (the guided placements, taps, accept) → Battle1 → Tech1
         /// (Ballistic1x2) → Build2 → Battle2 → Buy2 (the Dart) → Build3 → Battle3 → Nickname →
@@ -113,6 +116,7 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
             Assert.AreEqual(FlowState.Buy1, State);
             Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<TutorialPopup>() != null, 5), "the first dialog shows");
+            Assert.IsTrue(game.WaitFor(() => Glow == "_buyShipButton", 5), "the buy-ship button glows");
             TapPopups(game);
             ShipyardTests.BuyShip(game, ShipClass.Fighter);
             Assert.IsTrue(game.WaitFor(() => State == FlowState.Build1, 5), "buying the ship leads on to building it");
@@ -203,6 +207,41 @@ namespace Game.Tests
             game.Restart();
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
             Assert.AreEqual(FlowState.AfterFlow, State, "the flow resumes where it was");
+
+            // AfterFlow: the Dart took the Drone's place in the one free slot (the buy tab buys into the
+            // shown slot); the arrow leads to the locked slot 1, where the second dialog shows, the
+            // arrows lock, and the unlock button (50) is the way on.
+            TapPopups(game);
+            var yard = ShipyardUI.Instance;
+            Assert.AreEqual("Dart", yard.GetShip(0).Blueprint.name);
+            Assert.IsFalse(game.Tree("Shipyard").Contains("BattleButton [button]"), "only the slots are open to the player");
+            Assert.IsFalse(game.Tree("PlayerMenu").Contains("  m_menuBar"), "the menu bar is hidden");
+            Assert.AreEqual("m_yardRightButton", Glow);
+            game.Click("m_yardRightButton");
+            Assert.AreEqual("m_unlockSlotButton", Glow);
+            Assert.AreEqual(1, yard.CurrentSlotIndex);
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<TutorialPopup>() != null, 5), "the slot dialog shows");
+            TapPopups(game);
+            var shipyard = game.Tree("Shipyard");
+            StringAssert.Contains("m_yardLeftButton [button, off]", shipyard);
+            StringAssert.Contains("m_yardRightButton [button, off]", shipyard);
+            StringAssert.Contains("m_unlockCostText \"50\"", shipyard);
+            game.Click("m_unlockSlotButton");
+            Assert.IsTrue(game.WaitFor(() => State == FlowState.AllDone && yard == null && ShipyardUI.Instance != null && UI.Doors.Instance.IsOpen, 10),
+                "the bought slot leads through AlmostDone to AllDone");
+            TapPopups(game);
+            Assert.AreEqual(2, Object.FindObjectOfType<Shipyard>().SlotsOpen);
+            Assert.IsFalse(FirstTimeFlow.Instance.fakeStatistics, "the real values show from now on");
+            var menu = game.Tree();
+            StringAssert.Contains("  m_menuBar", menu);
+            foreach (var button in new[] { "m_shipyardButton", "m_techTreeButton", "m_socialButton", "m_optionsButton", "m_ffaButton", "_shopButton", "BattleButton" })
+            {
+                StringAssert.Contains(button + " [button]", menu, "the full menu: " + button);
+            }
+
+            game.Restart();
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            Assert.AreEqual(FlowState.AllDone, State, "the finished flow stays finished");
         }
     }
 }
