@@ -295,7 +295,9 @@ namespace Game.Tests
             Popup<UI.Popup.NotEnoughHardPopup>().Close(); // its close button's call
             game.Cheat(CheatType.Hard, 100);
             game.Click("_purchaseButton");
-            Assert.IsTrue(game.WaitFor(() => game.Tree("_modUi").Contains("(Owned)")), "with enough hard the mod is bought");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("_modUi").Contains("(Owned)")), "with enough hard the mod is bought (UpgradeShip)");
+            StringAssert.Contains("_text \"Modification unlocked!\"", game.Tree("TimeoutMessagePopup(Clone)"));
+            StringAssert.DoesNotContain("_purchaseButton", game.Tree("_modUi"), "an owned mod is not offered again");
             Assert.AreEqual(120 - 30, PlayerData.Instance.HardCurrency);
             game.Click("_modUi/_backButton");
             Assert.IsTrue(game.WaitFor(() => game.Tree("m_shipInfoPanel").Contains("_cells \"21\"")), "the side pods' two cells are open");
@@ -318,6 +320,12 @@ namespace Game.Tests
             game.Click("_acceptButton");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard), "a full design is saved: " + Helper);
             Assert.IsTrue(Yard.GetSlotData(0).CurrentBuildData.Main.Cells.Any(c => c.X == 0 && c.Y == 3 && c.Module == "Armor1x1"), "with the side pod's module");
+
+            game.Restart(); // the server keeps the mod, in every variant
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            Assert.IsTrue(game.WaitFor(() => GameObject.Find("m_shipInfoPanel") != null && game.Tree("m_shipInfoPanel").Contains("_cells \"21\"")), "the side pods stay open");
+            Assert.IsTrue(Yard.GetSlotData(0).Builds.All(b => b.Main.ModMask == 1));
+            Assert.AreEqual(90, PlayerData.Instance.HardCurrency);
         }
 
         [Test]
