@@ -1,4 +1,4 @@
-// Host (the engine's part): the economy's prefabs: the shop with its bundle buttons, the free bundle and the exchange button; the daily tasks; the galaxy models.
+// Host (the engine's part): the economy's prefabs: the shop with its bundle buttons, the free bundle and the exchange button; the sale popups; the daily tasks; the galaxy models.
 using System.Collections.Generic;
 using System.Linq;
 using Installers;
@@ -36,8 +36,19 @@ namespace Host
             {
                 Resources.Register("Galaxies/" + coordinates["i"], Placeholders.Prefab<Transform>(name: "Galaxy_" + coordinates["i"]).gameObject);
             }
-            // Purchase results are shown in every scene, so their monitor lives with the project context.
+            // The sale popups: the sale's value in the label's template, and the button that opens the shop.
+            foreach (var (field, template) in new[] { ("_salePopup", "%SALE_VALUE%"), ("_antisalePopup", "%ANTI_SALE_VALUE%") })
+            {
+                Placeholders.Set(manager, field, Placeholders.Prefab<SalePopup>(name: "SalePopup", setup: popup =>
+                {
+                    Placeholders.Set(popup, "_valueText", Placeholders.Create<Text>(popup.transform, name: "_valueText", setup: t => t.text = template));
+                    Scenes.Button(popup.transform, "OpenShop", popup, nameof(SalePopup.OpenShop));
+                }));
+            }
+            // Purchase results are shown in every scene, so their monitor lives with the project context; so does
+            // the sales' monitor, which hears the config applied at login and shows a sale on entering the menu.
             Placeholders.Create<Purchases.PurchasesMonitor>(installer.transform);
+            Placeholders.Create<Monitors.SaleMonitor>(installer.transform);
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace Host
             // The monitors that ask the server, once the player is logged in.
             foreach (var monitor in new[]
                      {
-                         typeof(Monitors.SaleMonitor), typeof(Monitors.ChestsMonitor), typeof(Monitors.ExchangeMonitor),
+                         typeof(Monitors.ChestsMonitor), typeof(Monitors.ExchangeMonitor),
                          typeof(Monitors.FreeBundleMonitor), typeof(Monitors.ShipTrialMonitor), typeof(SpecialOffers.SpecialOfferMonitor),
                          typeof(Purchases.ReferredShipsMonitor), typeof(DailyQuests.DailyQuestMonitor),
                          typeof(GalaxyExploration.GalaxyExplorationMonitor),

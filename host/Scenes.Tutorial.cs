@@ -1,6 +1,10 @@
 // Host (the engine's part): the player menu's tutorial parts as the scene sets them.
 using System.Linq;
+using Campaign.Settings;
+using Tutorial;
+using Tutorial.Scenarios;
 using UI;
+using UI.BattleSelection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -49,6 +53,43 @@ namespace Host
                 Key = t.key, Target = (RectTransform)t.target.transform, Color = Color.white, Size = new Vector2(160f, 160f),
             }).ToArray());
             Placeholders.Get<TutorialPulsar>(highlighter, "_pulsar").name = "Pulsar";
+
+            AddGameModeSelectionTutorial(menu);
+        }
+
+        /// <summary>
+        /// The game-mode selection tutorial as the menu scene holds it: the scenario object with its
+        /// four phrases and the class card's highlight; on the battle selection page the marker it
+        /// points its hand at (the class card) and the reference to the swipe area it leaves
+        /// unlocked, both found by the tutorial's id.
+        /// </summary>
+        private static void AddGameModeSelectionTutorial(PlayerMenu menu)
+        {
+            const string id = "Tutorial_GMS";
+            var selection = menu.GetComponentInChildren<BattleSelectionUi>(true);
+            if (selection == null)
+            {
+                return;
+            }
+            var classCard = selection.GetComponentsInChildren<BattleSelectionItem>(true).First(i => i.Type == BattleSelectionType.Class);
+            var swipeArea = Placeholders.Get<BattleSelectionCarousel>(selection, "_carousel").GetComponent<ScrollRect>();
+            var marker = new GameObject("TutorialPointer_" + id, typeof(RectTransform));
+            marker.transform.SetParent(classCard.transform, false);
+            var placeholder = marker.AddComponent<TutorialPointerPlaceholder>();
+            Placeholders.Set(placeholder, "_tutorialId", id);
+            Placeholders.Set(placeholder, "_pointerSettings", new TutorialPointerSettings { Type = TutorialPointerType.Hand, FollowTarget = true });
+            var reference = swipeArea.gameObject.AddComponent<TutorialComponentRef>();
+            Placeholders.Set(reference, "_tutorialId", id);
+            Placeholders.Set(reference, "_value", swipeArea);
+
+            Placeholders.Create<GameModeSelectionTutorial>(menu.transform, name: "GameModeSelectionTutorial", setup: t =>
+            {
+                Placeholders.Set(t, "_step1Phrase", new PhraseSettings { TextId = "New battles are open to you, commander!", TapToContinueLabel = true });
+                Placeholders.Set(t, "_step2Phrase", new PhraseSettings { TextId = "Swipe to the class battles.", RaycastBackground = false, BackgroundAlpha = 0f });
+                Placeholders.Set(t, "_step3Phrase", new PhraseSettings { TextId = "Class battles pit your ship against ships of its own class.", TapToContinueLabel = true });
+                Placeholders.Set(t, "_step4Phrase", new PhraseSettings { TextId = "Win more battles to open them.", TapToContinueLabel = true, CloseByClick = true });
+                Placeholders.Set(t, "_step3Highlight", new TutorialHighlightSettings { Type = TutorialHighlightType.FollowRect });
+            });
         }
     }
 }

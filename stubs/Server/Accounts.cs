@@ -261,7 +261,7 @@ namespace GameServer
             }
             if (now >= p.ExchangeReset)
             {
-                p.ExchangeReset = Rules.NextDay(now);
+                p.ExchangeReset = NextDailyReset(now);
                 p.ExchangeBought.Clear();
             }
             RefreshCampaigns(p);

@@ -106,13 +106,18 @@ namespace GameServer
             chests.Add(new ChestData { BundleId = bundleId, TimeOfStart = now });
         }
 
+        // Stand-in setting: how many of the next verifications answer "not verified", as the server does when it
+        // and the client disagree. Only a test sets it.
+        public static int RejectedVerifications { get; set; }
+
         private string VerifyPurchase(Call c)
         {
             var p = c.Player;
             var bundle = c["bundle"];
             var receipt = c["purchaseID"];
-            if (!UnityEngine.Purchasing.StandInStore.IsPaidReceipt(receipt))
+            if (!UnityEngine.Purchasing.StandInStore.IsPaidReceipt(receipt) || RejectedVerifications > 0)
             {
+                RejectedVerifications = Math.Max(0, RejectedVerifications - 1);
                 return Json(new { success = false, bundle });
             }
             var answer = new Dictionary<string, object> { ["success"] = true, ["bundle"] = bundle };
@@ -379,8 +384,8 @@ namespace GameServer
             return Json(new { d = Exchange(p, c.Now), s = p.Soft, h = p.Hard });
         }
 
-        // Stand-in setting: the length of a daily-quest day in seconds (days start at 00:00 UTC); a test, or
-        // GAME_SERVER_DAY_SECONDS for a run, may shorten it.
+        // Stand-in setting: the length of a day of the daily quests and the exchange in seconds (days start at
+        // 00:00 UTC); a test, or GAME_SERVER_DAY_SECONDS for a run, may shorten it.
         public static long DailyQuestDay { get; set; } = DefaultDailyQuestDay;
 
         public static long DefaultDailyQuestDay => long.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_DAY_SECONDS"), out var day) && day > 0 ? day : 86400;

@@ -39,7 +39,7 @@ namespace GameServer
         public ConfigData Config { get; private set; }
         public string ConfigText { get; private set; }
         public string Hash { get; private set; } = "missing";
-        public string SalesText { get; private set; }
+        public string SalesText { get; set; } // the sales file, or what a test sets in its place
         public List<CampaignSettings> Campaigns { get; private set; } = new List<CampaignSettings>();
         public LootTableConfig Loot { get; private set; } = new LootTableConfig();
         public List<string> EnemyShips { get; private set; } = new List<string>();

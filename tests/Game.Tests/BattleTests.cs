@@ -73,7 +73,7 @@ namespace Game.Tests
         }
 
         /// <summary>Closes what opens over the menu (campaign guide, rate-us, offers) as a player does.</summary>
-        private static void ClosePopups(GameSession game)
+        internal static void ClosePopups(GameSession game)
         {
             game.Host.Step(5);
             var popups = Get<UI.Popup.PopupManager>();

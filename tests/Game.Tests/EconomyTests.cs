@@ -1,7 +1,9 @@
+using System.IO;
 using System.Linq;
 using Cheats;
 using Data;
 using Host;
+using Newtonsoft.Json.Linq;
 using NUnit.Framework;
 using Server.Request;
 using UI.Buttons;
@@ -31,6 +33,7 @@ namespace Game.Tests
         {
             StandInStore.NextPurchasePays = false;
             GameServer.GameServer.DailyQuestDay = GameServer.GameServer.DefaultDailyQuestDay;
+            GameServer.GameServer.RejectedVerifications = 0;
         }
 
         [Test]
@@ -54,24 +57,65 @@ namespace Game.Tests
         }
 
         [Test]
-        public void J16_Exchange_HardForSoft_AndNotEnoughHard()
+        public void J15_Sale_FromTheServersSales_ShowsInTheShop_AndLeavesItWhenItsTimeRunsOut()
         {
+            using var game = Veteran();
+            game.Restart(); // the player comes back while the server's sale runs, for 4 seconds from now
+            var sales = JArray.Parse(File.ReadAllText(Path.Combine(game.Host.Options.ResourcesFolder, "salesConfig.json")));
+            sales[0]["timeOfStart"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1;
+            sales[0]["availableTime"] = 5;
+            game.Host.Server.Rules.SalesText = sales.ToString();
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<UI.Popup.SalePopup>() != null && game.Tree("SalePopup(Clone)").Contains("\"-50%\"")), "the sale's popup in the menu");
+            Open<UI.Popup.ShopPopup>(game, "SalePopup(Clone)/OpenShop");
+            StringAssert.IsMatch("usd10\\(Clone\\)[^$]*_hard \"1800\"[^$]*_saleTimeLeft \"00:00:0[1-4]\"", game.Tree("ShopPopup(Clone)"), "the sale's bundle: more hard for the price, and the time left");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("_salePanel").Contains("_noneRoot")), "the sale leaves the shop on time");
+            StringAssert.IsMatch("usd10\\(Clone\\)[^$]*_hard \"1200\"", game.Tree("ShopPopup(Clone)"), "the bundle's own hard again");
+        }
+
+        [Test]
+        public void J15_RejectedVerification_QueuesThePurchase_TheReloadVerifiesItAgain()
+        {
+            using var game = Veteran();
+            Open<UI.Popup.ShopPopup>(game, "_shopButton");
+            var hard = Player.HardCurrency;
+            var biller = Object.FindObjectOfType<Biller>();
+            StandInStore.NextPurchasePays = true;
+            GameServer.GameServer.RejectedVerifications = 1; // the server and the client disagree once
+            game.Click("usd4(Clone)");
+            Assert.IsTrue(game.WaitFor(() => game.Tree().Contains("Sync error")), "the sync error");
+            Assert.AreEqual(hard, Player.HardCurrency, "nothing is granted yet");
+            Assert.IsTrue(biller.HasEnqueuedProducts, "the purchase waits in the queue");
+            game.Click("ErrorPopup(Clone)/_button");
+            Assert.IsTrue(game.WaitFor(() => Player.HardCurrency == hard + 550), "the menu loads again after the login, and the purchase is verified");
+            Assert.IsFalse(biller.HasEnqueuedProducts);
+        }
+
+        [Test]
+        public void J16_Exchange_HardForSoft_NotEnoughHard_TheLimitsStartAfreshAtTheServersReset()
+        {
+            GameServer.GameServer.DailyQuestDay = 3; // the server stand-in's day, shortened
             using var game = Veteran();
             game.Click("_shopButton");
             game.Host.Step(3);
             game.Click("OpenExchangeButton(Clone)");
             Assert.IsTrue(game.WaitFor(() => Object.FindObjectsOfType<ExchangeButton>().Length == 3), "the three packs show");
+            var next = Player.ExchangeData.NextResetTime;
+            Assert.IsTrue(game.WaitFor(() => Player.ExchangeData.NextResetTime > next), "at the reset time the client asks again");
             int soft = Player.SoftCurrency, hard = Player.HardCurrency;
 
-            TextConsole.Click(Pack("1000"));
-            Assert.IsTrue(game.WaitFor(() => Player.SoftCurrency == soft + 1000), "1000 soft bought");
-            Assert.AreEqual(hard - 10, Player.HardCurrency, "for 10 hard");
+            TextConsole.Click(Pack("6000"));
+            Assert.IsTrue(game.WaitFor(() => Player.SoftCurrency == soft + 6000 && Limit("6000") == "Bought 1 of 5"), "6000 soft bought, one of five");
+            Assert.AreEqual(hard - 50, Player.HardCurrency, "for 50 hard");
 
-            game.Host.Step(3);
-            TextConsole.Click(Pack("30000"));
-            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<UI.Popup.NotEnoughHardPopup>() != null), "200 hard is more than the player has");
-            Assert.AreEqual(soft + 1000, Player.SoftCurrency);
+            TextConsole.Click(Pack("1000"));
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<UI.Popup.NotEnoughHardPopup>() != null), "10 hard is more than the player has");
+            Assert.AreEqual(soft + 6000, Player.SoftCurrency);
+
+            next = Player.ExchangeData.NextResetTime;
+            Assert.IsTrue(game.WaitFor(() => Player.ExchangeData.NextResetTime > next && Limit("6000") == "Bought 0 of 5"), "the next day: none bought");
         }
+
+        private static string Limit(string reward) => Placeholders.Get<UnityEngine.UI.Text>(Pack(reward).GetComponent<ExchangeButton>(), "_limitText").text;
 
         private static GameObject Pack(string reward) => Object.FindObjectsOfType<ExchangeButton>()
             .First(b => b.GetComponentsInChildren<UnityEngine.UI.Text>().Any(t => t.text == reward)).gameObject;
@@ -156,7 +200,7 @@ namespace Game.Tests
         [Test]
         public void J18_J23_ChestRerollsAndRepairsForFree_InterstitialEveryThirdWinUntilThePlayerPays()
         {
-            using var game = BattleTests.Start(4); // a level-4 Dart: interstitials from level 4, every 3rd win
+            using var game = BattleTests.Start(5); // a level-5 Dart (past the level-4 game-mode tutorial): interstitials from level 4, every 3rd win
             var ads = 0;
             Application.logMessageReceived += (text, _, _) => ads += text.StartsWith("[Ads stand-in] showing video ") ? 1 : 0;
             Open<UI.Popup.FreeOfferPopup>(game, "FreeOfferButton");
@@ -284,7 +328,7 @@ namespace Game.Tests
         }
 
         [Test]
-        public void J21_GalaxyScan_UsesEnergy_GrantsTheCoordinatesResources_RestoreEnergyPays()
+        public void J21_GalaxyScan_UsesEnergy_GrantsTheCoordinatesResources_RestoreEnergyPays_EnergyComesBackOverTime()
         {
             using var game = Veteran();
             var galaxy = Zenject.ProjectContext.Instance.Container.Resolve<GalaxyExploration.GalaxyExplorationService>();
@@ -304,6 +348,13 @@ namespace Game.Tests
             game.Click("RefillEnergyPopup(Clone)/Yes");
             Assert.IsTrue(game.WaitFor(() => Player.GalaxyExplorationData.ScannerEnergy == energy), "the scanner is full again");
             Assert.AreEqual(hard - settings.ScanningCost * 10, Player.HardCurrency, "for 10 hard an energy unit");
+
+            game.Host.Server.Rules.C.GalaxyExploration.EnergyUnitRestoreTime = 2; // the server's unit time, shortened
+            ServerManager.Instance.CheatAddGalacticCoordinates("coords_common");
+            Assert.IsTrue(game.WaitFor(() => Player.GalaxyExplorationData.Coordinates.Count == 1));
+            galaxy.ScanCoordinates(Player.GalaxyExplorationData.Coordinates[0].Id, settings);
+            Assert.IsTrue(game.WaitFor(() => game.Tree("GalaxyCoordinatesPopup(Clone)").Contains($"_currentAmount \"{energy - 1}/{energy}\"")), "the popup shows the scan's cost");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("GalaxyCoordinatesPopup(Clone)").Contains($"_currentAmount \"{energy}/{energy}\"")), "the unit comes back at the server's time");
         }
 
         [Test]

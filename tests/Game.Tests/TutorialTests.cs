@@ -5,6 +5,7 @@ using UI;
 using UI.Popup;
 using NUnit.Framework;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Game.Tests
@@ -242,6 +243,63 @@ namespace Game.Tests
             game.Restart();
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
             Assert.AreEqual(FlowState.AllDone, State, "the finished flow stays finished");
+        }
+
+        /// <summary>A swipe on an area, dispatched to it as TextConsole.Click does a tap: down, drag by dx over frames, up.</summary>
+        private static void Swipe(GameSession game, GameObject area, float dx)
+        {
+            var data = new PointerEventData(EventSystem.current) { position = Host.TextConsole.ScreenOf(area), pressPosition = Host.TextConsole.ScreenOf(area) };
+            ExecuteEvents.Execute(area, data, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(area, data, ExecuteEvents.initializePotentialDrag);
+            ExecuteEvents.Execute(area, data, ExecuteEvents.beginDragHandler);
+            for (var i = 0; i < 8; i++, game.Host.Step())
+            {
+                data.position += data.delta = new Vector2(dx / 8, 0);
+                ExecuteEvents.Execute(area, data, ExecuteEvents.dragHandler);
+            }
+            ExecuteEvents.Execute(area, data, ExecuteEvents.endDragHandler);
+            ExecuteEvents.Execute(area, data, ExecuteEvents.pointerUpHandler);
+        }
+
+        private static T Shown<T>() where T : Object => Object.FindObjectOfType<T>();
+
+        private static bool Says(GameSession game, string text) =>
+            game.WaitFor(() => Shown<TutorialDialogPopup>() != null && game.Tree("TutorialDialogPopup(Clone)").Contains("_messageText \"" + text + "\""), 5);
+
+        /// <summary>
+        /// J31, TutorialManager: a level-4 player past the flow opens the battle selection page; the
+        /// game-mode tutorial tells the server (CompleteTutorial), points its hand at the class card,
+        /// highlights the card once the player swipes there, and closes on two taps. After a restart
+        /// the server's tutorial data has it and it does not show again.
+        /// </summary>
+        [Test]
+        public void GameModeTutorial_PointsAtClassBattles_EndsOnTheTaps_AndStaysDone()
+        {
+            using var game = BattleTests.Start(4, opponent: null);
+            game.Click("BattleButton");
+            Assert.IsTrue(Says(game, "New battles are open to you, commander!"), "the tutorial's dialog");
+            Host.TextConsole.Click(Shown<TutorialDialogPopup>().gameObject);
+            Assert.IsTrue(game.WaitFor(() => Shown<Tutorial.TutorialPointer>() != null, 5), "the hand shows");
+            Assert.AreEqual("ClassCard", Host.Placeholders.Get<Transform>(Shown<Tutorial.TutorialPointer>(), "_target").parent.name);
+
+            Swipe(game, Host.TextConsole.Find("Modes"), -400);
+            Assert.IsTrue(game.WaitFor(() => Shown<Tutorial.TutorialHighlight>() != null && Shown<Tutorial.TutorialPointer>() == null, 5), "swiped to class battles");
+            Assert.AreEqual("ClassCard", Host.Placeholders.Get<Transform>(Shown<Tutorial.TutorialHighlight>(), "_target").name);
+            foreach (var text in new[] { "Class battles pit your ship against ships of its own class.", "Win more battles to open them." })
+            {
+                Assert.IsTrue(Says(game, text), text);
+                Host.TextConsole.Click(Shown<TutorialDialogPopup>().gameObject);
+            }
+            Assert.IsTrue(game.WaitFor(() => Shown<TutorialDialogPopup>() == null && Shown<Tutorial.TutorialHighlight>() == null, 5), "done");
+
+            game.Restart();
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            CollectionAssert.Contains(PlayerData.Instance.TutorialData.CompletedTutorials, "Tutorial_GMS", "the server keeps it done");
+            BattleTests.ClosePopups(game);
+            game.Click("BattleButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.BattleSelection, 5));
+            game.Host.Step(30);
+            Assert.IsNull(Shown<TutorialDialogPopup>(), "it does not show again");
         }
     }
 }
