@@ -1,8 +1,11 @@
 // Host (the engine's part): the player menu's tutorial parts as the scene sets them.
+using System.Collections.Generic;
 using System.Linq;
 using Campaign.Settings;
 using Tutorial;
 using Tutorial.Scenarios;
+using Tutorial.Situational;
+using Tutorial.Situational.ModuleUpgrades;
 using UI;
 using UI.BattleSelection;
 using UnityEngine;
@@ -55,6 +58,7 @@ namespace Host
             Placeholders.Get<TutorialPulsar>(highlighter, "_pulsar").name = "Pulsar";
 
             AddGameModeSelectionTutorial(menu);
+            AddUpgradeParametersTutorial(menu);
         }
 
         /// <summary>
@@ -90,6 +94,38 @@ namespace Host
                 Placeholders.Set(t, "_step4Phrase", new PhraseSettings { TextId = "Win more battles to open them.", TapToContinueLabel = true, CloseByClick = true });
                 Placeholders.Set(t, "_step3Highlight", new TutorialHighlightSettings { Type = TutorialHighlightType.FollowRect });
             });
+        }
+
+        /// <summary>
+        /// The module-upgrades tutorial as the menu scene holds it: on the tech tab, once the player
+        /// may upgrade modules, a dialog, a second one with the tutorial module's tech highlighted,
+        /// then the "ModuleUpgrades" resources pack granted (the gain popup closes on a tap).
+        /// </summary>
+        private static void AddUpgradeParametersTutorial(PlayerMenu menu)
+        {
+            var root = new GameObject("UpgradeParametersTutorial");
+            root.transform.SetParent(menu.transform, false);
+            T Step<T>(string name) where T : AbstractTutorialStep
+            {
+                var go = new GameObject(name);
+                go.transform.SetParent(root.transform, false);
+                var step = go.AddComponent<T>();
+                Placeholders.Set(step, "_unlockElements", new List<string>());
+                return step;
+            }
+            var hello = Step<ShowDialogStep>("Hello");
+            Placeholders.Set(hello, "_phrases", new List<PhraseSettings> { new PhraseSettings { TextId = "Your modules can now be upgraded, commander!", TapToContinueLabel = true, CloseByClick = true } });
+            var tech = Step<ShowDialogStep>("Tech");
+            Placeholders.Set(tech, "_phrases", new List<PhraseSettings> { new PhraseSettings { TextId = "Open a researched module to upgrade its parameters.", TapToContinueLabel = true, CloseByClick = true } });
+            var highlight = tech.gameObject.AddComponent<TutorialHighlightShow>();
+            Placeholders.Set(highlight, "_targetGameObjectName", "TechTreeButton" + UpgradeParametersTutorial.TutorialModule);
+            Placeholders.Set(highlight, "_tutorialHighlightSettings", new TutorialHighlightSettings { Type = TutorialHighlightType.FollowRect });
+            var grant = Step<GrantTutorialResourcesStep>("Grant");
+            Placeholders.Set(grant, "_resourcesPackId", "ModuleUpgrades");
+
+            var tutorial = root.AddComponent<UpgradeParametersTutorial>();
+            Placeholders.Set(tutorial, "_tutorialId", "UpgradeParametersTutorial");
+            Placeholders.Set(tutorial, "_steps", new List<AbstractTutorialStep> { hello, tech, grant });
         }
     }
 }

@@ -301,5 +301,42 @@ namespace Game.Tests
             game.Host.Step(30);
             Assert.IsNull(Shown<TutorialDialogPopup>(), "it does not show again");
         }
+
+        /// <summary>
+        /// J31, a situational tutorial: a veteran (level 3, may upgrade modules) opens the tech tab;
+        /// the module-upgrades tutorial tells the server (CompleteTutorial), speaks, highlights the
+        /// tutorial module's tech, and its last step grants the "ModuleUpgrades" pack
+        /// (GrantTutorialResources: 2000 credits shown in a gain popup and in the bar, 10 chips, a
+        /// booster). After a restart it does not run again.
+        /// </summary>
+        [Test]
+        public void ModuleUpgradesTutorial_OnTheTechTab_GrantsItsPackOnTheLastStep_AndStaysDone()
+        {
+            using var game = GameSession.StartVeteran(soft: 5000);
+            BattleTests.ClosePopups(game);
+            game.Click("m_techTreeButton");
+            Assert.IsTrue(Says(game, "Your modules can now be upgraded, commander!"), "the tutorial's dialog");
+            Host.TextConsole.Click(Shown<TutorialDialogPopup>().gameObject);
+            Assert.IsTrue(Says(game, "Open a researched module to upgrade its parameters."));
+            Assert.IsTrue(game.WaitFor(() => Shown<Tutorial.TutorialHighlight>() != null, 5), "the highlight shows");
+            Assert.AreEqual("TechTreeButtonBallistic1x2", Host.Placeholders.Get<Transform>(Shown<Tutorial.TutorialHighlight>(), "_target").name);
+            Host.TextConsole.Click(Shown<TutorialDialogPopup>().gameObject);
+
+            Assert.IsTrue(game.WaitFor(() => Shown<SoftCurrencyGainPopup>() != null, 5), "the pack's credits are shown");
+            StringAssert.Contains("2.000", game.Tree("SoftCurrencyGainPopup(Clone)"));
+            Assert.IsTrue(game.WaitFor(() => Shown<SoftCurrencyGainPopup>() == null && game.Tree("CurrencyBar").Contains("m_softText \"7.000\""), 10), "the bar shows the credits");
+            Assert.IsNull(Shown<Tutorial.TutorialHighlight>());
+            Assert.AreEqual(10, PlayerData.Instance.Chips);
+            CollectionAssert.Contains(PlayerData.Instance.TutorialData.ResourcePacks, "ModuleUpgrades");
+
+            game.Restart();
+            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            CollectionAssert.Contains(PlayerData.Instance.TutorialData.CompletedTutorials, "UpgradeParametersTutorial", "the server keeps it done");
+            BattleTests.ClosePopups(game);
+            game.Click("m_techTreeButton");
+            game.Host.Step(30);
+            Assert.IsNull(Shown<TutorialDialogPopup>(), "it does not run again");
+            Assert.AreEqual(7000, PlayerData.Instance.SoftCurrency);
+        }
     }
 }
