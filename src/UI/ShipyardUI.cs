@@ -264,6 +264,7 @@ namespace UI
 
             data.OnEnterYard?.Invoke();
 			ShowSlot(_lastSlot);
+            _showShipGridAtStop = false;
 		}
 
 		[UsedImplicitly]
