@@ -15,11 +15,10 @@ namespace Host
         static partial void ConfigureSocial(ProjectInstaller installer)
         {
             var popups = Placeholders.Get<PopupManager>(installer, "_popupManager");
-            // The yes/no popups' buttons (the quit, logout and rate prompts answer through them).
-            var all = Placeholders.Get<Popup[]>(popups, "_popupPrefabs");
             // The rate prompt's prefab is a RateGamePopup (the field's type is its base).
             Placeholders.Set(popups, "m_rateGamePrefab", PopupPrefab<RateGamePopup>(installer));
-            var prefabs = all.Append(Placeholders.Get<YesNoPopup>(popups, "m_yesNoPopup"));
+            // The yes/no popups' buttons (the quit, logout and rate prompts answer through them).
+            var prefabs = PopupPrefabs(installer).Append(Placeholders.Get<YesNoPopup>(popups, "m_yesNoPopup"));
             foreach (var popup in prefabs.OfType<YesNoPopup>())
             {
                 EnsureButton(popup, "Yes", nameof(YesNoPopup.OnYesButton));

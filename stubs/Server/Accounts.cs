@@ -251,7 +251,7 @@ namespace GameServer
             if (now >= p.DailyReset)
             {
                 p.DailyWasReset = p.DailyReset > 0;
-                p.DailyReset = NextDailyReset(now);
+                p.DailyReset = Rules.NextDay(now);
                 p.DailyClaimed.Clear();
             }
             if (now >= p.ClassReset)
@@ -261,7 +261,7 @@ namespace GameServer
             }
             if (now >= p.ExchangeReset)
             {
-                p.ExchangeReset = NextDailyReset(now);
+                p.ExchangeReset = Rules.NextDay(now);
                 p.ExchangeBought.Clear();
             }
             RefreshCampaigns(p);

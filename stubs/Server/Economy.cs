@@ -384,14 +384,6 @@ namespace GameServer
             return Json(new { d = Exchange(p, c.Now), s = p.Soft, h = p.Hard });
         }
 
-        // Stand-in setting: the length of a day of the daily quests and the exchange in seconds (days start at
-        // 00:00 UTC); a test, or GAME_SERVER_DAY_SECONDS for a run, may shorten it.
-        public static long DailyQuestDay { get; set; } = DefaultDailyQuestDay;
-
-        public static long DefaultDailyQuestDay => long.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_DAY_SECONDS"), out var day) && day > 0 ? day : 86400;
-
-        private static long NextDailyReset(long now) => (now / DailyQuestDay + 1) * DailyQuestDay;
-
         private object Daily(PlayerState p, long now)
         {
             var reset = p.DailyWasReset;

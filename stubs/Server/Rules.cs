@@ -330,7 +330,14 @@ namespace GameServer
 
         public static int Count(CountRange range, Random random) => range.Max > range.Min ? random.Next(range.Min, range.Max + 1) : Math.Max(range.Min, range.Max);
 
-        public static long NextDay(long now) => (now / 86400 + 1) * 86400;
+        // Stand-in setting: the length of the server's day in seconds (days start at 00:00 UTC), after which the
+        // daily quests, the exchange limits and the free class battles start afresh; a test, or
+        // GAME_SERVER_DAY_SECONDS for a run, may shorten it.
+        public static long DaySeconds { get; set; } = DefaultDaySeconds;
+
+        public static long DefaultDaySeconds => long.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_DAY_SECONDS"), out var day) && day > 0 ? day : 86400;
+
+        public static long NextDay(long now) => (now / DaySeconds + 1) * DaySeconds;
 
         public static long NextWeek(long now)
         {

@@ -32,7 +32,7 @@ namespace Game.Tests
         public void Defaults()
         {
             StandInStore.NextPurchasePays = false;
-            GameServer.GameServer.DailyQuestDay = GameServer.GameServer.DefaultDailyQuestDay;
+            GameServer.Rules.DaySeconds = GameServer.Rules.DefaultDaySeconds;
             GameServer.GameServer.RejectedVerifications = 0;
         }
 
@@ -93,7 +93,7 @@ namespace Game.Tests
         [Test]
         public void J16_Exchange_HardForSoft_NotEnoughHard_TheLimitsStartAfreshAtTheServersReset()
         {
-            GameServer.GameServer.DailyQuestDay = 3; // the server stand-in's day, shortened
+            GameServer.Rules.DaySeconds = 3; // the server stand-in's day, shortened
             using var game = Veteran();
             game.Click("_shopButton");
             game.Host.Step(3);
@@ -289,7 +289,7 @@ namespace Game.Tests
         [Test]
         public void J20_DailyTasks_TheFreeBundleCompletesTask7_ItsClaimPays_AfterTheResetTimeTheDayStartsAfresh()
         {
-            GameServer.GameServer.DailyQuestDay = 8; // the server stand-in's day, shortened
+            GameServer.Rules.DaySeconds = 8; // the server stand-in's day, shortened
             using var game = Veteran();
             var daily = Zenject.ProjectContext.Instance.Container.Resolve<DailyQuests.DailyQuestService>();
             var next = daily.NextResetTime;

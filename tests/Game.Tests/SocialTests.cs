@@ -59,6 +59,15 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Options → connect → the network's button → yes, as the player taps them.</summary>
+        private static void ConnectInOptions(GameSession game, string networkButton)
+        {
+            game.Click("m_optionsButton");
+            game.Click("SocialConnect");
+            game.Click(networkButton);
+            game.Click("Yes");
+        }
+
         [Test]
         public void J24_FacebookLogin_LinksTheAccount_ShowsFriends_AndPaysTheFriendsReward()
         {
@@ -68,10 +77,7 @@ namespace Game.Tests
             FB.StandInFriendIds.Add("555");
             var playerId = PlayerData.Instance.PlayerId;
 
-            game.Click("m_optionsButton");
-            game.Click("SocialConnect");
-            game.Click("FacebookButton");
-            game.Click("Yes");
+            ConnectInOptions(game, "FacebookButton");
             Assert.IsTrue(game.WaitFor(() => Resolve<Friends.FriendService>().Friends.Count == 1 && game.Host.Server != null), "the friends come from GetFriendData");
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
             Assert.AreEqual(Server.LoginType.Facebook, ServerManager.Instance.GetLoginType());
@@ -111,10 +117,7 @@ namespace Game.Tests
             VkApi.StandInFriendIds.Add("777");
             var playerId = PlayerData.Instance.PlayerId;
 
-            game.Click("m_optionsButton");
-            game.Click("SocialConnect");
-            game.Click("VkButton");
-            game.Click("Yes");
+            ConnectInOptions(game, "VkButton");
             Assert.IsTrue(game.WaitFor(() => Resolve<Friends.FriendService>().Friends.Count == 1), "the VK friend's account, from GetFriendData");
             Assert.AreEqual(Server.LoginType.Vkontakte, ServerManager.Instance.GetLoginType());
             Assert.AreEqual(playerId, PlayerData.Instance.PlayerId, "the guest account got the link");
