@@ -36,6 +36,9 @@ namespace Host
             {
                 Resources.Register("Galaxies/" + coordinates["i"], Placeholders.Prefab<Transform>(name: "Galaxy_" + coordinates["i"]).gameObject);
             }
+            // The coordinates popup's tile (a GameObject field, so not made a prefab by itself): a tap selects it.
+            Placeholders.Set(PopupPrefab<GalaxyCoordinatesPopup>(installer), "_coordinatesPanelPrefab", Placeholders.Prefab<UI.GalacticExploration.GalaxyCoordinatesPanel>(
+                name: "GalaxyCoordinatesPanel", setup: p => p.gameObject.AddComponent<Button>().onClick.AddPersistentListener(p, nameof(UI.GalacticExploration.GalaxyCoordinatesPanel.OnClick))).gameObject);
             // The sale popups: the sale's value in the label's template, and the button that opens the shop.
             foreach (var (field, template) in new[] { ("_salePopup", "%SALE_VALUE%"), ("_antisalePopup", "%ANTI_SALE_VALUE%") })
             {
