@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK (Facebook.Unity): local sign-in with a token made here, empty Graph answers, no app link unless a test sets one.
+// Stand-in for the Facebook SDK (Facebook.Unity): local sign-in with a token made here, Graph answers the friends of the setting StandInIds.FriendIds, no app link unless a test sets one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -112,9 +112,6 @@ namespace Facebook.Unity
         // Test hook: the deep link GetAppLink reports (none by default).
         public static string StandInAppLinkUrl { get; set; }
 
-        // Test hook: the user ids of the signed-in user's friends that /me/friends reports (none by default).
-        public static List<string> StandInFriendIds { get; } = new List<string>();
-
         // Test hook: the dialogs opened (invites and shares), one line each.
         public static List<string> StandInDialogs { get; } = new List<string>();
 
@@ -150,6 +147,7 @@ namespace Facebook.Unity
                 {
                     AccessToken.CurrentAccessToken = NewToken(StandInIds.Persistent(UserIdKey, r => "10" + r.Next(100000000, 999999999) + r.Next(10000, 99999)), permissions);
                     result.AccessToken = AccessToken.CurrentAccessToken;
+                    UnityEngine.Debug.Log("[FB stand-in] logged in as " + result.AccessToken.UserId);
                     result.RawResult = $"{{\"user_id\":\"{result.AccessToken.UserId}\",\"access_token\":\"{result.AccessToken.TokenString}\"}}";
                     result.ResultDictionary["user_id"] = result.AccessToken.UserId;
                     result.ResultDictionary["access_token"] = result.AccessToken.TokenString;
@@ -169,7 +167,7 @@ namespace Facebook.Unity
                 }
                 else
                 {
-                    var friends = query.StartsWith("/me/friends", StringComparison.Ordinal) ? StandInFriendIds : new List<string>();
+                    var friends = query.StartsWith("/me/friends", StringComparison.Ordinal) ? StandInIds.FriendIds : new List<string>();
                     result.RawResult = "{\"data\":[" + string.Join(",", friends.Select(id => $"{{\"id\":\"{id}\",\"name\":\"Friend {id}\"}}")) + "]}";
                     result.ResultDictionary["data"] = friends.Select(id => (object)new Dictionary<string, object> { ["id"] = id }).ToList();
                 }

@@ -1,4 +1,4 @@
-// Shared helpers of the SDK stand-ins (BestHTTP, Facebook, VK, store, ads...): callbacks on the engine's main thread from the frame loop, and per-device user ids.
+// Shared helpers of the SDK stand-ins (BestHTTP, Facebook, VK, store, ads...): callbacks on the engine's main thread from the frame loop, per-device user ids and the signed-in user's friends.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -76,6 +76,13 @@ namespace StandIns
 
     public static class StandInIds
     {
+        // Stand-in setting: the social ids (Facebook or VK) of the signed-in user's friends, which both networks
+        // report; GAME_SOCIAL_FRIEND_IDS (comma-separated) for a run, or a test, sets it (none by default).
+        public static List<string> FriendIds { get; set; } = DefaultFriendIds;
+
+        public static List<string> DefaultFriendIds =>
+            new List<string>((Environment.GetEnvironmentVariable("GAME_SOCIAL_FRIEND_IDS") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
+
         // A user id made once per device by the stand-in and kept in PlayerPrefs, so a returning player signs in as the same user.
         public static string Persistent(string key, Func<Random, string> make)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the VK plug-in's own types (VkApi, VKToken, VKRequest, VKList, Error, GlobalErrorHandler): local sign-in with a token made here, API calls answer the friends a test sets (none by default).
+// Stand-in for the VK plug-in's own types (VkApi, VKToken, VKRequest, VKList, Error, GlobalErrorHandler): local sign-in with a token made here, API calls answer the friends of the setting StandInIds.FriendIds (named "Friend <id>").
 using System;
 using System.Collections.Generic;
 using StandIns;
@@ -55,8 +55,7 @@ namespace com.calroRix.VkUnityPlugin
         public static VkApi VkApiInstance { get; private set; }
         public static VKToken CurrentToken { get; internal set; } = new VKToken();
 
-        // Test hooks: the signed-in user's friends (ids; named "Friend <id>") and the API methods called, with their parameters.
-        public static List<string> StandInFriendIds { get; } = new List<string>();
+        // Test hook: the API methods called, with their parameters.
         public static List<string> StandInCalls { get; } = new List<string>();
 
         public event Action LoggedIn;
@@ -106,8 +105,8 @@ namespace com.calroRix.VkUnityPlugin
                     request.error = null;
                     StandInCalls.Add(request.url);
                     Debug.Log("[VK stand-in] call " + request.url);
-                    var items = request.url.StartsWith("friends.get", StringComparison.Ordinal) ? StandInFriendIds.ConvertAll(id => $"\"{id}\"")
-                        : request.url.StartsWith("apps.getFriendsList", StringComparison.Ordinal) ? StandInFriendIds.ConvertAll(id => $"{{\"id\":\"{id}\",\"first_name\":\"Friend\",\"last_name\":\"{id}\"}}")
+                    var items = request.url.StartsWith("friends.get", StringComparison.Ordinal) ? StandInIds.FriendIds.ConvertAll(id => $"\"{id}\"")
+                        : request.url.StartsWith("apps.getFriendsList", StringComparison.Ordinal) ? StandInIds.FriendIds.ConvertAll(id => $"{{\"id\":\"{id}\",\"first_name\":\"Friend\",\"last_name\":\"{id}\"}}")
                         : new List<string>();
                     request.response = $"{{\"response\":{{\"count\":{items.Count},\"items\":[{string.Join(",", items)}]}}}}";
                 }

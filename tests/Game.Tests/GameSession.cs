@@ -60,13 +60,17 @@ namespace Game.Tests
         }
 
         /// <summary>The cheat panel's path: ServerManager.Cheat, then the wait for CheatCompleteEvent.</summary>
-        public void Cheat(Server.Request.CheatType type, int value, string id = "")
+        public void Cheat(Server.Request.CheatType type, int value, string id = "") =>
+            Cheat(() => BehaviourSingleton<ServerManager>.Instance.Cheat<Server.Request.GetPlayerValuesRequest>(type, id, value), "cheat " + type);
+
+        /// <summary>Sends a cheat, then waits for the CheatCompleteEvent that tells of its success.</summary>
+        public void Cheat(Action send, string name)
         {
             var done = false;
-            Action<Cheats.CheatCompleteEvent> handler = e => done = true;
+            Action<Cheats.CheatCompleteEvent> handler = e => done = e.IsSuccess;
             EventManager.Attach(handler);
-            BehaviourSingleton<ServerManager>.Instance.Cheat<Server.Request.GetPlayerValuesRequest>(type, id, value);
-            Assert.IsTrue(WaitFor(() => done), "cheat " + type);
+            send();
+            Assert.IsTrue(WaitFor(() => done), name);
             EventManager.Detach(handler);
         }
 

@@ -24,10 +24,9 @@ namespace Game.Tests
         public void ResetStandIns()
         {
             FB.LogOut();
-            FB.StandInFriendIds.Clear();
+            StandIns.StandInIds.FriendIds = StandIns.StandInIds.DefaultFriendIds;
             FB.StandInDialogs.Clear();
             VKToken.ResetToken();
-            VkApi.StandInFriendIds.Clear();
             VkApi.StandInCalls.Clear();
             NotificationManager.CancelAll();
         }
@@ -74,7 +73,7 @@ namespace Game.Tests
             using var game = Veteran();
             DismissRatePrompt(game);
             OtherPlayer(game, "friend-device", "555", 700);
-            FB.StandInFriendIds.Add("555");
+            StandIns.StandInIds.FriendIds = new List<string> { "555" }; // the setting GAME_SOCIAL_FRIEND_IDS
             var playerId = PlayerData.Instance.PlayerId;
 
             ConnectInOptions(game, "FacebookButton");
@@ -114,7 +113,7 @@ namespace Game.Tests
             using var game = Veteran();
             DismissRatePrompt(game);
             OtherPlayer(game, "friend-device", "777", 900, "Vkontakte");
-            VkApi.StandInFriendIds.Add("777");
+            StandIns.StandInIds.FriendIds = new List<string> { "777" };
             var playerId = PlayerData.Instance.PlayerId;
 
             ConnectInOptions(game, "VkButton");

@@ -23,39 +23,39 @@ namespace Game.Tests
             return game;
         }
 
-        private static bool Cheat(GameSession game, string name, string value)
-        {
-            var done = false;
-            void Complete(Cheats.CheatCompleteEvent e) => done = e.IsSuccess;
-            EventManager.Attach<Cheats.CheatCompleteEvent>(Complete);
-            game.Type(name + "Input", value);
-            game.Click(name + "Button");
-            game.WaitFor(() => done, 5);
-            EventManager.Detach<Cheats.CheatCompleteEvent>(Complete);
-            return done;
-        }
-
         [Test]
-        public void CheatPanel_ChangesThePlayersValues_AndLevelThreeSkipsTheTutorial()
+        public void CheatPanel_OffersEveryCheat_ChangesThePlayersValues_AndLevelThreeSkipsTheTutorial()
         {
             using var game = LoggedIn();
+            // The panel's input and button, as the player types and taps them.
+            void Cheat(string name, string value) => game.Cheat(() =>
+            {
+                game.Type("CommonTab/" + name + "/Input", value);
+                game.Click("CommonTab/" + name + "/Button");
+            }, name);
             game.Click("Cheats");
-            StringAssert.Contains("CommonTab", game.Tree("CheatPanel"));
+            var common = game.Tree("CheatPanel");
             game.Click("OtherTabButton");
-            StringAssert.Contains("ChipsButton", game.Tree("CheatPanel"), "the Other tab shows");
-            StringAssert.DoesNotContain("SoftButton", game.Tree("CheatPanel"));
+            var other = game.Tree("CheatPanel");
+            StringAssert.DoesNotContain("Label \"Soft\"", other, "one tab shows at a time");
+            foreach (var cheat in System.Enum.GetNames(typeof(Server.Request.CheatType)).Concat(new[] { "AddGalacticCoordinates", "ResetSpecialOffers" }))
+            {
+                StringAssert.Contains($"Label \"{cheat}\"", common + other, "every cheat the code has");
+            }
             game.Click("CommonTabButton");
 
-            Assert.IsTrue(Cheat(game, "Level", "2"), "CheatCompleteEvent follows the cheat");
+            Cheat("Schemes", "Hawk 5");
+            Assert.AreEqual(5, PlayerData.Instance.ShipSchemes.Schemes.Single(x => x.Id == "Hawk").Count, "the schemes' data is asked again");
+            Cheat("Level", "2");
             game.Restart();
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
             Assert.AreEqual(FlowState.AllDone, FirstTimeFlow.Instance.GetCurrentState(), "level 3 skips the first-time flow");
 
             game.Click("Cheats");
-            Assert.IsTrue(Cheat(game, "Soft", "1000"));
+            Cheat("Soft", "1000");
             Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.SoftCurrency == 6000, 5));
             Assert.IsTrue(game.WaitFor(() => game.Tree("CurrencyBar").Contains("m_softText \"6.000\""), 5), "the currency bar counts up to the new value");
-            StringAssert.Contains("Level 3, soft 6000, hard 50", game.Tree("Output"));
+            StringAssert.Contains("Level 3, exp 0, soft 6000, hard 50", game.Tree("CheatOutput"));
         }
 
         [Test]
