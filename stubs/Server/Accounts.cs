@@ -286,7 +286,7 @@ namespace GameServer
                 case CheatType.Schemes: Rules.AddSchemes(p, id, value); break;
                 case CheatType.AddBooster: Rules.AddBooster(p, id, value); break;
                 case CheatType.ResetSchemeData: p.Schemes = new ShipSchemesData(); break;
-                case CheatType.ResetDailyQuest: p.DailyReset = 0; break;
+                case CheatType.ResetDailyQuest: p.DailyReset = c.Now; break; // due now: the day starts afresh, local progress too
                 case CheatType.ResetFFATimer: p.FfaReady = 0; break;
                 case CheatType.ResetCampaigns: p.Campaigns.Clear(); break;
                 case CheatType.FreeCampaigns: FreeCampaigns(p); break;
