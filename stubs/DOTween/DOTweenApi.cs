@@ -18,12 +18,6 @@ namespace DG.Tweening
         public static TweenerCore<Vector2, Vector2, VectorOptions> To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration) =>
             new TweenerCore<Vector2, Vector2, VectorOptions>(getter, setter, endValue, duration);
 
-        public static TweenerCore<Vector3, Vector3, VectorOptions> To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration) =>
-            new TweenerCore<Vector3, Vector3, VectorOptions>(getter, setter, endValue, duration);
-
-        public static TweenerCore<Color, Color, ColorOptions> To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration) =>
-            new TweenerCore<Color, Color, ColorOptions>(getter, setter, endValue, duration);
-
         public static TweenerCore<string, string, StringOptions> To(DOGetter<string> getter, DOSetter<string> setter, string endValue, float duration) =>
             new TweenerCore<string, string, StringOptions>(getter, setter, endValue, duration);
 
@@ -76,12 +70,6 @@ namespace DG.Tweening
         {
             t.EaseType = ease;
             t.EaseCurve = null;
-            return t;
-        }
-
-        public static T SetEase<T>(this T t, AnimationCurve curve) where T : Tween
-        {
-            t.EaseCurve = curve;
             return t;
         }
 
@@ -168,10 +156,10 @@ namespace DG.Tweening
         public static TweenerCore<Vector3, Vector3, PathOptions> SetLookAt(this TweenerCore<Vector3, Vector3, PathOptions> t, float lookAhead,
             Vector3? forwardDirection = null, Vector3? up = null)
         {
-            t.plugOptions.LookAt = true;
-            t.plugOptions.LookAhead = Math.Max(0.0001f, lookAhead);
-            t.plugOptions.Forward = forwardDirection;
-            t.plugOptions.Up = up;
+            t.Options.LookAt = true;
+            t.Options.LookAhead = Math.Max(0.0001f, lookAhead);
+            t.Options.Forward = forwardDirection;
+            t.Options.Up = up;
             return t;
         }
     }

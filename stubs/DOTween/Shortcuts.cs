@@ -103,7 +103,7 @@ namespace DG.Tweening
         {
             var t = Shortcut.Make<Vector3, PathOptions>(target, () => target.position, x => target.position = x,
                 path.Length > 0 ? path[path.Length - 1] : target.position, duration);
-            t.plugOptions.Mode = mode;
+            t.Options.Mode = mode;
             var samples = new List<Vector3>();
             var lengths = new List<float>();
             t.CustomStartup = () =>
@@ -150,7 +150,7 @@ namespace DG.Tweening
             t.CustomLerp = (start, end, e) =>
             {
                 var position = PointAt(e);
-                var options = t.plugOptions;
+                var options = t.Options;
                 if (options.LookAt && options.Mode != PathMode.Ignore)
                 {
                     var direction = e + options.LookAhead <= 1f ? PointAt(e + options.LookAhead) - position : position - PointAt(e - options.LookAhead);
@@ -243,8 +243,5 @@ namespace DG.Tweening
     {
         public static TweenerCore<Color, Color, ColorOptions> DOColor(this SpriteRenderer target, Color endValue, float duration) =>
             Shortcut.Col(target, () => target.color, x => target.color = x, endValue, duration);
-
-        public static TweenerCore<float, float, FloatOptions> DOFade(this SpriteRenderer target, float endValue, float duration) =>
-            Shortcut.Float(target, () => target.color.a, x => target.color = Shortcut.WithAlpha(target.color, x), endValue, duration);
     }
 }

@@ -27,16 +27,12 @@ namespace DG.Tweening
     {
         Ignore,
         Full3D,
-        TopDown2D,
-        Sidescroller2D
+        TopDown2D
     }
 
     public enum RotateMode
     {
-        Fast,
-        FastBeyond360,
-        WorldAxisAdd,
-        LocalAxisAdd
+        Fast
     }
 
     public abstract class Tween
@@ -438,7 +434,7 @@ namespace DG.Tweening
 
     public class TweenerCore<T1, T2, TPlugOptions> : Tweener where TPlugOptions : struct
     {
-        public TPlugOptions plugOptions;
+        internal TPlugOptions Options;
 
         internal DOGetter<T1> Getter;
         internal DOSetter<T1> Setter;
@@ -568,7 +564,7 @@ namespace DG.Tweening.Core
 {
     public delegate T DOGetter<out T>();
 
-    public delegate void DOSetter<in T>(T pNewValue);
+    public delegate void DOSetter<in T>(T value);
 
     internal sealed class TweenOps<T>
     {

@@ -18,10 +18,7 @@ namespace BestHTTP
     {
         Get,
         Head,
-        Post,
-        Put,
-        Delete,
-        Patch
+        Post
     }
 
     public enum HTTPRequestStates
@@ -31,7 +28,6 @@ namespace BestHTTP
         Processing,
         Finished,
         Error,
-        Aborted,
         ConnectionTimedOut,
         TimedOut
     }
@@ -49,12 +45,6 @@ namespace BestHTTP
 
         // Host hook: rewrites every request address (e.g. the placeholder backends to the local server stand-in).
         public static Func<Uri, Uri> UriRewriter { get; set; }
-
-        // Delivers finished requests to their callbacks; subscribed to UnityEngine.EngineLoop.FrameUpdate.
-        public static void OnUpdate()
-        {
-            SdkLoop.Pump();
-        }
 
         internal static HttpClient Client
         {
@@ -137,8 +127,6 @@ namespace BestHTTP
 
         private readonly List<(string name, string value, Encoding encoding)> _fields = new List<(string, string, Encoding)>();
         private readonly List<(string name, string value)> _headers = new List<(string, string)>();
-        private CancellationTokenSource _cancel;
-        private volatile bool _aborted;
 
         public HTTPRequest(Uri uri, HTTPMethods methodType, OnRequestFinishedDelegate callback = null)
         {
@@ -195,36 +183,24 @@ namespace BestHTTP
             Exception = null;
             IsRedirected = false;
             RedirectCount = 0;
-            _aborted = false;
-            _cancel = new CancellationTokenSource();
             var uri = HTTPManager.UriRewriter?.Invoke(Uri) ?? Uri;
             CurrentUri = uri;
-            var token = _cancel.Token;
-            Task.Run(() => RunAsync(uri, token));
+            Task.Run(() => RunAsync(uri));
             return this;
         }
 
-        public void Abort()
-        {
-            if (State == HTTPRequestStates.Queued || State == HTTPRequestStates.Processing)
-            {
-                _aborted = true;
-                _cancel?.Cancel();
-            }
-        }
-
-        private async Task RunAsync(Uri uri, CancellationToken token)
+        private async Task RunAsync(Uri uri)
         {
             HTTPResponse response = null;
             Exception error = null;
             var state = HTTPRequestStates.Finished;
             var redirects = 0;
             var slot = HTTPManager.HostSlot(uri);
-            using var timeout = CancellationTokenSource.CreateLinkedTokenSource(token);
+            using var timeout = new CancellationTokenSource();
             var slotTaken = false;
             try
             {
-                await slot.WaitAsync(token).ConfigureAwait(false);
+                await slot.WaitAsync().ConfigureAwait(false);
                 slotTaken = true;
                 State = HTTPRequestStates.Processing;
                 timeout.CancelAfter(Timeout);
@@ -253,8 +229,7 @@ namespace BestHTTP
             {
                 error = e;
                 response = null;
-                state = _aborted ? HTTPRequestStates.Aborted
-                    : FindInner<ConnectTimeoutException>(e) != null ? HTTPRequestStates.ConnectionTimedOut
+                state = FindInner<ConnectTimeoutException>(e) != null ? HTTPRequestStates.ConnectionTimedOut
                     : timeout.IsCancellationRequested ? HTTPRequestStates.TimedOut
                     : HTTPRequestStates.Error;
             }
@@ -380,10 +355,8 @@ namespace BestHTTP
         public string Message { get; }
         public int VersionMajor { get; }
         public int VersionMinor { get; }
-        public bool IsSuccess => StatusCode >= 200 && StatusCode < 300;
         public byte[] Data { get; }
         public string DataAsText => _text ??= Encoding.UTF8.GetString(Data);
-        public Dictionary<string, List<string>> Headers => _headers;
 
         public bool HasHeader(string name) => _headers.ContainsKey(name);
 

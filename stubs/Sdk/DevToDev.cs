@@ -15,11 +15,7 @@ namespace DevToDev
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
-        public IReadOnlyDictionary<string, object> Values => _values;
-
         public void AddParam(string name, int value) => _values[name] = value;
-
-        public void AddParam(string name, long value) => _values[name] = value;
 
         public void AddParam(string name, double value) => _values[name] = value;
 
@@ -31,8 +27,6 @@ namespace DevToDev
     public class UserData
     {
         private readonly Dictionary<string, object> _data = new Dictionary<string, object>();
-
-        public IReadOnlyDictionary<string, object> Data => _data;
 
         public void SetUserData(string key, object value) => _data[key] = value;
 
@@ -101,15 +95,10 @@ namespace DevToDev
 
     public class ActionButton
     {
-        public string Id { get; set; }
-        public string Text { get; set; }
     }
 
     public class PushMessage
     {
-        public string Title { get; set; }
-        public string Body { get; set; }
-        public IDictionary<string, string> Data { get; set; } = new Dictionary<string, string>();
     }
 
     public static class PushManager

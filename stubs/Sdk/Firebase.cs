@@ -6,14 +6,7 @@ namespace Firebase
 {
     public enum DependencyStatus
     {
-        Available,
-        UnavailableDisabled,
-        UnavailableInvalid,
-        UnavilableMissing,
-        UnavailablePermission,
-        UnavailableUpdating,
-        UnavailableUpdaterequired,
-        UnavailableOther
+        Available
     }
 
     public sealed class FirebaseApp
@@ -67,8 +60,6 @@ namespace Firebase.Analytics
         private static readonly Dictionary<string, string> _userProperties = new Dictionary<string, string>();
 
         public static string UserId { get; private set; }
-        public static IReadOnlyList<string> LoggedEvents => _loggedEvents;
-        public static IReadOnlyDictionary<string, string> UserProperties => _userProperties;
 
         public static void SetUserId(string userId)
         {

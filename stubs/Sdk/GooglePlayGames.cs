@@ -202,20 +202,13 @@ namespace GooglePlayGames.BasicApi
 
     public enum UIStatus
     {
-        Valid = 1,
-        InternalError = -2,
         NotAuthorized = -3,
-        VersionUpdateRequired = -4,
-        Timeout = -5,
-        UserClosedUI = -6,
-        UiBusy = -12,
-        LeftRoom = -18
+        UserClosedUI = -6
     }
 
     public enum DataSource
     {
-        ReadCacheOrNetwork,
-        ReadNetworkOnly
+        ReadCacheOrNetwork
     }
 }
 
@@ -223,30 +216,19 @@ namespace GooglePlayGames.BasicApi.SavedGame
 {
     public enum ConflictResolutionStrategy
     {
-        UseLongestPlaytime,
-        UseOriginal,
-        UseUnmerged,
-        UseManual,
-        UseLastKnownGood,
-        UseMostRecentlySaved
+        UseLongestPlaytime
     }
 
     public enum SavedGameRequestStatus
     {
         Success = 1,
-        TimeoutError = -1,
-        InternalError = -2,
         AuthenticationError = -3,
         BadInputError = -4
     }
 
     public interface ISavedGameMetadata
     {
-        bool IsOpen { get; }
         string Filename { get; }
-        string Description { get; }
-        TimeSpan TotalTimePlayed { get; }
-        DateTime LastModifiedTimestamp { get; }
     }
 
     public interface ISavedGameClient

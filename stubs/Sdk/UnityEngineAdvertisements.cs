@@ -16,14 +16,12 @@ namespace UnityEngine.Advertisements
         Ready,
         NotAvailable,
         Disabled,
-        Waiting,
         NoFill
     }
 
     public class ShowOptions
     {
         public Action<ShowResult> resultCallback { get; set; }
-        public string gamerSid { get; set; }
     }
 
     public static class Advertisement
@@ -33,8 +31,6 @@ namespace UnityEngine.Advertisements
 
         // Test hook: when set, no placement has an ad to show.
         public static bool StandInNoFill { get; set; }
-
-        public static bool isSupported => true;
         public static bool isInitialized { get; private set; }
         public static bool isShowing { get; private set; }
         public static bool testMode { get; private set; }

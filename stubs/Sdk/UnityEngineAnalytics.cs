@@ -7,13 +7,8 @@ namespace UnityEngine.Analytics
     public enum AnalyticsResult
     {
         Ok,
-        NotInitialized,
         AnalyticsDisabled,
-        TooManyItems,
-        SizeLimitReached,
-        TooManyRequests,
-        InvalidData,
-        UnsupportedPlatform
+        InvalidData
     }
 
     public static class Analytics
@@ -21,9 +16,6 @@ namespace UnityEngine.Analytics
         private static readonly List<string> _loggedEvents = new List<string>();
 
         public static bool enabled { get; set; } = true;
-        public static IReadOnlyList<string> LoggedEvents => _loggedEvents;
-
-        public static AnalyticsResult CustomEvent(string customEventName) => CustomEvent(customEventName, null);
 
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {

@@ -12,10 +12,6 @@ namespace UnityEngine.Purchasing.Extension
     public interface IPurchasingModule
     {
     }
-
-    public interface IStoreExtension
-    {
-    }
 }
 
 namespace UnityEngine.Purchasing
@@ -23,8 +19,7 @@ namespace UnityEngine.Purchasing
     public enum ProductType
     {
         Consumable,
-        NonConsumable,
-        Subscription
+        NonConsumable
     }
 
     public enum PurchaseProcessingResult
@@ -37,19 +32,14 @@ namespace UnityEngine.Purchasing
     {
         PurchasingUnavailable,
         ExistingPurchasePending,
-        ProductUnavailable,
-        SignatureInvalid,
         UserCancelled,
-        PaymentDeclined,
-        DuplicateTransaction,
-        Unknown
+        PaymentDeclined
     }
 
     public enum InitializationFailureReason
     {
         PurchasingUnavailable,
-        NoProductsAvailable,
-        AppNotKnown
+        NoProductsAvailable
     }
 
     public class ProductDefinition
@@ -64,7 +54,6 @@ namespace UnityEngine.Purchasing
         public string id { get; }
         public string storeSpecificId { get; }
         public ProductType type { get; }
-        public bool enabled => true;
 
         public override bool Equals(object obj) => obj is ProductDefinition other && other.id == id;
 
@@ -114,12 +103,7 @@ namespace UnityEngine.Purchasing
             _products = products.ToArray();
         }
 
-        public Product[] all => _products;
-        public HashSet<Product> set => new HashSet<Product>(_products);
-
         public Product WithID(string id) => _products.FirstOrDefault(p => p.definition.id == id);
-
-        public Product WithStoreSpecificID(string id) => _products.FirstOrDefault(p => p.definition.storeSpecificId == id);
     }
 
     public class PurchaseEventArgs
@@ -136,13 +120,11 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
-        void InitiatePurchase(string productId);
         void ConfirmPendingPurchase(Product product);
     }
 
     public interface IExtensionProvider
     {
-        T GetExtension<T>() where T : IStoreExtension;
     }
 
     public interface IStoreListener
@@ -215,11 +197,6 @@ namespace UnityEngine.Purchasing
                     });
                 }
             }
-            foreach (var item in StandInStore.RegisteredProducts)
-            {
-                catalog.allProducts.RemoveAll(p => p.id == item.id);
-                catalog.allProducts.Add(item);
-            }
             return catalog;
         }
     }
@@ -258,21 +235,11 @@ namespace UnityEngine.Purchasing
     // unless a test has set NextPurchasePays, which pays for exactly one purchase.
     public static class StandInStore
     {
-        private static readonly List<ProductCatalogItem> _registered = new List<ProductCatalogItem>();
         private static readonly Dictionary<string, ProductCatalogItem> _prices = new Dictionary<string, ProductCatalogItem>();
         private static readonly HashSet<string> _paidReceipts = new HashSet<string>();
 
         // Test hook: the next purchase is paid (reset after that purchase). Never set by default.
         public static bool NextPurchasePays { get; set; }
-
-        internal static IEnumerable<ProductCatalogItem> RegisteredProducts => _registered;
-
-        // Adds a product to the default catalogue (call before the store initializes).
-        public static void AddProduct(string id, ProductType type, decimal price, string currency = "USD", string title = null)
-        {
-            _registered.RemoveAll(p => p.id == id);
-            _registered.Add(new ProductCatalogItem { id = id, type = type, price = price, currency = currency, title = title ?? id });
-        }
 
         // Whether the receipt was issued by this store for a paid purchase (for the server stand-in's verification).
         public static bool IsPaidReceipt(string receipt) => receipt != null && _paidReceipts.Contains(receipt);
@@ -300,18 +267,6 @@ namespace UnityEngine.Purchasing
             }
 
             public ProductCollection products { get; }
-
-            public void InitiatePurchase(string productId)
-            {
-                var product = products.WithID(productId);
-                if (product == null)
-                {
-                    var unknown = new Product(new ProductDefinition(productId, productId, ProductType.Consumable), new ProductMetadata(string.Empty, string.Empty, string.Empty, string.Empty, 0m));
-                    SdkLoop.Post(() => _listener.OnPurchaseFailed(unknown, PurchaseFailureReason.ProductUnavailable));
-                    return;
-                }
-                InitiatePurchase(product);
-            }
 
             public void InitiatePurchase(Product product)
             {
@@ -350,8 +305,6 @@ namespace UnityEngine.Purchasing
             {
                 Debug.Log($"[Store stand-in] confirmed {product?.transactionID}");
             }
-
-            public T GetExtension<T>() where T : IStoreExtension => default;
         }
     }
 }

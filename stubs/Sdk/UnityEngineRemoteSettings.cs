@@ -29,9 +29,6 @@ namespace UnityEngine
             SdkLoop.Post(() => _updated?.Invoke());
         }
 
-        // Host and test hook: the value the remote settings service holds for the key.
-        public static void Set(string key, object value) => _values[key] = value;
-
         public static bool HasKey(string key) => key != null && _values.ContainsKey(key);
 
         public static int GetInt(string key, int defaultValue = 0) =>

@@ -11,7 +11,6 @@ namespace UnityEngine.SocialPlatforms
 
     public interface ILocalUser : IUserProfile
     {
-        bool authenticated { get; }
     }
 
     public interface ISocialPlatform
@@ -25,7 +24,6 @@ namespace UnityEngine.SocialPlatforms
         public ILocalUser localUser => this;
         public string id => string.Empty;
         public string userName => string.Empty;
-        public bool authenticated => false;
     }
 }
 

@@ -102,8 +102,6 @@ namespace UnityEngine.Audio
             _values[name] = value;
             return true;
         }
-
-        public bool GetFloat(string name, out float value) => _values.TryGetValue(name, out value);
     }
 
     public class AudioMixerGroup : Object

@@ -11,8 +11,6 @@ namespace UnityEngine
         [NonSerialized] internal bool _started;
         [NonSerialized] internal bool _onEnableCalled;
 
-        public bool useGUILayout { get; set; }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (!gameObject.activeInHierarchy)
@@ -25,8 +23,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)EngineLoop.CallMessage(this, methodName, null));
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null)
@@ -37,23 +33,9 @@ namespace UnityEngine
 
         public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, routine);
 
-        public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, methodName);
-
         public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, null);
 
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
-
-        public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
-
-        public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
-
-        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
-
-        public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction
@@ -67,7 +49,6 @@ namespace UnityEngine
         internal readonly IEnumerator Routine;
         internal object Waiting;
         internal float WaitUntilTime;
-        internal bool WaitRealtime;
         internal bool IsDone;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -91,10 +72,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
     {
     }
 
@@ -154,12 +131,9 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        internal Action Activate;
 
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
 
         public event Action<AsyncOperation> completed;
 

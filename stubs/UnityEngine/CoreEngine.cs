@@ -222,8 +222,6 @@ namespace UnityEngine
             return method;
         }
 
-        public static bool HasMessage(Object target, string name) => FindMethod(target.GetType(), name) != null;
-
         public static object CallMessage(Object target, string name, object argument)
         {
             var method = FindMethod(target.GetType(), name);
@@ -386,9 +384,6 @@ namespace UnityEngine
 
         internal static void CancelInvoke(MonoBehaviour target, string method) =>
             _invokes.RemoveAll(i => ReferenceEquals(i.Target, target) && (method == null || i.Method == method));
-
-        internal static bool IsInvoking(MonoBehaviour target, string method) =>
-            _invokes.Any(i => ReferenceEquals(i.Target, target) && (method == null || i.Method == method));
 
         private static void RunInvokes()
         {
@@ -609,13 +604,10 @@ namespace UnityEngine
         public static float realtimeSinceStartup => (float)Clock.Elapsed.TotalSeconds;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime { get; internal set; }
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float timeScale { get; set; } = 1f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
-        public static float smoothDeltaTime => _deltaTime;
         public static int frameCount { get; private set; }
         public static int renderedFrameCount => frameCount;
-        public static float timeSinceLevelLoad => time - LevelLoadTime;
         internal static float LevelLoadTime;
 
         public static float deltaTime => EngineLoop.InFixedUpdate ? fixedDeltaTime : _deltaTime;

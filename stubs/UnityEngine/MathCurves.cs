@@ -13,14 +13,6 @@ namespace UnityEngine
         public float inTangent;
         public float outTangent;
 
-        public Keyframe(float time, float value)
-        {
-            this.time = time;
-            this.value = value;
-            inTangent = 0f;
-            outTangent = 0f;
-        }
-
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             this.time = time;
@@ -57,42 +49,10 @@ namespace UnityEngine
             }
         }
 
-        [JsonIgnore]
-        public int length => _keys.Length;
-
-        [JsonIgnore]
-        public Keyframe this[int index] => _keys[index];
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-        public int AddKey(Keyframe key)
-        {
-            foreach (var k in _keys)
-            {
-                if (k.time == key.time)
-                {
-                    return -1;
-                }
-            }
-            var list = new List<Keyframe>(_keys) { key };
-            keys = list.ToArray();
-            return Array.FindIndex(_keys, k => k.time == key.time);
-        }
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             var slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
         }
 
         public float Evaluate(float time)
@@ -146,20 +106,6 @@ namespace UnityEngine
 
         private static string[] _layerNames = DefaultLayerNames();
 
-        public static string[] LayerNames
-        {
-            get => _layerNames;
-            set
-            {
-                var names = new string[32];
-                if (value != null)
-                {
-                    Array.Copy(value, names, Math.Min(32, value.Length));
-                }
-                _layerNames = names;
-            }
-        }
-
         private static string[] DefaultLayerNames()
         {
             var names = new string[32];
@@ -171,12 +117,6 @@ namespace UnityEngine
             // 8 and 9 are the battle sides and 10 and 11 their shields (BattleManager, EnergyShield).
             names[12] = "Projectile";
             return names;
-        }
-
-        public int value
-        {
-            get => _mask;
-            set => _mask = value;
         }
 
         public static implicit operator int(LayerMask mask) => mask._mask;
@@ -197,15 +137,6 @@ namespace UnityEngine
                 }
             }
             return -1;
-        }
-
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= _layerNames.Length)
-            {
-                return "";
-            }
-            return _layerNames[layer] ?? "";
         }
 
         public static int GetMask(params string[] layerNames)

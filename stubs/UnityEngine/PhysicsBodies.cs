@@ -145,16 +145,6 @@ namespace UnityEngine
 
         public bool isTrigger { get; set; }
 
-        public Vector2 offset
-        {
-            get => _offset;
-            set
-            {
-                _offset = value;
-                ShapeChanged();
-            }
-        }
-
         public Rigidbody2D attachedRigidbody
         {
             get
@@ -170,18 +160,6 @@ namespace UnityEngine
                 return null;
             }
         }
-
-        public Bounds bounds
-        {
-            get
-            {
-                var shape = GetShape();
-                var center = new Vector3((shape.MinX + shape.MaxX) * 0.5f, (shape.MinY + shape.MaxY) * 0.5f, transform.position.z);
-                return new Bounds(center, new Vector3(shape.MaxX - shape.MinX, shape.MaxY - shape.MinY, 0f));
-            }
-        }
-
-        public bool OverlapPoint(Vector2 point) => Geometry2D.Contains(GetShape(), point);
 
         internal bool IsLive => !_destroyed && !(gameObject is null) && !gameObject._isPrefab && isActiveAndEnabled;
 
@@ -304,9 +282,5 @@ namespace UnityEngine
         public float distance { get; set; }
         public float fraction { get; set; }
         public Vector2 centroid { get; set; }
-        public Transform transform => _collider is null ? null : _collider.transform;
-        public Rigidbody2D rigidbody => _collider is null ? null : _collider.attachedRigidbody;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit._collider != null;
     }
 }

@@ -6,27 +6,11 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        ARGB4444 = 2,
-        RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5,
-        RGB565 = 7,
-        DXT1 = 10,
-        DXT5 = 12,
-        ETC_RGB4 = 34,
-        ETC2_RGBA8 = 47
     }
 
     public enum RenderTextureFormat
     {
-        ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
-        RGB565 = 4,
-        ARGB4444 = 5,
-        Default = 7,
-        RHalf = 15
+        ARGB32 = 0
     }
 
     public class Texture : Object
@@ -73,8 +57,6 @@ namespace UnityEngine
                 name = texture != null ? texture.name : ""
             };
         }
-
-        public Texture2D texture => _texture;
         public Rect rect => _rect;
 
         public Bounds bounds
@@ -191,7 +173,6 @@ namespace UnityEngine
         public int[] triangles { get => (int[])_triangles.Clone(); set => _triangles = (int[])(value ?? new int[0]).Clone(); }
         public Vector2[] uv { get => (Vector2[])_uv.Clone(); set => _uv = (Vector2[])(value ?? new Vector2[0]).Clone(); }
         public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = (Vector3[])(value ?? new Vector3[0]).Clone(); }
-        public Bounds bounds => _bounds;
 
         public void RecalculateBounds()
         {

@@ -71,12 +71,6 @@ namespace UnityEngine
     {
         private Vector3[] _positions = new Vector3[2];
 
-        public int positionCount
-        {
-            get => _positions.Length;
-            set => Array.Resize(ref _positions, Math.Max(0, value));
-        }
-
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
@@ -182,8 +176,6 @@ namespace UnityEngine
             }
 
             public Color color { get => _color; set => _color = value; }
-
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
 
         public struct EmitParams

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
@@ -15,13 +15,8 @@ namespace UnityEngine.SceneManagement
 
         public int handle { get; }
         public string name => SceneManager.NameOf(handle);
-        public int buildIndex => SceneManager.BuildIndexOf(name);
-        public bool isLoaded => handle != 0 && handle == SceneManager.GetActiveScene().handle;
         public bool IsValid() => handle != 0;
         public GameObject[] GetRootGameObjects() => EngineLoop.RootGameObjects(handle);
-
-        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
-        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public override bool Equals(object other) => other is Scene s && s.handle == handle;
         public override int GetHashCode() => handle;
     }
@@ -47,13 +42,9 @@ namespace UnityEngine.SceneManagement
 
         internal static string NameOf(int handle) => _names.TryGetValue(handle, out var name) ? name : "";
 
-        internal static int BuildIndexOf(string name) => _buildOrder.IndexOf(name);
-
         public static Scene GetActiveScene() => new Scene(EngineLoop.CurrentSceneHandle);
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-
-        public static void LoadScene(int buildIndex) => LoadScene(_buildOrder[buildIndex], LoadSceneMode.Single);
 
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {

@@ -104,7 +104,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
 
         public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
 
@@ -165,16 +165,12 @@ namespace UnityEngine.EventSystems
         public float distance;
         public float index;
         public int depth;
-        public int sortingLayer;
         public int sortingOrder;
         public Vector3 worldPosition;
         public Vector3 worldNormal;
         public Vector2 screenPosition;
-        public int displayIndex;
 
         public bool isValid => gameObject != null;
-
-        public void Clear() => this = default;
 
         public override string ToString() => $"Name: {(gameObject != null ? gameObject.name : "null")}, distance: {distance}, index: {index}, depth: {depth}";
     }

@@ -56,7 +56,6 @@ namespace UnityEngine.EventSystems
 
         public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
-        public bool alreadySelecting => m_SelectionGuard;
 
         public BaseInputModule currentInputModule
         {
@@ -130,14 +129,6 @@ namespace UnityEngine.EventSystems
             {
                 m_SelectionGuard = false;
             }
-        }
-
-        public bool IsPointerOverGameObject() => IsPointerOverGameObject(PointerInputModule.kMouseLeftId);
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            var module = currentInputModule;
-            return module != null && module.IsPointerOverGameObject(pointerId);
         }
 
         // Every active raycast-target Graphic whose rect holds the point, front-most first. Rects of a
@@ -275,7 +266,6 @@ namespace UnityEngine.EventSystems
 
     public class BaseInput : UIBehaviour
     {
-        public virtual string compositionString => "";
         public virtual Vector2 mousePosition => Input.mousePosition;
         public virtual Vector2 mouseScrollDelta => Input.mouseScrollDelta;
         public virtual bool mousePresent => true;
@@ -317,8 +307,6 @@ namespace UnityEngine.EventSystems
         protected EventSystem eventSystem => m_EventSystem != null ? m_EventSystem : m_EventSystem = GetComponent<EventSystem>();
 
         public abstract void Process();
-
-        public virtual bool IsPointerOverGameObject(int pointerId) => false;
 
         public virtual bool ShouldActivateModule() => enabled && gameObject.activeInHierarchy;
 
@@ -411,8 +399,6 @@ namespace UnityEngine.EventSystems
     public abstract class PointerInputModule : BaseInputModule
     {
         public const int kMouseLeftId = -1;
-        public const int kMouseRightId = -2;
-        public const int kMouseMiddleId = -3;
 
         [NonSerialized] protected Dictionary<int, PointerEventData> m_PointerData = new Dictionary<int, PointerEventData>();
         [NonSerialized] private readonly MouseState m_MouseState = new MouseState();
@@ -471,18 +457,6 @@ namespace UnityEngine.EventSystems
 
         protected void RemovePointerData(PointerEventData data) => m_PointerData.Remove(data.pointerId);
 
-        protected PointerEventData GetLastPointerEventData(int id)
-        {
-            GetPointerData(id, out var data, false);
-            return data;
-        }
-
-        public override bool IsPointerOverGameObject(int pointerId)
-        {
-            var last = GetLastPointerEventData(pointerId);
-            return last != null && last.pointerEnter != null;
-        }
-
         protected PointerEventData.FramePressState StateForMouseButton(int buttonId)
         {
             var pressed = input.GetMouseButtonDown(buttonId);
@@ -537,14 +511,6 @@ namespace UnityEngine.EventSystems
             leftData.button = PointerEventData.InputButton.Left;
             Raycast(leftData);
             m_MouseState.SetButtonState(PointerEventData.InputButton.Left, StateForMouseButton(0), leftData);
-            foreach (var (button, pointerId) in new[] { (PointerEventData.InputButton.Right, kMouseRightId), (PointerEventData.InputButton.Middle, kMouseMiddleId) })
-            {
-                GetPointerData(pointerId, out var data, true);
-                data.Reset();
-                CopyFromTo(leftData, data);
-                data.button = button;
-                m_MouseState.SetButtonState(button, StateForMouseButton((int)button), data);
-            }
             return m_MouseState;
         }
 
@@ -559,15 +525,6 @@ namespace UnityEngine.EventSystems
             system.RaycastAll(data, m_RaycastResultCache);
             data.pointerCurrentRaycast = FindFirstRaycast(m_RaycastResultCache);
             m_RaycastResultCache.Clear();
-        }
-
-        protected void CopyFromTo(PointerEventData from, PointerEventData to)
-        {
-            to.position = from.position;
-            to.delta = from.delta;
-            to.scrollDelta = from.scrollDelta;
-            to.pointerCurrentRaycast = from.pointerCurrentRaycast;
-            to.pointerEnter = from.pointerEnter;
         }
 
         protected virtual void ProcessMove(PointerEventData pointerEvent) =>
@@ -724,12 +681,6 @@ namespace UnityEngine.EventSystems
             ProcessPress(left.buttonData, left.PressedThisFrame(), left.ReleasedThisFrame(), false);
             ProcessMove(left.buttonData);
             ProcessDrag(left.buttonData);
-            foreach (var button in new[] { PointerEventData.InputButton.Right, PointerEventData.InputButton.Middle })
-            {
-                var data = mouseData.GetButtonState(button).eventData;
-                ProcessPress(data.buttonData, data.PressedThisFrame(), data.ReleasedThisFrame(), false);
-                ProcessDrag(data.buttonData);
-            }
             var scroll = left.buttonData.scrollDelta;
             if (scroll.sqrMagnitude > 0f)
             {

@@ -50,10 +50,6 @@ namespace UnityEngine.UI
         {
         }
 
-        public virtual void SetNativeSize()
-        {
-        }
-
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) =>
             CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
 
@@ -93,27 +89,21 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        public enum Type { Simple }
 
         [SerializeField] private Sprite m_Sprite;
         [NonSerialized] private Sprite m_OverrideSprite;
         [SerializeField] private Type m_Type;
-        [SerializeField] private bool m_PreserveAspect;
-        [SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] private float m_FillAmount = 1f;
         [SerializeField] private int m_FillOrigin;
 
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Sprite overrideSprite { get => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; set => m_OverrideSprite = value; }
         public Type type { get => m_Type; set => m_Type = value; }
-        public bool preserveAspect { get => m_PreserveAspect; set => m_PreserveAspect = value; }
-        public FillMethod fillMethod { get => m_FillMethod; set => m_FillMethod = value; }
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Math.Clamp(value, 0f, 1f); }
         public int fillOrigin { get => m_FillOrigin; set => m_FillOrigin = value; }
 
-        public override void SetNativeSize()
+        public void SetNativeSize()
         {
             var active = overrideSprite;
             if (active == null)
@@ -125,23 +115,11 @@ namespace UnityEngine.UI
         }
     }
 
-    public class RawImage : MaskableGraphic
-    {
-        [SerializeField] private Texture m_Texture;
-        [SerializeField] private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
-
-        public Texture texture { get => m_Texture; set => m_Texture = value; }
-        public Rect uvRect { get => m_UVRect; set => m_UVRect = value; }
-    }
-
     public class Text : MaskableGraphic
     {
-        private static readonly Regex RichTextTags = new Regex("<[^>]*>");
 
         [SerializeField] protected string m_Text = "";
         [SerializeField] private int m_FontSize = 14;
-        [SerializeField] private TextAnchor m_Alignment = TextAnchor.UpperLeft;
-        [SerializeField] private bool m_BestFit;
 
         public virtual string text
         {
@@ -158,27 +136,16 @@ namespace UnityEngine.UI
         }
 
         public int fontSize { get => m_FontSize; set => m_FontSize = value; }
-        public TextAnchor alignment { get => m_Alignment; set => m_Alignment = value; }
-        public bool resizeTextForBestFit { get => m_BestFit; set => m_BestFit = value; }
-
-        // Rough metrics of the text without rich-text tags: half the font size per character, 1.15 font sizes per line.
-        private string[] Lines => RichTextTags.Replace(m_Text ?? "", "").Split('\n');
-
-        public virtual float preferredWidth => Lines.Max(l => l.Length) * fontSize * 0.5f;
-
-        public virtual float preferredHeight => Lines.Length * fontSize * 1.15f;
 
         public override string ToString() => $"{name} (Text: \"{m_Text}\")";
     }
 
     public interface IMeshModifier
     {
-        void ModifyMesh(VertexHelper verts);
     }
 
     public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
     {
-        protected Graphic graphic => GetComponent<Graphic>();
 
         public abstract void ModifyMesh(VertexHelper vh);
     }
@@ -188,10 +155,6 @@ namespace UnityEngine.UI
         public override void ModifyMesh(VertexHelper vh)
         {
         }
-    }
-
-    public class Outline : Shadow
-    {
     }
 
     public struct UIVertex

@@ -7,7 +7,6 @@ namespace Zenject
     public class InjectAttribute : Attribute
     {
         public bool Optional { get; set; }
-        public object Id { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Parameter)]

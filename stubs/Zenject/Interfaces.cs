@@ -11,14 +11,12 @@ namespace Zenject
 
     public interface IInstantiator
     {
-        T Instantiate<T>();
         T Instantiate<T>(IEnumerable<object> extraArgs);
         GameObject InstantiatePrefab(Object prefab);
         GameObject InstantiatePrefab(Object prefab, Transform parentTransform);
         T InstantiatePrefabForComponent<T>(Object prefab);
         T InstantiatePrefabForComponent<T>(Object prefab, Transform parentTransform);
         T InstantiatePrefabForComponent<T>(Object prefab, Vector3 position, Quaternion rotation, Transform parentTransform);
-        T InstantiateComponent<T>(GameObject gameObject) where T : Component;
     }
 
     public class ZenjectException : System.Exception

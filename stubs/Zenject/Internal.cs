@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 
 namespace Zenject.Internal
 {
-    public sealed class InjectableInfo
+    internal sealed class InjectableInfo
     {
         public InjectableInfo(Type type, bool optional)
         {
@@ -19,7 +19,7 @@ namespace Zenject.Internal
         public bool Optional { get; }
     }
 
-    public sealed class InjectTypeInfo
+    internal sealed class InjectTypeInfo
     {
         private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
