@@ -9,11 +9,8 @@ public class FriendsLeaderboardRow : MonoBehaviour
     [SerializeField] private Text _nicknameText = null;
     [SerializeField] private Text _ratingText = null;
 
-    public FriendData Friend { get; private set; }
-
     public void Setup(FriendData friend)
     {
-        Friend = friend;
         if (_nicknameText != null)
         {
             _nicknameText.text = friend.Nickname;

@@ -18,7 +18,6 @@ public class TipManager : NonPersistentSingleton<TipManager>
     }
 
     [SerializeField] private List<CategoryTips> _categoryTips = new List<CategoryTips>();
-    [SerializeField] private int _generalTipCount = 83;
 
     public string GetTip(ModuleCategories category)
     {
@@ -28,11 +27,23 @@ public class TipManager : NonPersistentSingleton<TipManager>
             .Where(x => !string.IsNullOrEmpty(x))
             .ToList();
 
+        var localizer = BehaviourSingleton<Localizer>.Instance;
+        // The general tips are as many as the default locale holds keys %TIP_1%, %TIP_2%, ...
+        var generalTipCount = 0;
+        while (localizer != null && localizer.ConvertDefault(GeneralTip(generalTipCount + 1)) != GeneralTip(generalTipCount + 1))
+        {
+            generalTipCount++;
+        }
+
         var key = tips.Count > 0
             ? tips[UnityEngine.Random.Range(0, tips.Count)]
-            : $"%TIP_{UnityEngine.Random.Range(1, _generalTipCount + 1)}%";
+            : GeneralTip(UnityEngine.Random.Range(1, generalTipCount + 1));
 
-        var localizer = BehaviourSingleton<Localizer>.Instance;
         return localizer != null ? localizer.Convert(key) : key;
+    }
+
+    private static string GeneralTip(int number)
+    {
+        return $"%TIP_{number}%";
     }
 }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace Utils
 {
     /// <summary>
-    /// Keeps the last Capacity items; PushBack past capacity drops the oldest. Index 0 and
+    /// Keeps the last items up to its capacity; PushBack past capacity drops the oldest. Index 0 and
     /// enumeration start at the oldest item, Back() is the newest.
     /// </summary>
     public class CircularBuffer<T> : IEnumerable<T>
@@ -23,8 +23,6 @@ namespace Utils
             _items = new T[capacity];
         }
 
-        public int Capacity => _items.Length;
-
         public int Size { get; private set; }
 
         public T this[int index]
@@ -33,11 +31,6 @@ namespace Utils
             {
                 CheckIndex(index);
                 return _items[(_start + index) % _items.Length];
-            }
-            set
-            {
-                CheckIndex(index);
-                _items[(_start + index) % _items.Length] = value;
             }
         }
 

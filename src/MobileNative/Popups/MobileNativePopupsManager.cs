@@ -8,8 +8,6 @@ namespace MobileNative.Popups
     /// </summary>
     public class MobileNativePopupsManager : MonoBehaviour
     {
-        public MobileNativePopup CurrentPopup { get; private set; }
-
         public void ShowPopup(MobileNativePopup popup)
         {
             if (popup == null)
@@ -17,40 +15,22 @@ namespace MobileNative.Popups
                 return;
             }
 
-            CurrentPopup = popup;
-
             var nativePopup = new MNPopup(popup.Title, popup.Message);
-            AddButton(nativePopup, popup, popup.PositiveButton);
-            AddButton(nativePopup, popup, popup.NegativeButton);
-            AddButton(nativePopup, popup, popup.NeutralButton);
-            nativePopup.AddDismissListener(() =>
-            {
-                Close(popup);
-                popup.DismissAction?.Invoke();
-            });
+            AddButton(nativePopup, popup.PositiveButton);
+            AddButton(nativePopup, popup.NegativeButton);
+            AddButton(nativePopup, popup.NeutralButton);
+            nativePopup.AddDismissListener(() => popup.DismissAction?.Invoke());
             nativePopup.Show();
         }
 
-        private void AddButton(MNPopup nativePopup, MobileNativePopup popup, MobileNativePopupButton button)
+        private void AddButton(MNPopup nativePopup, MobileNativePopupButton button)
         {
             if (button == null || string.IsNullOrEmpty(button.Text))
             {
                 return;
             }
 
-            nativePopup.AddAction(button.Text, () =>
-            {
-                Close(popup);
-                button.Action?.Invoke();
-            });
-        }
-
-        private void Close(MobileNativePopup popup)
-        {
-            if (CurrentPopup == popup)
-            {
-                CurrentPopup = null;
-            }
+            nativePopup.AddAction(button.Text, () => button.Action?.Invoke());
         }
     }
 }
