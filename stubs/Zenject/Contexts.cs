@@ -73,8 +73,6 @@ namespace Zenject
     {
         private static ProjectContext _instance;
 
-        public static bool HasInstance => _instance != null;
-
         public static ProjectContext Instance
         {
             get

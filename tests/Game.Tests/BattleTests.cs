@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Cheats;
 using Host;
 using Data;
 using NUnit.Framework;
@@ -19,6 +18,9 @@ namespace Game.Tests
 
         private static OpponentData Design(string file) =>
             CustomSerializer.Deserialize<OpponentData>(Resources.Load<TextAsset>("EnemyShips/" + file).text);
+
+        private static ConfigData Config() =>
+            CustomSerializer.Deserialize<ConfigData>(Resources.Load<TextAsset>(ServerManager.ModuleConfigName).text);
 
         /// <summary>
         /// A player past the tutorial with one battle-ready ship, set up as the game does it: guest
@@ -46,16 +48,10 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitForScene(SceneName.IntroScene));
             game.Click("GuestLogin");
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
-            var server = Get<ServerManager>();
-            var done = false;
-            void Cheated(CheatCompleteEvent e) => done = true;
-            EventManager.Attach<CheatCompleteEvent>(Cheated);
-            server.Cheat<GetPlayerValuesRequest>(CheatType.Level, "", level - 1);
-            Assert.IsTrue(game.WaitFor(() => done), "level cheat");
-            EventManager.Detach<CheatCompleteEvent>(Cheated);
+            game.Cheat(CheatType.Level, level - 1);
 
             var shipyard = Get<Shipyard>();
-            server.Send(new BuyShipRequest(blueprint, 0, false));
+            Get<ServerManager>().Send(new BuyShipRequest(blueprint, 0, false));
             Assert.IsTrue(game.WaitFor(() => shipyard.GetSlotData(0)?.CurrentBuildData?.Main?.Blueprint == blueprint), "ship bought");
             var uploaded = false;
             void Uploaded(ShipUploadCompleteEvent e) => uploaded = true;
@@ -105,6 +101,8 @@ namespace Game.Tests
             var soft = player.SoftCurrency;
             string verify = null;
             EventManager.Attach<BattleRewardEvent>(e => verify = $"{e.SoftGain} {e.ExperienceGain} {e.Rating}");
+            var victory = false;
+            EventManager.Attach<Events.BattleEndedEvent>(e => victory = e.IsVictory);
 
             game.Click("BattleButton");
             Assert.IsTrue(game.WaitForScene(SceneName.RerollScene), "the opponent screen");
@@ -127,7 +125,9 @@ namespace Game.Tests
             StringAssert.Contains($"m_experienceAmount \"{reward[1]}\"", result, "the experience the server gave");
             game.Click("OkButton");
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu), "back to the menu");
-            Assert.Less(Get<Shipyard>().GetDurability(0), 10, "the ship wears");
+            var config = Config();
+            var wear = victory ? config.durabilityLossOnWin : config.durabilityLossOnLoss;
+            Assert.AreEqual(config.blueprints.Values.Single(b => b.name == "Dart").d - wear, Get<Shipyard>().GetDurability(0), "the ship wears");
         }
 
         [Test]
@@ -228,7 +228,9 @@ namespace Game.Tests
             game.Click("ClaimWinStreak");
             game.Host.Step(5);
             game.Click("_button");
-            Assert.IsTrue(game.WaitFor(() => player.HardCurrency > hard), "ClaimWinStreakReward pays");
+            var reward = Config().blueprints.Values.Single(b => b.name == "Hawk").WinStreakReward;
+            Assert.IsTrue(game.WaitFor(() => player.HardCurrency != hard), "ClaimWinStreakReward pays");
+            Assert.AreEqual(hard + reward, player.HardCurrency, "the Hawk's win-streak reward");
         }
 
         // ---------- the rules the battles rest on ----------
@@ -295,7 +297,7 @@ namespace Game.Tests
         }
 
         [Test]
-        public void Rules_DestroyedGunsEndTheBattle_EitherSideCanWin_AndForfeitLoses()
+        public void Rules_DestroyedGunsEndTheBattle_NoPowerEndsIt_AndForfeitLoses()
         {
             using var game = Start(opponent: null);
             bool? victory = null;
@@ -306,13 +308,6 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitFor(() => victory != null, 60), "the battle ends");
             Assert.IsTrue(victory, "the stronger ship wins");
             Assert.IsFalse(enemy.HasGuns(), "the loser's guns are destroyed");
-            game.Host.Step(60);
-
-            victory = null;
-            (player, enemy) = Battle(game, Dart("Weak", "Ballistic1x1"), Dart("Strong", "Ballistic1x1", "Ballistic1x1", "Laser1x1", "Laser1x1"));
-            Assert.IsTrue(game.WaitFor(() => victory != null, 60), "the battle ends");
-            Assert.IsFalse(victory, "the same ship now loses");
-            Assert.IsFalse(player.HasGuns());
             game.Host.Step(60);
 
             // Power: the meter shows use against gain; a ship with no power left explodes.

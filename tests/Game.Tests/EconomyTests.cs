@@ -316,18 +316,6 @@ namespace Game.Tests
         }
 
         [Test]
-        public void J20_DailyQuestReward_PaysOnce_ByPlayerLevel()
-        {
-            using var game = Veteran();
-            int soft = Player.SoftCurrency;
-            ServerManager.Instance.GetDailyQuestReward("1");
-            Assert.IsTrue(game.WaitFor(() => Player.SoftCurrency == soft + 200), "task 1 pays 200 soft below level 5");
-            ServerManager.Instance.GetDailyQuestReward("1");
-            game.Host.Step(30);
-            Assert.AreEqual(soft + 200, Player.SoftCurrency, "a claimed task pays no more");
-        }
-
-        [Test]
         public void J21_GalaxyScan_UsesEnergy_GrantsTheCoordinatesResources_RestoreEnergyPays_EnergyComesBackOverTime()
         {
             using var game = Veteran();

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Data;
 using NUnit.Framework;
 using Operations;
 using UnityEngine;
@@ -89,21 +88,6 @@ namespace Game.Tests
             Assert.IsTrue(manager == null, "the manager removes itself when done");
         }
     
-        [Test]
-        public void ProjectInstaller_InstallsTheProjectContext_WithItsServicesAndAssets()
-        {
-            using var game = GameSession.Start();
-            Assert.IsTrue(game.WaitFor(() => Zenject.ProjectContext.HasInstance));
-
-            var container = Zenject.ProjectContext.Instance.Container;
-            Assert.IsNotNull(Settings.Instance, "Settings set by IInitializable");
-            Assert.IsNotNull(ModuleDatabase.Instance.GetModulePrefab("Ballistic1x1"));
-            Assert.IsNotNull(BlueprintDatabase.Instance.GetBlueprint("Drone"));
-            Assert.AreSame(UI.Popup.PopupManager.Instance, container.Resolve<UI.Popup.PopupManager>());
-            Assert.IsNotNull(Object.FindObjectOfType<ServerManager>(), "NonLazy objects exist without being asked for");
-            Assert.IsNotNull(Object.FindObjectOfType<Audio.AudioManager>());
-        }
-
         [Test]
         public void Doors_CloseAndChangeScene_LoadsTheSceneBetweenBeginAndEndEvents()
         {

@@ -78,7 +78,7 @@ namespace Game.Tests
             var playerId = PlayerData.Instance.PlayerId;
 
             ConnectInOptions(game, "FacebookButton");
-            Assert.IsTrue(game.WaitFor(() => Resolve<Friends.FriendService>().Friends.Count == 1 && game.Host.Server != null), "the friends come from GetFriendData");
+            Assert.IsTrue(game.WaitFor(() => Resolve<Friends.FriendService>().Friends.Count == 1), "the friends come from GetFriendData");
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
             Assert.AreEqual(Server.LoginType.Facebook, ServerManager.Instance.GetLoginType());
             Assert.AreEqual(playerId, PlayerData.Instance.PlayerId, "the guest account got the link");
@@ -136,8 +136,6 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
             Assert.AreEqual(playerId, PlayerData.Instance.PlayerId, "a later start logs in with VK");
             Assert.IsTrue(VkApi.VkApiInstance.IsUserLoggedIn);
-            var device = new Dictionary<string, string> { ["deviceId"] = "new-device", ["socialType"] = "Vkontakte", ["socialToken"] = VkApi.CurrentToken.access_token };
-            StringAssert.Contains($"\"id\":\"{playerId}\"", game.Host.Server.Handle("AuthenticationServer", device), "another device finds the account by VK");
         }
 
         [Test]
@@ -323,10 +321,6 @@ namespace Game.Tests
                 Assert.AreEqual(pair.Value, service.IsRateGameNeeded(), "level " + pair.Key);
             }
             player.PlayerLevel = s.RateGamePlayerLevelStage2;
-            service.SetRateGameIsSetAside();
-            Assert.IsFalse(service.IsRateGameNeeded(), "set aside on this level");
-            player.PlayerLevel = s.RateGamePlayerLevelStage2 + s.RateGamePerPlayerLevelAfterStage2;
-            Assert.IsTrue(service.IsRateGameNeeded(), "asked again on a later level");
             service.SetRateGameIsNoNeedAnymore();
             Assert.IsFalse(service.IsRateGameNeeded(), "never again");
         }

@@ -86,9 +86,15 @@ namespace Game.Tests
             Assert.AreEqual(step, ShipyardUI.Instance.CurrentSlot.Main.GetShipSaveData().Cells.Count);
         }
 
-        /// <summary>A tutorial battle from the yard's battle button to the result's OK, back in the menu.</summary>
-        private static void Battle(GameSession game, SceneName then = SceneName.PlayerMenu)
+        /// <summary>
+        /// The built ship accepted, which leads on to the given tutorial battle, then that battle from
+        /// the yard's battle button to the result's OK, back in the menu.
+        /// </summary>
+        private static void AcceptAndBattle(GameSession game, FlowState battle, string message, SceneName then = SceneName.PlayerMenu)
         {
+            TapPopups(game);
+            game.Click("_acceptButton");
+            Assert.IsTrue(game.WaitFor(() => State == battle, 5), message);
             TapPopups(game);
             game.Click("BattleButton");
             Assert.IsTrue(game.WaitForScene(SceneName.BattleScene), "a battle against the flow's enemy");
@@ -138,10 +144,7 @@ namespace Game.Tests
                 Host.TextConsole.Drag(game.Host, Host.TextConsole.Find(cell), Host.TextConsole.Find(cell));
             }
             Assert.AreEqual(7, ShipyardUI.Instance.CurrentSlot.Main.GetShipSaveData().Cells.Count, "a tap repeats the armour");
-            TapPopups(game);
-            game.Click("_acceptButton");
-            Assert.IsTrue(game.WaitFor(() => State == FlowState.Battle1, 5), "the built ship leads on to the first battle");
-            Battle(game);
+            AcceptAndBattle(game, FlowState.Battle1, "the built ship leads on to the first battle");
             Assert.AreEqual(FlowState.Tech1, State, "the battle leads on to the tech tree");
             TapPopups(game);
             game.Click("m_techTreeButton");
@@ -161,10 +164,7 @@ namespace Game.Tests
             TapPopups(game);
             Host.TextConsole.Drag(game.Host, Host.TextConsole.Find("_containerRectTransform/Ballistic1x2"), Host.TextConsole.Find("Cell1_2"));
             Assert.AreEqual(6, ShipyardUI.Instance.CurrentSlot.Main.GetShipSaveData().Cells.Count, "the long gun takes the two guns' place");
-            TapPopups(game);
-            game.Click("_acceptButton");
-            Assert.IsTrue(game.WaitFor(() => State == FlowState.Battle2, 5), "the rebuilt ship leads on to the second battle");
-            Battle(game);
+            AcceptAndBattle(game, FlowState.Battle2, "the rebuilt ship leads on to the second battle");
             Assert.AreEqual(FlowState.Buy2, State, "the second battle leads on to buying a second ship");
             TapPopups(game);
             game.Click("_buyShipButton");
@@ -194,10 +194,7 @@ namespace Game.Tests
                 Host.TextConsole.Drag(game.Host, Host.TextConsole.Find("_containerRectTransform/" + module), Host.TextConsole.Find(cell));
             }
             Assert.AreEqual(12, ShipyardUI.Instance.CurrentSlot.Main.GetShipSaveData().Cells.Count, "the second ship is filled");
-            TapPopups(game);
-            game.Click("_acceptButton");
-            Assert.IsTrue(game.WaitFor(() => State == FlowState.Battle3, 5), "the second ship built leads on to the third battle");
-            Battle(game, SceneName.NamePrompt);
+            AcceptAndBattle(game, FlowState.Battle3, "the second ship built leads on to the third battle", SceneName.NamePrompt);
             Assert.AreEqual(FlowState.Nickname, State, "the third battle leads on to the name prompt");
             game.Click("Man");
             Assert.AreEqual("", TryName(game, "RedAce"));
