@@ -158,7 +158,6 @@ namespace DG.Tweening
         {
             t.Options.LookAt = true;
             t.Options.LookAhead = Math.Max(0.0001f, lookAhead);
-            t.Options.Forward = forwardDirection;
             t.Options.Up = up;
             return t;
         }

@@ -663,7 +663,6 @@ namespace DG.Tweening.Plugins.Options
     {
         public bool LookAt;
         public float LookAhead;
-        public Vector3? Forward;
         public Vector3? Up;
         public PathMode Mode;
     }

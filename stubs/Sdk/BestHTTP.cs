@@ -138,7 +138,6 @@ namespace BestHTTP
         }
 
         public Uri Uri { get; }
-        public Uri CurrentUri { get; private set; }
         public HTTPMethods MethodType { get; set; }
         public OnRequestFinishedDelegate Callback { get; set; }
         public TimeSpan ConnectTimeout { get; set; }
@@ -184,7 +183,6 @@ namespace BestHTTP
             IsRedirected = false;
             RedirectCount = 0;
             var uri = HTTPManager.UriRewriter?.Invoke(Uri) ?? Uri;
-            CurrentUri = uri;
             Task.Run(() => RunAsync(uri));
             return this;
         }
@@ -240,17 +238,15 @@ namespace BestHTTP
                     slot.Release();
                 }
             }
-            var finalUri = uri;
-            SdkLoop.Post(() => Finish(state, response, error, redirects, finalUri));
+            SdkLoop.Post(() => Finish(state, response, error, redirects));
         }
 
-        private void Finish(HTTPRequestStates state, HTTPResponse response, Exception error, int redirects, Uri finalUri)
+        private void Finish(HTTPRequestStates state, HTTPResponse response, Exception error, int redirects)
         {
             Response = response;
             Exception = error;
             RedirectCount = redirects;
             IsRedirected = redirects > 0;
-            CurrentUri = finalUri;
             State = state;
             Callback?.Invoke(this, response);
         }
@@ -337,9 +333,6 @@ namespace BestHTTP
         internal HTTPResponse(HttpResponseMessage answer, byte[] data)
         {
             StatusCode = (int) answer.StatusCode;
-            Message = answer.ReasonPhrase ?? string.Empty;
-            VersionMajor = answer.Version.Major;
-            VersionMinor = answer.Version.Minor;
             Data = data ?? Array.Empty<byte>();
             foreach (var header in answer.Headers.Concat(answer.Content.Headers))
             {
@@ -352,9 +345,6 @@ namespace BestHTTP
         }
 
         public int StatusCode { get; }
-        public string Message { get; }
-        public int VersionMajor { get; }
-        public int VersionMinor { get; }
         public byte[] Data { get; }
         public string DataAsText => _text ??= Encoding.UTF8.GetString(Data);
 

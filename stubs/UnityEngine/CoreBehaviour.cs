@@ -133,13 +133,11 @@ namespace UnityEngine
     {
 
         public bool isDone { get; internal set; }
-        public float progress { get; internal set; }
 
         public event Action<AsyncOperation> completed;
 
         internal void Complete()
         {
-            progress = 1f;
             isDone = true;
             completed?.Invoke(this);
         }

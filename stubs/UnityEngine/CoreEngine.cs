@@ -608,7 +608,6 @@ namespace UnityEngine
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static int frameCount { get; private set; }
         public static int renderedFrameCount => frameCount;
-        internal static float LevelLoadTime;
 
         public static float deltaTime => EngineLoop.InFixedUpdate ? fixedDeltaTime : _deltaTime;
 

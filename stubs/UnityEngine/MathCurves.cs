@@ -1,7 +1,5 @@
 // Stand-in for the engine's UnityEngine.AnimationCurve, Keyframe and LayerMask (engine not available here).
 using System;
-using System.Collections.Generic;
-using Newtonsoft.Json;
 
 namespace UnityEngine
 {

@@ -167,26 +167,15 @@ namespace UnityEngine
         private int[] _triangles = new int[0];
         private Vector2[] _uv = new Vector2[0];
         private Vector3[] _normals = new Vector3[0];
-        private Bounds _bounds;
 
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public int[] triangles { get => (int[])_triangles.Clone(); set => _triangles = (int[])(value ?? new int[0]).Clone(); }
         public Vector2[] uv { get => (Vector2[])_uv.Clone(); set => _uv = (Vector2[])(value ?? new Vector2[0]).Clone(); }
         public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = (Vector3[])(value ?? new Vector3[0]).Clone(); }
 
+        // Nothing here reads a mesh's bounds.
         public void RecalculateBounds()
         {
-            if (_vertices.Length == 0)
-            {
-                _bounds = new Bounds(Vector3.zero, Vector3.zero);
-                return;
-            }
-            var b = new Bounds(_vertices[0], Vector3.zero);
-            foreach (var v in _vertices)
-            {
-                b.Encapsulate(v);
-            }
-            _bounds = b;
         }
     }
 }

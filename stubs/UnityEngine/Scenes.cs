@@ -64,7 +64,6 @@ namespace UnityEngine.SceneManagement
             var handle = ++_nextHandle;
             _names[handle] = sceneName;
             EngineLoop.CurrentSceneHandle = handle;
-            Time.LevelLoadTime = Time.time;
             EngineLoop.BeginDeferAwake();
             try
             {
@@ -81,7 +80,7 @@ namespace UnityEngine.SceneManagement
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
-            var operation = new AsyncOperation { progress = 0.9f };
+            var operation = new AsyncOperation();
             void Load()
             {
                 EngineLoop.FrameEnd -= Load;

@@ -169,18 +169,13 @@ namespace UnityEngine.EventSystems
             for (var i = 0; i < hits.Count; i++)
             {
                 var hit = hits[i];
-                RectTransformUtility.ScreenPointToWorldPointInRectangle(hit.graphic.rectTransform, eventData.position, hit.camera, out var world);
                 raycastResults.Add(new RaycastResult
                 {
                     gameObject = hit.graphic.gameObject,
                     module = hit.root != null ? hit.root.GetComponent<BaseRaycaster>() : null,
                     distance = 0f,
                     index = i,
-                    depth = hit.path.Count,
-                    sortingOrder = hit.order,
-                    worldPosition = world,
-                    worldNormal = -hit.graphic.transform.forward,
-                    screenPosition = eventData.position
+                    depth = hit.path.Count
                 });
             }
         }

@@ -1,6 +1,5 @@
 // Stand-in for the engine's UnityEngine.UI.ScrollRect: dragging and scrolling move the content, with clamping, elasticity and inertia (engine not available here).
 using System;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -8,11 +7,6 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-
-        [Serializable]
-        public class ScrollRectEvent : UnityEvent<Vector2>
-        {
-        }
 
         [SerializeField] private RectTransform m_Content;
         [SerializeField] private bool m_Horizontal = true;
@@ -23,7 +17,6 @@ namespace UnityEngine.UI
         [SerializeField] private float m_DecelerationRate = 0.135f;
         [SerializeField] private float m_ScrollSensitivity = 1f;
         [SerializeField] private RectTransform m_Viewport;
-        [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         [NonSerialized] private Vector2 m_Velocity;
         [NonSerialized] private bool m_Dragging;
         [NonSerialized] private Vector2 m_PointerStartLocalCursor;
@@ -128,7 +121,6 @@ namespace UnityEngine.UI
             if (Math.Abs(position[axis] - m_Content.anchoredPosition[axis]) > 0.01f)
             {
                 m_Content.anchoredPosition = position;
-                OnPositionChanged();
             }
         }
 
@@ -150,11 +142,8 @@ namespace UnityEngine.UI
             if (position != current)
             {
                 m_Content.anchoredPosition = position;
-                OnPositionChanged();
             }
         }
-
-        private void OnPositionChanged() => m_OnValueChanged.Invoke(normalizedPosition);
 
         // How far the content must move back so that, after moving by delta, it covers the view.
         private Vector2 CalculateOffset(Vector2 delta)

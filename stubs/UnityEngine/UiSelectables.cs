@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -437,64 +436,34 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
     {
-        public enum Direction { LeftToRight, RightToLeft, TopToBottom }
-
-        [Serializable]
-        public class SliderEvent : UnityEvent<float>
-        {
-        }
-
-        [SerializeField] private Direction m_Direction = Direction.LeftToRight;
-        [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
-        [SerializeField] private bool m_WholeNumbers;
         [SerializeField] protected float m_Value;
-        [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
 
         public virtual float value
         {
-            get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
+            get => m_Value;
             set => Set(value);
         }
 
-        protected virtual void Set(float input, bool sendCallback = true)
+        protected virtual void Set(float input)
         {
-            var newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (m_WholeNumbers)
-            {
-                newValue = Mathf.Round(newValue);
-            }
-            if (m_Value == newValue)
-            {
-                return;
-            }
-            m_Value = newValue;
-            if (sendCallback)
-            {
-                m_OnValueChanged.Invoke(newValue);
-            }
+            m_Value = Mathf.Clamp(input, 0f, m_MaxValue);
         }
 
         private bool MayDrag(PointerEventData eventData) => IsActive() && IsInteractable() && eventData.button == PointerEventData.InputButton.Left;
 
-        // The pointer's place along the slider's own rect sets the value.
+        // The pointer's place along the slider's own rect, left to right, sets the value.
         private void UpdateDrag(PointerEventData eventData)
         {
-            var rect = (RectTransform)transform;
-            if (!DragFraction(rect, eventData, m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft, 0f, out var t))
+            if (DragFraction((RectTransform)transform, eventData, out var t))
             {
-                return;
+                value = t * m_MaxValue;
             }
-            if (m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom)
-            {
-                t = 1f - t;
-            }
-            value = Mathf.Lerp(m_MinValue, m_MaxValue, t);
         }
 
-        // Fraction (0..1) of the pointer along a rect's axis, leaving out a handle of handleSize (fraction of the length).
-        internal static bool DragFraction(RectTransform rect, PointerEventData eventData, bool horizontal, float handleSize, out float fraction)
+        // Fraction (0..1) of the pointer along a rect's width.
+        private static bool DragFraction(RectTransform rect, PointerEventData eventData, out float fraction)
         {
             fraction = 0f;
             if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, eventData.pressEventCamera, out var local))
@@ -502,14 +471,11 @@ namespace UnityEngine.UI
                 return false;
             }
             var r = rect.rect;
-            var length = horizontal ? r.width : r.height;
-            var travel = length * (1f - handleSize);
-            if (travel <= 0f)
+            if (r.width <= 0f)
             {
                 return false;
             }
-            var offset = (horizontal ? local.x - r.xMin : local.y - r.yMin) - length * handleSize * 0.5f;
-            fraction = Mathf.Clamp01(offset / travel);
+            fraction = Mathf.Clamp01((local.x - r.xMin) / r.width);
             return true;
         }
 
@@ -536,107 +502,46 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable, IBeginDragHandler, IDragHandler, IInitializePotentialDragHandler
     {
-        public enum Direction { LeftToRight, RightToLeft, TopToBottom }
-
-        [Serializable]
-        public class ScrollEvent : UnityEvent<float>
+        // Nothing here reads a scrollbar's value, so a drag on one moves nothing.
+        public virtual void OnBeginDrag(PointerEventData eventData)
         {
         }
 
-        [SerializeField] private Direction m_Direction = Direction.LeftToRight;
-        [SerializeField] private float m_Value;
-        [SerializeField] private float m_Size = 0.2f;
-        [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
-
-        public float value
+        public virtual void OnDrag(PointerEventData eventData)
         {
-            get => m_Value;
-            set
-            {
-                var newValue = Mathf.Clamp01(value);
-                if (m_Value == newValue)
-                {
-                    return;
-                }
-                m_Value = newValue;
-                m_OnValueChanged.Invoke(newValue);
-            }
         }
-
-        private void UpdateDrag(PointerEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable() || eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            var horizontal = m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft;
-            if (Slider.DragFraction((RectTransform)transform, eventData, horizontal, m_Size, out var t))
-            {
-                value = m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom ? 1f - t : t;
-            }
-        }
-
-        public virtual void OnBeginDrag(PointerEventData eventData) => UpdateDrag(eventData);
-
-        public virtual void OnDrag(PointerEventData eventData) => UpdateDrag(eventData);
 
         public virtual void OnInitializePotentialDrag(PointerEventData eventData) => eventData.useDragThreshold = false;
     }
 
     public class InputField : Selectable, IPointerClickHandler, ISubmitHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
-        public enum ContentType { Standard, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin }
-
-        [Serializable]
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
         [Serializable]
         public class SubmitEvent : UnityEvent<string>
         {
         }
 
         [SerializeField] protected Text m_TextComponent;
-        [SerializeField] protected Graphic m_Placeholder;
-        [SerializeField] private ContentType m_ContentType;
-        [SerializeField] private int m_CharacterLimit;
         [SerializeField] protected string m_Text = "";
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [NonSerialized] private bool m_Focused;
 
         public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
 
-        // Single-line text filtered by the content type and cut at the character limit; onValueChanged when it changes.
+        // Single-line text.
         public string text
         {
             get => m_Text;
             set
             {
-                var input = (value ?? "").Replace("\0", "").Replace("\n", "").Replace("\t", "");
-                var result = new StringBuilder();
-                foreach (var c in input)
-                {
-                    if (m_CharacterLimit > 0 && result.Length >= m_CharacterLimit)
-                    {
-                        break;
-                    }
-                    var accepted = Validate(result.ToString(), result.Length, c);
-                    if (accepted != '\0')
-                    {
-                        result.Append(accepted);
-                    }
-                }
-                var newText = result.ToString();
+                var newText = (value ?? "").Replace("\0", "").Replace("\n", "").Replace("\t", "");
                 if (m_Text == newText)
                 {
                     return;
                 }
                 m_Text = newText;
                 UpdateLabel();
-                m_OnValueChanged.Invoke(m_Text);
             }
         }
 
@@ -646,60 +551,11 @@ namespace UnityEngine.UI
             UpdateLabel();
         }
 
-        // The character to insert at pos, or '\0' when the content type rejects it.
-        private char Validate(string current, int pos, char ch)
-        {
-            switch (m_ContentType)
-            {
-                case ContentType.IntegerNumber:
-                case ContentType.Pin:
-                case ContentType.DecimalNumber:
-                    if (ch >= '0' && ch <= '9')
-                    {
-                        return ch;
-                    }
-                    if (ch == '-' && pos == 0 && m_ContentType != ContentType.Pin)
-                    {
-                        return ch;
-                    }
-                    if ((ch == '.' || ch == ',') && m_ContentType == ContentType.DecimalNumber && !current.Contains('.') && !current.Contains(','))
-                    {
-                        return ch;
-                    }
-                    return '\0';
-                case ContentType.Alphanumeric:
-                    return ch >= 'A' && ch <= 'Z' || ch >= 'a' && ch <= 'z' || ch >= '0' && ch <= '9' ? ch : '\0';
-                case ContentType.Name:
-                    if (char.IsLetter(ch))
-                    {
-                        return pos == 0 || current[pos - 1] == ' ' ? char.ToUpper(ch) : ch;
-                    }
-                    return (ch == ' ' || ch == '\'') && pos > 0 && current[pos - 1] != ' ' && current[pos - 1] != '\'' ? ch : '\0';
-                case ContentType.EmailAddress:
-                    if (char.IsLetterOrDigit(ch) && ch < 128 || "!#$%&'*+-/=?^_`{|}~".IndexOf(ch) >= 0)
-                    {
-                        return ch;
-                    }
-                    if (ch == '@' && !current.Contains('@'))
-                    {
-                        return ch;
-                    }
-                    return ch == '.' && pos > 0 && current[pos - 1] != '.' ? ch : '\0';
-                default:
-                    return ch;
-            }
-        }
-
         private void UpdateLabel()
         {
             if (m_TextComponent != null)
             {
-                var hidden = m_ContentType == ContentType.Password || m_ContentType == ContentType.Pin;
-                m_TextComponent.text = hidden ? new string('*', m_Text.Length) : m_Text;
-            }
-            if (m_Placeholder != null)
-            {
-                m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
+                m_TextComponent.text = m_Text;
             }
         }
 
