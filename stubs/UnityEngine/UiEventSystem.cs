@@ -35,7 +35,6 @@ namespace UnityEngine.EventSystems
     {
         private static readonly List<EventSystem> _systems = new List<EventSystem>();
 
-        [SerializeField] private int m_DragThreshold = 10;
         [NonSerialized] private BaseInputModule m_CurrentInputModule;
         [NonSerialized] private GameObject m_CurrentSelected;
         [NonSerialized] private bool m_SelectionGuard;
@@ -54,7 +53,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
 
         public BaseInputModule currentInputModule
@@ -525,32 +523,10 @@ namespace UnityEngine.EventSystems
         protected virtual void ProcessMove(PointerEventData pointerEvent) =>
             HandlePointerExitAndEnter(pointerEvent, pointerEvent.pointerCurrentRaycast.gameObject);
 
+        // The game's input module (CustomInputModule, the one the scenes use) does its own drags.
         protected virtual void ProcessDrag(PointerEventData pointerEvent)
         {
-            if (!pointerEvent.IsPointerMoving() || pointerEvent.pointerDrag == null)
-            {
-                return;
-            }
-            if (!pointerEvent.dragging && ShouldStartDrag(pointerEvent.pressPosition, pointerEvent.position, eventSystem != null ? eventSystem.pixelDragThreshold : 10f, pointerEvent.useDragThreshold))
-            {
-                ExecuteEvents.Execute(pointerEvent.pointerDrag, pointerEvent, ExecuteEvents.beginDragHandler);
-                pointerEvent.dragging = true;
-            }
-            if (pointerEvent.dragging)
-            {
-                if (pointerEvent.pointerPress != pointerEvent.pointerDrag)
-                {
-                    ExecuteEvents.Execute(pointerEvent.pointerPress, pointerEvent, ExecuteEvents.pointerUpHandler);
-                    pointerEvent.eligibleForClick = false;
-                    pointerEvent.pointerPress = null;
-                    pointerEvent.rawPointerPress = null;
-                }
-                ExecuteEvents.Execute(pointerEvent.pointerDrag, pointerEvent, ExecuteEvents.dragHandler);
-            }
         }
-
-        private static bool ShouldStartDrag(Vector2 pressPos, Vector2 currentPos, float threshold, bool useDragThreshold) =>
-            !useDragThreshold || (pressPos - currentPos).sqrMagnitude >= threshold * threshold;
 
         protected void DeselectIfSelectionChanged(GameObject currentOverGo, BaseEventData pointerEvent)
         {
