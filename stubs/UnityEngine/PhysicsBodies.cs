@@ -266,21 +266,15 @@ namespace UnityEngine
     {
         private Collider2D _collider;
 
-        internal RaycastHit2D(Collider2D collider, Vector2 point, Vector2 normal, float distance, float fraction, Vector2 centroid)
+        internal RaycastHit2D(Collider2D collider, Vector2 point, float distance)
         {
             _collider = collider;
             this.point = point;
-            this.normal = normal;
             this.distance = distance;
-            this.fraction = fraction;
-            this.centroid = centroid;
         }
 
         public Collider2D collider => _collider;
         public Vector2 point { get; set; }
-        public Vector2 normal { get; set; }
         public float distance { get; set; }
-        public float fraction { get; set; }
-        public Vector2 centroid { get; set; }
     }
 }

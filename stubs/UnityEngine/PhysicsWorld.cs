@@ -50,7 +50,7 @@ namespace UnityEngine
                 Vector2 point = ray.GetPoint(along);
                 if (Geometry2D.Contains(collider.GetShape(), point))
                 {
-                    hits.Add(new RaycastHit2D(collider, point, -(Vector2)direction, along, Fraction(along, distance), point));
+                    hits.Add(new RaycastHit2D(collider, point, along));
                 }
             }
             return Fill(hits.OrderBy(h => h.distance).ToList(), results);
@@ -58,9 +58,6 @@ namespace UnityEngine
 
         private static bool Accepts(Collider2D collider, int layerMask) =>
             ((1 << collider.gameObject.layer) & layerMask) != 0 && (!collider.isTrigger || queriesHitTriggers);
-
-        private static float Fraction(float distance, float maxDistance) =>
-            float.IsInfinity(maxDistance) || maxDistance <= 0f ? 0f : distance / maxDistance;
 
         // radius < 0 casts a ray; otherwise a circle of that radius is swept. A zero direction tests the start only.
         private static List<RaycastHit2D> Cast(Vector2 origin, Vector2 direction, float radius, float distance, int layerMask)
@@ -86,19 +83,19 @@ namespace UnityEngine
                 }
                 bool hit;
                 float t;
-                Vector2 normal, point;
+                Vector2 point;
                 if (radius < 0f)
                 {
-                    hit = Geometry2D.RayCast(shape, origin, unit, maxDistance, out t, out normal);
+                    hit = Geometry2D.RayCast(shape, origin, unit, maxDistance, out t);
                     point = origin + unit * t;
                 }
                 else
                 {
-                    hit = Geometry2D.CircleCast(shape, origin, radius, unit, maxDistance, out t, out normal, out point);
+                    hit = Geometry2D.CircleCast(shape, origin, radius, unit, maxDistance, out t, out point);
                 }
                 if (hit)
                 {
-                    hits.Add(new RaycastHit2D(collider, point, normal, t, Fraction(t, distance), origin + unit * t));
+                    hits.Add(new RaycastHit2D(collider, point, t));
                 }
             }
             return hits.OrderBy(h => h.distance).ToList();
@@ -407,10 +404,9 @@ namespace UnityEngine
         }
 
         // Distance along a unit direction to where the ray enters the shape; 0 when it starts inside.
-        public static bool RayCast(Shape2D shape, Vector2 origin, Vector2 dir, float maxDistance, out float distance, out Vector2 normal)
+        public static bool RayCast(Shape2D shape, Vector2 origin, Vector2 dir, float maxDistance, out float distance)
         {
             distance = 0f;
-            normal = -dir;
             if (shape.IsEmpty)
             {
                 return false;
@@ -425,12 +421,7 @@ namespace UnityEngine
             }
             if (shape.IsCircle)
             {
-                if (!RayCircle(origin, dir, shape.Center, shape.Radius, maxDistance, out distance))
-                {
-                    return false;
-                }
-                normal = (origin + dir * distance - shape.Center).normalized;
-                return true;
+                return RayCircle(origin, dir, shape.Center, shape.Radius, maxDistance, out distance);
             }
             var best = float.MaxValue;
             var points = shape.Points;
@@ -439,7 +430,6 @@ namespace UnityEngine
                 if (RaySegment(origin, dir, points[j], points[i], out var t) && t <= maxDistance && t < best)
                 {
                     best = t;
-                    normal = EdgeNormal(points[j], points[i], dir);
                 }
             }
             distance = best;
@@ -447,10 +437,9 @@ namespace UnityEngine
         }
 
         // A circle swept along a unit direction: the ray against the shape grown by the radius.
-        public static bool CircleCast(Shape2D shape, Vector2 origin, float radius, Vector2 dir, float maxDistance, out float distance, out Vector2 normal, out Vector2 point)
+        public static bool CircleCast(Shape2D shape, Vector2 origin, float radius, Vector2 dir, float maxDistance, out float distance, out Vector2 point)
         {
             distance = 0f;
-            normal = -dir;
             point = origin;
             if (shape.IsEmpty)
             {
@@ -471,8 +460,7 @@ namespace UnityEngine
                 {
                     return false;
                 }
-                normal = (origin + dir * distance - shape.Center).normalized;
-                point = shape.Center + normal * shape.Radius;
+                point = shape.Center + (origin + dir * distance - shape.Center).normalized * shape.Radius;
                 return true;
             }
             var best = float.MaxValue;
@@ -485,13 +473,11 @@ namespace UnityEngine
                 if (RaySegment(origin, dir, a + n * radius, b + n * radius, out var t) && t <= maxDistance && t < best)
                 {
                     best = t;
-                    normal = n;
                     point = origin + dir * t - n * radius;
                 }
                 if (RayCircle(origin, dir, a, radius, maxDistance, out t) && t < best)
                 {
                     best = t;
-                    normal = (origin + dir * t - a).normalized;
                     point = a;
                 }
             }
