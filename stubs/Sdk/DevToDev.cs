@@ -53,24 +53,22 @@ namespace DevToDev
         private static bool _logEnabled;
 
         public static string UserId { get; set; }
-        public static int Level { get; private set; }
-        public static bool IsInitialized { get; private set; }
         public static UserData ActiveUser { get; } = new UserData();
         public static IReadOnlyList<string> LoggedEvents => _loggedEvents;
 
         public static void SetActiveLog(bool isActive) => _logEnabled = isActive;
 
-        public static void Initialize(string appKey, string secretKey) => IsInitialized = true;
+        public static void Initialize(string appKey, string secretKey)
+        {
+        }
 
-        public static void CurrentLevel(int level) => Level = level;
+        public static void CurrentLevel(int level)
+        {
+        }
 
         public static void Tutorial(int step) => Record("tutorial", step);
 
-        public static void LevelUp(int level, Dictionary<string, int> resources)
-        {
-            Level = level;
-            Record("levelUp", level);
-        }
+        public static void LevelUp(int level, Dictionary<string, int> resources) => Record("levelUp", level);
 
         public static void CustomEvent(string eventName, CustomEventParams eventParams) => Record(eventName, eventParams);
 

@@ -33,13 +33,9 @@ namespace UnityEngine.Advertisements
         public static bool StandInNoFill { get; set; }
         public static bool isInitialized { get; private set; }
         public static bool isShowing { get; private set; }
-        public static bool testMode { get; private set; }
-        public static string gameId { get; private set; }
 
         public static void Initialize(string gameId, bool testMode = false)
         {
-            Advertisement.gameId = gameId;
-            Advertisement.testMode = testMode;
             SdkLoop.Post(() => isInitialized = true);
         }
 

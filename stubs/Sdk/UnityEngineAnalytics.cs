@@ -1,4 +1,4 @@
-// Stand-in for the engine's analytics service (UnityEngine.Analytics.Analytics.CustomEvent): events are logged and kept.
+// Stand-in for the engine's analytics service (UnityEngine.Analytics.Analytics.CustomEvent): events are logged.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -13,8 +13,6 @@ namespace UnityEngine.Analytics
 
     public static class Analytics
     {
-        private static readonly List<string> _loggedEvents = new List<string>();
-
         public static bool enabled { get; set; } = true;
 
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
@@ -27,7 +25,6 @@ namespace UnityEngine.Analytics
             {
                 return AnalyticsResult.InvalidData;
             }
-            _loggedEvents.Add(customEventName);
             var details = eventData == null ? string.Empty : string.Join(", ", eventData.Select(p => p.Key + "=" + p.Value));
             Debug.Log($"[Analytics stand-in] {customEventName} {details}");
             return AnalyticsResult.Ok;

@@ -62,18 +62,12 @@ namespace UnityEngine.Purchasing
 
     public class ProductMetadata
     {
-        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
+        public ProductMetadata(string currencyCode, decimal localizedPrice)
         {
-            localizedPriceString = priceString;
-            localizedTitle = title;
-            localizedDescription = description;
             isoCurrencyCode = currencyCode;
             this.localizedPrice = localizedPrice;
         }
 
-        public string localizedPriceString { get; }
-        public string localizedTitle { get; }
-        public string localizedDescription { get; }
         public string isoCurrencyCode { get; }
         public decimal localizedPrice { get; }
     }
@@ -165,8 +159,6 @@ namespace UnityEngine.Purchasing
         public ProductType type;
         public decimal price;
         public string currency = "USD";
-        public string title;
-        public string description;
     }
 
     public class ProductCatalog
@@ -191,9 +183,7 @@ namespace UnityEngine.Purchasing
                         id = (string) item["id"],
                         type = Enum.TryParse((string) item["type"], true, out ProductType type) ? type : ProductType.Consumable,
                         price = decimal.Parse((string) item["price"] ?? "0", CultureInfo.InvariantCulture),
-                        currency = (string) item["currency"] ?? "USD",
-                        title = (string) item["title"],
-                        description = (string) item["description"]
+                        currency = (string) item["currency"] ?? "USD"
                     });
                 }
             }
@@ -249,10 +239,7 @@ namespace UnityEngine.Purchasing
         internal static Product CreateProduct(ProductDefinition definition)
         {
             _prices.TryGetValue(definition.id, out var item);
-            var price = item?.price ?? 0.99m;
-            var currency = item?.currency ?? "USD";
-            var priceString = price.ToString("0.00", CultureInfo.InvariantCulture) + " " + currency;
-            return new Product(definition, new ProductMetadata(priceString, item?.title ?? definition.id, item?.description ?? string.Empty, currency, price));
+            return new Product(definition, new ProductMetadata(item?.currency ?? "USD", item?.price ?? 0.99m));
         }
 
         internal class Controller : IStoreController, IExtensionProvider
