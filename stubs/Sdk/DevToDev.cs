@@ -15,11 +15,7 @@ namespace DevToDev
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
-        public IReadOnlyDictionary<string, object> Values => _values;
-
         public void AddParam(string name, int value) => _values[name] = value;
-
-        public void AddParam(string name, long value) => _values[name] = value;
 
         public void AddParam(string name, double value) => _values[name] = value;
 
@@ -31,8 +27,6 @@ namespace DevToDev
     public class UserData
     {
         private readonly Dictionary<string, object> _data = new Dictionary<string, object>();
-
-        public IReadOnlyDictionary<string, object> Data => _data;
 
         public void SetUserData(string key, object value) => _data[key] = value;
 
@@ -59,24 +53,22 @@ namespace DevToDev
         private static bool _logEnabled;
 
         public static string UserId { get; set; }
-        public static int Level { get; private set; }
-        public static bool IsInitialized { get; private set; }
         public static UserData ActiveUser { get; } = new UserData();
         public static IReadOnlyList<string> LoggedEvents => _loggedEvents;
 
         public static void SetActiveLog(bool isActive) => _logEnabled = isActive;
 
-        public static void Initialize(string appKey, string secretKey) => IsInitialized = true;
+        public static void Initialize(string appKey, string secretKey)
+        {
+        }
 
-        public static void CurrentLevel(int level) => Level = level;
+        public static void CurrentLevel(int level)
+        {
+        }
 
         public static void Tutorial(int step) => Record("tutorial", step);
 
-        public static void LevelUp(int level, Dictionary<string, int> resources)
-        {
-            Level = level;
-            Record("levelUp", level);
-        }
+        public static void LevelUp(int level, Dictionary<string, int> resources) => Record("levelUp", level);
 
         public static void CustomEvent(string eventName, CustomEventParams eventParams) => Record(eventName, eventParams);
 
@@ -101,15 +93,10 @@ namespace DevToDev
 
     public class ActionButton
     {
-        public string Id { get; set; }
-        public string Text { get; set; }
     }
 
     public class PushMessage
     {
-        public string Title { get; set; }
-        public string Body { get; set; }
-        public IDictionary<string, string> Data { get; set; } = new Dictionary<string, string>();
     }
 
     public static class PushManager

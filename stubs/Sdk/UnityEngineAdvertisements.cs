@@ -16,14 +16,12 @@ namespace UnityEngine.Advertisements
         Ready,
         NotAvailable,
         Disabled,
-        Waiting,
         NoFill
     }
 
     public class ShowOptions
     {
         public Action<ShowResult> resultCallback { get; set; }
-        public string gamerSid { get; set; }
     }
 
     public static class Advertisement
@@ -33,17 +31,11 @@ namespace UnityEngine.Advertisements
 
         // Test hook: when set, no placement has an ad to show.
         public static bool StandInNoFill { get; set; }
-
-        public static bool isSupported => true;
         public static bool isInitialized { get; private set; }
         public static bool isShowing { get; private set; }
-        public static bool testMode { get; private set; }
-        public static string gameId { get; private set; }
 
         public static void Initialize(string gameId, bool testMode = false)
         {
-            Advertisement.gameId = gameId;
-            Advertisement.testMode = testMode;
             SdkLoop.Post(() => isInitialized = true);
         }
 

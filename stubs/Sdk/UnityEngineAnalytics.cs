@@ -1,4 +1,4 @@
-// Stand-in for the engine's analytics service (UnityEngine.Analytics.Analytics.CustomEvent): events are logged and kept.
+// Stand-in for the engine's analytics service (UnityEngine.Analytics.Analytics.CustomEvent): events are logged.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -7,23 +7,13 @@ namespace UnityEngine.Analytics
     public enum AnalyticsResult
     {
         Ok,
-        NotInitialized,
         AnalyticsDisabled,
-        TooManyItems,
-        SizeLimitReached,
-        TooManyRequests,
-        InvalidData,
-        UnsupportedPlatform
+        InvalidData
     }
 
     public static class Analytics
     {
-        private static readonly List<string> _loggedEvents = new List<string>();
-
         public static bool enabled { get; set; } = true;
-        public static IReadOnlyList<string> LoggedEvents => _loggedEvents;
-
-        public static AnalyticsResult CustomEvent(string customEventName) => CustomEvent(customEventName, null);
 
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {
@@ -35,7 +25,6 @@ namespace UnityEngine.Analytics
             {
                 return AnalyticsResult.InvalidData;
             }
-            _loggedEvents.Add(customEventName);
             var details = eventData == null ? string.Empty : string.Join(", ", eventData.Select(p => p.Key + "=" + p.Value));
             Debug.Log($"[Analytics stand-in] {customEventName} {details}");
             return AnalyticsResult.Ok;

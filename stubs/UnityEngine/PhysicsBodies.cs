@@ -145,16 +145,6 @@ namespace UnityEngine
 
         public bool isTrigger { get; set; }
 
-        public Vector2 offset
-        {
-            get => _offset;
-            set
-            {
-                _offset = value;
-                ShapeChanged();
-            }
-        }
-
         public Rigidbody2D attachedRigidbody
         {
             get
@@ -170,18 +160,6 @@ namespace UnityEngine
                 return null;
             }
         }
-
-        public Bounds bounds
-        {
-            get
-            {
-                var shape = GetShape();
-                var center = new Vector3((shape.MinX + shape.MaxX) * 0.5f, (shape.MinY + shape.MaxY) * 0.5f, transform.position.z);
-                return new Bounds(center, new Vector3(shape.MaxX - shape.MinX, shape.MaxY - shape.MinY, 0f));
-            }
-        }
-
-        public bool OverlapPoint(Vector2 point) => Geometry2D.Contains(GetShape(), point);
 
         internal bool IsLive => !_destroyed && !(gameObject is null) && !gameObject._isPrefab && isActiveAndEnabled;
 
@@ -288,25 +266,15 @@ namespace UnityEngine
     {
         private Collider2D _collider;
 
-        internal RaycastHit2D(Collider2D collider, Vector2 point, Vector2 normal, float distance, float fraction, Vector2 centroid)
+        internal RaycastHit2D(Collider2D collider, Vector2 point, float distance)
         {
             _collider = collider;
             this.point = point;
-            this.normal = normal;
             this.distance = distance;
-            this.fraction = fraction;
-            this.centroid = centroid;
         }
 
         public Collider2D collider => _collider;
         public Vector2 point { get; set; }
-        public Vector2 normal { get; set; }
         public float distance { get; set; }
-        public float fraction { get; set; }
-        public Vector2 centroid { get; set; }
-        public Transform transform => _collider is null ? null : _collider.transform;
-        public Rigidbody2D rigidbody => _collider is null ? null : _collider.attachedRigidbody;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit._collider != null;
     }
 }

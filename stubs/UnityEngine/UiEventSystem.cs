@@ -35,7 +35,6 @@ namespace UnityEngine.EventSystems
     {
         private static readonly List<EventSystem> _systems = new List<EventSystem>();
 
-        [SerializeField] private int m_DragThreshold = 10;
         [NonSerialized] private BaseInputModule m_CurrentInputModule;
         [NonSerialized] private GameObject m_CurrentSelected;
         [NonSerialized] private bool m_SelectionGuard;
@@ -54,9 +53,7 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
-        public bool alreadySelecting => m_SelectionGuard;
 
         public BaseInputModule currentInputModule
         {
@@ -132,14 +129,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public bool IsPointerOverGameObject() => IsPointerOverGameObject(PointerInputModule.kMouseLeftId);
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            var module = currentInputModule;
-            return module != null && module.IsPointerOverGameObject(pointerId);
-        }
-
         // Every active raycast-target Graphic whose rect holds the point, front-most first. Rects of a
         // Screen Space Overlay canvas (or of no canvas) are in screen pixels; other canvases project through their camera.
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
@@ -178,18 +167,13 @@ namespace UnityEngine.EventSystems
             for (var i = 0; i < hits.Count; i++)
             {
                 var hit = hits[i];
-                RectTransformUtility.ScreenPointToWorldPointInRectangle(hit.graphic.rectTransform, eventData.position, hit.camera, out var world);
                 raycastResults.Add(new RaycastResult
                 {
                     gameObject = hit.graphic.gameObject,
                     module = hit.root != null ? hit.root.GetComponent<BaseRaycaster>() : null,
                     distance = 0f,
                     index = i,
-                    depth = hit.path.Count,
-                    sortingOrder = hit.order,
-                    worldPosition = world,
-                    worldNormal = -hit.graphic.transform.forward,
-                    screenPosition = eventData.position
+                    depth = hit.path.Count
                 });
             }
         }
@@ -275,7 +259,6 @@ namespace UnityEngine.EventSystems
 
     public class BaseInput : UIBehaviour
     {
-        public virtual string compositionString => "";
         public virtual Vector2 mousePosition => Input.mousePosition;
         public virtual Vector2 mouseScrollDelta => Input.mouseScrollDelta;
         public virtual bool mousePresent => true;
@@ -317,8 +300,6 @@ namespace UnityEngine.EventSystems
         protected EventSystem eventSystem => m_EventSystem != null ? m_EventSystem : m_EventSystem = GetComponent<EventSystem>();
 
         public abstract void Process();
-
-        public virtual bool IsPointerOverGameObject(int pointerId) => false;
 
         public virtual bool ShouldActivateModule() => enabled && gameObject.activeInHierarchy;
 
@@ -411,8 +392,6 @@ namespace UnityEngine.EventSystems
     public abstract class PointerInputModule : BaseInputModule
     {
         public const int kMouseLeftId = -1;
-        public const int kMouseRightId = -2;
-        public const int kMouseMiddleId = -3;
 
         [NonSerialized] protected Dictionary<int, PointerEventData> m_PointerData = new Dictionary<int, PointerEventData>();
         [NonSerialized] private readonly MouseState m_MouseState = new MouseState();
@@ -471,18 +450,6 @@ namespace UnityEngine.EventSystems
 
         protected void RemovePointerData(PointerEventData data) => m_PointerData.Remove(data.pointerId);
 
-        protected PointerEventData GetLastPointerEventData(int id)
-        {
-            GetPointerData(id, out var data, false);
-            return data;
-        }
-
-        public override bool IsPointerOverGameObject(int pointerId)
-        {
-            var last = GetLastPointerEventData(pointerId);
-            return last != null && last.pointerEnter != null;
-        }
-
         protected PointerEventData.FramePressState StateForMouseButton(int buttonId)
         {
             var pressed = input.GetMouseButtonDown(buttonId);
@@ -537,14 +504,6 @@ namespace UnityEngine.EventSystems
             leftData.button = PointerEventData.InputButton.Left;
             Raycast(leftData);
             m_MouseState.SetButtonState(PointerEventData.InputButton.Left, StateForMouseButton(0), leftData);
-            foreach (var (button, pointerId) in new[] { (PointerEventData.InputButton.Right, kMouseRightId), (PointerEventData.InputButton.Middle, kMouseMiddleId) })
-            {
-                GetPointerData(pointerId, out var data, true);
-                data.Reset();
-                CopyFromTo(leftData, data);
-                data.button = button;
-                m_MouseState.SetButtonState(button, StateForMouseButton((int)button), data);
-            }
             return m_MouseState;
         }
 
@@ -561,44 +520,13 @@ namespace UnityEngine.EventSystems
             m_RaycastResultCache.Clear();
         }
 
-        protected void CopyFromTo(PointerEventData from, PointerEventData to)
-        {
-            to.position = from.position;
-            to.delta = from.delta;
-            to.scrollDelta = from.scrollDelta;
-            to.pointerCurrentRaycast = from.pointerCurrentRaycast;
-            to.pointerEnter = from.pointerEnter;
-        }
-
         protected virtual void ProcessMove(PointerEventData pointerEvent) =>
             HandlePointerExitAndEnter(pointerEvent, pointerEvent.pointerCurrentRaycast.gameObject);
 
+        // The game's input module (CustomInputModule, the one the scenes use) does its own drags.
         protected virtual void ProcessDrag(PointerEventData pointerEvent)
         {
-            if (!pointerEvent.IsPointerMoving() || pointerEvent.pointerDrag == null)
-            {
-                return;
-            }
-            if (!pointerEvent.dragging && ShouldStartDrag(pointerEvent.pressPosition, pointerEvent.position, eventSystem != null ? eventSystem.pixelDragThreshold : 10f, pointerEvent.useDragThreshold))
-            {
-                ExecuteEvents.Execute(pointerEvent.pointerDrag, pointerEvent, ExecuteEvents.beginDragHandler);
-                pointerEvent.dragging = true;
-            }
-            if (pointerEvent.dragging)
-            {
-                if (pointerEvent.pointerPress != pointerEvent.pointerDrag)
-                {
-                    ExecuteEvents.Execute(pointerEvent.pointerPress, pointerEvent, ExecuteEvents.pointerUpHandler);
-                    pointerEvent.eligibleForClick = false;
-                    pointerEvent.pointerPress = null;
-                    pointerEvent.rawPointerPress = null;
-                }
-                ExecuteEvents.Execute(pointerEvent.pointerDrag, pointerEvent, ExecuteEvents.dragHandler);
-            }
         }
-
-        private static bool ShouldStartDrag(Vector2 pressPos, Vector2 currentPos, float threshold, bool useDragThreshold) =>
-            !useDragThreshold || (pressPos - currentPos).sqrMagnitude >= threshold * threshold;
 
         protected void DeselectIfSelectionChanged(GameObject currentOverGo, BaseEventData pointerEvent)
         {
@@ -724,12 +652,6 @@ namespace UnityEngine.EventSystems
             ProcessPress(left.buttonData, left.PressedThisFrame(), left.ReleasedThisFrame(), false);
             ProcessMove(left.buttonData);
             ProcessDrag(left.buttonData);
-            foreach (var button in new[] { PointerEventData.InputButton.Right, PointerEventData.InputButton.Middle })
-            {
-                var data = mouseData.GetButtonState(button).eventData;
-                ProcessPress(data.buttonData, data.PressedThisFrame(), data.ReleasedThisFrame(), false);
-                ProcessDrag(data.buttonData);
-            }
             var scroll = left.buttonData.scrollDelta;
             if (scroll.sqrMagnitude > 0f)
             {
