@@ -17,18 +17,6 @@ namespace Host
             var popups = Placeholders.Get<PopupManager>(installer, "_popupManager");
             // The rate prompt's prefab is a RateGamePopup (the field's type is its base).
             Placeholders.Set(popups, "m_rateGamePrefab", PopupPrefab<RateGamePopup>(installer));
-            // The yes/no popups' buttons (the quit, logout and rate prompts answer through them).
-            var prefabs = PopupPrefabs(installer).Append(Placeholders.Get<YesNoPopup>(popups, "m_yesNoPopup"));
-            foreach (var popup in prefabs.OfType<YesNoPopup>())
-            {
-                EnsureButton(popup, "Yes", nameof(YesNoPopup.OnYesButton));
-                EnsureButton(popup, "No", nameof(YesNoPopup.OnNoButton));
-                if (popup is RateGamePopup)
-                {
-                    EnsureButton(popup, "Later", nameof(RateGamePopup.OnLaterButton));
-                }
-            }
-
             // The network choice: one button per social network, each closing this popup.
             Placeholders.Set(popups, "_socialNetworkSelectPopup", Placeholders.Create<Popup>(name: "SocialNetworkSelectPopup", setup: select =>
             {

@@ -87,6 +87,7 @@ namespace Host
                 Placeholders.Set(audio, "_mixerGroups", channels.Select(c => new UnityEngine.Audio.AudioMixerGroup { name = c.ToString() }).ToList());
                 Placeholders.Set(installer, "_firstTimeFlow", FirstTimeFlowPrefab());
                 ConfigureTutorial(installer);
+                AddPopupButtons(installer);
                 Placeholders.Set(installer, "_visualSettings", visualSettings);
                 Placeholders.Set(installer, "_scriptableObjects", new ScriptableObject[]
                 {
@@ -127,6 +128,36 @@ namespace Host
         {
             var prefabs = PopupPrefabs(installer);
             prefabs[Array.FindIndex(prefabs, p => p is T)] = build();
+        }
+
+        /// <summary>
+        /// Each popup prefab's buttons: one per public method without parameters that its class offers its
+        /// buttons (OnYesButton is "Yes", OnButton "Ok", Accept "Accept"), and "Close" where the class has no
+        /// answer or close button of its own. The loading and tutorial popups have theirs.
+        /// </summary>
+        private static void AddPopupButtons(ProjectInstaller installer)
+        {
+            var manager = Placeholders.Get<PopupManager>(installer, "_popupManager");
+            var popups = PopupPrefabs(installer).Concat(typeof(PopupManager)
+                .GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
+                .Where(f => typeof(Popup).IsAssignableFrom(f.FieldType)).Select(f => (Popup)f.GetValue(manager)));
+            foreach (var popup in popups.Where(p => p != null && !(p is LoadingPopup) && !(p is TutorialPopup)).Distinct())
+            {
+                var methods = popup.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)
+                    .Where(m => m.ReturnType == typeof(void) && m.GetParameters().Length == 0 && !m.IsSpecialName
+                                && typeof(Popup).IsAssignableFrom(m.DeclaringType) && m.GetBaseDefinition().DeclaringType != typeof(Popup))
+                    .Select(m => m.Name).ToList();
+                foreach (var method in methods)
+                {
+                    var name = method.StartsWith("On") && method.EndsWith("Button") ? method.Substring(2, method.Length - 8) : method;
+                    EnsureButton(popup, name == "" ? "Ok" : name, method);
+                }
+                var closes = new[] { "Cancel", "OnNoButton", "OnButton", "_closeButton", "_noButton", "_cancelButton" };
+                if (!methods.Concat(popup.GetComponentsInChildren<UnityEngine.UI.Button>(true).Select(b => b.name)).Any(closes.Contains))
+                {
+                    EnsureButton(popup, "Close", nameof(Popup.Close));
+                }
+            }
         }
 
         private static PopupManager PopupManagerPrefab()

@@ -15,8 +15,9 @@ namespace Host
 {
     /// <summary>
     /// Prints scene changes and popups as they open; runs commands that look at the UI tree and
-    /// act on it: tree, click NAME, drag NAME NAME [HOLDs], type NAME TEXT, wait N | Ns, pause, resume (the app going to
-    /// the background and back), quit.
+    /// act on it: tree, click NAME, drag NAME NAME [HOLDs], type NAME TEXT, wait N | Ns, back (the device's back key),
+    /// pause, resume (the app going to the background and back), quit. Where active objects under one parent share a
+    /// name, tree shows them as NAME#1, NAME#2, ... and the commands take that form.
     /// </summary>
     public class TextConsole
     {
@@ -28,6 +29,7 @@ namespace Host
             _host = host;
             _write = write;
             SceneManager.sceneLoaded += (scene, mode) => _write($"== scene {scene.name}");
+            WatchPopups();
         }
 
         /// <summary>Watches the popup manager, which lives from the first scene on.</summary>
@@ -41,13 +43,20 @@ namespace Host
                 {
                     if (popup is Popup shown)
                     {
-                        _write($"== popup {shown.GetType().Name}: {string.Join(" | ", Texts(shown.gameObject))}");
+                        _shown.Add(shown);
                     }
                 };
             }
+            // Printed once the frame that opened them has filled their texts.
+            foreach (var shown in _shown.Where(p => p != null))
+            {
+                _write($"== popup {shown.GetType().Name}: {string.Join(" | ", Texts(shown.gameObject))}");
+            }
+            _shown.Clear();
         }
 
         private PopupManager _watched;
+        private readonly List<Popup> _shown = new List<Popup>();
 
         /// <summary>Runs one command; false when the command was quit.</summary>
         public bool Run(string line)
@@ -79,6 +88,11 @@ namespace Host
                     case "wait":
                         Wait(parts[1]);
                         break;
+                    case "back":
+                        Input.PressKey(KeyCode.Escape);
+                        _host.Step();
+                        Input.ReleaseKey(KeyCode.Escape);
+                        break;
                     case "pause":
                     case "resume":
                         EngineLoop.SetPaused(parts[0] == "pause");
@@ -88,7 +102,7 @@ namespace Host
                         Application.Quit();
                         return false;
                     default:
-                        _write("commands: tree [NAME], click NAME, drag NAME NAME [HOLDs], type NAME TEXT, wait N | Ns, pause, resume, quit");
+                        _write("commands: tree [NAME], click NAME, drag NAME NAME [HOLDs], type NAME TEXT, wait N | Ns, back, pause, resume, quit (NAME#N: the N-th of that name)");
                         break;
                 }
             }
@@ -109,18 +123,47 @@ namespace Host
             for (var i = 0; i < frames && !EngineLoop.QuitRequested; i++)
             {
                 _host.Step();
+                WatchPopups();
                 System.Threading.Thread.Sleep((int)(GameHost.FrameSeconds * 1000));
             }
         }
 
-        /// <summary>The active object of that name, or at that path (A/B/C), front-most first.</summary>
+        /// <summary>
+        /// The active object of that name, or at that path (A/B/C), front-most first. NAME#N is the N-th of the
+        /// active objects of that name under one parent (A#2/B: B in the second A).
+        /// </summary>
         public static GameObject Find(string nameOrPath)
         {
-            var name = nameOrPath.Split('/').Last();
+            var segments = nameOrPath.Split('/');
+            var name = segments.Last().Split('#')[0];
             var found = Resources.FindObjectsOfTypeAll<GameObject>()
-                .Where(go => go.activeInHierarchy && go.name == name && Path(go).EndsWith(nameOrPath))
+                .Where(go => go.activeInHierarchy && go.name == name && (nameOrPath.Contains('#') ? At(go, segments) : Path(go).EndsWith(nameOrPath)))
                 .LastOrDefault();
             return found ?? throw new ArgumentException($"no active object '{nameOrPath}'");
+        }
+
+        /// <summary>Whether the object and its parents have the names of the path's segments, and the numbers given.</summary>
+        private static bool At(GameObject go, string[] segments)
+        {
+            var t = go.transform;
+            for (var i = segments.Length - 1; i >= 0; i--, t = t.parent)
+            {
+                var parts = segments[i].Split('#');
+                if (t == null || t.name != parts[0] || parts.Length > 1 && Number(t.gameObject) != int.Parse(parts[1]))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>1, 2, ... among the active objects of its name under its parent; 0 when its name is its own.</summary>
+        private static int Number(GameObject go)
+        {
+            var parent = go.transform.parent;
+            var same = (parent == null ? Roots() : Enumerable.Range(0, parent.childCount).Select(i => parent.GetChild(i).gameObject))
+                .Where(o => o.activeInHierarchy && o.name == go.name).ToList();
+            return same.Count > 1 ? same.IndexOf(go) + 1 : 0;
         }
 
         public static void Click(GameObject target)
@@ -167,9 +210,7 @@ namespace Host
 
         public static string Tree(string root = null)
         {
-            var roots = root == null
-                ? EngineLoop.RootGameObjects(-1).Concat(SceneManager.GetActiveScene().GetRootGameObjects())
-                : new[] { Find(root) };
+            var roots = root == null ? Roots() : new[] { Find(root) };
             var text = new StringBuilder();
             foreach (var go in roots.Distinct())
             {
@@ -178,13 +219,17 @@ namespace Host
             return text.ToString();
         }
 
+        private static IEnumerable<GameObject> Roots() =>
+            EngineLoop.RootGameObjects(-1).Concat(SceneManager.GetActiveScene().GetRootGameObjects()).Distinct();
+
         private static void Describe(GameObject go, int depth, StringBuilder text)
         {
             if (!go.activeInHierarchy)
             {
                 return;
             }
-            var parts = new List<string> { go.name };
+            var number = Number(go);
+            var parts = new List<string> { number > 0 ? $"{go.name}#{number}" : go.name };
             if (go.GetComponent<Text>() is Text label && !string.IsNullOrEmpty(label.text))
             {
                 parts.Add($"\"{label.text}\"");
