@@ -133,7 +133,7 @@ namespace Host
         /// <summary>
         /// Each popup prefab's buttons: one per public method without parameters that its class offers its
         /// buttons (OnYesButton is "Yes", OnButton "Ok", Accept "Accept"), and "Close" where the class has no
-        /// answer or close button of its own. The loading and tutorial popups have theirs.
+        /// answer or close button of its own, nor closes on a tap. The loading and tutorial popups have theirs.
         /// </summary>
         private static void AddPopupButtons(ProjectInstaller installer)
         {
@@ -153,7 +153,7 @@ namespace Host
                     EnsureButton(popup, name == "" ? "Ok" : name, method);
                 }
                 var closes = new[] { "Cancel", "OnNoButton", "OnButton", "_closeButton", "_noButton", "_cancelButton" };
-                if (!methods.Concat(popup.GetComponentsInChildren<UnityEngine.UI.Button>(true).Select(b => b.name)).Any(closes.Contains))
+                if (!(popup is IPointerClickHandler) && !methods.Concat(popup.GetComponentsInChildren<UnityEngine.UI.Button>(true).Select(b => b.name)).Any(closes.Contains))
                 {
                     EnsureButton(popup, "Close", nameof(Popup.Close));
                 }

@@ -184,7 +184,7 @@ namespace Game.Tests
             TapPopups(game);
             game.Click("_containerRectTransform/Ballistic1x1"); // the guided tap on a module shows its info
             Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<ModuleInfoPopup>() != null, 5));
-            Object.FindObjectOfType<ModuleInfoPopup>().Close();
+            game.Click("ModuleInfoPopup(Clone)/Close");
             game.Host.Step(30);
             foreach (var (module, cell) in new[] { ("Ballistic1x1", "Cell1_2"), ("Ballistic1x1", "Cell1_3"), ("Ballistic1x1", "Cell1_4"), ("Ballistic1x1", "Cell2_2"),
                          ("Ballistic1x1", "Cell2_3"), ("Ballistic1x1", "Cell2_4"), ("Reactor1x1", "Cell1_1"), ("Reactor1x1", "Cell2_1"),
