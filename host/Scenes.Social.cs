@@ -12,8 +12,10 @@ namespace Host
     {
         static partial void AddSocialParts(PlayerMenu menu)
         {
-            TabButton(menu, "m_socialButton", PlayerMenuTabType.Social);
-            TabButton(menu, "m_optionsButton", PlayerMenuTabType.Options);
+            TabButton(Placeholders.Get<Button>(menu, "m_socialButton"), PlayerMenuTabType.Social);
+            TabButton(Placeholders.Get<Button>(menu, "m_optionsButton"), PlayerMenuTabType.Options);
+            // The profile (nickname, league, statistics) has its tab button in the scene, not a field of the menu.
+            TabButton(Placeholders.Create<Button>(menu.transform, name: "ProfileButton"), PlayerMenuTabType.Profile);
             SocialTab(menu.transform.Find(nameof(PlayerMenuTabType.Social)));
             OptionsTab(menu.transform.Find(nameof(PlayerMenuTabType.Options)).GetComponentInChildren<Options>(true));
             // Scene objects the code has and nothing else makes: the rate prompt's and the friends
@@ -31,9 +33,8 @@ namespace Host
         }
 
         /// <summary>A menu bar button that switches to its tab.</summary>
-        private static void TabButton(PlayerMenu menu, string field, PlayerMenuTabType tab)
+        private static void TabButton(Button button, PlayerMenuTabType tab)
         {
-            var button = Placeholders.Get<Button>(menu, field);
             if (button.GetComponent<Image>() == null)
             {
                 button.gameObject.AddComponent<Image>();
