@@ -1,4 +1,4 @@
-// Host (the engine's part): the economy's prefabs: the shop with its bundle buttons, the free bundle and the exchange button; the sale popups; the daily tasks; the galaxy models.
+// Host (the engine's part): the economy's prefabs: the shop with its bundle buttons, the free bundle and the exchange button; the sale popups; the daily tasks; the galaxy models and the scanner's coordinates.
 using System.Collections.Generic;
 using System.Linq;
 using Installers;
@@ -36,6 +36,11 @@ namespace Host
             {
                 Resources.Register("Galaxies/" + coordinates["i"], Placeholders.Prefab<Transform>(name: "Galaxy_" + coordinates["i"]).gameObject);
             }
+            // The scanner's coordinates: each a panel that a tap selects; the selected one's info panel opens its info.
+            var scanner = PopupPrefab<GalaxyCoordinatesPopup>(installer);
+            Placeholders.Get<GameObject>(scanner, "_coordinatesInfoPanel").AddComponent<Button>().onClick.AddPersistentListener(scanner, nameof(GalaxyCoordinatesPopup.OnCoordinatesInfoPanelClick));
+            Placeholders.Set(scanner, "_coordinatesPanelPrefab", Placeholders.Prefab<UI.GalacticExploration.GalaxyCoordinatesPanel>(
+                name: "CoordinatesPanel", setup: panel => panel.gameObject.AddComponent<Button>().onClick.AddPersistentListener(panel, nameof(UI.GalacticExploration.GalaxyCoordinatesPanel.OnClick))).gameObject);
             // The sale popups: the sale's value in the label's template, and the button that opens the shop.
             foreach (var (field, template) in new[] { ("_salePopup", "%SALE_VALUE%"), ("_antisalePopup", "%ANTI_SALE_VALUE%") })
             {

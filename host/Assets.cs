@@ -132,7 +132,7 @@ namespace Host
 
         /// <summary>
         /// Each popup prefab's buttons: one per public method without parameters that its class offers its
-        /// buttons (OnYesButton is "Yes", OnButton "Ok", Accept "Accept"), and "Close" where the class has no
+        /// buttons and no button of the prefab calls yet (OnYesButton is "Yes", OnButton "Ok", Accept "Accept"), and "Close" where the class has no
         /// answer or close button of its own, nor closes on a tap. The loading and tutorial popups have theirs.
         /// </summary>
         private static void AddPopupButtons(ProjectInstaller installer)
@@ -147,13 +147,15 @@ namespace Host
                     .Where(m => m.ReturnType == typeof(void) && m.GetParameters().Length == 0 && !m.IsSpecialName
                                 && typeof(Popup).IsAssignableFrom(m.DeclaringType) && m.GetBaseDefinition().DeclaringType != typeof(Popup))
                     .Select(m => m.Name).ToList();
-                foreach (var method in methods)
+                var buttons = popup.GetComponentsInChildren<UnityEngine.UI.Button>(true);
+                var wired = buttons.SelectMany(b => Enumerable.Range(0, b.onClick.GetPersistentEventCount()).Select(b.onClick.GetPersistentMethodName));
+                foreach (var method in methods.Except(wired))
                 {
                     var name = method.StartsWith("On") && method.EndsWith("Button") ? method.Substring(2, method.Length - 8) : method;
                     EnsureButton(popup, name == "" ? "Ok" : name, method);
                 }
                 var closes = new[] { "Cancel", "OnNoButton", "OnButton", "_closeButton", "_noButton", "_cancelButton" };
-                if (!(popup is IPointerClickHandler) && !methods.Concat(popup.GetComponentsInChildren<UnityEngine.UI.Button>(true).Select(b => b.name)).Any(closes.Contains))
+                if (!(popup is IPointerClickHandler) && !methods.Concat(buttons.Select(b => b.name)).Any(closes.Contains))
                 {
                     EnsureButton(popup, "Close", nameof(Popup.Close));
                 }

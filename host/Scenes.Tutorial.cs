@@ -59,6 +59,7 @@ namespace Host
 
             AddGameModeSelectionTutorial(menu);
             AddUpgradeParametersTutorial(menu);
+            AddGalaxyExplorationTutorial(menu);
         }
 
         /// <summary>
@@ -126,6 +127,36 @@ namespace Host
             var tutorial = root.AddComponent<UpgradeParametersTutorial>();
             Placeholders.Set(tutorial, "_tutorialId", "UpgradeParametersTutorial");
             Placeholders.Set(tutorial, "_steps", new List<AbstractTutorialStep> { hello, tech, grant });
+        }
+
+        /// <summary>
+        /// The galaxy exploration tutorial as the menu scene holds it: when the scanner first opens, a dialog, the
+        /// "GalaxyExploration" pack (its first coordinates) granted, a dialog on scanning, and the scan.
+        /// </summary>
+        private static void AddGalaxyExplorationTutorial(PlayerMenu menu)
+        {
+            var root = new GameObject("GalaxyExplorationTutorial");
+            root.transform.SetParent(menu.transform, false);
+            T Step<T>(string name) where T : AbstractTutorialStep
+            {
+                var go = new GameObject(name);
+                go.transform.SetParent(root.transform, false);
+                var step = go.AddComponent<T>();
+                Placeholders.Set(step, "_unlockElements", new List<string>());
+                return step;
+            }
+            var hello = Step<ShowDialogStep>("Hello");
+            Placeholders.Set(hello, "_phrases", new List<PhraseSettings> { new PhraseSettings { TextId = "The scanner finds what coordinates hide, commander!", TapToContinueLabel = true, CloseByClick = true } });
+            var grant = Step<GrantTutorialResourcesStep>("Grant");
+            Placeholders.Set(grant, "_resourcesPackId", "GalaxyExploration");
+            var scan = Step<ShowDialogStep>("Scan");
+            Placeholders.Set(scan, "_phrases", new List<PhraseSettings> { new PhraseSettings { TextId = "Choose the coordinates and scan them.", TapToContinueLabel = true, CloseByClick = true } });
+            var scanning = Step<Tutorial.Situational.GalaxyExploration.GalaxyCoordinatesScanningTutorialStep>("Scanning");
+
+            var tutorial = root.AddComponent<Tutorial.Situational.GalaxyExploration.GalaxyExplorationTutorial>();
+            Placeholders.Set(tutorial, "_tutorialId", "GalaxyExplorationTutorial");
+            Placeholders.Set(tutorial, "_waitForAllPopupsAndStart", false);
+            Placeholders.Set(tutorial, "_steps", new List<AbstractTutorialStep> { hello, grant, scan, scanning });
         }
     }
 }

@@ -74,6 +74,10 @@ namespace UnityEngine.Events
         public void AddPersistentListener(Object target, string methodName) =>
             Calls().Add(new PersistentCall { target = target, methodName = methodName });
 
+        public int GetPersistentEventCount() => Calls().Count;
+
+        public string GetPersistentMethodName(int index) => Calls()[index].methodName;
+
         public void RemoveAllListeners() => Listeners().Clear();
 
         private List<PersistentCall> Calls() => m_PersistentCalls ??= new List<PersistentCall>();
