@@ -1,5 +1,5 @@
 // Host (the engine's part): the shipyard's popup prefabs as the project's prefabs hold them:
-// the module info's parameter panel; the module upgrades' parameter toggles; the booster selection's back and OK buttons; the build menu with its copy and clear buttons for the three builds and its close button.
+// the module info's parameter panel; the replace prompt's text; the module upgrades' parameter toggles; the booster selection's back and OK buttons; the build menu with its copy and clear buttons for the three builds and its close button.
 using System.Collections.Generic;
 using System.Linq;
 using Installers;
@@ -23,6 +23,9 @@ namespace Host
                         Placeholders.Set(scheme, "_moduleParameters", Enumerable.Range(1, 4).Select(n =>
                             Placeholders.Create<UI.ModuleParameterUpgrade.ModuleParameterUpgradePanel>(scheme.transform, name: "Parameter" + n,
                                 setup: panel => panel.gameObject.AddComponent<Toggle>())).ToList())))));
+
+            // The replace prompt's label holds its text's key; the ship's name goes into it.
+            Placeholders.Get<Text>(PopupPrefab<ReplacePopup>(installer), "_text").text = "%REPLACE_TEXT%";
 
             // The back button (none selected) and the OK button (some selected) close the selection.
             ReplacePopupPrefab(installer, () => Placeholders.Prefab<BoosterSelectionPopup>(setup: popup =>

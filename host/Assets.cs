@@ -23,7 +23,16 @@ namespace Host
             Resources.Register("ProjectContext", ProjectContextPrefab());
             Resources.Register("EventSystem", EventSystemPrefab("EventSystem"));
             Resources.Register("SubstituteEventSystem", EventSystemPrefab("SubstituteEventSystem"));
-            Resources.Register("GamesService", Placeholders.Prefab<GamesServiceController>().gameObject);
+            // The games service's achievements: each of the game's achievements under its own id on every platform.
+            Resources.Register("GamesService", Placeholders.Prefab<GamesServiceController>(setup: controller => JsonUtility.FromJsonOverwrite(
+                Newtonsoft.Json.JsonConvert.SerializeObject(new
+                {
+                    achievementsData = global::Achievements.achievements.Select(a => new
+                    {
+                        internalId = a.id,
+                        platforms = Enum.GetValues(typeof(GamesServicePlatform)).Cast<GamesServicePlatform>().Select(p => new { platform = p, externalId = a.id }),
+                    }),
+                }), controller)).gameObject);
             Resources.Placeholder = (path, type) =>
                 type == typeof(Sprite) ? Placeholders.BlankSprite
                 : typeof(Component).IsAssignableFrom(type) ? Placeholders.Prefab(type, name: path)
@@ -51,6 +60,7 @@ namespace Host
             var settings = ScriptableObject.CreateInstance<Settings>();
             settings.bundleIdHACK = Application.identifier;
             settings.bundleVersionCode = "1";
+            settings.applicationVersionHACK = Application.version;
             var visualSettings = ScriptableObject.CreateInstance<VisualSettingsAsset>();
             Placeholders.Set(settings, "_visualSettings", visualSettings);
             Placeholders.Set(settings, "_galaxyExploration", ScriptableObject.CreateInstance<GalaxyExploration.GalaxyExplorationAsset>());

@@ -85,6 +85,8 @@ namespace Host
                 Placeholders.Set(intro, "m_playerSprite", new GameObject("PlayerSprite").AddComponent<SpriteRenderer>());
             });
             Placeholders.Create<TipManager>();
+            // The battle's start for the replay recorder.
+            new GameObject("BattleStart").AddComponent<Utils.ReplayRecord.ReplayRecordEventHelper>();
             Placeholders.Create<DamageCounter>();
 
             var ui = new GameObject("UI", typeof(RectTransform), typeof(Canvas));
