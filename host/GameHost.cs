@@ -58,6 +58,12 @@ namespace Host
             Resources.Roots.Clear();
             Resources.Roots.Add(options.ResourcesFolder);
             host.StartServer();
+            // The system's part of opening the app through a link: the Facebook SDK reports it as the app link.
+            var link = Environment.GetEnvironmentVariable("GAME_APP_LINK");
+            if (!string.IsNullOrEmpty(link))
+            {
+                Facebook.Unity.FB.StandInAppLinkUrl = link;
+            }
             Assets.Register();
             Scenes.Register();
             SceneManager.LoadScene(SceneName.LoadShipyard.ToString());

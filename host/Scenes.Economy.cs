@@ -25,10 +25,9 @@ namespace Host
             // Ship trials (J22): the try button of the menu and the yard's cancel button.
             Placeholders.Create<TryShipButton>(menu.transform, name: "TryShipButton");
             Placeholders.Create<UI.Buttons.CancelTrialButton>(shipyard.transform, name: "CancelTrialButton");
-            // Special offers (J17): the menu's offer button, and the link the app was opened with.
+            // Special offers (J17): the menu's offer button.
             Placeholders.Create<UI.SpecialOffers.SpecialOfferButton>(menu.transform, name: "SpecialOfferButton");
             Placeholders.Create<global::Assets.Scripts.UI.SpecialOfferChestButton>(menu.transform, name: "SpecialOfferChestButton");
-            menu.gameObject.AddComponent<AppLinkOpener>();
             // Galaxy exploration (J21): the scanner's button.
             Placeholders.Create<UI.Buttons.GalaxyCoordinatesScannerButton>(menu.transform, name: "GalaxyScannerButton");
             // The daily tasks (J20).
@@ -44,22 +43,4 @@ namespace Host
         }
     }
 
-    /// <summary>
-    /// The system's part of opening the app through a link (GAME_APP_LINK, e.g.
-    /// "spacearena://open?offer=starter"): once per run, the player menu's deep link handler gets it.
-    /// </summary>
-    public class AppLinkOpener : UnityEngine.MonoBehaviour
-    {
-        private static bool _opened;
-
-        private void Start()
-        {
-            var link = System.Environment.GetEnvironmentVariable("GAME_APP_LINK");
-            if (!_opened && !string.IsNullOrEmpty(link))
-            {
-                _opened = true;
-                FindObjectOfType<Tracking.FBDeepLink>()?.ProcessDeeplink(link);
-            }
-        }
-    }
 }
