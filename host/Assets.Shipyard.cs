@@ -1,11 +1,12 @@
 // Host (the engine's part): the shipyard's popup prefabs as the project's prefabs hold them:
-// the module info's parameter panel; the replace prompt's text; the module upgrades' parameter toggles; the booster selection's back and OK buttons; the build menu with its copy and clear buttons for the three builds and its close button.
+// the module info's parameter panel; the replace prompt's text; the module upgrades' parameter toggles, shared tween and picked parameter; the booster selection's back and OK buttons; the build menu with its copy and clear buttons for the three builds and its close button.
 using System.Collections.Generic;
 using System.Linq;
 using Installers;
 using UI.Popup;
 using UnityEngine;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 namespace Host
 {
@@ -23,6 +24,18 @@ namespace Host
                         Placeholders.Set(scheme, "_moduleParameters", Enumerable.Range(1, 4).Select(n =>
                             Placeholders.Create<UI.ModuleParameterUpgrade.ModuleParameterUpgradePanel>(scheme.transform, name: "Parameter" + n,
                                 setup: panel => panel.gameObject.AddComponent<Toggle>())).ToList())))));
+            // One upgrade tween, which the popup and its parameter scheme share; the picked parameter's icon, title and
+            // values sit in the part that shows while its upgrade is available.
+            var upgrades = PopupPrefab<UI.ModuleParameterUpgrade.ModuleUpgradesPopup>(installer);
+            var scheme = Placeholders.Get<Component>(upgrades, "_moduleParametersUpgradePanel");
+            Object.DestroyImmediate(Placeholders.Get<Component>(scheme, "_parameterUpgradeTween").gameObject);
+            Placeholders.Set(scheme, "_parameterUpgradeTween", Placeholders.Get<Component>(upgrades, "_parameterUpgradeTween"));
+            var picked = Placeholders.Get<Component>(upgrades, "_pickedParameterPanel");
+            foreach (var part in new[] { "_icon", "_title", "_value", "_nextValueRoot", "_changesIndicator", "_nextLevelValue" })
+            {
+                var go = Placeholders.Get<Object>(picked, part) as GameObject ?? Placeholders.Get<Component>(picked, part).gameObject;
+                go.transform.SetParent(Placeholders.Get<GameObject>(picked, "_parameterUpgradeAvailableRoot").transform, false);
+            }
 
             // The replace prompt's label holds its text's key; the ship's name goes into it.
             Placeholders.Get<Text>(PopupPrefab<ReplacePopup>(installer), "_text").text = "%REPLACE_TEXT%";

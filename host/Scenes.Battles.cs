@@ -180,7 +180,7 @@ namespace Host
         }
 
         /// <summary>
-        /// The battle parts of the menu: a Yard page with the battle and win-streak buttons, the
+        /// The battle parts of the menu: a Yard page with the battle, edit, mod and win-streak buttons, the
         /// battle selection page (arena and class battles), the fleet battle setup and playback, the
         /// campaign map's sector and hexes, the menu bar buttons of those tabs, and the class battle
         /// and fleet monitors.
@@ -190,6 +190,11 @@ namespace Host
             var tabs = Placeholders.Get<ShipyardTabControl>(shipyard, "_shipyardTabControl").transform;
             var yard = Placeholders.Create<ShipyardTab>(tabs, name: "YardBattle", setup: t => Placeholders.Set(t, "_type", ShipyardTabType.Yard));
             UiButton(Layer(Child(yard.transform, "BottomNav")), "BattleButton").gameObject.AddComponent<GoToBattleButton>();
+            // The ship's edit and mod buttons belong to the yard page, not to the buy tab.
+            foreach (var field in new[] { "m_editButton", "m_modButton" })
+            {
+                Placeholders.Get<Button>(shipyard, field).transform.SetParent(yard.transform, false);
+            }
             Placeholders.Create<ClaimWinStreakRewardButton>(yard.transform, name: "WinStreakReward", setup: claim =>
             {
                 var content = new GameObject("WinStreakContent", typeof(RectTransform));
@@ -333,6 +338,8 @@ namespace Host
             });
             var ffaBattle = tab.GetComponentInChildren<FFABattle>(true);
             Placeholders.Get<Button>(ffaBattle, "m_rewardsButton").onClick.AddPersistentListener(ffaBattle, nameof(FFABattle.ShowRewards));
+            // The done button belongs to the rewards view, which shows after the playback.
+            Placeholders.Get<Button>(ffaBattle, "m_seenRewardsButton").transform.SetParent(Placeholders.Get<GameObject>(ffaBattle, "m_rewardsUI").transform, false);
             Placeholders.Get<UI.FFA.FFASlotTemplate>(ffaBattle, "_slotTemplate").gameObject.SetActive(false);
             tab.gameObject.SetActive(false);
         }

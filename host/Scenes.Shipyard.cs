@@ -97,8 +97,9 @@ namespace Host
             template.gameObject.SetActive(false);
             Placeholders.Get<Component>(tree, "_emptyTemplate").gameObject.SetActive(false);
 
-            // The repair timer of the shown ship: its countdown, instant-repair price and button.
-            Placeholders.Create<RepairTimer>(shipyard.transform, name: "RepairTimer");
+            // The repair timer of the shown ship: its countdown, instant-repair price and button, shown while a repair runs.
+            var timer = Placeholders.Create<RepairTimer>(shipyard.transform, name: "RepairTimer");
+            Placeholders.Get<Text>(timer, "_timeText").transform.SetParent(Placeholders.Get<GameObject>(timer, "_container").transform, false);
 
             // The build camera is the main camera.
             var camera = Camera.main;

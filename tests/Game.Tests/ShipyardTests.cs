@@ -76,7 +76,7 @@ namespace Game.Tests
                 Tap(game, cell); // a tap repeats the last module
             }
             Assert.AreEqual(7, Modules, "every cell filled");
-            Drag(game, "Cell1_4", "m_editButton", hold: 0.5f); // held and dragged off the ship: removed
+            Drag(game, "Cell1_4", "_buttonsPanel", hold: 0.5f); // held and dragged off the ship: removed
             Assert.AreEqual(6, Modules);
             game.Click("_undoButton");
             Assert.AreEqual(7, Modules, "undo puts it back");
