@@ -165,7 +165,9 @@ namespace Host
                     EnsureButton(popup, name == "" ? "Ok" : name, method);
                 }
                 var closes = new[] { "Cancel", "OnNoButton", "OnButton", "_closeButton", "_noButton", "_cancelButton" };
-                if (!(popup is IPointerClickHandler) && !methods.Concat(buttons.Select(b => b.name)).Any(closes.Contains))
+                // The update, error and login conflict popups must be answered.
+                var mustAnswer = !popup.CloseOnEscapePressed || popup is LoginConflictPopup;
+                if (!mustAnswer && !(popup is IPointerClickHandler) && !methods.Concat(buttons.Select(b => b.name)).Any(closes.Contains))
                 {
                     EnsureButton(popup, "Close", nameof(Popup.Close));
                 }
