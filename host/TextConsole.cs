@@ -47,10 +47,10 @@ namespace Host
                     }
                 };
             }
-            // Printed once the frame that opened them has filled their texts.
-            foreach (var shown in _shown.Where(p => p != null))
+            // Printed once the frame that opened them has filled their texts (one closed since then has none to show).
+            foreach (var shown in _shown)
             {
-                _write($"== popup {shown.GetType().Name}: {string.Join(" | ", Texts(shown.gameObject))}");
+                _write($"== popup {shown.GetType().Name}: {(shown != null ? string.Join(" | ", Texts(shown.gameObject)) : "")}");
             }
             _shown.Clear();
         }
