@@ -23,7 +23,16 @@ namespace Host
             Resources.Register("ProjectContext", ProjectContextPrefab());
             Resources.Register("EventSystem", EventSystemPrefab("EventSystem"));
             Resources.Register("SubstituteEventSystem", EventSystemPrefab("SubstituteEventSystem"));
-            Resources.Register("GamesService", Placeholders.Prefab<GamesServiceController>().gameObject);
+            // The games service's achievements: each of the game's achievements under its own id on every platform.
+            Resources.Register("GamesService", Placeholders.Prefab<GamesServiceController>(setup: controller => JsonUtility.FromJsonOverwrite(
+                Newtonsoft.Json.JsonConvert.SerializeObject(new
+                {
+                    achievementsData = global::Achievements.achievements.Select(a => new
+                    {
+                        internalId = a.id,
+                        platforms = Enum.GetValues(typeof(GamesServicePlatform)).Cast<GamesServicePlatform>().Select(p => new { platform = p, externalId = a.id }),
+                    }),
+                }), controller)).gameObject);
             Resources.Placeholder = (path, type) =>
                 type == typeof(Sprite) ? Placeholders.BlankSprite
                 : typeof(Component).IsAssignableFrom(type) ? Placeholders.Prefab(type, name: path)
@@ -51,6 +60,7 @@ namespace Host
             var settings = ScriptableObject.CreateInstance<Settings>();
             settings.bundleIdHACK = Application.identifier;
             settings.bundleVersionCode = "1";
+            settings.applicationVersionHACK = Application.version;
             var visualSettings = ScriptableObject.CreateInstance<VisualSettingsAsset>();
             Placeholders.Set(settings, "_visualSettings", visualSettings);
             Placeholders.Set(settings, "_galaxyExploration", ScriptableObject.CreateInstance<GalaxyExploration.GalaxyExplorationAsset>());
@@ -87,6 +97,7 @@ namespace Host
                 Placeholders.Set(audio, "_mixerGroups", channels.Select(c => new UnityEngine.Audio.AudioMixerGroup { name = c.ToString() }).ToList());
                 Placeholders.Set(installer, "_firstTimeFlow", FirstTimeFlowPrefab());
                 ConfigureTutorial(installer);
+                AddPopupButtons(installer);
                 Placeholders.Set(installer, "_visualSettings", visualSettings);
                 Placeholders.Set(installer, "_scriptableObjects", new ScriptableObject[]
                 {
@@ -127,6 +138,40 @@ namespace Host
         {
             var prefabs = PopupPrefabs(installer);
             prefabs[Array.FindIndex(prefabs, p => p is T)] = build();
+        }
+
+        /// <summary>
+        /// Each popup prefab's buttons: one per public method without parameters that its class offers its
+        /// buttons and no button of the prefab calls yet (OnYesButton is "Yes", OnButton "Ok", Accept "Accept"), and "Close" where the class has no
+        /// answer or close button of its own, nor closes on a tap. The loading and tutorial popups have theirs.
+        /// </summary>
+        private static void AddPopupButtons(ProjectInstaller installer)
+        {
+            var manager = Placeholders.Get<PopupManager>(installer, "_popupManager");
+            var popups = PopupPrefabs(installer).Concat(typeof(PopupManager)
+                .GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
+                .Where(f => typeof(Popup).IsAssignableFrom(f.FieldType)).Select(f => (Popup)f.GetValue(manager)));
+            foreach (var popup in popups.Where(p => p != null && !(p is LoadingPopup) && !(p is TutorialPopup)).Distinct())
+            {
+                var methods = popup.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)
+                    .Where(m => m.ReturnType == typeof(void) && m.GetParameters().Length == 0 && !m.IsSpecialName
+                                && typeof(Popup).IsAssignableFrom(m.DeclaringType) && m.GetBaseDefinition().DeclaringType != typeof(Popup))
+                    .Select(m => m.Name).ToList();
+                var buttons = popup.GetComponentsInChildren<UnityEngine.UI.Button>(true);
+                var wired = buttons.SelectMany(b => Enumerable.Range(0, b.onClick.GetPersistentEventCount()).Select(b.onClick.GetPersistentMethodName));
+                foreach (var method in methods.Except(wired))
+                {
+                    var name = method.StartsWith("On") && method.EndsWith("Button") ? method.Substring(2, method.Length - 8) : method;
+                    EnsureButton(popup, name == "" ? "Ok" : name, method);
+                }
+                var closes = new[] { "Cancel", "OnNoButton", "OnButton", "_closeButton", "_noButton", "_cancelButton" };
+                // The update, error and login conflict popups must be answered.
+                var mustAnswer = !popup.CloseOnEscapePressed || popup is LoginConflictPopup;
+                if (!mustAnswer && !(popup is IPointerClickHandler) && !methods.Concat(buttons.Select(b => b.name)).Any(closes.Contains))
+                {
+                    EnsureButton(popup, "Close", nameof(Popup.Close));
+                }
+            }
         }
 
         private static PopupManager PopupManagerPrefab()
