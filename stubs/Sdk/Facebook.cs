@@ -8,15 +8,11 @@ namespace Facebook.Unity
 {
     public delegate void InitDelegate();
 
-    public delegate void HideUnityDelegate(bool isUnityShown);
-
-    public delegate void FacebookDelegate<T>(T result) where T : IResult;
+    public delegate void HideUnityDelegate();
 
     public enum HttpMethod
     {
-        GET,
-        POST,
-        DELETE
+        GET
     }
 
     public interface IResult
@@ -24,82 +20,35 @@ namespace Facebook.Unity
         string Error { get; }
         string RawResult { get; }
         bool Cancelled { get; }
-        IDictionary<string, object> ResultDictionary { get; }
-    }
-
-    public interface ILoginResult : IResult
-    {
-        AccessToken AccessToken { get; }
-    }
-
-    public interface IAccessTokenRefreshResult : IResult
-    {
-        AccessToken AccessToken { get; }
-    }
-
-    public interface IGraphResult : IResult
-    {
-        IList<object> ResultList { get; }
-    }
-
-    public interface IAppRequestResult : IResult
-    {
-        string RequestID { get; }
-        IEnumerable<string> To { get; }
-    }
-
-    public interface IShareResult : IResult
-    {
-        string PostId { get; }
     }
 
     public interface IAppLinkResult : IResult
     {
         string Url { get; }
-        string TargetUrl { get; }
-        string Ref { get; }
-        IDictionary<string, object> Extras { get; }
     }
 
     public class AccessToken
     {
-        public AccessToken(string tokenString, string userId, DateTime expirationTime, IEnumerable<string> permissions)
+        internal AccessToken(string tokenString, string userId)
         {
             TokenString = tokenString;
             UserId = userId;
-            ExpirationTime = expirationTime;
-            Permissions = new List<string>(permissions ?? Array.Empty<string>());
-            LastRefresh = DateTime.UtcNow;
         }
 
         public static AccessToken CurrentAccessToken { get; internal set; }
 
         public string TokenString { get; }
         public string UserId { get; }
-        public DateTime ExpirationTime { get; }
-        public IEnumerable<string> Permissions { get; }
-        public DateTime? LastRefresh { get; }
-
-        public override string ToString() => $"AccessToken(user {UserId}, expires {ExpirationTime:u})";
     }
 
-    internal class FacebookResult : ILoginResult, IAccessTokenRefreshResult, IGraphResult, IAppRequestResult, IShareResult, IAppLinkResult
+    internal class FacebookResult : IAppLinkResult
     {
         public string Error { get; set; }
         public string RawResult { get; set; } = string.Empty;
         public bool Cancelled { get; set; }
-        public IDictionary<string, object> ResultDictionary { get; set; } = new Dictionary<string, object>();
-        public AccessToken AccessToken { get; set; }
-        public IList<object> ResultList { get; set; } = new List<object>();
-        public string RequestID { get; set; }
-        public IEnumerable<string> To { get; set; } = Array.Empty<string>();
-        public string PostId { get; set; }
         public string Url { get; set; }
-        public string TargetUrl { get; set; }
-        public string Ref { get; set; }
-        public IDictionary<string, object> Extras { get; set; } = new Dictionary<string, object>();
 
-        public override string ToString() => $"FacebookResult(error: {Error ?? "none"}, cancelled: {Cancelled}, raw: {RawResult}, url: {Url ?? "none"})";
+        public override string ToString() => $"FacebookResult(error: {Error ?? "none"}, cancelled: {Cancelled}, url: {Url ?? "none"})";
     }
 
     public static class FB
@@ -115,7 +64,7 @@ namespace Facebook.Unity
         // Test hook: the dialogs opened (invites and shares), one line each.
         public static List<string> StandInDialogs { get; } = new List<string>();
 
-        public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+        public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity, string authResponse)
         {
             SdkLoop.Post(() =>
             {
@@ -134,7 +83,7 @@ namespace Facebook.Unity
             AccessToken.CurrentAccessToken = null;
         }
 
-        public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
+        public static void LogInWithReadPermissions(IEnumerable<string> permissions, Action<IResult> callback)
         {
             SdkLoop.Post(() =>
             {
@@ -145,18 +94,14 @@ namespace Facebook.Unity
                 }
                 else
                 {
-                    AccessToken.CurrentAccessToken = NewToken(StandInIds.Persistent(UserIdKey, r => "10" + r.Next(100000000, 999999999) + r.Next(10000, 99999)), permissions);
-                    result.AccessToken = AccessToken.CurrentAccessToken;
-                    UnityEngine.Debug.Log("[FB stand-in] logged in as " + result.AccessToken.UserId);
-                    result.RawResult = $"{{\"user_id\":\"{result.AccessToken.UserId}\",\"access_token\":\"{result.AccessToken.TokenString}\"}}";
-                    result.ResultDictionary["user_id"] = result.AccessToken.UserId;
-                    result.ResultDictionary["access_token"] = result.AccessToken.TokenString;
+                    AccessToken.CurrentAccessToken = NewToken(StandInIds.Persistent(UserIdKey, r => "10" + r.Next(100000000, 999999999) + r.Next(10000, 99999)));
+                    UnityEngine.Debug.Log("[FB stand-in] logged in as " + AccessToken.CurrentAccessToken.UserId);
                 }
                 callback?.Invoke(result);
             });
         }
 
-        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+        public static void API(string query, HttpMethod method, Action<IResult> callback)
         {
             SdkLoop.Post(() =>
             {
@@ -169,59 +114,36 @@ namespace Facebook.Unity
                 {
                     var friends = query.StartsWith("/me/friends", StringComparison.Ordinal) ? StandInIds.FriendIds : new List<string>();
                     result.RawResult = "{\"data\":[" + string.Join(",", friends.Select(id => $"{{\"id\":\"{id}\",\"name\":\"Friend {id}\"}}")) + "]}";
-                    result.ResultDictionary["data"] = friends.Select(id => (object)new Dictionary<string, object> { ["id"] = id }).ToList();
                 }
                 callback?.Invoke(result);
             });
         }
 
-        public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null,
-            IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "",
-            FacebookDelegate<IAppRequestResult> callback = null)
+        // The invite and share dialogs are recorded and answered as cancelled: no user is there to pick friends or post.
+        public static void AppRequest(string message, IEnumerable<string> to, IEnumerable<object> filters,
+            IEnumerable<string> excludeIds, int? maxRecipients, string data, string title, Action<IResult> callback)
         {
             UnityEngine.Debug.Log($"[FB stand-in] app request: {title}");
             StandInDialogs.Add($"AppRequest \"{title}\" \"{message}\" filters {string.Join(",", filters ?? Array.Empty<object>())}");
-            SdkLoop.Post(() =>
-            {
-                var result = new FacebookResult();
-                if (!IsLoggedIn)
-                {
-                    result.Error = "Not logged in";
-                }
-                else
-                {
-                    result.Cancelled = true;
-                    result.RawResult = "{\"cancelled\":true}";
-                }
-                callback?.Invoke(result);
-            });
+            SdkLoop.Post(() => callback?.Invoke(new FacebookResult { Cancelled = true }));
         }
 
-        public static void FeedShare(string toId = "", Uri link = null, string linkName = "", string linkCaption = "",
-            string linkDescription = "", Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null)
+        public static void FeedShare(string toId, Uri link, string linkName, string linkCaption,
+            string linkDescription, Uri picture, string mediaSource, Action<IResult> callback)
         {
             UnityEngine.Debug.Log($"[FB stand-in] feed share: {linkName} {link}");
             StandInDialogs.Add($"FeedShare \"{linkName}\" \"{linkCaption}\" {link} {picture}");
-            SdkLoop.Post(() =>
-            {
-                var result = new FacebookResult { Cancelled = true, RawResult = "{\"cancelled\":true}" };
-                callback?.Invoke(result);
-            });
+            SdkLoop.Post(() => callback?.Invoke(new FacebookResult { Cancelled = true }));
         }
 
-        public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback)
+        public static void GetAppLink(Action<IAppLinkResult> callback)
         {
-            SdkLoop.Post(() =>
-            {
-                var url = StandInAppLinkUrl;
-                var result = new FacebookResult { Url = url, TargetUrl = url, RawResult = url == null ? "{}" : $"{{\"url\":\"{url}\"}}" };
-                callback?.Invoke(result);
-            });
+            SdkLoop.Post(() => callback?.Invoke(new FacebookResult { Url = StandInAppLinkUrl }));
         }
 
         public static class Mobile
         {
-            public static void RefreshCurrentAccessToken(FacebookDelegate<IAccessTokenRefreshResult> callback = null)
+            public static void RefreshCurrentAccessToken(Action<IResult> callback)
             {
                 SdkLoop.Post(() =>
                 {
@@ -233,18 +155,17 @@ namespace Facebook.Unity
                     }
                     else
                     {
-                        AccessToken.CurrentAccessToken = NewToken(current.UserId, current.Permissions);
-                        result.AccessToken = AccessToken.CurrentAccessToken;
+                        AccessToken.CurrentAccessToken = NewToken(current.UserId);
                     }
                     callback?.Invoke(result);
                 });
             }
         }
 
-        private static AccessToken NewToken(string userId, IEnumerable<string> permissions)
+        private static AccessToken NewToken(string userId)
         {
             // The token ends with ".<user id>", so the server stand-in can tell whose token it is, as the real server asks Facebook.
-            return new AccessToken("EAA" + Guid.NewGuid().ToString("N") + "." + userId, userId, DateTime.UtcNow.AddDays(60), permissions);
+            return new AccessToken("EAA" + Guid.NewGuid().ToString("N") + "." + userId, userId);
         }
     }
 }
