@@ -17,11 +17,6 @@ namespace com.calroRix.VkUnityPlugin
     {
         public string access_token;
         public string user_id;
-        public int expires_in;
-        public DateTime tokenRecievedTime;
-
-        public bool IsValid() => !string.IsNullOrEmpty(access_token) &&
-                                 (expires_in == 0 || DateTime.UtcNow < tokenRecievedTime.AddSeconds(expires_in));
 
         public static void ResetToken()
         {
@@ -40,7 +35,6 @@ namespace com.calroRix.VkUnityPlugin
 
     public class VKList<T>
     {
-        public int count;
         public List<T> items = new List<T>();
     }
 
@@ -61,7 +55,7 @@ namespace com.calroRix.VkUnityPlugin
         public event Action LoggedIn;
         public event EventHandler<Error> AccessDenied;
 
-        public bool IsUserLoggedIn => CurrentToken != null && CurrentToken.IsValid();
+        public bool IsUserLoggedIn => !string.IsNullOrEmpty(CurrentToken.access_token);
 
         private void Awake()
         {
@@ -77,9 +71,7 @@ namespace com.calroRix.VkUnityPlugin
                 CurrentToken = new VKToken
                 {
                     access_token = Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N") + "." + userId,
-                    user_id = userId,
-                    expires_in = 0,
-                    tokenRecievedTime = DateTime.UtcNow
+                    user_id = userId
                 };
                 Debug.Log("[VK stand-in] logged in as " + CurrentToken.user_id);
                 LoggedIn?.Invoke();
@@ -108,7 +100,7 @@ namespace com.calroRix.VkUnityPlugin
                     var items = request.url.StartsWith("friends.get", StringComparison.Ordinal) ? StandInIds.FriendIds.ConvertAll(id => $"\"{id}\"")
                         : request.url.StartsWith("apps.getFriendsList", StringComparison.Ordinal) ? StandInIds.FriendIds.ConvertAll(id => $"{{\"id\":\"{id}\",\"first_name\":\"Friend\",\"last_name\":\"{id}\"}}")
                         : new List<string>();
-                    request.response = $"{{\"response\":{{\"count\":{items.Count},\"items\":[{string.Join(",", items)}]}}}}";
+                    request.response = $"{{\"response\":{{\"items\":[{string.Join(",", items)}]}}}}";
                 }
                 request.CallBackFunction?.Invoke(request);
             });
