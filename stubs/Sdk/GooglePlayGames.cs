@@ -1,4 +1,4 @@
-// Stand-in for the Google Play Games plug-in (GooglePlayGames, .BasicApi, .BasicApi.SavedGame): local sign-in, achievements, scores and saved games kept in memory.
+// Stand-in for the Google Play Games plug-in (GooglePlayGames, .BasicApi, .BasicApi.SavedGame): local sign-in, achievements and saved games kept in memory (scores are taken when signed in; nothing reads them back).
 using System;
 using System.Collections.Generic;
 using GooglePlayGames.BasicApi;
@@ -9,11 +9,10 @@ using UnityEngine.SocialPlatforms;
 
 namespace GooglePlayGames
 {
-    public class PlayGamesLocalUser : ILocalUser
+    internal class PlayGamesLocalUser : ILocalUser
     {
-        public string id { get; internal set; } = string.Empty;
-        public string userName { get; internal set; } = string.Empty;
-        public bool authenticated { get; internal set; }
+        public string id { get; set; } = string.Empty;
+        public string userName { get; set; } = string.Empty;
     }
 
     public class PlayGamesPlatform : ISocialPlatform
@@ -23,59 +22,41 @@ namespace GooglePlayGames
         private static PlayGamesPlatform _instance;
         private readonly PlayGamesLocalUser _localUser = new PlayGamesLocalUser();
         private readonly Dictionary<string, Achievement> _achievements = new Dictionary<string, Achievement>();
-        private readonly Dictionary<string, long> _scores = new Dictionary<string, long>();
-
-        private PlayGamesPlatform(PlayGamesClientConfiguration configuration)
-        {
-            Configuration = configuration;
-        }
+        private bool _signedIn;
 
         public static bool DebugLogEnabled { get; set; }
 
-        // Test hook: whether the next sign-ins succeed (they do by default).
-        public static bool StandInSignInSucceeds { get; set; } = true;
+        public static PlayGamesPlatform Instance => _instance ??= new PlayGamesPlatform();
 
-        public static PlayGamesPlatform Instance => _instance ??= new PlayGamesPlatform(new PlayGamesClientConfiguration());
-
-        public PlayGamesClientConfiguration Configuration { get; }
         public ILocalUser localUser => _localUser;
         public ISavedGameClient SavedGame { get; } = new SavedGameClient();
 
         public static void InitializeInstance(PlayGamesClientConfiguration configuration)
         {
-            _instance = new PlayGamesPlatform(configuration);
+            _instance = new PlayGamesPlatform();
         }
 
-        public static PlayGamesPlatform Activate()
+        public static void Activate()
         {
             Social.Active = Instance;
-            return Instance;
         }
 
         public void Authenticate(Action<bool, string> callback)
         {
             SdkLoop.Post(() =>
             {
-                if (StandInSignInSucceeds)
-                {
-                    _localUser.id = StandInIds.Persistent(UserIdKey, r => "g" + r.Next(10000, 99999) + r.Next(10000, 99999) + r.Next(10000, 99999));
-                    _localUser.userName = "Player" + _localUser.id.Substring(_localUser.id.Length - 4);
-                    _localUser.authenticated = true;
-                    callback?.Invoke(true, string.Empty);
-                }
-                else
-                {
-                    _localUser.authenticated = false;
-                    callback?.Invoke(false, "Authentication failed");
-                }
+                _localUser.id = StandInIds.Persistent(UserIdKey, r => "g" + r.Next(10000, 99999) + r.Next(10000, 99999) + r.Next(10000, 99999));
+                _localUser.userName = "Player" + _localUser.id.Substring(_localUser.id.Length - 4);
+                _signedIn = true;
+                callback?.Invoke(true, string.Empty);
             });
         }
 
-        public bool IsAuthenticated() => _localUser.authenticated;
+        public bool IsAuthenticated() => _signedIn;
 
         public void SignOut()
         {
-            _localUser.authenticated = false;
+            _signedIn = false;
         }
 
         public Achievement GetAchievement(string achievementId)
@@ -92,21 +73,15 @@ namespace GooglePlayGames
             }
             if (!_achievements.TryGetValue(achievementId, out var achievement))
             {
-                _achievements[achievementId] = achievement = new Achievement { Id = achievementId };
+                _achievements[achievementId] = achievement = new Achievement();
             }
-            achievement.Progress = Math.Max(achievement.Progress, progress);
-            achievement.IsUnlocked = achievement.Progress >= 100.0;
-            achievement.LastModifiedTime = DateTime.UtcNow;
+            achievement.IsUnlocked |= progress >= 100.0;
             SdkLoop.Post(() => callback?.Invoke(true));
         }
 
         public void ReportScore(long score, string board, Action<bool> callback)
         {
             var ok = IsAuthenticated() && !string.IsNullOrEmpty(board);
-            if (ok)
-            {
-                _scores[board] = _scores.TryGetValue(board, out var best) ? Math.Max(best, score) : score;
-            }
             SdkLoop.Post(() => callback?.Invoke(ok));
         }
 
@@ -122,10 +97,10 @@ namespace GooglePlayGames
             SdkLoop.Post(() => callback?.Invoke(status));
         }
 
-        // Answers at once (the saved games live in memory for the session).
+        // Answers at once (the saved games live in memory for the session); the metadata handed out is the game itself.
         private class SavedGameClient : ISavedGameClient
         {
-            private readonly Dictionary<string, (SavedGameMetadata meta, byte[] data)> _games = new Dictionary<string, (SavedGameMetadata, byte[])>();
+            private readonly Dictionary<string, SavedGameMetadata> _games = new Dictionary<string, SavedGameMetadata>();
 
             public void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolutionStrategy,
                 Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
@@ -137,47 +112,37 @@ namespace GooglePlayGames
                 }
                 if (!_games.TryGetValue(filename, out var game))
                 {
-                    game = (new SavedGameMetadata { Filename = filename, IsOpen = true }, Array.Empty<byte>());
-                    _games[filename] = game;
+                    _games[filename] = game = new SavedGameMetadata();
                 }
-                game.meta.IsOpen = true;
-                callback?.Invoke(SavedGameRequestStatus.Success, game.meta);
+                callback?.Invoke(SavedGameRequestStatus.Success, game);
             }
 
             public void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> completedCallback)
             {
-                if (metadata == null || !_games.TryGetValue(metadata.Filename, out var game))
+                if (!(metadata is SavedGameMetadata game))
                 {
                     completedCallback?.Invoke(SavedGameRequestStatus.BadInputError, null);
                     return;
                 }
-                completedCallback?.Invoke(SavedGameRequestStatus.Success, (byte[]) game.data.Clone());
+                completedCallback?.Invoke(SavedGameRequestStatus.Success, (byte[]) game.Data.Clone());
             }
 
             public void CommitUpdate(ISavedGameMetadata metadata, SavedGameMetadataUpdate updateForMetadata, byte[] updatedBinaryData,
                 Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
             {
-                if (metadata == null || !_games.TryGetValue(metadata.Filename, out var game))
+                if (!(metadata is SavedGameMetadata game))
                 {
                     callback?.Invoke(SavedGameRequestStatus.BadInputError, null);
                     return;
                 }
-                var meta = game.meta;
-                meta.Description = updateForMetadata.UpdatedDescription ?? meta.Description;
-                meta.TotalTimePlayed = updateForMetadata.UpdatedPlayedTime ?? meta.TotalTimePlayed;
-                meta.LastModifiedTimestamp = DateTime.UtcNow;
-                _games[metadata.Filename] = (meta, (byte[]) (updatedBinaryData ?? Array.Empty<byte>()).Clone());
-                callback?.Invoke(SavedGameRequestStatus.Success, meta);
+                game.Data = (byte[]) (updatedBinaryData ?? Array.Empty<byte>()).Clone();
+                callback?.Invoke(SavedGameRequestStatus.Success, game);
             }
         }
 
         private class SavedGameMetadata : ISavedGameMetadata
         {
-            public bool IsOpen { get; set; }
-            public string Filename { get; set; }
-            public string Description { get; set; } = string.Empty;
-            public TimeSpan TotalTimePlayed { get; set; }
-            public DateTime LastModifiedTimestamp { get; set; }
+            public byte[] Data { get; set; } = Array.Empty<byte>();
         }
     }
 }
@@ -194,16 +159,13 @@ namespace GooglePlayGames.BasicApi
 
     public class Achievement
     {
-        public string Id { get; set; }
-        public double Progress { get; set; }
-        public bool IsUnlocked { get; set; }
-        public DateTime LastModifiedTime { get; set; }
+        public bool IsUnlocked { get; internal set; }
     }
 
     public enum UIStatus
     {
-        NotAuthorized = -3,
-        UserClosedUI = -6
+        NotAuthorized,
+        UserClosedUI
     }
 
     public enum DataSource
@@ -221,14 +183,13 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
     public enum SavedGameRequestStatus
     {
-        Success = 1,
-        AuthenticationError = -3,
-        BadInputError = -4
+        Success,
+        AuthenticationError,
+        BadInputError
     }
 
     public interface ISavedGameMetadata
     {
-        string Filename { get; }
     }
 
     public interface ISavedGameClient
@@ -242,29 +203,16 @@ namespace GooglePlayGames.BasicApi.SavedGame
             Action<SavedGameRequestStatus, ISavedGameMetadata> callback);
     }
 
+    // The description and played time a save carries are taken and let go: nothing reads them back.
     public struct SavedGameMetadataUpdate
     {
-        public string UpdatedDescription { get; private set; }
-        public TimeSpan? UpdatedPlayedTime { get; private set; }
-
         public struct Builder
         {
-            private string _description;
-            private TimeSpan? _playedTime;
+            public Builder WithUpdatedDescription(string description) => this;
 
-            public Builder WithUpdatedDescription(string description)
-            {
-                _description = description;
-                return this;
-            }
+            public Builder WithUpdatedPlayedTime(TimeSpan playedTime) => this;
 
-            public Builder WithUpdatedPlayedTime(TimeSpan playedTime)
-            {
-                _playedTime = playedTime;
-                return this;
-            }
-
-            public SavedGameMetadataUpdate Build() => new SavedGameMetadataUpdate { UpdatedDescription = _description, UpdatedPlayedTime = _playedTime };
+            public SavedGameMetadataUpdate Build() => new SavedGameMetadataUpdate();
         }
     }
 }
