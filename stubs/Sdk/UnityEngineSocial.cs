@@ -3,14 +3,10 @@ using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
 {
-    public interface IUserProfile
+    public interface ILocalUser
     {
         string id { get; }
         string userName { get; }
-    }
-
-    public interface ILocalUser : IUserProfile
-    {
     }
 
     public interface ISocialPlatform
@@ -33,7 +29,7 @@ namespace UnityEngine
     {
         private static ISocialPlatform _active;
 
-        public static ISocialPlatform Active
+        internal static ISocialPlatform Active
         {
             get => _active ??= new LocalSocialPlatform();
             set => _active = value;
