@@ -328,7 +328,7 @@ namespace Game.Tests
             Battle(game, Dart("Gunner", "Ballistic1x1"), Dart("Target", "Armor1x1"));
             game.Click("Forfeit");
             game.Click("Yes");
-            Assert.IsTrue(game.WaitFor(() => victory != null, 5), "forfeit ends the battle");
+            Assert.IsTrue(game.WaitFor(() => victory != null), "forfeit ends the battle");
             Assert.IsFalse(victory);
         }
     }

@@ -457,7 +457,7 @@ namespace Game.Tests
             var repaired = false;
             BehaviourSingleton<UI.Popup.PopupManager>.Instance.PopupShown += p => repaired |= ((Component)p).name == repairPopup;
             game.Click("RepairTimer/_instantRepairButton"); // → InstantRepair
-            Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.HardCurrency == hard, 5), "the price is taken");
+            Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.HardCurrency == hard), "the price is taken");
             Assert.IsTrue(game.WaitFor(() => battle.interactable && repaired), "the repair popup, and ready again");
             Assert.AreEqual(10, Yard.GetDurability(0));
             StringAssert.Contains("_costText \"0\"", game.Tree("RepairTimer"), "the timer stops");

@@ -54,7 +54,7 @@ namespace Game.Tests
             game.Click("Cheats");
             Cheat("Soft", "1000");
             Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.SoftCurrency == 6000, 5));
-            Assert.IsTrue(game.WaitFor(() => game.Tree("CurrencyBar").Contains("m_softText \"6.000\""), 5), "the currency bar counts up to the new value");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("CurrencyBar").Contains("m_softText \"6.000\"")), "the currency bar counts up to the new value");
             StringAssert.Contains("Level 3, exp 0, soft 6000, hard 50", game.Tree("CheatOutput"));
         }
 
@@ -66,7 +66,7 @@ namespace Game.Tests
             Debug.LogError("first fault");
             Debug.LogError("second fault");
             var log = Path.Combine(game.DataFolder, "client-errors.log");
-            Assert.IsTrue(game.WaitFor(() => File.Exists(log), 5), "UploadClientError reached the server");
+            Assert.IsTrue(game.WaitFor(() => File.Exists(log)), "UploadClientError reached the server");
             game.Host.Step(10);
 
             var lines = File.ReadAllLines(log);

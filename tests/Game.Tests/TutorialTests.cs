@@ -122,11 +122,11 @@ namespace Game.Tests
             game.Click("GuestLogin");
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
             Assert.AreEqual(FlowState.Buy1, State);
-            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<TutorialPopup>() != null, 5), "the first dialog shows");
-            Assert.IsTrue(game.WaitFor(() => Glow == "_buyShipButton", 5), "the buy-ship button glows");
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<TutorialPopup>() != null), "the first dialog shows");
+            Assert.IsTrue(game.WaitFor(() => Glow == "_buyShipButton"), "the buy-ship button glows");
             TapPopups(game);
             ShipyardTests.BuyShip(game, ShipClass.Fighter);
-            Assert.IsTrue(game.WaitFor(() => State == FlowState.Build1, 5), "buying the ship leads on to building it");
+            Assert.IsTrue(game.WaitFor(() => State == FlowState.Build1), "buying the ship leads on to building it");
 
             TapPopups(game);
             Assert.IsTrue(game.WaitFor(() => game.Tree("Shipyard").Contains("m_editButton [button]"), 5));
@@ -153,8 +153,8 @@ namespace Game.Tests
             game.Click("TechTreeButtonBallistic1x2/_button");
             Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<ModuleInfoPopup>() != null));
             game.Click("_buyButton");
-            Assert.IsTrue(game.WaitFor(() => State == FlowState.Build2, 5), "the unlocked tech leads on to the second build");
-            Assert.IsTrue(game.WaitFor(() => game.Tree("TechTreeButtonBallistic1x2").Contains("_actionText \"Upgrade\""), 5), "the tech shows as bought");
+            Assert.IsTrue(game.WaitFor(() => State == FlowState.Build2), "the unlocked tech leads on to the second build");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("TechTreeButtonBallistic1x2").Contains("_actionText \"Upgrade\"")), "the tech shows as bought");
             TapPopups(game);
             game.Click("m_shipyardButton");
             TapPopups(game);
@@ -176,7 +176,7 @@ namespace Game.Tests
             TapPopups(game);
             StringAssert.Contains("Dart", game.Tree("m_shipInfoPanel"));
             game.Click("_buyButton");
-            Assert.IsTrue(game.WaitFor(() => State == FlowState.Build3, 5), "buying the second ship leads on to building it");
+            Assert.IsTrue(game.WaitFor(() => State == FlowState.Build3), "buying the second ship leads on to building it");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance != null && ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard && UI.Doors.Instance.IsOpen, 10));
             TapPopups(game);
             game.Click("m_editButton");
@@ -218,7 +218,7 @@ namespace Game.Tests
             game.Click("m_yardRightButton");
             Assert.AreEqual("m_unlockSlotButton", Glow);
             Assert.AreEqual(1, yard.CurrentSlotIndex);
-            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<TutorialPopup>() != null, 5), "the slot dialog shows");
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<TutorialPopup>() != null), "the slot dialog shows");
             TapPopups(game);
             var shipyard = game.Tree("Shipyard");
             StringAssert.Contains("m_yardLeftButton [button, off]", shipyard);
@@ -276,18 +276,18 @@ namespace Game.Tests
             game.Click("BattleButton");
             Assert.IsTrue(Says(game, "New battles are open to you, commander!"), "the tutorial's dialog");
             Host.TextConsole.Click(Shown<TutorialDialogPopup>().gameObject);
-            Assert.IsTrue(game.WaitFor(() => Shown<Tutorial.TutorialPointer>() != null, 5), "the hand shows");
+            Assert.IsTrue(game.WaitFor(() => Shown<Tutorial.TutorialPointer>() != null), "the hand shows");
             Assert.AreEqual("ClassCard", Host.Placeholders.Get<Transform>(Shown<Tutorial.TutorialPointer>(), "_target").parent.name);
 
             Swipe(game, Host.TextConsole.Find("Modes"), -400);
-            Assert.IsTrue(game.WaitFor(() => Shown<Tutorial.TutorialHighlight>() != null && Shown<Tutorial.TutorialPointer>() == null, 5), "swiped to class battles");
+            Assert.IsTrue(game.WaitFor(() => Shown<Tutorial.TutorialHighlight>() != null && Shown<Tutorial.TutorialPointer>() == null), "swiped to class battles");
             Assert.AreEqual("ClassCard", Host.Placeholders.Get<Transform>(Shown<Tutorial.TutorialHighlight>(), "_target").name);
             foreach (var text in new[] { "Class battles pit your ship against ships of its own class.", "Win more battles to open them." })
             {
                 Assert.IsTrue(Says(game, text), text);
                 Host.TextConsole.Click(Shown<TutorialDialogPopup>().gameObject);
             }
-            Assert.IsTrue(game.WaitFor(() => Shown<TutorialDialogPopup>() == null && Shown<Tutorial.TutorialHighlight>() == null, 5), "done");
+            Assert.IsTrue(game.WaitFor(() => Shown<TutorialDialogPopup>() == null && Shown<Tutorial.TutorialHighlight>() == null), "done");
 
             game.Restart();
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
@@ -315,11 +315,11 @@ namespace Game.Tests
             Assert.IsTrue(Says(game, "Your modules can now be upgraded, commander!"), "the tutorial's dialog");
             Host.TextConsole.Click(Shown<TutorialDialogPopup>().gameObject);
             Assert.IsTrue(Says(game, "Open a researched module to upgrade its parameters."));
-            Assert.IsTrue(game.WaitFor(() => Shown<Tutorial.TutorialHighlight>() != null, 5), "the highlight shows");
+            Assert.IsTrue(game.WaitFor(() => Shown<Tutorial.TutorialHighlight>() != null), "the highlight shows");
             Assert.AreEqual("TechTreeButtonBallistic1x2", Host.Placeholders.Get<Transform>(Shown<Tutorial.TutorialHighlight>(), "_target").name);
             Host.TextConsole.Click(Shown<TutorialDialogPopup>().gameObject);
 
-            Assert.IsTrue(game.WaitFor(() => Shown<SoftCurrencyGainPopup>() != null, 5), "the pack's credits are shown");
+            Assert.IsTrue(game.WaitFor(() => Shown<SoftCurrencyGainPopup>() != null), "the pack's credits are shown");
             StringAssert.Contains("2.000", game.Tree("SoftCurrencyGainPopup(Clone)"));
             Assert.IsTrue(game.WaitFor(() => Shown<SoftCurrencyGainPopup>() == null && game.Tree("CurrencyBar").Contains("m_softText \"7.000\""), 10), "the bar shows the credits");
             Assert.IsNull(Shown<Tutorial.TutorialHighlight>());
