@@ -79,21 +79,22 @@ namespace Game.Tests
         [Test]
         public void ReplayRecording_RecordsABattleOnlyWhenSwitchedOnInOptions()
         {
-            using var game = LoggedIn();
+            using var game = BattleTests.Start();
             Assert.IsFalse(Settings.RecordingEnabled, "off by default");
-            Settings.RecordingEnabled = true;
-            game.Restart();
-            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
-            Assert.IsTrue(ReplayRecordManager.Instance.IsEnabled());
+            game.Click("m_optionsButton");
+            game.Click("m_recordingToggle");
+            game.Click("Yes"); // the recording warning
+            Assert.IsTrue(Settings.RecordingEnabled);
 
-            ReplayRecordManager.Instance.Init();
-            new GameObject("BattleStart").AddComponent<ReplayRecordEventHelper>();
-            game.Host.Step(2);
-            Assert.AreEqual(1, PlayerPrefs.GetInt("CheckRecordingId"), "recording started");
-
-            EventManager.Send(new ReplayRecordController.OnRecordFinishEvent { battleResult = "Win", opName = "Foe" });
+            game.Click("m_shipyardButton");
+            game.Click("BattleButton");
+            Assert.IsTrue(game.WaitForScene(SceneName.RerollScene));
+            game.Host.Step(5);
+            game.Click("Fight");
+            Assert.IsTrue(game.WaitFor(() => PlayerPrefs.GetInt("CheckRecordingId") == 1 && GameSession.Scene == nameof(SceneName.BattleScene)), "recording started with the battle");
+            BattleTests.FightToResult(game);
             Assert.IsTrue(ReplayRecordManager.Instance.IsRecorded());
-            Assert.AreEqual(0, PlayerPrefs.GetInt("CheckRecordingId"), "recording stopped");
+            Assert.AreEqual(0, PlayerPrefs.GetInt("CheckRecordingId"), "recording stopped with the result");
         }
 
         [Test]
