@@ -1,7 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Cheats;
 using Data;
+using Facebook.Unity;
 using Host;
 using Newtonsoft.Json.Linq;
 using NUnit.Framework;
@@ -28,9 +30,30 @@ namespace Game.Tests
 
         private static bool Shown(GameSession game, string text) => game.WaitFor(() => game.Tree("PlayerMenu").Contains(text));
 
+        /// <summary>
+        /// The app opened through the starter offer's link (GAME_APP_LINK) by a veteran who then connects
+        /// Facebook in Options: the reloaded menu's deep-link handler asks the SDK for the link (once a
+        /// process), and the menu shows the offer with its time.
+        /// </summary>
+        private static GameSession FromOfferLink(System.Action<GameSession> serverSetup = null)
+        {
+            // A new process: the SDK not yet initialized, the link not yet asked for.
+            typeof(FB).GetProperty(nameof(FB.IsInitialized)).SetValue(null, false);
+            typeof(Tracking.FBDeepLink).GetField("_checked", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            System.Environment.SetEnvironmentVariable("GAME_APP_LINK", "spacearena://open?offer=starter");
+            var game = Veteran();
+            serverSetup?.Invoke(game);
+            SocialTests.ConnectInOptions(game, "FacebookButton");
+            Assert.IsTrue(game.WaitFor(() => System.Text.RegularExpressions.Regex.IsMatch(game.Tree(), "SpecialOfferButton \\[button\\]\\s+_animator\\s+_timeLeft \"\\d")), "the offer opens");
+            return game;
+        }
+
         [TearDown]
         public void Defaults()
         {
+            System.Environment.SetEnvironmentVariable("GAME_APP_LINK", null);
+            FB.StandInAppLinkUrl = null;
+            FB.LogOut();
             StandInStore.NextPurchasePays = false;
             GameServer.Rules.DaySeconds = GameServer.Rules.DefaultDaySeconds;
             GameServer.GameServer.RejectedVerifications = 0;
@@ -123,10 +146,7 @@ namespace Game.Tests
         [Test]
         public void J17_SpecialOffer_FromItsLink_UnpaidFails_PaidGrantsTheReward_ThenItsChestOpens()
         {
-            using var game = Veteran();
-            // The link the app is opened with, as the Facebook SDK hands it to the menu's handler.
-            Object.FindObjectOfType<Tracking.FBDeepLink>().ProcessDeeplink("spacearena://open?offer=starter");
-            Assert.IsTrue(Shown(game, "SpecialOfferButton [button]"), "the offer opens");
+            using var game = FromOfferLink();
             Assert.IsTrue(game.WaitFor(() => game.Tree("SpecialOfferButton").Contains("_timeLeft \"47:59:")), "for its 48 hours");
             Open<UI.Popup.SpecialOfferPopup>(game, "SpecialOfferButton");
             StringAssert.Contains("_saleValue \"-70%\"", game.Tree("SpecialOfferPopup(Clone)"));
@@ -152,11 +172,8 @@ namespace Game.Tests
         [Test]
         public void J17_SpecialOffer_WhenItsTimeRunsOut_LeavesThePopupAndTheMenu()
         {
-            using var game = Veteran();
             // The server's own config gives the offer 3 seconds instead of 48 hours.
-            game.Host.Server.Rules.C.SpecialOffersSettings.Offers[0].Conditions.AvailableTime = 3;
-            Object.FindObjectOfType<Tracking.FBDeepLink>().ProcessDeeplink("spacearena://open?offer=starter");
-            Assert.IsTrue(Shown(game, "SpecialOfferButton [button]"));
+            using var game = FromOfferLink(g => g.Host.Server.Rules.C.SpecialOffersSettings.Offers[0].Conditions.AvailableTime = 3);
             Open<UI.Popup.SpecialOfferPopup>(game, "SpecialOfferButton");
             Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<UI.Popup.SpecialOfferPopup>() == null), "the popup closes when the time is up");
             StringAssert.DoesNotContain("SpecialOfferButton", game.Tree("PlayerMenu"), "the offer leaves the menu");

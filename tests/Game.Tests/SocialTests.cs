@@ -59,7 +59,7 @@ namespace Game.Tests
         }
 
         /// <summary>Options → connect → the network's button → yes, as the player taps them.</summary>
-        private static void ConnectInOptions(GameSession game, string networkButton)
+        internal static void ConnectInOptions(GameSession game, string networkButton)
         {
             game.Click("m_optionsButton");
             game.Click("SocialConnect");
