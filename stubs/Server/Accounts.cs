@@ -185,6 +185,8 @@ namespace GameServer
                 ["shipSchemes"] = Json(player.Schemes),
                 ["tutorialData"] = Json(player.Tutorials)
             };
+            // Battles fought against this player while away are told once.
+            player.RetentionBattles.Clear();
             return Json(answer);
         }
 

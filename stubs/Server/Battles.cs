@@ -90,7 +90,9 @@ namespace GameServer
             {
                 Slot = slot,
                 EnemyRating = pick.owner.Rating,
-                EnemyBlueprint = Rules.MainBlueprint(pick.slot)
+                EnemyBlueprint = Rules.MainBlueprint(pick.slot),
+                EnemyId = pick.owner.Id,
+                EnemySlot = pick.owner.Slots.IndexOf(pick.slot)
             };
             return Json(new
             {
@@ -180,12 +182,26 @@ namespace GameServer
             p.Rating = Math.Max(0, p.Rating + EloDelta(p.Rating, battle.EnemyRating, record.result));
             Wear(s, record.result, c.Now);
             WinStreak(s, record.result);
-            p.RetentionBattles.Add(new RetentionBattleData { slot = battle.Slot, blueprint = enemy.name, result = record.result, rewardXP = xp, rewardMoney = soft });
-            if (p.RetentionBattles.Count > RetentionBattlesKept)
-            {
-                p.RetentionBattles.RemoveAt(0);
-            }
+            Defended(FindPlayer(battle.EnemyId), battle.EnemySlot, Rules.NeedBp(Rules.MainBlueprint(s)), !record.result);
             return Json(new { rewardMoney = soft, xp, rating = p.Rating, enemyRating = battle.EnemyRating, winStreakReward = s.Data.CanClaimWinStreakReward });
+        }
+
+        // The owner of the ship fought against, told at the next login; a win pays as the attacker's win would.
+        private void Defended(PlayerState owner, int slot, ShipGridData attacker, bool win)
+        {
+            if (owner == null)
+            {
+                return;
+            }
+            var soft = win ? attacker.rm : 0;
+            var xp = win ? attacker.xp : 0;
+            owner.Soft += soft;
+            Rules.AddExp(owner, xp);
+            owner.RetentionBattles.Add(new RetentionBattleData { slot = slot, blueprint = attacker.name, result = win, rewardXP = xp, rewardMoney = soft });
+            if (owner.RetentionBattles.Count > RetentionBattlesKept)
+            {
+                owner.RetentionBattles.RemoveAt(0);
+            }
         }
 
         private object ClassData(PlayerState p, long now) => new

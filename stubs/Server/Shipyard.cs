@@ -154,7 +154,6 @@ namespace GameServer
                 build.Supports = saved.Supports;
             }
             s.Data.Builds[index] = build;
-            s.Data.BuildIndex = index;
             s.Data.playerName = p.Nickname;
             s.BattleReady = c.Flag("battleReady");
             return "ok";

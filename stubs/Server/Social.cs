@@ -25,7 +25,8 @@ namespace GameServer
         private static IEnumerable<PlayerState> Ranked(IEnumerable<PlayerState> players) =>
             players.OrderByDescending(p => p.Rating).ThenBy(p => long.Parse(p.Id));
 
-        private static string Name(PlayerState p) => p.Nickname ?? "Player " + p.Id;
+        // As the login gives it: the client finds its own row by its nickname, "" before it has one.
+        private static string Name(PlayerState p) => p.Nickname ?? "";
 
         // Friends are stored players linked with one of the social ids the client sends.
         private string GetFriends(Call c)

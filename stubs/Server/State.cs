@@ -63,6 +63,8 @@ namespace GameServer
         public bool Class;
         public int EnemyRating;
         public string EnemyBlueprint;
+        public string EnemyId;
+        public int EnemySlot;
         public int Rerolls;
     }
 
