@@ -57,6 +57,8 @@ namespace GameServer
             if (Changed(CampaignFile, out text))
             {
                 Campaigns = (text == null ? null : CustomSerializer.Deserialize<List<CampaignSettings>>(text)) ?? new List<CampaignSettings>();
+                // Links each reward and connector to its mission, as the real server's loading does.
+                Campaigns.ForEach(campaign => new CampaignSettingsProcessor(campaign).PrepareForServer());
             }
             if (Changed(SalesFile, out text))
             {

@@ -167,23 +167,27 @@ namespace Game.Tests
         public void J12_Campaign_MissionThenReward()
         {
             using var game = Start();
-            game.Click("_campaignsButton");
-            game.Host.Step(10);
-            ClosePopups(game);
-            StringAssert.Contains("Mission_m1", game.Tree("Campaign"), "the map from campaignConfig");
-            game.Click("Mission_m1");
-            Assert.IsTrue(game.WaitForScene(SceneName.PrepareMission), "the mission briefing");
-            ClosePopups(game);
-            game.Click("Fight");
-            FightToResult(game);
-            game.Click("OkButton");
-            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            // A lost battle leaves the mission to play again (battles are not fixed in advance).
+            for (var tries = 0; tries < 4 && !Get<Campaign.CampaignService>().IsMissionCompleted("camp1", "m1"); tries++)
+            {
+                game.Click("_campaignsButton");
+                game.Host.Step(10);
+                ClosePopups(game);
+                StringAssert.Contains("Mission_m1", game.Tree("Campaign"), "the map from campaignConfig");
+                game.Click("Mission_m1");
+                Assert.IsTrue(game.WaitForScene(SceneName.PrepareMission), "the mission briefing");
+                ClosePopups(game);
+                game.Click("Fight");
+                FightToResult(game);
+                game.Click("OkButton");
+                Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
+            }
             var soft = PlayerData.Instance.SoftCurrency;
             game.Click("_campaignsButton");
             game.Host.Step(10);
             ClosePopups(game);
             game.Click("Reward_r1");
-            Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.SoftCurrency > soft), "the reward hex pays");
+            Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.SoftCurrency == soft + 500), "r1 pays its 500 once m1, its mission, is won");
         }
 
         [Test]
