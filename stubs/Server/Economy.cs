@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Data;
 using Data.FreeOffers;
 using Data.ShipTrial;
@@ -400,8 +401,9 @@ namespace GameServer
             {
                 return Json(new { success = false, r = false, nrt = p.DailyReset, rc = p.DailyClaimed });
             }
-            // The same choice as DailyQuestService.GetRewardSettings.
-            var reward = settings.Rewards.FirstOrDefault(x => x.MaxLevel > p.Level) ?? settings.Rewards.Last();
+            var daily = new DailyQuests.DailyQuestService();
+            typeof(DailyQuests.DailyQuestService).GetField("_settings", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(daily, Rules.Settings);
+            var reward = daily.GetRewardSettings(id, p.Level);
             p.Hard += reward.RewardHard;
             p.Soft += reward.RewardSoft;
             Rules.AddExp(p, reward.Xp);

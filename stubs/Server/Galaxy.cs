@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Data;
 using GalaxyExploration;
 using GameResources;
 
@@ -79,28 +80,12 @@ namespace GameServer
             return Math.Max(0, GalaxySettings.ScannerEnergyMaxCount - p.Energy) * GalaxySettings.ScannerEnergyUnitCostInCelestium;
         }
 
-        // The same tiers as GalaxyExplorationService.CalculateSlotCost, for the n-th paid slot.
+        // The price of the n-th paid slot, by the client's GalaxyExplorationService.CalculateSlotCost.
         private (long soft, long hard) SlotPrice(int number)
         {
-            var settings = GalaxySettings;
-            var tiers = settings.SlotPurchaseSettings;
-            if (tiers.Count == 0)
-            {
-                return (0, 0);
-            }
-            var tier = tiers[0];
-            var count = 0;
-            foreach (var t in tiers)
-            {
-                tier = t;
-                count += Math.Max(t.SlotsCount, 0);
-                if (number <= count)
-                {
-                    break;
-                }
-            }
-            var coefficient = Math.Max(settings.FreeSlotsCount, 0) + number;
-            return (Math.Max(tier.CreditsCostCoefficient, 0) * coefficient, Math.Max(tier.CelestiumCostCoefficient, 0) * coefficient);
+            var player = new PlayerData { GalaxyExplorationData = Serializer.CustomSerializer.Deserialize<GalaxyExplorationData>("{\"ps\":" + (number - 1) + "}") };
+            var price = new GalaxyExplorationService(player, Rules.Settings, null, null).CalculateSlotCost();
+            return (price.Soft, price.Hard);
         }
 
         private void AddCoordinates(PlayerState p, string settingsId)

@@ -61,12 +61,6 @@ namespace GameServer
             }
         }
 
-        // The same choice as Module.GetUpgradeSettings: the exact level, else the closest one below.
-        private static ModuleSettings.ModuleUpgradeSettings UpgradeFor(ModuleSettings module, int level) =>
-            module.UpgradeSettingsList.FirstOrDefault(x => x.ModuleLevel == level)
-            ?? module.UpgradeSettingsList.Where(x => x.ModuleLevel < level).OrderByDescending(x => x.ModuleLevel).FirstOrDefault()
-            ?? new ModuleSettings.ModuleUpgradeSettings();
-
         private string UpgradeModule(Call c)
         {
             var p = c.Player;
@@ -86,7 +80,7 @@ namespace GameServer
                     throw Reject("parameter " + (ModuleParameterType)pair.Key + " is not upgraded");
                 }
             }
-            var price = UpgradeFor(module, data.Level);
+            var price = new ShipBuilding.Modules.Module { UpgradeSettingsList = module.UpgradeSettingsList }.GetUpgradeSettings(data.Level);
             if (p.Hard < price.UpgradeHardCost || p.GoldChips < price.UpgradeGoldChipsCost)
             {
                 throw Reject("not enough currency");

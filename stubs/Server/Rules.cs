@@ -3,11 +3,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using Campaign.Settings;
 using Data;
 using Data.Modules;
+using GalaxyExploration;
 using GameResources;
 using Lottery;
 using Serializer;
@@ -52,6 +54,7 @@ namespace GameServer
             {
                 ConfigText = text;
                 Config = text == null ? null : CustomSerializer.Deserialize<ConfigData>(text);
+                Settings = ClientSettings(Config);
                 Hash = text == null ? "missing" : Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
             }
             if (Changed(CampaignFile, out text))
@@ -97,6 +100,17 @@ namespace GameServer
         }
 
         public ConfigData C => Config ?? throw new ServerError(14, "no config in " + _folder);
+
+        // The client's Settings filled from the same config, for the project's own rules that read them.
+        public Settings Settings { get; private set; }
+
+        private static Settings ClientSettings(ConfigData config)
+        {
+            var settings = new Settings { DailyQuests = config?.DailyQuests };
+            typeof(Settings).GetField("_galaxyExploration", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(settings, new GalaxyExplorationAsset { Value = config?.GalaxyExploration ?? new GalaxyExplorationSettings() });
+            return settings;
+        }
 
         public ShipGridData Bp(string name)
         {
