@@ -250,20 +250,23 @@ namespace GameServer
                     s.Durability = Rules.Bp(Rules.MainBlueprint(s))?.d ?? 0;
                 }
             }
-            if (now >= p.DailyReset)
+            // The client's clock (PlayerData.ServerTime drops the fractions of this time and of its own uptime)
+            // runs up to a second ahead, and its monitors ask at the reset by that clock.
+            var day = now + 1;
+            if (day >= p.DailyReset)
             {
                 p.DailyWasReset = p.DailyReset > 0;
-                p.DailyReset = Rules.NextDay(now);
+                p.DailyReset = Rules.NextDay(day);
                 p.DailyClaimed.Clear();
             }
-            if (now >= p.ClassReset)
+            if (day >= p.ClassReset)
             {
-                p.ClassReset = Rules.NextDay(now);
+                p.ClassReset = Rules.NextDay(day);
                 p.ClassBattles.Clear();
             }
-            if (now >= p.ExchangeReset)
+            if (day >= p.ExchangeReset)
             {
-                p.ExchangeReset = Rules.NextDay(now);
+                p.ExchangeReset = Rules.NextDay(day);
                 p.ExchangeBought.Clear();
             }
             RefreshCampaigns(p);

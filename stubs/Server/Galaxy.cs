@@ -120,8 +120,8 @@ namespace GameServer
         private string Scan(Call c)
         {
             var p = c.Player;
-            var coordinates = p.Coordinates.FirstOrDefault(x => x.Id == c.Long("coordinatesId", -1) && x.State == GalaxyCoordinatesState.Normal)
-                              ?? throw Reject("no such coordinates to scan");
+            // Any held coordinates, pending ones too (the pending popup's "scan now"): the client asks only for energy.
+            var coordinates = p.Coordinates.FirstOrDefault(x => x.Id == c.Long("coordinatesId", -1)) ?? throw Reject("no such coordinates to scan");
             var settings = GalaxySettings.GetCoordinatesSettings(coordinates.SettingsId);
             RefreshEnergy(p, c.Now);
             if (p.Energy < settings.ScanningCost)

@@ -145,9 +145,8 @@ namespace GameServer
                 boosters.Add(boosterSettings);
             }
 
-            // As the client prices it (ModuleParameter.LevelWithModule), but the curves' points start
-            // at 1: the first step takes their first point, not the 0 (price and chance) before it.
-            var withModule = Math.Max(1, level + upgrade.GetLevelsCountSumBeforeLevel(data.Level));
+            // As the client prices it (ModuleParameter.LevelWithModule): the curves' points start at the first step, 0.
+            var withModule = level + upgrade.GetLevelsCountSumBeforeLevel(data.Level);
             var soft = Boosted(upgrade.SoftCost?.Calculate(withModule) ?? 0, boosters, BoosterType.ModuleParameterUpgradeSoftPrice);
             var chips = Boosted(upgrade.ChipsCost?.Calculate(withModule) ?? 0, boosters, BoosterType.ModuleParameterUpgradeChipsPrice);
             var hard = (int)Math.Round(upgrade.HardCost?.Calculate(withModule) ?? 0, MidpointRounding.AwayFromZero);

@@ -180,7 +180,7 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitFor(() => Popup<UI.Popup.BoosterSelectionPopup>() == null));
             game.Click("_upgradeParameterButton"); // the credit saver takes 20% off
             Assert.IsTrue(game.WaitFor(() => game.Tree("_pickedParameterPanel").Contains("_value \"24\"")), "level 2");
-            Assert.AreEqual(99540, PlayerData.Instance.SoftCurrency, "200 less 20%");
+            Assert.AreEqual(99260, PlayerData.Instance.SoftCurrency, "the second step's 550 less 20%");
             Assert.IsFalse(PlayerData.Instance.Boosters.Boosters.Any(b => b.Id == "booster_credits" && b.Count > 0), "the booster is spent");
 
             // Every parameter at its cap: the module itself can be upgraded.
