@@ -144,7 +144,9 @@ namespace Host
         private static FirstTimeFlow FirstTimeFlowPrefab()
         {
             return Placeholders.Create<FirstTimeFlow>(setup: flow =>
-                Placeholders.Set(flow, "m_enemyShips", Resources.LoadAll<TextAsset>("EnemyShips").Take(3).ToArray()));
+                // Battle1 and Battle2 meet the one-gun Drone, Battle3 the two-gun Dart, as the ships the flow builds can beat.
+                Placeholders.Set(flow, "m_enemyShips", new[] { "enemy1_drone", "enemy1_drone", "enemy2_dart" }
+                    .Select(name => Resources.Load<TextAsset>("EnemyShips/" + name)).ToArray()));
         }
     }
 }
