@@ -403,7 +403,7 @@ namespace Game.Tests
         }
 
         [Test]
-        public void J21_PendingCoordinates_RemoveOne_BuyASlotToKeepTheNext()
+        public void J21_PendingCoordinates_RemoveOne_BuyASlotToKeepTheNext_ScanOneNow()
         {
             using var game = Veteran();
             for (var i = 1; i <= 3; i++)
@@ -427,6 +427,12 @@ namespace Game.Tests
             game.Click("BuySlotAndKeepCoordinatesPopup(Clone)/Yes");
             Assert.IsTrue(game.WaitFor(() => Player.GalaxyExplorationData.NormalCoordinates.Count == 3 && Player.GalaxyExplorationData.PurchasedSlotsCount == 1), "a bought slot keeps it");
             Assert.IsTrue(Player.SoftCurrency < soft || Player.HardCurrency < hard, "the slot is paid for");
+
+            ServerManager.Instance.CheatAddGalacticCoordinates("coords_common");
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<UI.Popup.PendingCoordinatesPopup>() != null), "pending again, the three slots held");
+            game.Host.Step(2);
+            game.Click("_scanNowButton");
+            Assert.IsTrue(game.WaitFor(() => !Player.GalaxyExplorationData.PendingCoordinates.Any() && Player.GalaxyExplorationData.NormalCoordinates.Count == 3), "scanned now");
         }
     }
 }

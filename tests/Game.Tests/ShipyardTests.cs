@@ -169,6 +169,7 @@ namespace Game.Tests
             TapTech(game, "Ballistic1x1"); // an unlocked tech opens its upgrades
             Assert.IsTrue(game.WaitFor(() => Popup<UI.ModuleParameterUpgrade.ModuleUpgradesPopup>() != null));
             StringAssert.Contains("_value \"20\"", game.Tree("_pickedParameterPanel"), "damage at level 0");
+            StringAssert.Contains("_cost \"200\"", game.Tree("_upgradeParameterButton"), "the first step shows its price");
             game.Click("_upgradeParameterButton");
             Assert.IsTrue(game.WaitFor(() => game.Tree("_pickedParameterPanel").Contains("_value \"22\"")), "recomputed from level 1");
             Assert.AreEqual(99700, PlayerData.Instance.SoftCurrency, "the first step's price");
@@ -179,8 +180,7 @@ namespace Game.Tests
             game.Click("BoosterSelectionPopup(Clone)/_okButton");
             Assert.IsTrue(game.WaitFor(() => Popup<UI.Popup.BoosterSelectionPopup>() == null));
             game.Click("_upgradeParameterButton"); // the credit saver takes 20% off
-            Assert.IsTrue(game.WaitFor(() => game.Tree("_pickedParameterPanel").Contains("_value \"24\"")), "level 2");
-            Assert.AreEqual(99260, PlayerData.Instance.SoftCurrency, "the second step's 550 less 20%");
+            Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.SoftCurrency == 99260), "the second step's 550 less 20% (its chance is below 100)");
             Assert.IsFalse(PlayerData.Instance.Boosters.Boosters.Any(b => b.Id == "booster_credits" && b.Count > 0), "the booster is spent");
 
             // Every parameter at its cap: the module itself can be upgraded.
