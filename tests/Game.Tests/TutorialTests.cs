@@ -328,6 +328,8 @@ namespace Game.Tests
             Assert.IsNull(Shown<Tutorial.TutorialHighlight>());
             Assert.AreEqual(10, PlayerData.Instance.Chips);
             CollectionAssert.Contains(PlayerData.Instance.TutorialData.ResourcePacks, "ModuleUpgrades");
+            Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.ModulesData.Modules.Any(m => m.ModuleId == "Ballistic1x1" && m.Parameters.Any(x => x.Level == 1)), 5),
+                "the pack's parameter level, at once");
 
             game.Restart();
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
