@@ -61,12 +61,6 @@ namespace GameServer
             }
         }
 
-        // The same choice as Module.GetUpgradeSettings: the exact level, else the closest one below.
-        private static ModuleSettings.ModuleUpgradeSettings UpgradeFor(ModuleSettings module, int level) =>
-            module.UpgradeSettingsList.FirstOrDefault(x => x.ModuleLevel == level)
-            ?? module.UpgradeSettingsList.Where(x => x.ModuleLevel < level).OrderByDescending(x => x.ModuleLevel).FirstOrDefault()
-            ?? new ModuleSettings.ModuleUpgradeSettings();
-
         private string UpgradeModule(Call c)
         {
             var p = c.Player;
@@ -86,7 +80,7 @@ namespace GameServer
                     throw Reject("parameter " + (ModuleParameterType)pair.Key + " is not upgraded");
                 }
             }
-            var price = UpgradeFor(module, data.Level);
+            var price = new ShipBuilding.Modules.Module { UpgradeSettingsList = module.UpgradeSettingsList }.GetUpgradeSettings(data.Level);
             if (p.Hard < price.UpgradeHardCost || p.GoldChips < price.UpgradeGoldChipsCost)
             {
                 throw Reject("not enough currency");
@@ -151,9 +145,8 @@ namespace GameServer
                 boosters.Add(boosterSettings);
             }
 
-            // As the client prices it (ModuleParameter.LevelWithModule), but the curves' points start
-            // at 1: the first step takes their first point, not the 0 (price and chance) before it.
-            var withModule = Math.Max(1, level + upgrade.GetLevelsCountSumBeforeLevel(data.Level));
+            // As the client prices it (ModuleParameter.LevelWithModule): the curves' points start at the first step, 0.
+            var withModule = level + upgrade.GetLevelsCountSumBeforeLevel(data.Level);
             var soft = Boosted(upgrade.SoftCost?.Calculate(withModule) ?? 0, boosters, BoosterType.ModuleParameterUpgradeSoftPrice);
             var chips = Boosted(upgrade.ChipsCost?.Calculate(withModule) ?? 0, boosters, BoosterType.ModuleParameterUpgradeChipsPrice);
             var hard = (int)Math.Round(upgrade.HardCost?.Calculate(withModule) ?? 0, MidpointRounding.AwayFromZero);
