@@ -106,14 +106,7 @@ namespace Host
         {
             var root = new GameObject("UpgradeParametersTutorial");
             root.transform.SetParent(menu.transform, false);
-            T Step<T>(string name) where T : AbstractTutorialStep
-            {
-                var go = new GameObject(name);
-                go.transform.SetParent(root.transform, false);
-                var step = go.AddComponent<T>();
-                Placeholders.Set(step, "_unlockElements", new List<string>());
-                return step;
-            }
+            T Step<T>(string name) where T : AbstractTutorialStep => TutorialStep<T>(root, name);
             var hello = Step<ShowDialogStep>("Hello");
             Placeholders.Set(hello, "_phrases", new List<PhraseSettings> { new PhraseSettings { TextId = "Your modules can now be upgraded, commander!", TapToContinueLabel = true, CloseByClick = true } });
             var tech = Step<ShowDialogStep>("Tech");
@@ -129,6 +122,15 @@ namespace Host
             Placeholders.Set(tutorial, "_steps", new List<AbstractTutorialStep> { hello, tech, grant });
         }
 
+        private static T TutorialStep<T>(GameObject root, string name) where T : AbstractTutorialStep
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(root.transform, false);
+            var step = go.AddComponent<T>();
+            Placeholders.Set(step, "_unlockElements", new List<string>());
+            return step;
+        }
+
         /// <summary>
         /// The galaxy exploration tutorial as the menu scene holds it: when the scanner first opens, a dialog, the
         /// "GalaxyExploration" pack (its first coordinates) granted, a dialog on scanning, and the scan.
@@ -137,14 +139,7 @@ namespace Host
         {
             var root = new GameObject("GalaxyExplorationTutorial");
             root.transform.SetParent(menu.transform, false);
-            T Step<T>(string name) where T : AbstractTutorialStep
-            {
-                var go = new GameObject(name);
-                go.transform.SetParent(root.transform, false);
-                var step = go.AddComponent<T>();
-                Placeholders.Set(step, "_unlockElements", new List<string>());
-                return step;
-            }
+            T Step<T>(string name) where T : AbstractTutorialStep => TutorialStep<T>(root, name);
             var hello = Step<ShowDialogStep>("Hello");
             Placeholders.Set(hello, "_phrases", new List<PhraseSettings> { new PhraseSettings { TextId = "The scanner finds what coordinates hide, commander!", TapToContinueLabel = true, CloseByClick = true } });
             var grant = Step<GrantTutorialResourcesStep>("Grant");
