@@ -41,6 +41,8 @@ namespace Host
             Placeholders.Get<GameObject>(scanner, "_coordinatesInfoPanel").AddComponent<Button>().onClick.AddPersistentListener(scanner, nameof(GalaxyCoordinatesPopup.OnCoordinatesInfoPanelClick));
             Placeholders.Set(scanner, "_coordinatesPanelPrefab", Placeholders.Prefab<UI.GalacticExploration.GalaxyCoordinatesPanel>(
                 name: "CoordinatesPanel", setup: panel => panel.gameObject.AddComponent<Button>().onClick.AddPersistentListener(panel, nameof(UI.GalacticExploration.GalaxyCoordinatesPanel.OnClick))).gameObject);
+            // The new coordinates' popup fades its OK button in through the button's canvas group.
+            Placeholders.Get<Button>(PopupPrefab<NewGalaxyPopup>(installer), "_okButton").gameObject.AddComponent<CanvasGroup>();
             // The sale popups: the sale's value in the label's template, and the button that opens the shop.
             foreach (var (field, template) in new[] { ("_salePopup", "%SALE_VALUE%"), ("_antisalePopup", "%ANTI_SALE_VALUE%") })
             {
