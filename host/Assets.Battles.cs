@@ -13,6 +13,7 @@ namespace Host
         /// BattleManager keeps its serialized start distances (grid height x 10, sideways up to 25).
         /// The battle, victory and defeat music each have a clip (the manager plays one of a list).
         /// The campaign and fleet battle guides are plain message popups with an OK button.
+        /// The ship unlocked at a new level is shown with an OK button.
         /// </summary>
         static partial void ConfigureBattles(ProjectInstaller installer)
         {
@@ -25,6 +26,9 @@ namespace Host
             Placeholders.Set(popups, "_campaignGuideB", CampaignGuide("CampaignGuideB"));
             Placeholders.Set(popups, "_campaignGuideC", CampaignGuide("CampaignGuideC"));
             Placeholders.Set(popups, "_ffaGuide", CampaignGuide("FfaGuide"));
+            // A ship unlocked at a new level is shown with its OK button on the background (BG/OkButton).
+            var unlock = PopupPrefab<BlueprintUnlockPopup>(installer);
+            Scenes.Place(Scenes.Button(Scenes.Child(unlock.transform, "BG"), "OkButton", unlock, nameof(Popup.Close)), 640f, 150f);
         }
 
         private static GenericPopup CampaignGuide(string name)

@@ -1,5 +1,5 @@
 // Host (the engine's part): the shipyard's popup prefabs as the project's prefabs hold them:
-// the module info's parameter panel; the replace prompt's text; the module upgrades' parameter toggles, shared tween and picked parameter; the booster selection's back and OK buttons; the build menu with its copy and clear buttons for the three builds and its close button.
+// the module info's parameter panel and control panel; the replace prompt's text; the module upgrades' parameter toggles, shared tween and picked parameter; the booster selection's back and OK buttons; the build menu with its copy and clear buttons for the three builds and its close button.
 using System.Collections.Generic;
 using System.Linq;
 using Installers;
@@ -14,8 +14,15 @@ namespace Host
     {
         static partial void ConfigureShipyard(ProjectInstaller installer)
         {
-            // The parameter panel prefab holds its panel.
-            Placeholders.Set(PopupPrefab<ModuleInfoPopup>(installer), "_parameterPanelPrefab", Placeholders.Prefab<UI.ModuleInfo.ModuleParameterPanel>().gameObject);
+            // The parameter panel prefab holds its panel; the buy and close buttons are on the control panel, where the game's
+            // own test scenarios find them (StructuralFrame/ControlPanel).
+            var info = PopupPrefab<ModuleInfoPopup>(installer);
+            Placeholders.Set(info, "_parameterPanelPrefab", Placeholders.Prefab<UI.ModuleInfo.ModuleParameterPanel>().gameObject);
+            var controls = Scenes.Child(Scenes.Child(info.transform, "StructuralFrame"), "ControlPanel");
+            var buy = Placeholders.Get<Button>(info, "_buyButton");
+            buy.transform.SetParent(controls, false);
+            Scenes.Place(buy, 740f, 150f).name = "BuyButton";
+            Scenes.Place(Scenes.Button(controls, "CloseButton", info, nameof(Popup.Close)), 540f, 150f);
 
             // The parameter scheme holds four parameter toggles (Parameter1..Parameter4).
             ReplacePopupPrefab(installer, () => Placeholders.Prefab<UI.ModuleParameterUpgrade.ModuleUpgradesPopup>(setup: popup =>

@@ -14,7 +14,7 @@ namespace Host
         /// <summary>
         /// FirstTimeFlow's popups: each prefab is named as the game's tests look for it; its
         /// animator opens with "Show", whose end event types the text (AnimateText), and a tap
-        /// anywhere on it (a full-screen button) closes it.
+        /// anywhere on it (a button; over the whole screen where the flow waits on the dialog) closes it.
         /// </summary>
         static partial void ConfigureTutorial(ProjectInstaller installer)
         {
@@ -52,6 +52,11 @@ namespace Host
                 animator.AddState("Hide", 0.4f);
                 Placeholders.Set(popup, "m_animator", animator);
                 popup.gameObject.AddComponent<Image>();
+                if (!name.StartsWith("TutorialTop") && !name.StartsWith("TutorialBottom") && !name.StartsWith("TutorialMiddle"))
+                {
+                    // A dialog that the flow waits on covers the screen; the top, bottom and middle hints don't block.
+                    Scenes.Place(popup, Screen.width / 2f, Screen.height / 2f, Screen.width, Screen.height);
+                }
                 popup.gameObject.AddComponent<Button>().onClick.AddPersistentListener(popup, nameof(TutorialPopup.Close));
             });
     }

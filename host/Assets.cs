@@ -164,7 +164,7 @@ namespace Host
                     var name = method.StartsWith("On") && method.EndsWith("Button") ? method.Substring(2, method.Length - 8) : method;
                     EnsureButton(popup, name == "" ? "Ok" : name, method);
                 }
-                var closes = new[] { "Cancel", "OnNoButton", "OnButton", "_closeButton", "_noButton", "_cancelButton" };
+                var closes = new[] { "Cancel", "OnNoButton", "OnButton", "_closeButton", "CloseButton", "OkButton", "_noButton", "_cancelButton" };
                 // The update, error and login conflict popups must be answered.
                 var mustAnswer = !popup.CloseOnEscapePressed || popup is LoginConflictPopup;
                 if (!mustAnswer && !(popup is IPointerClickHandler) && !methods.Concat(buttons.Select(b => b.name)).Any(closes.Contains))
@@ -176,7 +176,7 @@ namespace Host
 
         private static PopupManager PopupManagerPrefab()
         {
-            return Placeholders.Create<PopupManager>(setup: manager =>
+            var popups = Placeholders.Create<PopupManager>(setup: manager =>
             {
                 Placeholders.Set(manager, "m_loadingPopup", Placeholders.Create<LoadingPopup>(manager.transform));
                 Placeholders.Set(manager, "_popupPrefabs", typeof(Popup).Assembly.GetTypes()
@@ -184,6 +184,12 @@ namespace Host
                     .Select(t => (Popup)Placeholders.Prefab(t))
                     .ToArray());
             });
+            // The popups' canvases draw over the scenes' (the error popups over the others), so a touch reaches the popup on top.
+            foreach (var (field, order) in new[] { ("_normalCanvas", 10), ("_errorCanvas", 20) })
+            {
+                Placeholders.Get<RectTransform>(popups, field).gameObject.AddComponent<Canvas>().sortingOrder = order;
+            }
+            return popups;
         }
 
         private static FirstTimeFlow FirstTimeFlowPrefab()

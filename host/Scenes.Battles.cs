@@ -155,8 +155,7 @@ namespace Host
             return Placeholders.Create<PreBattleEnemyView>(parent, name: "EnemyView");
         }
 
-        /// <summary>A button with its image as the target graphic, as the UI's buttons have.</summary>
-        private static Transform Child(Transform parent, string name)
+        public static Transform Child(Transform parent, string name)
         {
             var child = new GameObject(name, typeof(RectTransform)).transform;
             child.SetParent(parent, false);
@@ -172,6 +171,7 @@ namespace Host
             return bar;
         }
 
+        /// <summary>A button with its image as the target graphic, as the UI's buttons have.</summary>
         private static Button UiButton(Transform parent, string name)
         {
             var button = Placeholders.Create<Button>(parent, name: name);
@@ -180,7 +180,7 @@ namespace Host
         }
 
         /// <summary>
-        /// The battle parts of the menu: a Yard page with the battle, edit, mod and win-streak buttons, the
+        /// The battle parts of the menu: the yard page's battle and win-streak buttons, the
         /// battle selection page (arena and class battles), the fleet battle setup and playback, the
         /// campaign map's sector and hexes, the menu bar buttons of those tabs, and the class battle
         /// and fleet monitors.
@@ -188,13 +188,8 @@ namespace Host
         static partial void AddBattleParts(PlayerMenu menu, ShipyardUI shipyard)
         {
             var tabs = Placeholders.Get<ShipyardTabControl>(shipyard, "_shipyardTabControl").transform;
-            var yard = Placeholders.Create<ShipyardTab>(tabs, name: "YardBattle", setup: t => Placeholders.Set(t, "_type", ShipyardTabType.Yard));
-            UiButton(Layer(Child(yard.transform, "BottomNav")), "BattleButton").gameObject.AddComponent<GoToBattleButton>();
-            // The ship's edit and mod buttons belong to the yard page, not to the buy tab.
-            foreach (var field in new[] { "m_editButton", "m_modButton" })
-            {
-                Placeholders.Get<Button>(shipyard, field).transform.SetParent(yard.transform, false);
-            }
+            var yard = shipyard.transform.Find("YardUI");
+            Place(UiButton(yard.Find("BottomNav"), "BattleButton"), 1100f, 80f).gameObject.AddComponent<GoToBattleButton>();
             Placeholders.Create<ClaimWinStreakRewardButton>(yard.transform, name: "WinStreakReward", setup: claim =>
             {
                 var content = new GameObject("WinStreakContent", typeof(RectTransform));

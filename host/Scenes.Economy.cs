@@ -24,7 +24,7 @@ namespace Host
             Placeholders.Create<OfferWallButton>(menu.transform, name: "OfferWallButton");
             // Ship trials (J22): the try button of the menu and the yard's cancel button.
             Placeholders.Create<TryShipButton>(menu.transform, name: "TryShipButton");
-            Placeholders.Create<UI.Buttons.CancelTrialButton>(shipyard.transform, name: "CancelTrialButton");
+            Place(Placeholders.Create<UI.Buttons.CancelTrialButton>(shipyard.transform.Find("YardUI/BottomNav"), name: "CancelTrialButton"), 250f, 80f);
             // Special offers (J17): the menu's offer button.
             Placeholders.Create<UI.SpecialOffers.SpecialOfferButton>(menu.transform, name: "SpecialOfferButton");
             Placeholders.Create<global::Assets.Scripts.UI.SpecialOfferChestButton>(menu.transform, name: "SpecialOfferChestButton");

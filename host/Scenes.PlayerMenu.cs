@@ -5,6 +5,7 @@ using Installers;
 using UI;
 using UI.ShipInfo;
 using UnityEngine;
+using UnityEngine.UI;
 using Zenject;
 
 namespace Host
@@ -18,8 +19,9 @@ namespace Host
         private static MonoInstaller[] PlayerMenu()
         {
             MainCamera();
-            var menu = Placeholders.Create<PlayerMenu>();
-            var shipyard = Placeholders.Create<ShipyardUI>(menu.transform, name: "Shipyard");
+            // The menu's screens are drawn on its canvas.
+            var menu = Placeholders.Create<PlayerMenu>(setup: m => m.gameObject.AddComponent<Canvas>());
+            var shipyard = Placeholders.Create<ShipyardUI>(menu.transform, name: "ShipyardUI");
             foreach (var screen in new[] { typeof(CurrencyBar), typeof(UI.ShipPurchaseCategorySelector), typeof(FTFHighlighter) })
             {
                 Placeholders.Create(screen, menu.transform);
@@ -30,6 +32,21 @@ namespace Host
             Tab(menu, PlayerMenuTabType.Social, typeof(FriendsList), typeof(Leaderboard));
             Tab(menu, PlayerMenuTabType.Options, typeof(Options));
             Tab(menu, PlayerMenuTabType.Profile, typeof(ProfileFormExt));
+
+            // The menu bar that slides (m_mainBarTransform) in the bar that the flow hides (m_menuBar): its buttons in a row
+            // along the top, the shipyard's and the tech tree's named as the game's own test scenarios find them.
+            var bar = Placeholders.Get<RectTransform>(menu, "m_mainBarTransform");
+            bar.name = "MainBar";
+            bar.SetParent(Placeholders.Get<GameObject>(menu, "m_menuBar").transform, false);
+            var buttons = new[] { "m_shipyardButton", "m_techTreeButton", "m_ffaButton", "_campaignsButton", "m_socialButton", "m_optionsButton", "_shopButton" };
+            for (var i = 0; i < buttons.Length; i++)
+            {
+                var button = Placeholders.Get<Button>(menu, buttons[i]);
+                button.transform.SetParent(bar, false);
+                Place(button, 80f + 160f * i, 660f);
+            }
+            Placeholders.Get<Button>(menu, "m_shipyardButton").name = "Shipyard";
+            Placeholders.Get<Button>(menu, "m_techTreeButton").name = "Research";
 
             AddShipyardParts(menu, shipyard);
             AddBattleParts(menu, shipyard);

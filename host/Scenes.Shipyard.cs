@@ -21,6 +21,33 @@ namespace Host
                 Placeholders.Set(owner, "_shipyardTabControl", tabs);
             }
 
+            // The yard page, laid out and named as the game's own test scenarios find its parts (src/IntegrationTests/Buttons.cs):
+            // the side arrows, the locked slot's unlock button and the bottom bar of the shown ship's buttons.
+            var yard = Placeholders.Create<ShipyardTab>(shipyard.transform, name: "YardUI", setup: t => Placeholders.Set(t, "_type", ShipyardTabType.Yard));
+            var bottomNav = Layer(Child(yard.transform, "BottomNav"));
+            var sideNavigation = Child(yard.transform, "YardSideNavigation");
+            foreach (var (field, parent, name, x, y) in new[]
+            {
+                ("_buyShipButton", bottomNav, "SellShipButton", 400f, 80f),
+                ("m_editButton", bottomNav, "EditShipButton", 640f, 80f),
+                ("m_modButton", yard.transform, "m_modButton", 880f, 80f),
+                ("m_yardLeftButton", sideNavigation, "LeftArrow", 60f, 360f),
+                ("m_yardRightButton", sideNavigation, "RightArrow", 1220f, 360f),
+                ("m_unlockSlotButton", yard.transform, "UnlockSlotButton", 640f, 250f),
+            })
+            {
+                var part = Placeholders.Get<Component>(shipyard, field);
+                part.transform.SetParent(parent, false);
+                part.name = name;
+                Place(part, x, y);
+            }
+
+            // The screen regions the ships are fitted into: the yard's, the buy tab's and the build tab's.
+            foreach (var (owner, field) in new[] { ((Component)shipyard, "_yardBounds"), (shipyard, "_buyBounds"), (Placeholders.Get<BuildUi>(shipyard, "_buildUi"), "_bounds") })
+            {
+                Placeholders.Get<RectTransform>(owner, field).sizeDelta = new Vector2(1000f, 500f);
+            }
+
             // The buttons' calls that the scene sets (the code names them [UsedImplicitly]).
             Persistent(shipyard, "m_editButton", nameof(ShipyardUI.EditShip));
             Persistent(shipyard, "m_yardLeftButton", nameof(ShipyardUI.PreviousShip));
@@ -51,6 +78,9 @@ namespace Host
                     Placeholders.Get<Component>(buyUi, part).transform.SetParent(Placeholders.Get<GameObject>(buyUi, state).transform, false);
                 }
             }
+            buyUi.name = "BuyUI";
+            Placeholders.Get<GameObject>(buyUi, "_normalState").name = "NormalState";
+            Place(Placeholders.Get<Button>(buyUi, "_buyButton"), 1100f, 80f).name = "BuyButton";
 
             // The helper's messages (BuildHelper, one for the scene) show over every shipyard tab, not only the build tab.
             Placeholders.Get<BuildHelper>(Placeholders.Get<BuildUi>(shipyard, "_buildUi"), "_buildHelper").transform.SetParent(shipyard.transform, false);
@@ -76,6 +106,13 @@ namespace Host
 
             // The build panel holds one toggle per build variant (Build1..Build3).
             var buildUi = Placeholders.Get<BuildUi>(shipyard, "_buildUi");
+            // The accept button is on the panel that shows once the build may be accepted.
+            buildUi.name = "BuildUI";
+            var editButtons = Placeholders.Get<GameObject>(buildUi, "_buttonsPanel");
+            editButtons.name = "EditButtonsPanel";
+            var accept = Placeholders.Get<Button>(buildUi, "_acceptButton");
+            accept.transform.SetParent(editButtons.transform, false);
+            Place(accept, 1180f, 200f).name = "Accept";
             var buildPanel = Placeholders.Get<RectTransform>(buildUi, "_buildPanel");
             Placeholders.Set(buildUi, "_buildButtons", System.Linq.Enumerable.Range(1, 3).Select(n =>
             {
@@ -85,7 +122,7 @@ namespace Host
             }).ToArray());
 
             // The tech tab: the menu bar button opens it; the tree scrolls, and a tap on a tech button
-            // (TechTreeButton<module>/_button) shows its info.
+            // (TechTreeButton<module>, the button itself) shows its info.
             MenuBarButton(menu, "m_techTreeButton", PlayerMenuTabType.Tech);
             var tree = menu.GetComponentInChildren<UI.TechTree.TechTree>(true);
             if (tree.GetComponent<ScrollRect>() == null)
@@ -93,8 +130,17 @@ namespace Host
                 tree.gameObject.AddComponent<ScrollRect>();
             }
             var template = Placeholders.Get<UI.TechTree.TechTreeButton>(tree, "_techTemplate");
-            Placeholders.Get<Button>(template, "_button").onClick.AddPersistentListener(template, nameof(UI.TechTree.TechTreeButton.ShowInfo));
+            Object.DestroyImmediate(Placeholders.Get<Component>(template, "_button").gameObject);
+            var techButton = template.gameObject.AddComponent<UI.Buttons.LongClickButton>();
+            techButton.targetGraphic = template.gameObject.AddComponent<Image>();
+            techButton.onClick.AddPersistentListener(template, nameof(UI.TechTree.TechTreeButton.ShowInfo));
+            Placeholders.Set(template, "_button", techButton);
             template.gameObject.SetActive(false);
+            // The tree's columns (weapons, defense, utility) lay their buttons out from the top down.
+            foreach (var (field, x) in new[] { ("_weaponsContainer", 300f), ("_defenseContainer", 640f), ("_utilityContainer", 980f) })
+            {
+                Placeholders.Get<Transform>(tree, field).gameObject.AddComponent<Column>().Origin = new Vector2(x, 560f);
+            }
             Placeholders.Get<Component>(tree, "_emptyTemplate").gameObject.SetActive(false);
 
             // The repair timer of the shown ship: its countdown, instant-repair price and button, shown while a repair runs.
@@ -138,6 +184,24 @@ namespace Host
                 name = button.ModuleName;
             }
             transform.position = new Vector3(80f + 110f * transform.GetSiblingIndex(), 60f, 0f);
+        }
+    }
+
+    /// <summary>Lays the active children out in a column from the top down, as the scene's layout group would.</summary>
+    public class Column : MonoBehaviour
+    {
+        public Vector2 Origin;
+
+        private void LateUpdate()
+        {
+            var row = 0;
+            foreach (Transform child in transform)
+            {
+                if (child.gameObject.activeSelf)
+                {
+                    child.position = new Vector3(Origin.x, Origin.y - 110f * row++, 0f);
+                }
+            }
         }
     }
 

@@ -19,7 +19,7 @@ namespace Host
         /// The guided-drag hand (HelpModuleDrag) is drawn over the module button it points at; like any
         /// pointer graphic it takes no touches, so the player's finger reaches the button beneath it.
         /// The first-time flow's highlighter points at the scene's own buttons: the hand goes to the
-        /// button of each step, and the pulsar ("Pulsar") glows over the target its key names.
+        /// button of each step, and the pulsar ("Pulsar") glows over the target its key names, taking no touches either.
         /// </summary>
         static partial void AddTutorialParts(PlayerMenu menu)
         {
@@ -55,7 +55,9 @@ namespace Host
             {
                 Key = t.key, Target = (RectTransform)t.target.transform, Color = Color.white, Size = new Vector2(160f, 160f),
             }).ToArray());
-            Placeholders.Get<TutorialPulsar>(highlighter, "_pulsar").name = "Pulsar";
+            var pulsar = Placeholders.Get<TutorialPulsar>(highlighter, "_pulsar");
+            pulsar.name = "Pulsar";
+            pulsar.GetComponent<Image>().raycastTarget = false;
 
             AddGameModeSelectionTutorial(menu);
             AddUpgradeParametersTutorial(menu);

@@ -73,9 +73,10 @@ namespace Host
 
         private static MonoInstaller[] IntroScene()
         {
-            var intro = Placeholders.Create<IntroAnimator>();
-            Button(intro.transform, "GuestLogin", intro, nameof(IntroAnimator.LoginGuest));
-            Button(intro.transform, "SocialLogin", intro, nameof(IntroAnimator.LoginSocial));
+            // The intro's canvas, where the game's own test scenario finds Canvas/GuestLogin.
+            var intro = Placeholders.Create<IntroAnimator>(name: "Canvas", setup: i => i.gameObject.AddComponent<Canvas>());
+            Place(Button(intro.transform, "GuestLogin", intro, nameof(IntroAnimator.LoginGuest)), 640f, 200f);
+            Place(Button(intro.transform, "SocialLogin", intro, nameof(IntroAnimator.LoginSocial)), 640f, 100f);
             return Array.Empty<MonoInstaller>();
         }
 
@@ -113,12 +114,10 @@ namespace Host
                 button.gameObject.AddComponent<Button>().onClick.AddPersistentListener(button, nameof(NamePromptGenderButton.Choose));
             }
             var confirm = Button(input.transform.parent, "Confirm", prompt, nameof(NicknamePrompt.TryName));
-            confirm.gameObject.AddComponent<Image>();
             // Laid out apart on the screen, so a touch finds each of them.
-            foreach (var (rect, x, y) in new[] { (male.transform, 200f, 600f), (female.transform, 400f, 600f), (input.transform, 300f, 400f), (confirm.transform, 300f, 250f) })
+            foreach (var (part, x, y) in new Component[] { male, female, input, confirm }.Zip(new[] { (200f, 600f), (400f, 600f), (300f, 400f), (300f, 250f) }, (c, p) => (c, p.Item1, p.Item2)))
             {
-                rect.position = new Vector3(x, y, 0f);
-                ((RectTransform)rect).sizeDelta = new Vector2(160f, 80f);
+                Place(part, x, y);
             }
             return Array.Empty<MonoInstaller>();
 
@@ -132,13 +131,21 @@ namespace Host
                 Placeholders.Set(button, "m_inactiveSprite", Placeholders.BlankSprite);
                 return button;
             }
+        }
 
-            static Transform Child(Transform parent, string name)
+        /// <summary>
+        /// Lays the object out at a place on the screen (pixels), as the scene's layout would, with an
+        /// image where it has none, so that a touch there lands on it.
+        /// </summary>
+        public static T Place<T>(T part, float x, float y, float width = 160f, float height = 80f) where T : Component
+        {
+            if (part.GetComponent<Graphic>() == null)
             {
-                var child = new GameObject(name).transform;
-                child.SetParent(parent, false);
-                return child;
+                part.gameObject.AddComponent<Image>();
             }
+            part.transform.position = new Vector3(x, y, 0f);
+            ((RectTransform)part.transform).sizeDelta = new Vector2(width, height);
+            return part;
         }
 
         public static Button Button(Transform parent, string name, Object target, string method)
@@ -157,6 +164,8 @@ namespace Host
             var doors = Placeholders.Prefab<Doors>();
             var animator = Placeholders.Get<Animator>(doors, "_animator");
             animator.gameObject.AddComponent<DoorAnimatorCallback>();
+            // The tip shows on the doors' canvas, which is off while the doors are open.
+            Placeholders.Get<Text>(doors, "_text").transform.SetParent(Placeholders.Get<Canvas>(doors, "_canvas").transform, false);
             animator.AddState("DoorsClose", 0.5f, nameof(DoorAnimatorCallback.OnClose));
             animator.AddState("DoorsOpen", 0.5f, nameof(DoorAnimatorCallback.OnStartOpening), nameof(DoorAnimatorCallback.OnEndOpening));
             return doors.gameObject;

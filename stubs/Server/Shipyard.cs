@@ -108,12 +108,8 @@ namespace GameServer
             }
             else
             {
-                // As BuyUI shows it: the level requirement holds for free ships only; a researched ship is
-                // bought at any level.
-                if (bp.SchemeCost == 0 && p.Level < bp.lr)
-                {
-                    throw Reject(bp.name + " needs level " + bp.lr);
-                }
+                // The level requirement is the client's (BuyUI): in the first-time flow it counts the flow's
+                // own level, which the server does not see.
                 Rules.PaySoft(p, bp.cst);
             }
             Rules.PlaceShip(p, c.Int("slot"), bp.name);

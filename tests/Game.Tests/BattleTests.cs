@@ -137,7 +137,7 @@ namespace Game.Tests
             var soft = PlayerData.Instance.SoftCurrency;
             var rewards = 0;
             EventManager.Attach<BattleRewardEvent>(e => rewards++);
-            game.Click("m_editButton");
+            game.Click("EditShipButton");
             game.Host.Step(10);
             game.Click("_practiceButton");
             Assert.IsTrue(game.WaitForScene(SceneName.BattleScene), "the practice battle");

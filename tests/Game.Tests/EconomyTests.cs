@@ -381,7 +381,7 @@ namespace Game.Tests
             game.Click("_tryButton");
             Assert.IsTrue(game.WaitFor(() => Yard?.GetSlotData(0)?.IsTrial == true && UI.Doors.Instance.IsOpen), "the trial ship is in the slot");
             Assert.AreEqual(3, Yard.GetDurability(0), "with the trial's durability");
-            Assert.IsTrue(game.WaitFor(() => game.Tree("Shipyard").Contains("CancelTrialButton [button]")));
+            Assert.IsTrue(game.WaitFor(() => game.Tree("ShipyardUI").Contains("CancelTrialButton [button]")));
 
             game.Click("CancelTrialButton");
             game.Click("Yes");

@@ -15,12 +15,12 @@ namespace Game.Tests
     {
         internal static void BuyShip(GameSession game, ShipClass shipClass, bool buy = true)
         {
-            game.Click("_buyShipButton");
+            game.Click("SellShipButton");
             game.Click("Category" + shipClass + "/_button");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Buy && UI.Doors.Instance.IsOpen));
             if (buy)
             {
-                game.Click("_buyButton");
+                game.Click("BuyButton");
             }
         }
 
@@ -46,8 +46,8 @@ namespace Game.Tests
             BuyShip(game, ShipClass.Fighter);
             Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0) != null && UI.Doors.Instance.IsOpen));
             Unlock(game, "Ballistic1x1", "Reactor1x1", "Engine1x1", "Armor1x1");
-            Assert.IsTrue(game.WaitFor(() => game.Tree("Shipyard").Contains("m_editButton [button]")));
-            game.Click("m_editButton");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("ShipyardUI").Contains("EditShipButton [button]")));
+            game.Click("EditShipButton");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("Armor1x1") != null));
             return game;
         }
@@ -63,7 +63,7 @@ namespace Game.Tests
             Drag(game, "Ballistic1x1", "Cell1_2");
             Assert.AreEqual(1, Modules, "the gun is on the grid");
 
-            game.Click("_acceptButton");
+            game.Click("Accept");
             StringAssert.Contains("needs a reactor", Helper, "NoPower shown");
             Assert.IsTrue(ShipyardUI.Instance.IsBuildMode, "a faulty design is not saved");
             Assert.AreEqual(0, Yard.GetSlotData(0).CurrentBuildData.Main.Cells.Count);
@@ -76,12 +76,12 @@ namespace Game.Tests
                 Tap(game, cell); // a tap repeats the last module
             }
             Assert.AreEqual(7, Modules, "every cell filled");
-            Drag(game, "Cell1_4", "_buttonsPanel", hold: 0.5f); // held and dragged off the ship: removed
+            Drag(game, "Cell1_4", "EditButtonsPanel", hold: 0.5f); // held and dragged off the ship: removed
             Assert.AreEqual(6, Modules);
             game.Click("_undoButton");
             Assert.AreEqual(7, Modules, "undo puts it back");
 
-            game.Click("_acceptButton");
+            game.Click("Accept");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard), "accepted: back in the yard");
             Assert.AreEqual(7, Yard.GetSlotData(0).CurrentBuildData.Main.Cells.Count);
 
@@ -131,7 +131,7 @@ namespace Game.Tests
 
             var changed = false;
             EventManager.Attach<ShipUploadCompleteEvent>(e => changed = e.BuildIndex == 1);
-            game.Click("_acceptButton"); // accepted on another build: ChangeActiveBuild
+            game.Click("Accept"); // accepted on another build: ChangeActiveBuild
             Assert.IsTrue(game.WaitFor(() => changed && ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard));
             game.Restart();
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
@@ -146,7 +146,7 @@ namespace Game.Tests
         private static void TapTech(GameSession game, string module)
         {
             Assert.IsTrue(game.WaitFor(() => GameObject.Find("TechTreeButton" + module) != null));
-            game.Click("TechTreeButton" + module + "/_button");
+            game.Click("TechTreeButton" + module);
         }
 
         [Test]
@@ -158,11 +158,11 @@ namespace Game.Tests
             game.Cheat(CheatType.GoldChips, 100);
             BuyShip(game, ShipClass.Fighter);
             Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0) != null && UI.Doors.Instance.IsOpen));
-            game.Click("m_techTreeButton");
+            game.Click("Research");
             TapTech(game, "Ballistic1x1");
             Assert.IsTrue(game.WaitFor(() => Popup<UI.Popup.ModuleInfoPopup>() != null), "module info");
             StringAssert.Contains("_price \"100\"", game.Tree("ModuleInfoPopup(Clone)"));
-            game.Click("_buyButton"); // TechUnlockRequest → UnlockTech
+            game.Click("BuyButton"); // TechUnlockRequest → UnlockTech
             Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.IsTechUnlocked("Ballistic1x1")));
             Assert.AreEqual(99900, PlayerData.Instance.SoftCurrency);
 
@@ -187,7 +187,7 @@ namespace Game.Tests
             game.Cheat(CheatType.UpgradeModuleParameters, 0, "Ballistic1x1");
             game.Restart();
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
-            game.Click("m_techTreeButton");
+            game.Click("Research");
             TapTech(game, "Ballistic1x1");
             Assert.IsTrue(game.WaitFor(() => game.Tree("ModuleUpgradesPopup(Clone)").Contains("_upgradeModuleButton [")));
             game.Click("_upgradeModuleButton");
@@ -198,9 +198,9 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitFor(() => game.Tree("ModuleUpgradesPopup(Clone)").Contains("\"lv.2\""), 3f), "shown at its new level");
 
             game.Click("ModuleUpgradesPopup(Clone)/_backButton");
-            game.Click("m_shipyardButton");
-            Assert.IsTrue(game.WaitFor(() => game.Tree("Shipyard").Contains("m_editButton [button]")));
-            game.Click("m_editButton");
+            game.Click("Shipyard");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("ShipyardUI").Contains("EditShipButton [button]")));
+            game.Click("EditShipButton");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("Ballistic1x1") != null), "the unlocked module is in the picker");
         }
 
@@ -216,7 +216,7 @@ namespace Game.Tests
             Drag(game, "Armor1x1", "Cell1_2");
             Assert.AreEqual("Armor1x1", EditedShip.GetCell(new IntVector2(1, 2)).Module.name, "a module dropped on another replaces it");
 
-            game.Click("_acceptButton");
+            game.Click("Accept");
             foreach (var text in new[] { "needs a weapon", "needs a reactor", "needs an engine", "fill every cell" })
             {
                 StringAssert.Contains(text, Helper.ToLowerInvariant());
@@ -242,16 +242,16 @@ namespace Game.Tests
             using var game = GameSession.StartVeteran(soft: 500);
             void OpenFighters()
             {
-                Assert.IsTrue(game.WaitFor(() => UI.Doors.Instance.IsOpen && game.Tree("Shipyard").Contains("_buyShipButton [button]")));
-                game.Click("_buyShipButton");
+                Assert.IsTrue(game.WaitFor(() => UI.Doors.Instance.IsOpen && game.Tree("ShipyardUI").Contains("SellShipButton [button]")));
+                game.Click("SellShipButton");
                 game.Click("CategoryFighter/_button");
                 Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Buy && UI.Doors.Instance.IsOpen));
                 game.Click("m_buyRightButton"); // the Dart, 1000 credits
-                StringAssert.Contains("_buyPrice \"1.000\"", game.Tree("_buyUI"));
+                StringAssert.Contains("_buyPrice \"1.000\"", game.Tree("BuyUI"));
             }
 
             OpenFighters();
-            game.Click("_buyButton");
+            game.Click("BuyButton");
             Assert.IsTrue(game.WaitFor(() => UnityEngine.Object.FindObjectOfType<UI.Popup.NotEnoughSoftPopup>() != null), "not enough credits: the exchange offer");
             Assert.AreEqual(500, PlayerData.Instance.SoftCurrency);
             Assert.IsNull(Yard.GetSlotData(0));
@@ -259,7 +259,7 @@ namespace Game.Tests
             game.Cheat(CheatType.Soft, 1000);
             game.Click("_closeButton");
             OpenFighters();
-            game.Click("_buyButton");
+            game.Click("BuyButton");
             Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0) != null && UI.Doors.Instance.IsOpen));
             Assert.AreEqual(500, PlayerData.Instance.SoftCurrency);
             Assert.AreEqual("Dart", Yard.GetSlotData(0).CurrentBuildData.Main.Blueprint);
@@ -271,11 +271,11 @@ namespace Game.Tests
         {
             using var game = GameSession.StartVeteran(hard: 20);
             BuyShip(game, ShipClass.Corvette); // the Hawk
-            Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0) != null && UI.Doors.Instance.IsOpen && game.Tree("Shipyard").Contains("m_modButton [button]")));
+            Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0) != null && UI.Doors.Instance.IsOpen && game.Tree("ShipyardUI").Contains("m_modButton [button]")));
             Unlock(game, "Armor1x1", "Ballistic1x1", "Reactor1x1", "Engine1x1");
             StringAssert.Contains("_cells \"19\"", game.Tree("m_shipInfoPanel"));
-            Assert.IsTrue(game.WaitFor(() => UI.Doors.Instance.IsOpen && game.Tree("Shipyard").Contains("m_editButton [button]")));
-            game.Click("m_editButton");
+            Assert.IsTrue(game.WaitFor(() => UI.Doors.Instance.IsOpen && game.Tree("ShipyardUI").Contains("EditShipButton [button]")));
+            game.Click("EditShipButton");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("Armor1x1") != null));
             Drag(game, "Armor1x1", "Cell0_3");
             Assert.AreEqual(0, Modules, "a side pod cell without the mod takes nothing");
@@ -303,8 +303,8 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitFor(() => game.Tree("m_shipInfoPanel").Contains("_cells \"21\"")), "the side pods' two cells are open");
 
             // The grid hidden when the mods tab closes shows again once the yard's camera stops.
-            Assert.IsTrue(game.WaitFor(() => GameObject.Find("Cell0_3") != null && game.Tree("Shipyard").Contains("m_editButton [button]")));
-            game.Click("m_editButton");
+            Assert.IsTrue(game.WaitFor(() => GameObject.Find("Cell0_3") != null && game.Tree("ShipyardUI").Contains("EditShipButton [button]")));
+            game.Click("EditShipButton");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("Reactor1x1") != null && GameObject.Find("Cell2_5") != null), "the rows show top last");
             Drag(game, "Armor1x1", "Cell0_3");
             Assert.AreEqual(1, Modules, "the opened side pod cell takes a module");
@@ -317,7 +317,7 @@ namespace Game.Tests
                 Tap(game, "Cell" + cell);
             }
             Assert.AreEqual(21, Modules);
-            game.Click("_acceptButton");
+            game.Click("Accept");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard), "a full design is saved: " + Helper);
             Assert.IsTrue(Yard.GetSlotData(0).CurrentBuildData.Main.Cells.Any(c => c.X == 0 && c.Y == 3 && c.Module == "Armor1x1"), "with the side pod's module");
 
@@ -336,7 +336,7 @@ namespace Game.Tests
             Assert.AreEqual(Shipyard.SlotReadyStatus.NotReady, Yard.CurrentShipReadyStatus, "an empty design");
             Assert.IsFalse(battle.interactable);
             BuildValidDrone(game);
-            game.Click("_acceptButton");
+            game.Click("Accept");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard && UI.Doors.Instance.IsOpen));
             Assert.AreEqual(Shipyard.SlotReadyStatus.Ready, Yard.CurrentShipReadyStatus);
             Assert.IsTrue(game.WaitFor(() => battle.interactable), "a ready ship may go to battle");
@@ -375,18 +375,18 @@ namespace Game.Tests
             int Schemes() => PlayerData.Instance.ShipSchemes.Schemes.Where(x => x.Id == "Valkyrie").Sum(x => x.Count);
 
             WithSchemes(4);
-            StringAssert.Contains("_counter \"4/5\"", game.Tree("_buyUI"));
-            StringAssert.DoesNotContain("_buyButton", game.Tree("_buyUI"), "only research is offered");
+            StringAssert.Contains("_counter \"4/5\"", game.Tree("BuyUI"));
+            StringAssert.DoesNotContain("BuyButton", game.Tree("BuyUI"), "only research is offered");
             game.Click("_researchState/_researchButton");
             StringAssert.Contains("Not enough ship schemes", game.Tree("_buildHelper"), "the helper over the buy tab");
             Assert.IsEmpty(PlayerData.Instance.ShipSchemes.UnlockedShips);
 
             WithSchemes(4); // 5 for the ship, 3 for its wings
             game.Click("_researchState/_researchButton"); // ResearchShip
-            Assert.IsTrue(game.WaitFor(() => game.Tree("_buyUI").Contains("_buyPrice \"20.000\"")), "researched: it is bought for credits");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("BuyUI").Contains("_buyPrice \"20.000\"")), "researched: it is bought for credits");
             Assert.AreEqual(3, Schemes());
-            game.Click("_buyButton");
-            Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0)?.Blueprint == "Valkyrie" && UI.Doors.Instance.IsOpen && game.Tree("Shipyard").Contains("m_modButton [button]")));
+            game.Click("BuyButton");
+            Assert.IsTrue(game.WaitFor(() => Yard.GetSlotData(0)?.Blueprint == "Valkyrie" && UI.Doors.Instance.IsOpen && game.Tree("ShipyardUI").Contains("m_modButton [button]")));
             Assert.AreEqual(80000, PlayerData.Instance.SoftCurrency);
 
             game.Click("m_modButton");
@@ -410,16 +410,16 @@ namespace Game.Tests
         {
             using var game = GameSession.StartVeteran(hard: 60);
             Assert.AreEqual(1, Yard.SlotsOpen);
-            game.Click("m_yardRightButton");
-            StringAssert.Contains("m_unlockCostText \"50\"", game.Tree("Shipyard"), "the locked slot shows its price");
-            game.Click("m_unlockSlotButton");
+            game.Click("RightArrow");
+            StringAssert.Contains("m_unlockCostText \"50\"", game.Tree("ShipyardUI"), "the locked slot shows its price");
+            game.Click("UnlockSlotButton");
             Assert.IsTrue(game.WaitFor(() => Yard.SlotsOpen == 2));
             Assert.AreEqual(10, PlayerData.Instance.HardCurrency);
 
             game.WaitFor(() => UI.Doors.Instance.IsOpen);
-            game.Click("m_yardRightButton");
-            game.Click("m_yardRightButton");
-            game.Click("m_unlockSlotButton");
+            game.Click("RightArrow");
+            game.Click("RightArrow");
+            game.Click("UnlockSlotButton");
             Assert.IsTrue(game.WaitFor(() => UnityEngine.Object.FindObjectOfType<UI.Popup.NotEnoughHardPopup>() != null));
             Assert.AreEqual(2, Yard.SlotsOpen);
         }

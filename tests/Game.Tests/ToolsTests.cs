@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using Data;
 using IntegrationTests;
-using IntegrationTests.Scenarios.Tutorial;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.UI;
@@ -86,7 +85,7 @@ namespace Game.Tests
             game.Click("Yes"); // the recording warning
             Assert.IsTrue(Settings.RecordingEnabled);
 
-            game.Click("m_shipyardButton");
+            game.Click("Shipyard");
             game.Click("BattleButton");
             Assert.IsTrue(game.WaitForScene(SceneName.RerollScene));
             game.Host.Step(5);
@@ -97,36 +96,26 @@ namespace Game.Tests
             Assert.AreEqual(0, PlayerPrefs.GetInt("CheckRecordingId"), "recording stopped with the result");
         }
 
+        /// <summary>
+        /// J33: the runner's first line, started on the intro screen, plays the first-time flow through the
+        /// host's objects: taps, drags onto the ship's cells, typing the name, waits.
+        /// </summary>
         [Test]
-        public void TestRunner_ListsTheScenarios_AndRunsABattleFromItsLine()
+        public void TestRunner_ListsTheScenarios_AndItsFirstLinePlaysTheFirstTimeFlowFromTheIntro()
         {
-            using var game = BattleTests.Start(blueprint: "Hawk", design: "enemy3_hawk");
+            using var game = GameSession.Start();
+            Assert.IsTrue(game.WaitForScene(SceneName.IntroScene));
             game.Click("TestRunner");
             var lines = Object.FindObjectsOfType<InGameTestLine>().Select(l => l.GetComponentInChildren<Text>().text);
             CollectionAssert.AreEquivalent(new[] { "TutorialScenario", "RunSingleBattle", "RunBattles(5)" }, lines);
 
-            var line = Object.FindObjectsOfType<InGameTestLine>().First(l => l.GetComponentInChildren<Text>().text == "RunSingleBattle");
+            var line = Object.FindObjectsOfType<InGameTestLine>().First(l => l.GetComponentInChildren<Text>().text == "TutorialScenario");
             Host.TextConsole.Click(line.GetComponentInChildren<Button>().gameObject);
-            Assert.IsTrue(game.WaitFor(() => game.Tree("TestLog").Contains("RunSingleBattle completed!"), 90));
-            var log = game.Tree("TestLog");
-            StringAssert.Contains("RunSingleBattle started!", log);
-            StringAssert.DoesNotContain("threw an exception", log);
-            Assert.AreEqual(nameof(SceneName.PlayerMenu), GameSession.Scene, "the battle was fought and left");
-        }
-
-        [Test]
-        public void TestExecutor_RunsTheNamePromptScenario_ByClicksAndTyping()
-        {
-            using var game = GameSession.Start();
-            TutorialTests.NewPlayerAtNamePrompt(game);
-            PlayerPrefs.SetString("device", "bot#TestAce");
-
-            string result = null;
-            CoroutineRunner.Run(TestExecutor.Create().Append(new NamePromptScenario()).Execute(() => result ??= "pass", e => result = e.Message), "Scenario");
-            Assert.IsTrue(game.WaitFor(() => result != null, 10));
-            Assert.AreEqual("pass", result);
-            Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
-            Assert.AreEqual("bot#TestAce", PlayerData.Instance.Nickname);
+            Assert.IsTrue(game.WaitFor(() => game.Tree("TestLog").Contains("TutorialScenario completed!"), 120));
+            StringAssert.DoesNotContain("threw an exception", game.Tree("TestLog"));
+            Assert.AreEqual(FlowState.AllDone, FirstTimeFlow.Instance.GetCurrentState(), "the flow is done");
+            Assert.AreEqual(2, Object.FindObjectOfType<Shipyard>().SlotsOpen, "the yard's slot is bought");
+            StringAssert.StartsWith("bot#", PlayerData.Instance.Nickname, "the name prompt took the bot's name");
         }
     }
 }

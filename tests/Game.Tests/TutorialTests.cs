@@ -88,17 +88,24 @@ namespace Game.Tests
 
         /// <summary>
         /// The built ship accepted, which leads on to the given tutorial battle, then that battle from
-        /// the yard's battle button to the result's OK, back in the menu.
+        /// the yard's battle button to the result's OK (after the ship that a new level unlocks), back in the menu.
         /// </summary>
-        private static void AcceptAndBattle(GameSession game, FlowState battle, string message, SceneName then = SceneName.PlayerMenu)
+        private static void AcceptAndBattle(GameSession game, FlowState battle, string message, SceneName then = SceneName.PlayerMenu, string unlocked = null)
         {
             TapPopups(game);
-            game.Click("_acceptButton");
+            game.Click("Accept");
             Assert.IsTrue(game.WaitFor(() => State == battle, 5), message);
             TapPopups(game);
             game.Click("BattleButton");
             Assert.IsTrue(game.WaitForScene(SceneName.BattleScene), "a battle against the flow's enemy");
-            Assert.IsTrue(game.WaitFor(() => BattleResultPopup.isReadyToEscapeWindow, 60), "the battle ends and its result shows");
+            Assert.IsTrue(game.WaitFor(() => BattleResultPopup.isReadyToEscapeWindow || Object.FindObjectOfType<BlueprintUnlockPopup>() != null, 60), "the battle ends and its result shows");
+            if (unlocked != null)
+            {
+                Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<BlueprintUnlockPopup>() != null), "the new level unlocks a ship");
+                StringAssert.Contains(unlocked, game.Tree("BlueprintUnlockPopup(Clone)"));
+                game.Click("BG/OkButton");
+                Assert.IsTrue(game.WaitFor(() => BattleResultPopup.isReadyToEscapeWindow));
+            }
             game.Host.Step(30);
             game.Click("OkButton");
             Assert.IsTrue(game.WaitForScene(then));
@@ -123,14 +130,16 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
             Assert.AreEqual(FlowState.Buy1, State);
             Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<TutorialPopup>() != null), "the first dialog shows");
-            Assert.IsTrue(game.WaitFor(() => Glow == "_buyShipButton"), "the buy-ship button glows");
+            Assert.IsTrue(game.WaitFor(() => Glow == "SellShipButton"), "the buy-ship button glows");
             TapPopups(game);
-            ShipyardTests.BuyShip(game, ShipClass.Fighter);
+            game.Click("SellShipButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Buy && UI.Doors.Instance.IsOpen), "the one class open at level 1 opens at once");
+            game.Click("BuyButton");
             Assert.IsTrue(game.WaitFor(() => State == FlowState.Build1), "buying the ship leads on to building it");
 
             TapPopups(game);
-            Assert.IsTrue(game.WaitFor(() => game.Tree("Shipyard").Contains("m_editButton [button]"), 5));
-            game.Click("m_editButton");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("ShipyardUI").Contains("EditShipButton [button]"), 5));
+            game.Click("EditShipButton");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("Ballistic1x1") != null, 5));
             TapPopups(game);
             Place(game, "Ballistic1x1", "Cell1_2", 1);
@@ -144,22 +153,22 @@ namespace Game.Tests
                 Host.TextConsole.Drag(game.Host, Host.TextConsole.Find(cell), Host.TextConsole.Find(cell));
             }
             Assert.AreEqual(7, ShipyardUI.Instance.CurrentSlot.Main.GetShipSaveData().Cells.Count, "a tap repeats the armour");
-            AcceptAndBattle(game, FlowState.Battle1, "the built ship leads on to the first battle");
+            AcceptAndBattle(game, FlowState.Battle1, "the built ship leads on to the first battle", unlocked: "Dart");
             Assert.AreEqual(FlowState.Tech1, State, "the battle leads on to the tech tree");
             TapPopups(game);
-            game.Click("m_techTreeButton");
+            game.Click("Research");
             TapPopups(game);
             Assert.IsTrue(game.WaitFor(() => GameObject.Find("TechTreeButtonBallistic1x2") != null));
-            game.Click("TechTreeButtonBallistic1x2/_button");
+            game.Click("TechTreeButtonBallistic1x2");
             Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<ModuleInfoPopup>() != null));
-            game.Click("_buyButton");
+            game.Click("BuyButton");
             Assert.IsTrue(game.WaitFor(() => State == FlowState.Build2), "the unlocked tech leads on to the second build");
             Assert.IsTrue(game.WaitFor(() => game.Tree("TechTreeButtonBallistic1x2").Contains("_actionText \"Upgrade\"")), "the tech shows as bought");
             TapPopups(game);
-            game.Click("m_shipyardButton");
+            game.Click("Shipyard");
             TapPopups(game);
-            Assert.IsTrue(game.WaitFor(() => game.Tree("Shipyard").Contains("m_editButton [button]"), 5));
-            game.Click("m_editButton");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("ShipyardUI").Contains("EditShipButton [button]"), 5));
+            game.Click("EditShipButton");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("_containerRectTransform/Ballistic1x2") != null, 5));
             TapPopups(game);
             Host.TextConsole.Drag(game.Host, Host.TextConsole.Find("_containerRectTransform/Ballistic1x2"), Host.TextConsole.Find("Cell1_2"));
@@ -167,24 +176,21 @@ namespace Game.Tests
             AcceptAndBattle(game, FlowState.Battle2, "the rebuilt ship leads on to the second battle");
             Assert.AreEqual(FlowState.Buy2, State, "the second battle leads on to buying a second ship");
             TapPopups(game);
-            game.Click("_buyShipButton");
-            game.Click("CategoryFighter/_button");
+            game.Click("SellShipButton");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Buy && UI.Doors.Instance.IsOpen));
-            TapPopups(game);
-            game.Click("m_buyRightButton");
             game.Host.Step(30);
             TapPopups(game);
-            StringAssert.Contains("Dart", game.Tree("m_shipInfoPanel"));
-            game.Click("_buyButton");
+            StringAssert.Contains("Dart", game.Tree("m_shipInfoPanel"), "the buy tab opens on the ship that the new level unlocked");
+            game.Click("BuyButton");
             Assert.IsTrue(game.WaitFor(() => State == FlowState.Build3), "buying the second ship leads on to building it");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance != null && ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard && UI.Doors.Instance.IsOpen, 10));
             TapPopups(game);
-            game.Click("m_editButton");
+            game.Click("EditShipButton");
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode && GameObject.Find("_containerRectTransform/Ballistic1x1") != null, 5));
             TapPopups(game);
             game.Click("_containerRectTransform/Ballistic1x1"); // the guided tap on a module shows its info
             Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<ModuleInfoPopup>() != null, 5));
-            game.Click("ModuleInfoPopup(Clone)/Close");
+            game.Click("CloseButton");
             game.Host.Step(30);
             foreach (var (module, cell) in new[] { ("Ballistic1x1", "Cell1_2"), ("Ballistic1x1", "Cell1_3"), ("Ballistic1x1", "Cell1_4"), ("Ballistic1x1", "Cell2_2"),
                          ("Ballistic1x1", "Cell2_3"), ("Ballistic1x1", "Cell2_4"), ("Reactor1x1", "Cell1_1"), ("Reactor1x1", "Cell2_1"),
@@ -212,19 +218,19 @@ namespace Game.Tests
             TapPopups(game);
             var yard = ShipyardUI.Instance;
             Assert.AreEqual("Dart", yard.GetShip(0).Blueprint.name);
-            Assert.IsFalse(game.Tree("Shipyard").Contains("BattleButton [button]"), "only the slots are open to the player");
+            Assert.IsFalse(game.Tree("ShipyardUI").Contains("BattleButton [button]"), "only the slots are open to the player");
             Assert.IsFalse(game.Tree("PlayerMenu").Contains("  m_menuBar"), "the menu bar is hidden");
-            Assert.AreEqual("m_yardRightButton", Glow);
-            game.Click("m_yardRightButton");
-            Assert.AreEqual("m_unlockSlotButton", Glow);
+            Assert.AreEqual("RightArrow", Glow);
+            game.Click("RightArrow");
+            Assert.AreEqual("UnlockSlotButton", Glow);
             Assert.AreEqual(1, yard.CurrentSlotIndex);
             Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<TutorialPopup>() != null), "the slot dialog shows");
             TapPopups(game);
-            var shipyard = game.Tree("Shipyard");
-            StringAssert.Contains("m_yardLeftButton [button, off]", shipyard);
-            StringAssert.Contains("m_yardRightButton [button, off]", shipyard);
+            var shipyard = game.Tree("ShipyardUI");
+            StringAssert.Contains("LeftArrow [button, off]", shipyard);
+            StringAssert.Contains("RightArrow [button, off]", shipyard);
             StringAssert.Contains("m_unlockCostText \"50\"", shipyard);
-            game.Click("m_unlockSlotButton");
+            game.Click("UnlockSlotButton");
             Assert.IsTrue(game.WaitFor(() => State == FlowState.AllDone && yard == null && ShipyardUI.Instance != null && UI.Doors.Instance.IsOpen, 10),
                 "the bought slot leads through AlmostDone to AllDone");
             TapPopups(game);
@@ -232,7 +238,7 @@ namespace Game.Tests
             Assert.IsFalse(FirstTimeFlow.Instance.fakeStatistics, "the real values show from now on");
             var menu = game.Tree();
             StringAssert.Contains("  m_menuBar", menu);
-            foreach (var button in new[] { "m_shipyardButton", "m_techTreeButton", "m_socialButton", "m_optionsButton", "m_ffaButton", "_shopButton", "BattleButton" })
+            foreach (var button in new[] { "Shipyard", "Research", "m_socialButton", "m_optionsButton", "m_ffaButton", "_shopButton", "BattleButton" })
             {
                 StringAssert.Contains(button + " [button]", menu, "the full menu: " + button);
             }
@@ -311,7 +317,7 @@ namespace Game.Tests
         {
             using var game = GameSession.StartVeteran(soft: 5000);
             BattleTests.ClosePopups(game);
-            game.Click("m_techTreeButton");
+            game.Click("Research");
             Assert.IsTrue(Says(game, "Your modules can now be upgraded, commander!"), "the tutorial's dialog");
             Host.TextConsole.Click(Shown<TutorialDialogPopup>().gameObject);
             Assert.IsTrue(Says(game, "Open a researched module to upgrade its parameters."));
@@ -332,7 +338,7 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
             CollectionAssert.Contains(PlayerData.Instance.TutorialData.CompletedTutorials, "UpgradeParametersTutorial", "the server keeps it done");
             BattleTests.ClosePopups(game);
-            game.Click("m_techTreeButton");
+            game.Click("Research");
             game.Host.Step(30);
             Assert.IsNull(Shown<TutorialDialogPopup>(), "it does not run again");
             Assert.AreEqual(7000, PlayerData.Instance.SoftCurrency);
