@@ -1,8 +1,8 @@
 public enum ParameterUpgradeState
 {
+    UpgradesNotExists,
     Available,
     Locked,
     Unavailable,
     Upgraded,
-    UpgradesNotExists,
 }

@@ -449,10 +449,6 @@ namespace UI
 				{
 					EventManager.Attach<ShipUploadCompleteEvent>(OnShipUploadComplete);
 					_shipyard.UploadBuild(slot.Index, CurrentBuildIndex, ship.IsBattleReady(), newBuild);
-					if(fromAnotherBuild)
-					{
-						_shipyard.ChangeBuildIndexOnServer(slot.Index, CurrentBuildIndex, ship.IsBattleReady());
-					}
 					_popupManager.ShowLoadPopup();
 				}
 				else

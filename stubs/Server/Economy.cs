@@ -314,7 +314,8 @@ namespace GameServer
                 {
                     continue;
                 }
-                if (state.State == StarterPackState.Available && cond.AvailableTime > 0 && now >= state.Start + cond.AvailableTime)
+                // Falls due by the client's clock, which runs up to a second ahead and asks at the end by that clock.
+                if (state.State == StarterPackState.Available && cond.AvailableTime > 0 && now + 1 >= state.Start + cond.AvailableTime)
                 {
                     state.State = StarterPackState.Unavailable;
                 }
@@ -446,10 +447,13 @@ namespace GameServer
                 p.Hard += (int)pack.Hard;
                 p.Chips += (int)pack.Chips;
                 p.GoldChips += (int)pack.GoldChips;
+                // A module's parameter pays its next upgrade step, as the slot number and the scanner energy pay their prices.
                 if (!string.IsNullOrEmpty(pack.ModuleId) && pack.ParameterId != Data.Modules.ModuleParameterType.None)
                 {
-                    var data = Rules.ModuleData(p, pack.ModuleId);
-                    SetParameterLevel(data, pack.ParameterId, ParameterLevel(data, pack.ParameterId) + 1);
+                    var step = NextStepResources(p, pack.ModuleId, pack.ParameterId);
+                    p.Soft += step.soft;
+                    p.Chips += step.chips;
+                    p.Hard += step.hard;
                 }
                 foreach (var coordinates in pack.GalaxyCoordinates ?? new List<string>())
                 {

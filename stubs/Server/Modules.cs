@@ -145,14 +145,7 @@ namespace GameServer
                 boosters.Add(boosterSettings);
             }
 
-            // As the client prices it (ModuleParameter.LevelWithModule): the curves' points start at the first step, 0.
-            var withModule = level + upgrade.GetLevelsCountSumBeforeLevel(data.Level);
-            var soft = Boosted(upgrade.SoftCost?.Calculate(withModule) ?? 0, boosters, BoosterType.ModuleParameterUpgradeSoftPrice);
-            var chips = Boosted(upgrade.ChipsCost?.Calculate(withModule) ?? 0, boosters, BoosterType.ModuleParameterUpgradeChipsPrice);
-            var hard = (int)Math.Round(upgrade.HardCost?.Calculate(withModule) ?? 0, MidpointRounding.AwayFromZero);
-            var chance = upgrade.Probability == null || upgrade.Probability.IsDefault
-                ? 100
-                : Boosted(upgrade.Probability.Calculate(withModule), boosters, BoosterType.ModuleUpgradeProbability);
+            var (soft, chips, hard, chance) = StepPrice(upgrade, level, data.Level, boosters);
             if (p.Hard < hard || p.Chips < chips)
             {
                 throw Reject("not enough currency");
@@ -169,6 +162,32 @@ namespace GameServer
                 SetParameterLevel(data, type, level + 1);
             }
             return Json(new { s = p.Soft, h = p.Hard, c = p.Chips, g = p.GoldChips, md = p.Modules, bd = p.Boosters, u = upgraded });
+        }
+
+        // A parameter's next step (its level within the module's level) as the client prices it
+        // (ModuleParameter.LevelWithModule): the curves' points start at the first step, 0.
+        private static (int soft, int chips, int hard, int chance) StepPrice(UpgradeSettings upgrade, int level, int moduleLevel, List<BoosterSettings> boosters)
+        {
+            var withModule = level + upgrade.GetLevelsCountSumBeforeLevel(moduleLevel);
+            var soft = Boosted(upgrade.SoftCost?.Calculate(withModule) ?? 0, boosters, BoosterType.ModuleParameterUpgradeSoftPrice);
+            var chips = Boosted(upgrade.ChipsCost?.Calculate(withModule) ?? 0, boosters, BoosterType.ModuleParameterUpgradeChipsPrice);
+            var hard = (int)Math.Round(upgrade.HardCost?.Calculate(withModule) ?? 0, MidpointRounding.AwayFromZero);
+            var chance = upgrade.Probability == null || upgrade.Probability.IsDefault
+                ? 100
+                : Boosted(upgrade.Probability.Calculate(withModule), boosters, BoosterType.ModuleUpgradeProbability);
+            return (soft, chips, hard, chance);
+        }
+
+        // The resources that a module parameter's next step costs, which a tutorial pack pays.
+        private (int soft, int chips, int hard) NextStepResources(PlayerState p, string id, ModuleParameterType type)
+        {
+            if (!Rules.Module(id).Parameters.TryGetValue((int)type, out var settings) || !Upgradable(settings))
+            {
+                return (0, 0, 0);
+            }
+            var data = p.Modules.Modules.FirstOrDefault(m => m.ModuleId == id) ?? new ModuleData { ModuleId = id, Level = 1 };
+            var (soft, chips, hard, _) = StepPrice(settings.Upgrade, ParameterLevel(data, type), data.Level, new List<BoosterSettings>());
+            return (soft, chips, hard);
         }
 
         private static void SetParameterLevel(ModuleData data, ModuleParameterType type, int level)

@@ -149,7 +149,9 @@ namespace GameServer
             {
                 build.Supports = saved.Supports;
             }
+            // The uploaded build becomes the active one (BuildUi sends ChangeActiveBuild only when no upload is needed).
             s.Data.Builds[index] = build;
+            s.Data.BuildIndex = index;
             s.Data.playerName = p.Nickname;
             s.BattleReady = c.Flag("battleReady");
             return "ok";

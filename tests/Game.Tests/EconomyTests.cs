@@ -174,8 +174,10 @@ namespace Game.Tests
         {
             // The server's own config gives the offer 3 seconds instead of 48 hours.
             using var game = FromOfferLink(g => g.Host.Server.Rules.C.SpecialOffersSettings.Offers[0].Conditions.AvailableTime = 3);
+            BattleTests.ClosePopups(game);
             Open<UI.Popup.SpecialOfferPopup>(game, "SpecialOfferButton");
             Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<UI.Popup.SpecialOfferPopup>() == null), "the popup closes when the time is up");
+            Assert.IsFalse(game.WaitFor(() => Object.FindObjectOfType<UI.Popup.SpecialOfferPopup>() != null, 3), "and does not open again");
             StringAssert.DoesNotContain("SpecialOfferButton", game.Tree("PlayerMenu"), "the offer leaves the menu");
         }
 

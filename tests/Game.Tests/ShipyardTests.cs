@@ -131,7 +131,7 @@ namespace Game.Tests
 
             var changed = false;
             EventManager.Attach<ShipUploadCompleteEvent>(e => changed = e.BuildIndex == 1);
-            game.Click("Accept"); // accepted on another build: ChangeActiveBuild
+            game.Click("Accept"); // accepted on another build: the uploaded build becomes the active one
             Assert.IsTrue(game.WaitFor(() => changed && ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard));
             game.Restart();
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
@@ -183,11 +183,22 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.SoftCurrency == 99260), "the second step's 550 less 20% (its chance is below 100)");
             Assert.IsFalse(PlayerData.Instance.Boosters.Boosters.Any(b => b.Id == "booster_credits" && b.Count > 0), "the booster is spent");
 
-            // Every parameter at its cap: the module itself can be upgraded.
+            // Every parameter at its cap: the module itself can be upgraded, also where the module has fewer
+            // parameters than the popup has panels (Laser1x1 has two).
+            Unlock(game, "Laser1x1");
+            game.Cheat(CheatType.UpgradeModuleParameters, 0, "Laser1x1");
             game.Cheat(CheatType.UpgradeModuleParameters, 0, "Ballistic1x1");
             game.Restart();
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
             game.Click("Research");
+            TapTech(game, "Laser1x1");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("ModuleUpgradesPopup(Clone)").Contains("_upgradeModuleButton [")));
+            Assert.IsFalse(game.WaitFor(() => Popup<UI.Popup.ModuleInfoPopup>() != null, 1), "a tap is no long press");
+            game.Click("ModuleUpgradesPopup(Clone)/_backButton");
+            Assert.IsTrue(game.WaitFor(() => Popup<UI.ModuleParameterUpgrade.ModuleUpgradesPopup>() == null));
+            TapTech(game, "Laser1x1");
+            Assert.IsTrue(game.WaitFor(() => Popup<UI.ModuleParameterUpgrade.ModuleUpgradesPopup>() != null, 3), "a later tap opens it again");
+            game.Click("ModuleUpgradesPopup(Clone)/_backButton");
             TapTech(game, "Ballistic1x1");
             Assert.IsTrue(game.WaitFor(() => game.Tree("ModuleUpgradesPopup(Clone)").Contains("_upgradeModuleButton [")));
             game.Click("_upgradeModuleButton");

@@ -213,8 +213,9 @@ namespace Game.Tests
             Assert.AreEqual(FlowState.AfterFlow, State, "the flow resumes where it was");
 
             // AfterFlow: the Dart took the Drone's place in the one free slot (the buy tab buys into the
-            // shown slot); the arrow leads to the locked slot 1, where the second dialog shows, the
-            // arrows lock, and the unlock button (50) is the way on.
+            // shown slot); the first dialog says to tap the arrow, which leads to the locked slot 1, where the
+            // second dialog shows, the arrows lock, and the unlock button (50) is the way on.
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<TutorialPopup>() != null && game.Tree("TutorialPopup(Clone)").Contains("Tap the arrow")));
             TapPopups(game);
             var yard = ShipyardUI.Instance;
             Assert.AreEqual("Dart", yard.GetShip(0).Blueprint.name);
@@ -309,8 +310,8 @@ namespace Game.Tests
         /// J31, a situational tutorial: a veteran (level 3, may upgrade modules) opens the tech tab;
         /// the module-upgrades tutorial tells the server (CompleteTutorial), speaks, highlights the
         /// tutorial module's tech, and its last step grants the "ModuleUpgrades" pack
-        /// (GrantTutorialResources: 2000 credits shown in a gain popup and in the bar, 10 chips, a
-        /// booster). After a restart it does not run again.
+        /// (GrantTutorialResources: 2000 credits and 10 chips, a booster, and the price of Ballistic1x1's next
+        /// damage step, the credits shown in a gain popup and in the bar). After a restart it does not run again.
         /// </summary>
         [Test]
         public void ModuleUpgradesTutorial_OnTheTechTab_GrantsItsPackOnTheLastStep_AndStaysDone()
@@ -326,13 +327,12 @@ namespace Game.Tests
             Host.TextConsole.Click(Shown<TutorialDialogPopup>().gameObject);
 
             Assert.IsTrue(game.WaitFor(() => Shown<SoftCurrencyGainPopup>() != null), "the pack's credits are shown");
-            StringAssert.Contains("2.000", game.Tree("SoftCurrencyGainPopup(Clone)"));
-            Assert.IsTrue(game.WaitFor(() => Shown<SoftCurrencyGainPopup>() == null && game.Tree("CurrencyBar").Contains("m_softText \"7.000\""), 10), "the bar shows the credits");
+            StringAssert.Contains("2.200", game.Tree("SoftCurrencyGainPopup(Clone)"), "2000 and the price of Ballistic1x1's first damage step");
+            Assert.IsTrue(game.WaitFor(() => Shown<SoftCurrencyGainPopup>() == null && game.Tree("CurrencyBar").Contains("m_softText \"7.200\""), 10), "the bar shows the credits");
             Assert.IsNull(Shown<Tutorial.TutorialHighlight>());
-            Assert.AreEqual(10, PlayerData.Instance.Chips);
+            Assert.AreEqual(11, PlayerData.Instance.Chips, "10 and the step's chip");
             CollectionAssert.Contains(PlayerData.Instance.TutorialData.ResourcePacks, "ModuleUpgrades");
-            Assert.IsTrue(game.WaitFor(() => PlayerData.Instance.ModulesData.Modules.Any(m => m.ModuleId == "Ballistic1x1" && m.Parameters.Any(x => x.Level == 1)), 5),
-                "the pack's parameter level, at once");
+            Assert.IsFalse(PlayerData.Instance.ModulesData.Modules.Any(m => m.Parameters.Any(x => x.Level > 0)), "the step is paid for, not taken");
 
             game.Restart();
             Assert.IsTrue(game.WaitForScene(SceneName.PlayerMenu));
@@ -341,7 +341,7 @@ namespace Game.Tests
             game.Click("Research");
             game.Host.Step(30);
             Assert.IsNull(Shown<TutorialDialogPopup>(), "it does not run again");
-            Assert.AreEqual(7000, PlayerData.Instance.SoftCurrency);
+            Assert.AreEqual(7200, PlayerData.Instance.SoftCurrency);
         }
     }
 }

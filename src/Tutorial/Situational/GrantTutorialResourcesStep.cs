@@ -42,8 +42,6 @@ namespace Tutorial.Situational
         /// <param name="hard">Количество выданного твердого ресурса.</param>
         private void OnRequestComplete(int soft, int hard)
         {
-            // A pack may raise a module parameter, which the grant's answer does not carry.
-            _serverManager.Send(new GetModuleDataRequest());
             StartCoroutine(ShowPopupsAndComplete(soft, hard));
         }
         
