@@ -19,14 +19,15 @@ namespace Host
         static partial void ConfigureTutorial(ProjectInstaller installer)
         {
             var flow = Placeholders.Get<FirstTimeFlow>(installer, "_firstTimeFlow");
-            foreach (var (field, name) in new[]
+            // The top, bottom and middle hints don't block; a dialog that the flow waits on covers the screen.
+            foreach (var (field, name, blocking) in new[]
                      {
-                         ("m_popupPrefab", "TutorialPopup"), ("m_topPopupPrefab", "TutorialTopPopup"),
-                         ("m_bottomPopupPrefab", "TutorialBottomPopup"), ("m_middlePopupPrefab", "TutorialMiddlePopup"),
-                         ("m_cigarPopupPrefab", "TutorialCigarPopup"), ("m_cigar2PopupPrefab", "TutorialCigar2Popup"),
+                         ("m_popupPrefab", "TutorialPopup", true), ("m_topPopupPrefab", "TutorialTopPopup", false),
+                         ("m_bottomPopupPrefab", "TutorialBottomPopup", false), ("m_middlePopupPrefab", "TutorialMiddlePopup", false),
+                         ("m_cigarPopupPrefab", "TutorialCigarPopup", true), ("m_cigar2PopupPrefab", "TutorialCigar2Popup", true),
                      })
             {
-                Placeholders.Set(flow, field, TutorialPopupPrefab(name));
+                Placeholders.Set(flow, field, TutorialPopupPrefab(name, blocking));
             }
 
             var manager = Placeholders.Get<TutorialManager>(installer, "_tutorialManager");
@@ -44,7 +45,7 @@ namespace Host
                 })).ToArray());
         }
 
-        private static TutorialPopup TutorialPopupPrefab(string name) =>
+        private static TutorialPopup TutorialPopupPrefab(string name, bool blocking) =>
             Placeholders.Prefab<TutorialPopup>(name: name, setup: popup =>
             {
                 var animator = popup.gameObject.AddComponent<Animator>();
@@ -52,9 +53,8 @@ namespace Host
                 animator.AddState("Hide", 0.4f);
                 Placeholders.Set(popup, "m_animator", animator);
                 popup.gameObject.AddComponent<Image>();
-                if (!name.StartsWith("TutorialTop") && !name.StartsWith("TutorialBottom") && !name.StartsWith("TutorialMiddle"))
+                if (blocking)
                 {
-                    // A dialog that the flow waits on covers the screen; the top, bottom and middle hints don't block.
                     Scenes.Place(popup, Screen.width / 2f, Screen.height / 2f, Screen.width, Screen.height);
                 }
                 popup.gameObject.AddComponent<Button>().onClick.AddPersistentListener(popup, nameof(TutorialPopup.Close));

@@ -190,7 +190,7 @@ namespace Host
             var tabs = Placeholders.Get<ShipyardTabControl>(shipyard, "_shipyardTabControl").transform;
             var yard = shipyard.transform.Find("YardUI");
             Place(UiButton(yard.Find("BottomNav"), "BattleButton"), 1100f, 80f).gameObject.AddComponent<GoToBattleButton>();
-            Placeholders.Create<ClaimWinStreakRewardButton>(yard.transform, name: "WinStreakReward", setup: claim =>
+            Placeholders.Create<ClaimWinStreakRewardButton>(yard, name: "WinStreakReward", setup: claim =>
             {
                 var content = new GameObject("WinStreakContent", typeof(RectTransform));
                 content.transform.SetParent(claim.transform, false);
@@ -259,10 +259,6 @@ namespace Host
             if (button == null || button.GetComponent<PlayerMenuTabButton>() != null)
             {
                 return;
-            }
-            if (button.GetComponent<Image>() == null)
-            {
-                button.targetGraphic = button.gameObject.AddComponent<Image>();
             }
             var tabButton = button.gameObject.AddComponent<PlayerMenuTabButton>();
             Placeholders.Set(tabButton, "_tabs", tab);

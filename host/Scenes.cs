@@ -115,10 +115,10 @@ namespace Host
             }
             var confirm = Button(input.transform.parent, "Confirm", prompt, nameof(NicknamePrompt.TryName));
             // Laid out apart on the screen, so a touch finds each of them.
-            foreach (var (part, x, y) in new Component[] { male, female, input, confirm }.Zip(new[] { (200f, 600f), (400f, 600f), (300f, 400f), (300f, 250f) }, (c, p) => (c, p.Item1, p.Item2)))
-            {
-                Place(part, x, y);
-            }
+            Place(male, 200f, 600f);
+            Place(female, 400f, 600f);
+            Place(input, 300f, 400f);
+            Place(confirm, 300f, 250f);
             return Array.Empty<MonoInstaller>();
 
             // The button is its portrait's image; its fields are set here, not filled with placeholders.
@@ -141,7 +141,11 @@ namespace Host
         {
             if (part.GetComponent<Graphic>() == null)
             {
-                part.gameObject.AddComponent<Image>();
+                var image = part.gameObject.AddComponent<Image>();
+                if (part.GetComponent<Selectable>() is Selectable selectable)
+                {
+                    selectable.targetGraphic = image;
+                }
             }
             part.transform.position = new Vector3(x, y, 0f);
             ((RectTransform)part.transform).sizeDelta = new Vector2(width, height);
