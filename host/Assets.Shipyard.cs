@@ -43,6 +43,11 @@ namespace Host
                 var go = Placeholders.Get<Object>(picked, part) as GameObject ?? Placeholders.Get<Component>(picked, part).gameObject;
                 go.transform.SetParent(Placeholders.Get<GameObject>(picked, "_parameterUpgradeAvailableRoot").transform, false);
             }
+            // A parameter's upgrade (its pay button, boosters and chance) hides while the module itself can level up.
+            foreach (var part in new[] { "_upgradeParameterButton", "_probabilityBoosterButton", "_chipsBoosterButton", "_softBoosterButton", "_probabilityValue" })
+            {
+                Placeholders.Get<Component>(upgrades, part).transform.SetParent(Placeholders.Get<GameObject>(upgrades, "_upgradeParameterInfoRoot").transform, false);
+            }
 
             // The replace prompt's label holds its text's key; the ship's name goes into it.
             Placeholders.Get<Text>(PopupPrefab<ReplacePopup>(installer), "_text").text = "%REPLACE_TEXT%";

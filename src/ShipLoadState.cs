@@ -3,6 +3,7 @@ using System;
 /// <summary>
 /// What a ship has loaded. The atoms are what Ship.LoadData loads or unloads; the presets are the
 /// target states of the screens. Modules live in cells, so every preset with Modules has Cells.
+/// The yard reloads modules, so that leaving the build screen puts back the build's modules.
 /// </summary>
 [Flags]
 public enum ShipLoadState
@@ -21,7 +22,7 @@ public enum ShipLoadState
     SupportCanvas = 1 << 10,
 
     Battle = Blueprint | Graphics | Cells | Modules | Engines,
-    Shipyard = Blueprint | Graphics | SpecialOutline | Cells | Modules | Engines | SupportCanvas,
+    Shipyard = Blueprint | Graphics | SpecialOutline | Cells | Modules | ReloadModules | Engines | SupportCanvas,
     BuildUi = Blueprint | Graphics | Outline | Cells | Modules | SupportCanvas,
     BuildUiReload = BuildUi | ReloadCells | ReloadModules,
     BuyUi = Blueprint | Graphics | Outline | Cells | SpecialCells | SupportCanvas,

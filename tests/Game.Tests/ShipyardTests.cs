@@ -141,6 +141,32 @@ namespace Game.Tests
             Assert.AreEqual(7, slot.Builds[1].Main.Cells.Count);
         }
 
+        [Test]
+        public void J5_CancelAfterABuildSwitch_PutsBackTheActiveBuildsModules()
+        {
+            using var game = StartBuilding();
+            BuildValidDrone(game);
+            game.Click("Accept");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard && UI.Doors.Instance.IsOpen && game.Tree("ShipyardUI").Contains("EditShipButton [button]")));
+            game.Click("EditShipButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode));
+            game.Click("Build2");
+            Assert.IsTrue(game.WaitFor(() => Modules == 0), "build 2 is empty");
+
+            game.Click("_cancelButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard && UI.Doors.Instance.IsOpen));
+            Assert.AreEqual(7, Modules, "the yard shows build 1 again");
+            var uploads = 0;
+            EventManager.Attach<ShipUploadCompleteEvent>(e => uploads++);
+            Assert.IsTrue(game.WaitFor(() => game.Tree("ShipyardUI").Contains("EditShipButton [button]")));
+            game.Click("EditShipButton");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.IsBuildMode));
+            game.Click("Accept");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard));
+            Assert.IsFalse(game.WaitFor(() => uploads > 0, 1), "nothing changed, nothing uploaded");
+            Assert.AreEqual(0, Yard.GetSlotData(0).BuildIndex);
+        }
+
         private static T Popup<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
         private static void TapTech(GameSession game, string module)
@@ -193,6 +219,7 @@ namespace Game.Tests
             game.Click("Research");
             TapTech(game, "Laser1x1");
             Assert.IsTrue(game.WaitFor(() => game.Tree("ModuleUpgradesPopup(Clone)").Contains("_upgradeModuleButton [")));
+            StringAssert.DoesNotContain("_upgradeParameterButton", game.Tree("ModuleUpgradesPopup(Clone)"), "no parameter upgrade beside the module's");
             Assert.IsFalse(game.WaitFor(() => Popup<UI.Popup.ModuleInfoPopup>() != null, 1), "a tap is no long press");
             game.Click("ModuleUpgradesPopup(Clone)/_backButton");
             Assert.IsTrue(game.WaitFor(() => Popup<UI.ModuleParameterUpgrade.ModuleUpgradesPopup>() == null));
