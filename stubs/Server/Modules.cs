@@ -185,7 +185,7 @@ namespace GameServer
             {
                 return (0, 0, 0);
             }
-            var data = p.Modules.Modules.FirstOrDefault(m => m.ModuleId == id) ?? new ModuleData { ModuleId = id, Level = 1 };
+            var data = Rules.ModuleData(p, id);
             var (soft, chips, hard, _) = StepPrice(settings.Upgrade, ParameterLevel(data, type), data.Level, new List<BoosterSettings>());
             return (soft, chips, hard);
         }
