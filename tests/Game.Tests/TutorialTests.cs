@@ -136,7 +136,8 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Buy && UI.Doors.Instance.IsOpen), "the one class open at level 1 opens at once");
             game.Click("BuyButton");
             Assert.IsTrue(game.WaitFor(() => State == FlowState.Build1), "buying the ship leads on to building it");
-
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance != null && ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard && UI.Doors.Instance.IsOpen
+                && Object.FindObjectOfType<TutorialPopup>() != null && Glow == "EditShipButton", 10), "the yard is back, with the next dialog and the edit button glowing");
             TapPopups(game);
             Assert.IsTrue(game.WaitFor(() => game.Tree("ShipyardUI").Contains("EditShipButton [button]"), 5));
             game.Click("EditShipButton");
@@ -166,6 +167,7 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitFor(() => game.Tree("TechTreeButtonBallistic1x2").Contains("_actionText \"Upgrade\"")), "the tech shows as bought");
             TapPopups(game);
             game.Click("Shipyard");
+            Assert.IsTrue(game.WaitFor(() => ShipyardUI.Instance.CurrentTab == ShipyardTabType.Yard && Object.FindObjectOfType<TutorialPopup>() != null && Glow == "EditShipButton", 5));
             TapPopups(game);
             Assert.IsTrue(game.WaitFor(() => game.Tree("ShipyardUI").Contains("EditShipButton [button]"), 5));
             game.Click("EditShipButton");
