@@ -128,6 +128,6 @@ public class AffectedArea : MonoBehaviour
 
     private float GetEnemyAngle()
     {
-        return 90 - Mathf.Rad2Deg * Mathf.Atan2(transform.forward.z, transform.forward.y);
+        return 90 - Mathf.Rad2Deg * Mathf.Atan2(transform.forward.z, transform.forward.x);
     }
 }
