@@ -106,6 +106,7 @@ namespace Audio
             if (_musicSource != null)
             {
                 StartCoroutine(FadeMusicOut(_musicSource));
+                _musicSource = null;
             }
         }
 
@@ -161,7 +162,7 @@ namespace Audio
         {
             if (_musicSource != null)
             {
-                while (_musicSource.volume > 0)
+                while (_musicSource != null && _musicSource.volume > 0)
                 {
                     _musicSource.volume -= Time.deltaTime;
                     yield return null;
@@ -183,6 +184,11 @@ namespace Audio
             while (_musicSource == null)
             {
                 _musicSource = Play(Channel.Music, clips);
+                if (_musicSource == null)
+                {
+                    yield return null;
+                    continue;
+                }
                 // Music gets priority 0, the highest Unity priority, so it is not culled before
                 // effects.
                 _musicSource.priority = GetChannelPriority(Channel.Music);
@@ -191,7 +197,7 @@ namespace Audio
                 yield return null;
             }
 
-            while (true)
+            while (_musicSource != null)
             {
                 _musicSource.volume += Time.deltaTime;
 
@@ -229,7 +235,7 @@ namespace Audio
         }
 
         /// <summary>
-        /// Stops the source once volume reaches zero; the source stays assigned to _musicSource.
+        /// Stops the source once volume reaches zero; StopMusic has already released it from _musicSource.
         /// </summary>
         private IEnumerator FadeMusicOut(AudioSource source)
         {
