@@ -192,6 +192,10 @@ public class BlueprintUIHandler : MonoBehaviour
 			}
 		}
 
+		// With no filled cells there are no bounds to trim to, so the grid is left as is.
+		if(xMin > xMax)
+			return;
+
 		var savedGridCopy = m_editGrid.grid;
 		var savedModsCopy = m_editGrid.modGrid;
 		int currentHeight = m_editGrid.height;
