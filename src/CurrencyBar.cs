@@ -143,11 +143,12 @@ public class CurrencyBar : MonoBehaviour
     {
         if (_firstTimeFlow.IsAfterFlow())
         {
+            m_shopButton.interactable = true;
             m_shopIcon.sprite = m_shopIconNormal;
         }
         else
         {
-            // Nothing here sets interactable back to true once the flow is passed.
+            // The branch above sets interactable back to true once the flow is passed.
             m_shopButton.interactable = false;
             m_shopIcon.sprite = m_shopIconDisabled;
         }
