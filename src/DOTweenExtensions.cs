@@ -42,6 +42,9 @@ public static class DOTweenExtensions
 
 	public static void FlashText(this Text text, Color color, Vector3 scale)
 	{
+		DOTween.Kill(text, true);
+		DOTween.Kill(text.transform, true);
+
 		text.DOColor(color, 0.5f)
 						 .SetEase(Ease.InOutSine)
 						 .SetLoops(2, LoopType.Yoyo)
