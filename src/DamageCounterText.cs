@@ -4,6 +4,7 @@ public class DamageCounterText : MonoBehaviour
 {
 	Vector2 m_direction;
 	float m_speed;
+	Vector3 m_scale;
 	// Use this for initialization
 	void Start ()
 	{
@@ -12,6 +13,7 @@ public class DamageCounterText : MonoBehaviour
 		m_speed = Random.Range(5f,15f);
 		// Removed after one second wherever it has drifted.
 		Destroy(gameObject, 1f);
+		m_scale = transform.localScale;
 		transform.localScale = new Vector3(0,0,0);
 	}
 	
@@ -22,5 +24,6 @@ public class DamageCounterText : MonoBehaviour
 		ppp.x += m_direction.x * Time.deltaTime * m_speed;
 		ppp.y += m_direction.y * Time.deltaTime * m_speed;
 		transform.position = ppp;
+		transform.localScale = m_scale;
 	}
 }
