@@ -78,9 +78,6 @@ namespace Data.Modules
                 return 0;
             }
 
-            // Clamps to the highest configured level.
-            moduleLevel = Math.Min(SettingsForModuleLevels.Max(x => x.ModuleLevel), moduleLevel);
-
             // Adds a zero-count entry just below the required level so the first counted span
             // starts there.
             if (RequiredModuleLevel > 1)
@@ -176,7 +173,7 @@ namespace Data.Modules
             {
                 var dif = Math.Abs(settingsForModuleLevel.ModuleLevel - moduleLevel);
                 if (minDif < dif ||
-                    result?.ModuleLevel >= settingsForModuleLevel.ModuleLevel)
+                    (minDif == dif && result?.ModuleLevel >= settingsForModuleLevel.ModuleLevel))
                 {
                     continue;
                 }
