@@ -78,9 +78,9 @@ public class DemonstrativeFlight : MonoBehaviour
                                .Join(backgroundSequence)
                                .AppendCallback(() =>
                                 {
-                                    // Stop clears _mainSequence once the flight ends, so a later
+                                    // _mainSequence is cleared once the flight ends, so a later
                                     // Stop or OnDestroy does nothing.
-                                    Stop();
+                                    _mainSequence = null;
                                 })
                                .OnComplete(onFlightComplete)
                                .Play();
@@ -99,7 +99,7 @@ public class DemonstrativeFlight : MonoBehaviour
 
         var scale = CalculateScale(shipSize, placement);
 
-        sequnce.Append(transform.DOMove(destination, duration)).Join(_ship.Transform.DOScale(scale, duration));
+        sequnce.Append(shipTransform.DOMove(destination, duration)).Join(_ship.Transform.DOScale(scale, duration));
         return sequnce;
     }
 
