@@ -19,17 +19,19 @@ public class EffectManager : NonPersistentSingleton<EffectManager>
         for (var i = 0; i < m_poolList.Count; i++)
         {
             SetupPool(m_poolList[i]);
+            var key = m_poolList.IndexOf(m_poolList[i]);
+            var target = _pool[key].Count + m_poolCounts[i];
             
             // m_poolCounts must have at least as many entries as m_poolList; entry i is how many
             // copies of prefab i are made up front.
-            while (_pool[i].Count < m_poolCounts[i])
+            while (_pool[key].Count < target)
             {
                 var obj = Instantiate(m_poolList[i]);
                 obj.transform.parent = transform;
                 // Inactive instances are the free ones; Spawn picks the first inactive object it
                 // finds.
                 obj.gameObject.SetActive(false);
-                _pool[i].Add(obj);
+                _pool[key].Add(obj);
             }
         }
     }
