@@ -49,6 +49,8 @@ public class EnergyShield : DestryoableObject
     [SerializeField] private Sprite _buildSprite;
 
     private Material _material;
+    private Sprite _battleSprite;
+    private Color _battleColor;
 
     private Collider2D _collider;
     private SpriteRenderer _renderer;
@@ -73,6 +75,8 @@ public class EnergyShield : DestryoableObject
         // shares the asset.
         _renderer.material = Instantiate(_renderer.material);
         _material = _renderer.material;
+        _battleSprite = _renderer.sprite;
+        _battleColor = _renderer.color;
     }
 
     private void Update()
@@ -273,6 +277,10 @@ public class EnergyShield : DestryoableObject
     public void StartBattle()
     {
         _battleStarted = true;
+
+        _renderer.sprite = _battleSprite;
+        _renderer.material = _material;
+        _renderer.color = _battleColor;
 
         // Sets all points to zero amount so the flash state starts clear when the battle begins.
         Flash(0f);
