@@ -86,7 +86,7 @@ public static class EnumExtension
 			for(var i = 0; i < remaining.Count; ++i)
 			{
 				// Check if the value has flags enabled
-				if (remaining.Any(x => !x.Equals(remaining[i]) && remaining[i].HasFlag(x)))
+				if (remaining.Any(x => !x.Equals(remaining[i]) && !x.Equals(default(T)) && remaining[i].HasFlag(x)))
 				{
 					// The value is aliased by a flag
 					remaining.RemoveAt(i--);
