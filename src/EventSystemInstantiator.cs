@@ -22,6 +22,12 @@ public static class EventSystemInstantiator
 	{
 		var eventSystem = Instantiate(Substitute, force);
 
+		if (eventSystem == null)
+		{
+			var existing = Object.FindObjectOfType<EventSystem>();
+			return existing != null ? existing.GetComponentInChildren<IInput>(true) : null;
+		}
+
 		return eventSystem.GetComponentInChildren<IInput>(true);
 	}
 
@@ -34,7 +40,7 @@ public static class EventSystemInstantiator
 
 	/// <summary>
 	/// Returns null when an EventSystem exists and force is false, so callers reading components
-	/// off the result fail in that case.
+	/// off the result must handle that case.
 	/// </summary>
 	private static GameObject Instantiate(string name, bool force)
 	{
