@@ -85,7 +85,7 @@ namespace Extensions
         {
             var magnitude = Math.Abs(input);
             if (magnitude < min) return 0;
-            if (magnitude > max) return 1;
+            if (magnitude > max) return Math.Sign(input);
             return input;
         }
 
@@ -94,9 +94,8 @@ namespace Extensions
         {
             var magnitude = input.sqrMagnitude;
             if (magnitude < min) return new Vector2(0, 0);
-            // Above max this scales the unit direction by the squared length, so a length-2 input
-            // returns length 4.
-            if (magnitude > max) return input.normalized * magnitude;
+            // Above max this returns the unit vector, clamping length to 1.
+            if (magnitude > max) return input.normalized;
             return input;
         }
 
