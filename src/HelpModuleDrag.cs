@@ -50,6 +50,7 @@ public class HelpModuleDrag : NonPersistentSingleton<HelpModuleDrag>
         _sequence.SafeKill();
 
         _scaling = true;
+        _dragging = false;
         gameObject.SetActive(true);
         _image.color = new Color(1f, 1f, 1f, 1f);
         _transform.localScale = Vector3.one;
