@@ -54,12 +54,12 @@ namespace IntegrationTests.Finders
             else
             {
                 // GameObject.Find returns only active objects; the wildcard search is used only
-                // when the mask holds "*" and the plain lookup failed.
+                // when the plain lookup failed and the mask holds "*" or inactive objects are allowed.
                 result = GameObject.Find(Mask);
 
-                if (result == null && Mask.Contains("*"))
+                if (result == null && (Mask.Contains("*") || includeInactive))
                 {
-                    result = FindByMask(Mask);
+                    result = FindByMask(Mask, includeInactive);
                 }
 
                 if (_assert)

@@ -44,9 +44,8 @@ namespace IntegrationTests.Finders
             }
             else
             {
-                // The path lookup passes no includeInactive value, so this route ignores the
-                // caller's flag.
-                var gameObject = _gameObjectFinder.Find(this);
+                // The path lookup passes the caller's includeInactive on.
+                var gameObject = _gameObjectFinder.Find(this, 0, includeInactive);
                 Assert.IsTrue(gameObject != null, LocalAssertMessage($"GameObject for {typeof(T).GetRealTypeName()} not found"));
                 result = gameObject.GetComponent<T>();
                 Assert.IsTrue(result != null, LocalAssertMessage($"{typeof(T).GetRealTypeName()} not found on {gameObject.GetHierarchy()}"));
