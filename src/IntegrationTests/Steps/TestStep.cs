@@ -148,14 +148,15 @@ namespace IntegrationTests.Steps
             // Injection runs first, so SetUp and sub-steps can use PlayerData, PopupManager and
             // the other injected fields.
             ProjectContext.Instance.Container.Inject(this);
-            SetUp();
             Logger = logger;
             TestInput = testInput;
             Index = currentIndex;
             Parent = parent;
+            var existingSubStepCount = _subSteps.Count;
+            SetUp();
             var index = 0;
             // Only TestStep sub-steps get setup. Plain IEnumerators are left as they are.
-            foreach (var step in _subSteps.Where(x => x is TestStep).Cast<TestStep>())
+            foreach (var step in _subSteps.Take(existingSubStepCount).Where(x => x is TestStep).Cast<TestStep>())
             {
                 step.Setup(this, index++, testInput, logger);
             }
