@@ -15,8 +15,8 @@ namespace IntegrationTests.Steps
 
 		protected override IEnumerator InternalExecute()
 		{
-			var go = GameObject.Find(_path);
-			// GameObject.Find returns only active objects, so an inactive object fails here.
+			var go = FindIncludingInactive(_path);
+			// The lookup also covers inactive scene objects, so the step can wait for their activation.
 			Assert.IsTrue(go != null, LocalAssertMessage("Object '" + _path + "' not found"));
 			while (true)
 			{
@@ -36,5 +36,23 @@ namespace IntegrationTests.Steps
 		}
 
 		protected override string InternalParams => _path;
+
+		private static GameObject FindIncludingInactive(string path)
+		{
+			var go = GameObject.Find(path);
+			if (go != null)
+				return go;
+			foreach (var t in Resources.FindObjectsOfTypeAll<Transform>())
+			{
+				if (!t.gameObject.scene.IsValid())
+					continue;
+				var full = "";
+				for (var p = t; p != null; p = p.parent)
+					full = "/" + p.name + full;
+				if (path.StartsWith("/") ? full == path : full.EndsWith("/" + path))
+					return t.gameObject;
+			}
+			return null;
+		}
 	}
 }
