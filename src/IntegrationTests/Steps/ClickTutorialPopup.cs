@@ -10,7 +10,7 @@ namespace IntegrationTests.Steps
 		{
 			var foundName = Names.FirstOrDefault(x => GameObject.Find(x) != null);
 			// The popup is captured before the tap, so the wait below checks that same object.
-			var tutorial = GameObject.Find(foundName);
+			var tutorial = foundName != null ? GameObject.Find(foundName) : null;
 			yield return AddSubStep(new ClickCenterStep());
             yield return new WaitUntil(() => tutorial == null || !tutorial.activeInHierarchy);
 		}

@@ -8,9 +8,9 @@ namespace IntegrationTests.Steps
     {
         protected override IEnumerator InternalExecute()
         {
-            // Takes the first active name from Names. If none is found, Find(null) is called.
+            // Takes the first active name from Names. If none is found, the popup counts as hidden.
             var foundName = Names.FirstOrDefault(x => GameObject.Find(x) != null);
-            var tutorial = GameObject.Find(foundName);
+            var tutorial = foundName != null ? GameObject.Find(foundName) : null;
             // A destroyed or inactive object both count as hidden.
             yield return new WaitUntil(() => tutorial == null || !tutorial.activeInHierarchy);
         }
