@@ -301,10 +301,10 @@ public static class ListExtensions
 
 	public static bool TryGetValue<T>(this IDictionary<string, object> dict, string key, out T value, T @default = default)
 	{
-		if (dict != null && dict.ContainsKey(key))
+		if (dict != null && dict.ContainsKey(key) && dict[key] != null)
 		{
-			// GetType on a null stored value throws, so null entries are not read through this
-			// method.
+			// Null stored values are skipped, so null entries return false with the default from
+			// this method.
 			if (dict[key].GetType() == typeof(T))
 			{
 				value = (T) dict[key];
@@ -330,7 +330,7 @@ public static class ListExtensions
 
 	public static bool TryGetValue<T>(this IDictionary<string, T> dict, string key, out T value, T @default = default)
 	{
-		if (dict != null && dict.ContainsKey(key))
+		if (dict != null && dict.ContainsKey(key) && dict[key] != null)
 		{
 			if (dict[key].GetType() == typeof(T))
 			{
