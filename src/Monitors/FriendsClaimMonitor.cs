@@ -11,7 +11,7 @@ namespace Monitors
     public class FriendsClaimMonitor : MonoBehaviour
     {
         /// <summary>
-        /// Locked by time or by level; a level lock still starts a countdown from the time fields.
+        /// Locked by time or by level; only a time lock starts a countdown from the time fields.
         /// </summary>
         public static bool ClaimLocked => Singleton<PlayerData>.Instance.ServerTime <
                                           Singleton<PlayerData>.Instance.TimeOfNextRewardForFriends || ClaimLockedByLevel;
@@ -55,11 +55,13 @@ namespace Monitors
                 StopCoroutine(_claimCoroutine);
             }
 
-            // When only the level lock applies this is zero or negative, so the countdown ends
-            // next frame and sends available true while still level locked.
+            // When only the level lock applies this is zero or negative, so no countdown is started.
             long delay = Singleton<PlayerData>.Instance.TimeOfNextRewardForFriends - Singleton<PlayerData>.Instance.ServerTime;
-            _claimCoroutine = ClaimDelayCoroutine(delay);
-            StartCoroutine(_claimCoroutine);
+            if (delay > 0)
+            {
+                _claimCoroutine = ClaimDelayCoroutine(delay);
+                StartCoroutine(_claimCoroutine);
+            }
 
             EventManager.Send(new FriendsClaimAvailableEvent(false));
         }
@@ -67,7 +69,7 @@ namespace Monitors
         private IEnumerator ClaimDelayCoroutine(long delay)
         {
             yield return new WaitForSecondsRealtime(delay);
-            SetClaimLocked(false);
+            SetClaimLocked(ClaimLocked);
         }
     }
 }
