@@ -15,10 +15,10 @@ public class ProjectileCache : NonPersistentSingleton<ProjectileCache>
 
 	public Projectile Spawn(Projectile projectile, Transform parent = null)
 	{
-		// The key is the prefab's index in m_poolList. A prefab missing from the list gets -1, so
-		// all such prefabs share one bucket.
-		int index = m_poolList.IndexOf(projectile);
+		// The key is the prefab's index in m_poolList. A prefab missing from the list is appended
+		// to it, so each prefab gets its own bucket.
 		AssertPool(projectile);
+		int index = m_poolList.IndexOf(projectile);
 		foreach (Projectile item in m_pool[index])
 		{
 			if (!item.gameObject.activeSelf)
@@ -38,6 +38,11 @@ public class ProjectileCache : NonPersistentSingleton<ProjectileCache>
 	private void AssertPool(Projectile projectile)
 	{
 		int index = m_poolList.IndexOf(projectile);
+		if (index < 0)
+		{
+			m_poolList.Add(projectile);
+			index = m_poolList.Count - 1;
+		}
 		if (!m_pool.ContainsKey(index))
 		{
 			m_pool.Add(index, new List<Projectile>());
