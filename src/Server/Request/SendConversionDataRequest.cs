@@ -22,7 +22,7 @@ namespace Server.Request
         {
             // Conversion data is stored only when its status mentions af_status; a null response
             // or status is skipped.
-            if (response?.Status.Contains("af_status") == true)
+            if (response?.Status?.Contains("af_status") == true)
             {
                 _playerData.ConversionData = response;
             }
