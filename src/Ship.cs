@@ -846,6 +846,11 @@ public class Ship : UnityEngine.MonoBehaviour
             Utils.MathUtil.Swap(ref start.x, ref end.x);
             Utils.MathUtil.Swap(ref start.y, ref end.y);
         }
+        else if ((int)start.x < (int)end.x)
+        {
+            // Without the swap the loop visits the start cell itself.
+            results.Clear();
+        }
 
         float dx = end.x - start.x;
         float dy = System.Math.Abs(end.y - start.y);
@@ -856,8 +861,8 @@ public class Ship : UnityEngine.MonoBehaviour
 
         int endX = (int)end.x;
 
-        // The end cell is excluded by the strict bound, and the start cell is added before the
-        // loop. A module spanning several cells on the line is listed once per cell.
+        // The end cell is excluded by the strict bound, and the start cell added before the loop is
+        // dropped when the loop visits it. A module spanning several cells on the line is listed once per cell.
         for (int x = (int)start.x; x < endX; x++)
         {
             if (steep)
@@ -954,14 +959,15 @@ public class Ship : UnityEngine.MonoBehaviour
                 continue;
             }
             // Each extra cell of a module already hit this explosion multiplies dmg by the
-            // multiplier. The reduced dmg also carries over to every later cell. With a multiplier
+            // multiplier. The reduction applies to that cell only. With a multiplier
             // of 0.5, a 2x1 module takes dmg and then dmg/2.
+            float cellDmg = dmg;
             if (!_tempDamagedModules.Add(m))
             {
-                dmg *= sameModuleDamageMultiplier;
+                cellDmg *= sameModuleDamageMultiplier;
             }
             FlashModuleCell(m);
-            m.TakeDamage(dmg); //Decrease damage for multiple cell collision.
+            m.TakeDamage(cellDmg); //Decrease damage for multiple cell collision.
         }
     }
 
@@ -1975,6 +1981,7 @@ public class Ship : UnityEngine.MonoBehaviour
             {
                 _damageReceivedTimer -= UnityEngine.Time.deltaTime;
                 BaseHealthAlpha += m_healthAlphaFadeInSpeed * UnityEngine.Time.deltaTime;
+                _trueAlphaMax = 1f;
             }
             // Outside the always-visible setting, the upper alpha limit decays to zero, so health
             // stays hidden unless damage raises it within the delay window.
