@@ -114,9 +114,12 @@ public class ShipBuildData
     public override int GetHashCode()
     {
         unchecked {
-            // Hashes the Supports list reference, not its contents, so equal builds with distinct
-            // lists can hash differently.
-            return ((Supports != null ? Supports.GetHashCode() : 0) * 397) ^ (Main != null ? Main.GetHashCode() : 0);
+            // Hashes the Supports contents in order, matching the pairwise comparison in Equals.
+            var supportsHash = 0;
+            if (Supports != null)
+                foreach (var support in Supports)
+                    supportsHash = supportsHash * 31 + (support != null ? support.GetHashCode() : 0);
+            return (supportsHash * 397) ^ (Main != null ? Main.GetHashCode() : 0);
         }
     }
     
