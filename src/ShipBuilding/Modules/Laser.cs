@@ -82,7 +82,7 @@ namespace ShipBuilding.Modules
 					}
 				}
 			}
-			else {
+			if (m_transformToTrack == null) {
 				// On a miss there is nothing to track, so the beam keeps the fired direction and
 				// only lasts 0.3 seconds; the stored turret angle lets later frames rotate the
 				// beam with the turret.
