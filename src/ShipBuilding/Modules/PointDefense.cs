@@ -32,9 +32,9 @@ namespace ShipBuilding.Modules
         [SerializeField] LaserEffect m_beamPrefab;
         [SerializeField] AudioClip m_beamSound;
         /// <summary>
-        /// A single-slot buffer, so each cast only looks at one projectile.
+        /// Buffer for the cast; the first enemy missile, torpedo or mine among the hits is engaged.
         /// </summary>
-        private readonly RaycastHit2D[] _results = new RaycastHit2D[1];
+        private readonly RaycastHit2D[] _results = new RaycastHit2D[16];
         bool _isHit;
 
         protected override List<ModuleParameter> GetListOfParameters()
@@ -93,17 +93,26 @@ namespace ShipBuilding.Modules
             if ((double) this.m_shootTimer >= 0.0)
                 return;
             this._isHit = false;
-            if (Physics2D.CircleCastNonAlloc(this.Transform.position,
+            int count = Physics2D.CircleCastNonAlloc(this.Transform.position,
                     this.Radius,
-                    Vector2.up, this._results, 0.1f, _mask) <= 0)
+                    Vector2.up, this._results, 0.1f, _mask);
+            if (count <= 0)
                 return;
-            RaycastHit2D hit = this._results[0];
             this._isHit = true;
-            Collider2D collider = hit.collider;
-            if ((Object) collider == (Object) null)
-                return;
-            ExplodingProjectile component =
-                collider.GetComponent<ExplodingProjectile>();
+            ExplodingProjectile component = null;
+            for (int i = 0; i < count; i++)
+            {
+                Collider2D collider = this._results[i].collider;
+                if ((Object) collider == (Object) null)
+                    continue;
+                ExplodingProjectile candidate = collider.GetComponent<ExplodingProjectile>();
+                if ((Object) candidate != (Object) null && candidate.side != this.Side &&
+                    (candidate is Projectiles.Missile || candidate is Projectiles.Torpedo || candidate is Mine))
+                {
+                    component = candidate;
+                    break;
+                }
+            }
             // Friendly projectiles and colliders that are not exploding projectiles do not use up
             // the reload.
             if ((Object) component == (Object) null || component.side == this.Side)
