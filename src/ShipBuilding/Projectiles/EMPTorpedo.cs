@@ -10,6 +10,11 @@ namespace ShipBuilding.Projectiles
 
 		protected override void OnTriggerEnter2D(Collider2D coll)
 		{
+			// A torpedo already deactivated by an earlier trigger this frame must not apply its
+			// effects or explode a second time.
+			if (!gameObject.activeSelf)
+				return;
+
 			var insectShip = coll.GetComponent<Ship>();
 			if (insectShip && insectShip.Side != m_side)
 			{
