@@ -36,7 +36,7 @@ public class ShipData : IEquatable<ShipData>
     {
         if (other is null) return false;
         if (ReferenceEquals(this, other)) return true;
-        // Version is not compared, yet GetHashCode includes it.
+        // Version is not compared, and GetHashCode leaves it out as well.
         if (!string.Equals(Blueprint, other.Blueprint) || ModMask != other.ModMask) return false;
         if (ReferenceEquals(Cells, other.Cells)) return true;
         if (Cells == null || other.Cells == null || Cells.Count != other.Cells.Count) return false;
@@ -63,9 +63,8 @@ public class ShipData : IEquatable<ShipData>
         {
             var hashCode = (Blueprint != null ? Blueprint.GetHashCode() : 0);
             hashCode = (hashCode * 397) ^ ModMask;
-            hashCode = (hashCode * 397) ^ (Version != null ? Version.GetHashCode() : 0);
-            // Uses the Cells list reference, not its contents.
-            hashCode = (hashCode * 397) ^ (Cells != null ? Cells.GetHashCode() : 0);
+            // Uses the Cells count only, so equal cell lists give equal hash codes.
+            hashCode = (hashCode * 397) ^ (Cells != null ? Cells.Count : 0);
             return hashCode;
         }
     }
