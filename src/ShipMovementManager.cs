@@ -167,9 +167,9 @@ public class ShipMovementManager
                 return;
             }
             
-            // A chained next state is not given Enter, so its timer and completion flag carry over
-            // from before.
+            // A chained next state is given Enter, so its timer and completion flag start fresh.
             m_currentState = m_currentState.nextState;
+            m_currentState.Enter();
         }
     }
 
