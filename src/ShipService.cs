@@ -117,8 +117,8 @@ public class ShipService
     {
         var blueprint = _blueprintDatabase.GetBlueprint(shipId);
         var hasSchemesCount = GetSchemesCountForShip(shipId);
-        // Strictly greater: holding exactly SchemeCost schemes returns false.
-        return blueprint.SchemeCost < hasSchemesCount;
+        // Holding exactly SchemeCost schemes is enough and returns true.
+        return blueprint.SchemeCost <= hasSchemesCount;
     }
 
     public long GetSchemesMaxCountForShip(string shipId)
