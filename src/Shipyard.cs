@@ -54,6 +54,7 @@ public class Shipyard : MonoBehaviour
 	private       Dictionary<int, int>   _durabilities      = new Dictionary<int, int>();
 	[SerializeField]
 	private ShipyardLocales locales;
+	private int _repairSlot;
 	
 	public int CurrentActiveSlot { get; private set; }
 	
@@ -168,13 +169,13 @@ public class Shipyard : MonoBehaviour
 	}
 
 	public bool IsRepairRequired(int slot) {
-		// Checks the active slot's data rather than the slot argument, and likewise for the
-		// free-ship test below.
-		if (CurrentSlotData == null) {
+		// Checks the given slot's data, and likewise for the free-ship test below.
+		var slotData = GetSlotData(slot);
+		if (slotData == null) {
 			return false;
 		}
 
-		if (_shipService.IsFreeShip(CurrentSlotData.CurrentBuildData.Main.Blueprint)) {
+		if (_shipService.IsFreeShip(slotData.CurrentBuildData.Main.Blueprint)) {
 			return false;
 		}
 
@@ -218,9 +219,8 @@ public class Shipyard : MonoBehaviour
 			savedData.Main = newData.Main;
 			changed = true;
 		}
-		// When saved Supports is null, the comparison gives null, not false, so new supports are
-		// not stored.
-		if (newData.Supports != null && savedData.Supports?.SequenceEqual(newData.Supports) == false) {
+		// When saved Supports is null, the new supports are stored.
+		if (newData.Supports != null && savedData.Supports?.SequenceEqual(newData.Supports) != true) {
 			savedData.Supports = newData.Supports;
 			changed = true;
 		}
@@ -293,6 +293,7 @@ public class Shipyard : MonoBehaviour
 		// Only a local balance check; the server receives the computed price in the request.
 		if (_playerData.HardCurrency >= hardPrice)
 	{
+			_repairSlot = slot;
 			_serverManager.Send(new InstantRepairRequest(slot, shipBlueprint.name, hardPrice, false, OnInstantRepair));
 			var trackerManager = BehaviourSingleton<TrackerManager>.Instance;
 			trackerManager.PrepareEvent(TrackEventName.TE_RepairCelestium);
@@ -310,6 +311,7 @@ public class Shipyard : MonoBehaviour
 	public void RepairShipWithoutPrice(bool forFree = false)
 	{
 		Blueprint shipBlueprint = GetShipBlueprint(CurrentActiveSlot);
+		_repairSlot = CurrentActiveSlot;
 		_serverManager.Send(new InstantRepairRequest(CurrentActiveSlot, shipBlueprint.name, 
 		                                             0, forFree, OnInstantRepair));
 	}
@@ -321,9 +323,8 @@ public class Shipyard : MonoBehaviour
 
 	private void OnInstantRepair()
 	{
-		// Uses the slot active when the reply arrives, which may differ from the slot that sent
-		// the request.
-		int slot = CurrentActiveSlot;
+		// Uses the slot that sent the request.
+		int slot = _repairSlot;
 		var savedData = _slotDatas[slot].CurrentBuildData;
 		var bp = _blueprintDatabase.GetMainBlueprint(savedData);
 		_durabilities[slot] = bp.durability;
