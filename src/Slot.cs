@@ -147,7 +147,7 @@ public class Slot
 				true, 
 				modulesData, 
 				firstSupport.Parent, 
-				firstSupport.Transform);
+				firstSupport.Transform.parent);
 			support.Transform.position = firstSupport.Transform.position + offset * index;
 			support.LoadData(supports[index], targetState);
 			support.IsTrial = firstSupport.IsTrial;
