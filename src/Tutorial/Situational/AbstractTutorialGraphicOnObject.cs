@@ -18,6 +18,8 @@ namespace Tutorial.Situational
 
         protected AbstractTutorialStep TutorialStep;
 
+        private Coroutine _searchCoroutine;
+
         protected abstract void OnObjectFound(Transform targetTransform);
         protected abstract void OnStepCompleted(AbstractTutorialStep completedStep);
 
@@ -36,18 +38,30 @@ namespace Tutorial.Situational
         private void Subscribe()
         {
             TutorialStep.StepStarted += OnStepStarted;
+            TutorialStep.StepCompleted += StopSearch;
             TutorialStep.StepCompleted += OnStepCompleted;
         }
 
         private void Unsubscribe()
         {
             TutorialStep.StepStarted -= OnStepStarted;
+            TutorialStep.StepCompleted -= StopSearch;
             TutorialStep.StepCompleted -= OnStepCompleted;
         }
 
         private void OnStepStarted()
         {
-            StartCoroutine(WaitToFindByNameAndPlacePointer());
+            StopSearch(TutorialStep);
+            _searchCoroutine = StartCoroutine(WaitToFindByNameAndPlacePointer());
+        }
+
+        private void StopSearch(AbstractTutorialStep step)
+        {
+            if (_searchCoroutine != null)
+            {
+                StopCoroutine(_searchCoroutine);
+                _searchCoroutine = null;
+            }
         }
 
         private IEnumerator WaitToFindByNameAndPlacePointer()
