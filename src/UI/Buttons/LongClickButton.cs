@@ -33,12 +33,19 @@ namespace UI.Buttons
         {
             base.OnPointerDown(eventData);
 
+            _longClickInvoked = false;
             _downPos = _input.mousePosition;
 
             // The delayed call ignores time scale, so a paused game still detects long presses.
             _timer = DOVirtual.DelayedCall(ClickDuration, DoLongClick, true)
                               .Play()
                 ;
+        }
+
+        public override void OnPointerUp(PointerEventData eventData)
+        {
+            base.OnPointerUp(eventData);
+            DisableEffect();
         }
 
         public override void OnPointerExit(PointerEventData eventData)
