@@ -305,7 +305,8 @@ namespace UI
 			if (_isModViewLocked) return;
 			_isModViewLocked = true;
 			// Locking also closes a mods view that is already open.
-			HideModsView();
+			if (_state == BuyUIState.ModsView)
+				HideModsView();
 		}
 
 		void UnlockMods()
