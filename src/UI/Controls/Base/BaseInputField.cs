@@ -48,6 +48,12 @@ namespace UI.Controls.Base
             }
         }
 
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            if (!IsLocked)
+                base.OnPointerDown(eventData);
+        }
+
         public override void OnSubmit(BaseEventData eventData)
         {
             if (!IsLocked)
