@@ -64,6 +64,14 @@ namespace UI.Controls.Base
             }
         }
 
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            if (!IsLocked)
+            {
+                base.OnPointerDown(eventData);
+            }
+        }
+
         string IUIElement.name => base.name;
     }
 }
