@@ -51,6 +51,14 @@ namespace UI.Controls.Base
             }
         }
 
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            if (!IsLocked)
+            {
+                base.OnPointerDown(eventData);
+            }
+        }
+
         string IUIElement.name => base.name;
     }
 }
