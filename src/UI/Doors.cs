@@ -76,7 +76,8 @@ namespace UI
 
 		private void Close(SceneName newScene, System.Action callback)
 		{
-			_callback = callback;
+			if (_state != DoorState.Closing)
+				_callback = callback;
 			// The previous target scene becomes the old one; SceneName.None means close without
 			// loading.
 			_oldScene = _newScene;
