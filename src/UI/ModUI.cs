@@ -76,6 +76,7 @@ namespace UI
         private readonly SchemeService _schemeService;
         private int _shipIndex;
         private int _currentModIndex = -1;
+        private int _upgradeShipIndex;
 
         private int AllShipCount
         {
@@ -375,6 +376,7 @@ namespace UI
                 return;
             }
 
+            this._upgradeShipIndex = this._shipIndex;
             this._serverManager.Send(new UpgradeShipRequest(this._shipyardUI.CurrentSlotIndex, this._currentModIndex, this.IsSupport));
         }
 
@@ -387,8 +389,11 @@ namespace UI
             // The event's mod index is turned into a single-bit mask. It is applied to both the
             // ship view and the slot data, and the flag says whether it goes to the support ship.
             var modPart = 1 << e.ModIndex;
-            this.CurrentModShip.ApplyMod(modPart);
-            this.CurrentSlot.ApplyDataModMask(modPart, this.IsSupport);
+            var upgradeShipIndex = this._upgradeShipIndex;
+            this.CurrentSlot.GetShip(upgradeShipIndex).ApplyMod(modPart);
+            this.CurrentSlot.ApplyDataModMask(modPart, upgradeShipIndex > 0);
+            if (upgradeShipIndex != this._shipIndex)
+                return;
 
             this._purchaseButton.gameObject.SetActive(false);
             this._modName.color = this._ownedColor;
@@ -396,7 +401,7 @@ namespace UI
             // Buttons are rebuilt so the new ownership color shows, then the mod is reselected to
             // restore the highlight and price text.
             this.CreateButtons();
-            this.SelectMod(this._currentModIndex);
+            this.SelectMod(e.ModIndex);
         }
 
         internal void CloseModUI()
