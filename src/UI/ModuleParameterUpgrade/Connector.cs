@@ -66,6 +66,7 @@ namespace UI.ModuleParameterUpgrade
                 _backgroundFitter.fillAmount = 1f - amount;
                 _foreground.fillAmount = amount;
                 _foregroundFitter.fillAmount = 1f - amount;
+                onComplete?.Invoke();
             }
             else
             {
