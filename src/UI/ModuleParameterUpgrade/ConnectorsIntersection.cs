@@ -75,6 +75,14 @@ namespace UI.ModuleParameterUpgrade
                     },
                     forced);
             }
+            else
+            {
+                if (!Enabled && !forced)
+                {
+                    CenterColorChange(false);
+                }
+                onComplete?.Invoke();
+            }
         }
 
         protected override void SetConnectorVisibleInternal(bool visible)
