@@ -196,6 +196,8 @@ namespace UI.ModuleParameterUpgrade
 			_upgradeIndicator.transform.localScale = Vector3.one;
 			_moduleOutline.DOKill();
 			_moduleOutline.localScale = Vector3.zero;
+			_isModuleUpgradeAvailable = false;
+			_isModuleFullyUpgraded = false;
 		}
 
 		private void RefreshModuleIconEffect(bool forced = false)
