@@ -125,9 +125,14 @@ namespace UI.ModuleParameterUpgrade
             _tween.SafeKill();
 
             // Skips the update when the value has not changed, so a repeat call does not restart
-            // the tween.
+            // the tween; the stored value is redrawn in case a tween was stopped part way.
             if (Math.Abs(_oldValue - configuration.Currency) < 0.05)
+            {
+                _currentValue = _oldValue;
+                _cost.text = $"{_currentValue}";
+                RefreshColor();
                 return;
+            }
 
             if (!configuration.Animate)
             {

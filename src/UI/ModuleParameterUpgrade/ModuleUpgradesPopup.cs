@@ -334,8 +334,10 @@ namespace UI.ModuleParameterUpgrade {
             // animation.
             _tween.SafeKill();
 
-            // Changes under 0.05 are ignored, which also skips redrawing an unchanged value.
+            // Changes under 0.05 are ignored, and the last stored value is redrawn in case a
+            // tween was stopped part way.
             if (Mathf.Abs(_oldProbability - probability) < 0.05) {
+                _probabilityValue.text = $"{_oldProbability}%";
                 return;
             }
 
