@@ -8,7 +8,7 @@ namespace UI
 	/// <summary>
 	/// Owns the root category panel and rebuilds it whenever tech unlocks change.
 	/// </summary>
-	public class ModulePicker : MonoBehaviour
+	public class ModulePicker : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 	{
 		public bool IsOver { get; private set; }
 
