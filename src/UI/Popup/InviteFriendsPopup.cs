@@ -37,13 +37,19 @@ namespace UI.Popup
 
         private void Start()
         {
-            // Close does not return, so fetching still starts even when the user is not logged in
+            // Close does not return, so the method returns itself when the user is not logged in
             // or has no friends list.
             if (!_vkWrapper.IsLoggedIn)
+            {
                 Close();
+                return;
+            }
 
             if (_friendService.Friends == null)
+            {
                 Close();
+                return;
+            }
 
             FetchFriendsFromVk();
         }
