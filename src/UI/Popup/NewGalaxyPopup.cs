@@ -100,7 +100,10 @@ namespace UI.Popup
             var destinationRandomisedY = _random.Range(0f, scanAreaRect.height);
             var destinationVector = new Vector2(destinationRandomisedX, destinationRandomisedY);
             
-            var spawnDistanceThreshold = scanAreaSize.x * 0.7f;
+            var farthestCornerDistance = new Vector2(
+                Mathf.Max(destinationRandomisedX, scanAreaRect.width - destinationRandomisedX),
+                Mathf.Max(destinationRandomisedY, scanAreaRect.height - destinationRandomisedY)).magnitude;
+            var spawnDistanceThreshold = Mathf.Min(scanAreaSize.x, farthestCornerDistance) * 0.7f;
             
             Vector2 spawnVector;
             Vector2 distanceBetweenSpawnAndDestination;
