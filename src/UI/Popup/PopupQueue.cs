@@ -68,7 +68,7 @@ namespace UI.Popup
                 return;
             }
 
-            if (_queue.Count > 0 && _currentQueuePopup == null)
+            while (_queue.Count > 0 && _currentQueuePopup == null)
             {
                 var factory = _queue.Dequeue();
                 _currentQueuePopup = factory?.Invoke();
@@ -117,7 +117,10 @@ namespace UI.Popup
                     NextQueue();
                 }
 
-                pop.Closed += OnPopupClosed;
+                if (pop != null)
+                {
+                    pop.Closed += OnPopupClosed;
+                }
 
                 return pop;
             });
