@@ -365,6 +365,33 @@ namespace Game.Tests
         }
 
         [Test]
+        public void J21_AScanThatFindsAShipScheme_FliesTheShip_ThenItsPreviewAndThePopupClose()
+        {
+            using var game = Veteran();
+            var coordinates = game.Host.Server.Rules.C.GalaxyExploration.GetCoordinatesSettings("coords_common");
+            coordinates.LootTableId = null; // the coordinates' own list: one Hawk scheme
+            coordinates.ExpectedGameResources = new System.Collections.Generic.List<GalaxyExploration.ExpectedGameResourceSettings>
+            {
+                new GalaxyExploration.ExpectedGameResourceSettings { Resources = { new GameResources.GameResourceRange { GameResourceType = GameResources.GameResourceType.ShipScheme, ItemId = "Hawk", Range = new GameResources.CountRange(1, 1) } } }
+            };
+            var scannerTutorialDone = false;
+            ServerManager.Instance.Send(new CompleteTutorialRequest("GalaxyExplorationTutorial", () => scannerTutorialDone = true));
+            ServerManager.Instance.CheatAddGalacticCoordinates("coords_common");
+            Assert.IsTrue(game.WaitFor(() => scannerTutorialDone && Player.GalaxyExplorationData.Coordinates.Count == 1));
+            Open<UI.Popup.GalaxyCoordinatesPopup>(game, "GalaxyScannerButton");
+            game.Click("GalaxyCoordinatesPanel1");
+            Open<UI.Popup.ScanCoordinatesPopup>(game, "_scanButton");
+
+            Assert.IsTrue(game.WaitFor(() => game.Tree("ScanCoordinatesPopup(Clone)").Contains("Hawk</color>\""), 30), "the Hawk's flight starts");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("ScanCoordinatesPopup(Clone)").Contains("_shipPreviewCloseButton [enhancedbutton]")), "and ends with its close button");
+            StringAssert.DoesNotContain("_closeButton", game.Tree("ScanCoordinatesPopup(Clone)"), "the reveal waits for the preview");
+            game.Click("_shipPreviewCloseButton");
+            Assert.IsTrue(game.WaitFor(() => game.Tree("ScanCoordinatesPopup(Clone)").Contains("_closeButton [button]"), 30), "then the reveal ends");
+            game.Click("ScanCoordinatesPopup(Clone)/_closeButton");
+            Assert.IsTrue(game.WaitFor(() => Object.FindObjectOfType<UI.Popup.ScanCoordinatesPopup>() == null));
+        }
+
+        [Test]
         public void J22_ShipTrial_BuyUnpaidFails_TryPutsItInTheSlotWithItsDurability_CancelEndsIt()
         {
             using var game = Veteran();

@@ -158,10 +158,11 @@ namespace UI.Popup
 
         private void OnDestroy()
         {
-            // Only the intro and scan sequences are killed here; a reveal started by skipping is
-            // not held in them.
+            // The intro, scan and reveal sequences are each held in their own field and killed
+            // here.
             _showGalaxySequence.SafeKill();
             _scanTargetsSequence.SafeKill();
+            _showGameResourcesSequence.SafeKill();
             EventManager.Detach<ScanCoordinatesResultTakenEvent>(OnScanCoordinatesResultTakenEvent);
             _flightOfShipWithSchemes.PreviewClosed -= OnCloseShipPreview;
             _galaxyRenderer.StopRender(this);
@@ -230,9 +231,11 @@ namespace UI.Popup
             // Scanning waits for both the server result, which creates the target points, and the
             // end of the galaxy intro, so the lines never move over targets that do not exist yet.
             yield return new WaitUntil(() => _responseTaken && !_showGalaxySequence.IsActive());
-            // Targets scanning and the resource reveal are chained into one sequence, so only one
-            // handle needs killing on skip or destroy.
-            _scanTargetsSequence = CreateScanTargetsSequence().Append(CreateShowResourcesSequence()).Play();
+            // The resource reveal starts when targets scanning completes and is held in its own
+            // field, so pausing it for the ship preview holds the reveal.
+            _scanTargetsSequence = CreateScanTargetsSequence()
+                .OnComplete(() => _showGameResourcesSequence = CreateShowResourcesSequence().Play())
+                .Play();
         }
 
         private void OnScanCoordinatesResultTakenEvent(ScanCoordinatesResultTakenEvent args)
