@@ -96,8 +96,8 @@ namespace UI.Popup
             {
                 var row = _diContainer.InstantiatePrefabForComponent<TournamentTableRowPanel>(_currentTournamentTableRowPrefab);
                 row.SetTournamentTableRow(player, place);
-                // Rows are parented after creation, keeping world position.
-                row.transform.SetParent(_playersInCurrentTournamentListRoot);
+                // Rows are parented after creation, keeping local position and scale.
+                row.transform.SetParent(_playersInCurrentTournamentListRoot, false);
                 place++;
             }
         }
@@ -109,7 +109,7 @@ namespace UI.Popup
             {
                 var row = _diContainer.InstantiatePrefabForComponent<TournamentTableRowPanel>(_previousTournamentTableRowPrefab);
                 row.SetTournamentTableRow(player, place);
-                row.transform.SetParent(_playersInPreviousTournamentListRoot);
+                row.transform.SetParent(_playersInPreviousTournamentListRoot, false);
                 place++;
             }
         }
