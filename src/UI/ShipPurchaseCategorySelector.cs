@@ -135,10 +135,13 @@ namespace UI
         {
             if (_skipSelection)
             {
-                // First is the first entry added, which can be the special one or a locked class
-                // rather than the available one.
-                _categories.First().OnClick();
-                return;
+                // Opens the single available entry directly; with none available the list is shown.
+                IShipCategory available = _categories.FirstOrDefault(x => x.IsAvailable);
+                if (available != null)
+                {
+                    available.OnClick();
+                    return;
+                }
             }
 
             _canvas.enabled = true;
