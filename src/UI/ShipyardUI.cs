@@ -200,7 +200,7 @@ namespace UI
 		private void OnTabChanged(ShipyardTabActivated e)
 		{
 			// Build variants belong to the build tab and are removed whenever it is left.
-			if (e.Previous == ShipyardTabType.Build)
+			if (e.Previous == ShipyardTabType.Build && CurrentSlotIndex >= 0)
 			{
 				CurrentSlot.DestroyVariants();
 			}
