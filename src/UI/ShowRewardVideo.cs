@@ -38,16 +38,16 @@ namespace UI {
         private void Awake() {
             _button = GetComponent<Button>();
             _button.onClick.AddListener(ShowVideo);
+            _playerData.PlayerLevelChanged += Refresh;
+            _playerData.AdDataChanged += Refresh;
         }
 
         /// <summary>
-        /// Subscriptions are added here and removed in OnDisable, so a disabled button gets no
-        /// ticks or data events.
+        /// The tick subscription is added here and removed in OnDisable, so a disabled button gets no
+        /// ticks. Data events are kept from Awake to OnDestroy so a change can show the button again.
         /// </summary>
         private void OnEnable() {
             _timerUpdater.Subscribe(OnTick, true);
-            _playerData.PlayerLevelChanged += Refresh;
-            _playerData.AdDataChanged += Refresh;
         }
 
         private void Start() {
@@ -56,6 +56,9 @@ namespace UI {
 
         private void OnDisable() {
             _timerUpdater.Unsubscribe(OnTick);
+        }
+
+        private void OnDestroy() {
             _playerData.PlayerLevelChanged -= Refresh;
             _playerData.AdDataChanged -= Refresh;
         }
@@ -63,7 +66,7 @@ namespace UI {
         private void Refresh() {
             var isAllowed = _playerData.PlayerLevel >= _settings.RewardedVideoMinHeroLevel;
             // This can deactivate the object itself, which fires OnDisable and drops the
-            // subscriptions until something re-enables it.
+            // tick subscription until something re-enables it.
             gameObject.SetActive(isAllowed && _firstTimeFlow.IsCompleted());
 
             if (_adService.IsRewardVideoAllowed) {

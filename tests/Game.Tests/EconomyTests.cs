@@ -424,6 +424,9 @@ namespace Game.Tests
         public void J23_RewardedVideo_PaysThroughGrantAdReward_UntilTheLimit_ThenWaits()
         {
             using var game = Veteran();
+            game.Cheat(CheatType.Level, -2);
+            Assert.IsTrue(game.WaitFor(() => !game.Tree().Contains("RewardVideoButton")), "no videos below level 2");
+            game.Cheat(CheatType.Level, 2);
             var hard = Player.HardCurrency;
             for (var i = 1; i <= 3; i++)
             {
