@@ -22,7 +22,7 @@ namespace UI.Tournaments {
         [SerializeField] private Text _chips;
 
         public void SetTournamentTableRow(Tournament.TournamentTableRow tournamentTableRow, int orderInList = -1) {
-            _place.text = orderInList.ToString();
+            _place.text = (orderInList + 1).ToString();
             _playerName.text = tournamentTableRow.Nickname;
             _chips.text = tournamentTableRow.Chips.ToString();
 
