@@ -94,13 +94,13 @@ namespace Utils.GamesService.Providers
                 }
 
                 meta = saveMeta;
-            });
 
-            savedGameClient.ReadBinaryData(meta,
-                (status, data) =>
-                {
-                    onLoadCallback(data, Enum.GetName(typeof(SavedGameRequestStatus), status));
-                });
+                savedGameClient.ReadBinaryData(meta,
+                    (status, data) =>
+                    {
+                        onLoadCallback(data, Enum.GetName(typeof(SavedGameRequestStatus), status));
+                    });
+            });
         }
 
         public void SaveGameProgress(string saveName, byte[] saveData, Action<bool, string> onSaveCallback)
@@ -118,35 +118,35 @@ namespace Utils.GamesService.Providers
                 }
 
                 meta = saveMeta;
-            });
 
-            // Without metadata from the open, nothing is committed and onSaveCallback is never
-            // invoked.
-            if (meta == null)
-            {
-                return;
-            }
-                        
-            // Played time is Time.time, the seconds since the app started, not total play time.
-            // For example, 90.5 is stored as 1 min 30.5 s.
-            var updatedMeta = new SavedGameMetadataUpdate.Builder()
-                .WithUpdatedPlayedTime(TimeSpan.FromSeconds(Time.time))
-                .WithUpdatedDescription("Saved gate at " + DateTime.Now)
-                .Build();
-            
-            savedGameClient.CommitUpdate(meta, updatedMeta, saveData,
-                (status, saveMeta) =>
+                // Without metadata from the open, nothing is committed and onSaveCallback is never
+                // invoked.
+                if (meta == null)
                 {
-                    // Any status other than Success is reported with its enum name as the message.
-                    if (status == SavedGameRequestStatus.Success)
+                    return;
+                }
+
+                // Played time is Time.time, the seconds since the app started, not total play time.
+                // For example, 90.5 is stored as 1 min 30.5 s.
+                var updatedMeta = new SavedGameMetadataUpdate.Builder()
+                    .WithUpdatedPlayedTime(TimeSpan.FromSeconds(Time.time))
+                    .WithUpdatedDescription("Saved gate at " + DateTime.Now)
+                    .Build();
+
+                savedGameClient.CommitUpdate(meta, updatedMeta, saveData,
+                    (status, committedMeta) =>
                     {
-                        onSaveCallback(true, string.Empty);
-                    }
-                    else
-                    {
-                        onSaveCallback(false, Enum.GetName(typeof(SavedGameRequestStatus), status));
-                    }
-                });
+                        // Any status other than Success is reported with its enum name as the message.
+                        if (status == SavedGameRequestStatus.Success)
+                        {
+                            onSaveCallback(true, string.Empty);
+                        }
+                        else
+                        {
+                            onSaveCallback(false, Enum.GetName(typeof(SavedGameRequestStatus), status));
+                        }
+                    });
+            });
         }
 
         private void OpenSavedGame(string saveName, Action<ISavedGameMetadata, string> onOpenSaveCallback)
