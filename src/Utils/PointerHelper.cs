@@ -112,7 +112,7 @@ namespace Utils {
 
       if (canvas.renderMode != RenderMode.ScreenSpaceOverlay) {
         // OverlayCanvas has special settings = don't use Camera
-        return (Vector2)canvas.worldCamera.WorldToScreenPoint(worldCenter);
+        return RectTransformUtility.WorldToScreenPoint(canvas.worldCamera, worldCenter);
       }
       else {
         // For a ScreenSpaceOverlay canvas, world coordinates already equal screen pixels.
@@ -135,8 +135,9 @@ namespace Utils {
 
       canvas = canvas.rootCanvas;
 
-      if (canvas.renderMode != RenderMode.ScreenSpaceOverlay) {
-        transform.position = canvas.worldCamera.ScreenToWorldPoint(screenCoords);
+      if (canvas.renderMode != RenderMode.ScreenSpaceOverlay && canvas.worldCamera != null) {
+        float depth = canvas.worldCamera.WorldToScreenPoint(transform.position).z;
+        transform.position = canvas.worldCamera.ScreenToWorldPoint(new Vector3(screenCoords.x, screenCoords.y, depth));
         Vector3 myLocalPos = transform.localPosition;
         // Local z is reset so the object stays on its parent's plane after the camera projection.
         myLocalPos.z = 0;

@@ -67,6 +67,9 @@ namespace UnityEngine
         internal static Camera CanvasCamera(Canvas root) =>
             root != null && root.renderMode != RenderMode.ScreenSpaceOverlay && root.worldCamera != null ? root.worldCamera : null;
 
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) =>
+            cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
+
         public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
         {
             worldPoint = Vector3.zero;
