@@ -128,7 +128,7 @@ namespace Game.Tests
             game.Host.Step(); // the plate starts (and listens) the frame after it is made
             game.Click("_inviteButton");
             Assert.IsTrue(game.WaitFor(() => game.Tree("InviteFriendsPopup(Clone)").Contains("_inviteButton [button, off]")), "invited once");
-            StringAssert.StartsWith("apps.sendRequest?type=invite&user_id=777&text=Build ships", VkApi.StandInCalls.Last());
+            StringAssert.StartsWith("apps.sendRequest?type=invite&user_id=777&text=Build%20ships", VkApi.StandInCalls.Last());
 
             VKToken.ResetToken(); // a new process starts without the token
             game.Restart();

@@ -176,11 +176,11 @@ namespace Utils.Wrappers
 
 		public void InviteFriend(string id, Action onComplete = null)
 		{
-			// The id and the localized text are concatenated into the URL unescaped, and this
+			// The id and the localized text are escaped into the URL, and this
 			// request sets no retry count.
 			var request = new VKRequest
 			{
-				url = "apps.sendRequest?type=invite&user_id=" + id + "&text=" + _localizer.Convert("%FB_INVITE_MESSAGE%"),
+				url = "apps.sendRequest?type=invite&user_id=" + Uri.EscapeDataString(id) + "&text=" + Uri.EscapeDataString(_localizer.Convert("%FB_INVITE_MESSAGE%")),
 				CallBackFunction = vkRequest => { VkFriendCallback(vkRequest, onComplete); }
 			};
 			VkApi.VkApiInstance.Call(request);
@@ -237,6 +237,7 @@ namespace Utils.Wrappers
 		private void OnLoggedInVk()
 		{
 			RemoveVkEventsListeners();
+			SafeStopDelayedHideLoadPopup();
 			
 			if (VkApi.VkApiInstance.IsUserLoggedIn)
 			{
@@ -264,15 +265,15 @@ namespace Utils.Wrappers
 		}
 
 		/// <summary>
-		/// Intended for a return from pause during login. The second check repeats the first, so
-		/// this method never reaches the timer.
+		/// Intended for a return from pause during login. Unless the user is already logged in,
+		/// this starts the timer.
 		/// </summary>
 		private void OnApplicationPause(bool paused)
 		{
 			if (paused || !IsLoginInProgress)
 				return;
 			
-			if (IsLoginInProgress)
+			if (VkApi.VkApiInstance.IsUserLoggedIn)
 				return;
 				
 			SafeStartDelayedHideLoadPopup();
