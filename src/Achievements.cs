@@ -375,7 +375,7 @@ public class Achievements : BehaviourSingleton<Achievements>
         }
         else
         {
-            if (DailyLosing < 1)
+            if (DailyLosing < DailyLosingMax)
             {
                 DailyLosing = Add(DailyLosingKey);
             }

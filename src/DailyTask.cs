@@ -141,7 +141,7 @@ public class DailyTask : MonoBehaviour
         else if (_dailyNumber == 5)
         {
             var score = Achievements.DailyLosing;
-            var goal = 1;
+            var goal = Achievements.DailyLosingMax;
             var fill = score * 1f / goal;
             _counter.text = $"{score}/{goal}";
             _progressBar.fillAmount = fill;

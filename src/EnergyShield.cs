@@ -23,10 +23,10 @@ public class EnergyShield : DestryoableObject
     /// One slot per shader point; _amounts mirrors each point's radius so it can be read back
     /// without querying the material.
     /// </summary>
-    private readonly float[] _amounts = new float[4];
-    private readonly int[] _keysX = new int[4];
-    private readonly int[] _keysY = new int[4];
-    private readonly int[] _keysR = new int[4];
+    private readonly float[] _amounts = new float[SHADER_POINTS];
+    private readonly int[] _keysX = new int[SHADER_POINTS];
+    private readonly int[] _keysY = new int[SHADER_POINTS];
+    private readonly int[] _keysR = new int[SHADER_POINTS];
     private readonly int _keyUsed = Shader.PropertyToID("_PointsUsed");
     /// <summary>
     /// Starts at 1, so the first hit flash uses point 1 and point 0 is reached only after wrapping.

@@ -541,7 +541,7 @@ public class
         fakeTechs.Add("Engine1x1");
         // Relies on enum order: any state after the fourth value has already passed the tech
         // unlock that grants this module.
-        if ((int) FlowState > 3) { fakeTechs.Add("Ballistic1x2"); }
+        if (FlowState > FlowState.Tech1) { fakeTechs.Add("Ballistic1x2"); }
 
         // An empty save reads level 0; clamp so the displayed level starts at 1.
         if (_fakeLevel == 0) { _fakeLevel = 1; }

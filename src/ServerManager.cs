@@ -1397,45 +1397,45 @@ public class ServerManager : BehaviourSingleton<ServerManager>, IServerManager
         try
         {
             int errorCode = s.Contains("<html")
-                ? 3
+                ? ErrorCodeData.UNEXPECTED_SERVER_ERROR
                 : Convert.ToInt32(s);
             Log($"error {errorCode}");
 
             switch (errorCode)
             {
-                case -10:
+                case ErrorCodeData.UPDATE_REQUIRED:
                     _popupManager.ShowUpdateRequiredPopup();
                     break;
-                case -1:
+                case ErrorCodeData.SESSION_NOT_FOUND_CODE:
                     _popupManager.ShowErrorPopup("%OUTDATED_ERROR%", "%RELOAD_SHIPYARD%", "%RELOAD%", Login);
                     break;
-                case 25:
+                case ErrorCodeData.VKONTAKTE_TOKEN_NOT_VALID:
                     VkRelogin();
                     break;
-                case 17:
+                case ErrorCodeData.FACEBOOK_ACCOUNT_DOES_NOT_EXIST:
                     GuestLogin();
                     break;
-                case 16:
+                case ErrorCodeData.BATTLE_ALREADY_REGISTERED:
                     _popupManager.ShowErrorPopup("%BATTLE_REGISTERED%", "%BATTLE_REGISTERED_MESSAGE%", "%RELOAD%", Login);
                     break;
-                case 13:
+                case ErrorCodeData.CONFIG_IS_OUTDATED:
                     _popupManager.ShowErrorPopup("%OUTDATED_ERROR%", "%RELOAD_SHIPYARD%", "%RELOAD%", Login);
                     break;
-                case 10:
+                case ErrorCodeData.INVALID_NICK:
                 // Codes 10 and 11 are passed on as a normal response. The caller then logs the
                 // body and hands it to OnComplete.
-                case 11:
+                case ErrorCodeData.NICK_TAKEN:
                     return false;
-                case 3:
+                case ErrorCodeData.UNEXPECTED_SERVER_ERROR:
                     _popupManager.ShowErrorPopup("%ERROR_UNEXPECTED%", "%ERROR_UNEXPECTED_MESSAGE%", "%RETRY%", retryRequest);
                     break;
-                case 14:
+                case ErrorCodeData.MAINTENANCE:
                     _popupManager.ShowErrorPopup("%MAINTENANCE%", "%MAINTENANCE_MESSAGE%", "%RETRY%", retryRequest);
                     break;
                 // On code 15 the current social token is refreshed. The success callback does
                 // nothing. The second callback switches the stored login type to guest and logs in
                 // again. The third shows a login-failed popup.
-                case 15:
+                case ErrorCodeData.FACEBOOK_TOKEN_NOT_VALID:
                     _socialManager.SocialService.RefreshCurrentAccessToken(() => { },
                         () =>
                         {
@@ -1447,7 +1447,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>, IServerManager
                                 "%FB_LOGIN_FAILED%", "%SYNC_ERROR_OK%", Login);
                         });
                     break;
-                case 31:
+                case ErrorCodeData.OpponentNotFound:
                     OnOpponentNotFound();
                     break;
                 default:

@@ -651,7 +651,7 @@ public class Ship : UnityEngine.MonoBehaviour
         // Only side 9, outside class battles, gets a league bonus. Leagues are scanned from the
         // last down, so the highest league whose minimum rating is met applies. This relies on
         // leagues being ordered by rating.
-        if (battleType != Battle.BattleType.Class && Side == 9)
+        if (battleType != Battle.BattleType.Class && Side == BattleManager.FriendSide)
         {
             var leagues = global::Data.CustomScriptableObject<Settings>.Instance.LeagueConfig.Leagues;
             for (var i = leagues.Count - 1; i >= 0; --i)

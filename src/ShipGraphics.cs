@@ -90,7 +90,7 @@ public class ShipGraphics : MonoBehaviour
         Material mat;
 
         // Side 9 is drawn with the friend colour; every other side uses the enemy colours.
-        if (_ship.Side == 9)
+        if (_ship.Side == BattleManager.FriendSide)
             mat = _friendMaterial;
         else
             mat = _ship.IsSpecial ? _enemySpecialMaterial : _enemyMaterial;
