@@ -265,33 +265,33 @@ public class Achievements : BehaviourSingleton<Achievements>
         Add("ShipsLost", e.ShipsLostCount);
         // ShipsDestroyed is a running total. Every threshold already reached is re-checked, and
         // repeats are ignored.
-        var num = Add("ShipsDestroyed", e.ShipsDestroyedCount);
-        if (num >= 50)
+        var shipsDestroyed = Add("ShipsDestroyed", e.ShipsDestroyedCount);
+        if (shipsDestroyed >= 50)
         {
             UnlockAchievement("sbu50");
         }
 
-        if (num >= 100)
+        if (shipsDestroyed >= 100)
         {
             UnlockAchievement("sbu100");
         }
 
-        if (num >= 250)
+        if (shipsDestroyed >= 250)
         {
             UnlockAchievement("sbu250");
         }
 
-        if (num >= 1000)
+        if (shipsDestroyed >= 1000)
         {
             UnlockAchievement("sbu1000");
         }
 
-        if (num >= 5000)
+        if (shipsDestroyed >= 5000)
         {
             UnlockAchievement("sbu5000");
         }
 
-        if (num >= 10000)
+        if (shipsDestroyed >= 10000)
         {
             UnlockAchievement("sbu10000");
         }
@@ -342,33 +342,33 @@ public class Achievements : BehaviourSingleton<Achievements>
             Add("BattlesWon");
 
             // WinStreak goes up only on victories and is set back to 0 on any loss.
-            var num2 = Add("WinStreak");
-            if (num2 >= 1)
+            var winStreak = Add("WinStreak");
+            if (winStreak >= 1)
             {
                 UnlockAchievement("ws1");
             }
 
-            if (num2 >= 3)
+            if (winStreak >= 3)
             {
                 UnlockAchievement("ws3");
             }
 
-            if (num2 >= 5)
+            if (winStreak >= 5)
             {
                 UnlockAchievement("ws5");
             }
 
-            if (num2 >= 10)
+            if (winStreak >= 10)
             {
                 UnlockAchievement("ws10");
             }
 
-            if (num2 >= 15)
+            if (winStreak >= 15)
             {
                 UnlockAchievement("ws15");
             }
 
-            if (num2 >= 25)
+            if (winStreak >= 25)
             {
                 UnlockAchievement("ws25");
             }

@@ -74,13 +74,13 @@ public class AffectedArea : MonoBehaviour
         var initialAngle = GetEnemyAngle();
         // The cone spans twice _angleFov, centred on the facing angle: 40 on each side gives an 80
         // degree arc.
-        var offset = initialAngle - _angleFov;
+        var startAngle = initialAngle - _angleFov;
         var endAngle = initialAngle + _angleFov;
 
         // Width of one slice; with the defaults, 80 / 15 is about 5.3 degrees.
-        var takeAngle = (endAngle - offset) / _quality;
-        var itAngle0 = offset;
-        var itAngle1 = offset + takeAngle;
+        var takeAngle = (endAngle - startAngle) / _quality;
+        var itAngle0 = startAngle;
+        var itAngle1 = startAngle + takeAngle;
 
         var vertices = new Vector3[4 * _quality];
         var triangles = new int[6 * _quality];

@@ -30,9 +30,9 @@ public class BattleCameraController : NonPersistentSingleton<BattleCameraControl
         _camera = GetComponent<Camera>();
     }
 
-    public void SetShips(params Ship[] t)
+    public void SetShips(params Ship[] ships)
     {
-        _trackingShips = t;
+        _trackingShips = ships;
     }
     
     private void Update()

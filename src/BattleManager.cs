@@ -208,8 +208,8 @@ public class BattleManager : BehaviourSingleton<BattleManager>, IEscapeHandler
 
         NonPersistentSingleton<BattleCameraController>.Instance.SetShips(new Ship[] {_allies[0], _enemies[0]});
 
-        var main = _allies[0] as Ship;
-        var enemy = _enemies[0] as Ship;
+        var main = _allies[0];
+        var enemy = _enemies[0];
 
         _levelDiff = main.RequiredLevel - enemy.RequiredLevel;
         OriginalEnemyCount = _enemies.Count;
@@ -294,7 +294,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>, IEscapeHandler
         {
             for (int i = 0; i < supportCount; i++)
             {
-                var support = InstantiateShip(GetData(i), isEnemy, modulesData, main);
+                InstantiateShip(GetData(i), isEnemy, modulesData, main);
             }
         }
     }
@@ -488,7 +488,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>, IEscapeHandler
         // A tip is shown only when the player lost.
         string tip = _losingSide == BattleManager.FriendSide ? NonPersistentSingleton<TipManager>.Instance.GetTip(_killingModuleCategory) : string.Empty;
 
-        var fakeResult = _firstTimeFlow.data;
+        var flowData = _firstTimeFlow.data;
         var mission = BattleType == BattleType.Mission;
         var stats = new BattleStats
         {
@@ -506,12 +506,12 @@ public class BattleManager : BehaviourSingleton<BattleManager>, IEscapeHandler
 
         // In scripted first-time battles the configured gains replace the server values, and the
         // fake currency counters are raised as well.
-        if (fakeResult.fakeBattleResults)
+        if (flowData.fakeBattleResults)
         {
-            stats.ExperienceGained = fakeResult.battleExpGain;
-            stats.SoftGained = fakeResult.battleSoftGain;
-            _firstTimeFlow.fakeHard += fakeResult.battleHardGain;
-            _firstTimeFlow.fakeSoft += fakeResult.battleSoftGain;
+            stats.ExperienceGained = flowData.battleExpGain;
+            stats.SoftGained = flowData.battleSoftGain;
+            _firstTimeFlow.fakeHard += flowData.battleHardGain;
+            _firstTimeFlow.fakeSoft += flowData.battleSoftGain;
  
         }
         else
@@ -524,7 +524,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>, IEscapeHandler
 
         // The non-short-circuit & evaluates both sides; the mission is completed only for real
         // results.
-        if (!fakeResult.fakeBattleResults & mission)
+        if (!flowData.fakeBattleResults & mission)
         {
             _campaignService.CompleteMission(BattleSlot, stats.Victory);
         }
@@ -537,7 +537,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>, IEscapeHandler
 
         _player.SoftCurrency += stats.SoftGained;
         
-        if( fakeResult.fakeBattleResults) 
+        if( flowData.fakeBattleResults) 
         {  
             var reqExp = _playerService.NextLevelExpRequirement;
             // Crossing the level threshold moves to the next fake level and resets fake experience
@@ -549,7 +549,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>, IEscapeHandler
             }
             else
             {
-                _firstTimeFlow.fakeExperience += fakeResult.battleExpGain;
+                _firstTimeFlow.fakeExperience += flowData.battleExpGain;
             }
         }
         else

@@ -158,8 +158,7 @@ public class BlueprintUIHandler : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shrinks the grid to the bounding box of non-empty cells. Despite their names, height holds
-	/// the new width and width the new height.
+	/// Shrinks the grid to the bounding box of non-empty cells.
 	/// </summary>
 	public void TrimShip()
 	{
@@ -202,26 +201,26 @@ public class BlueprintUIHandler : MonoBehaviour
 		int currentWidth = m_editGrid.width;
 
 		// Simplifies to xMax - xMin + 1.
-		int height = m_editGrid.width - xMin - m_editGrid.width + xMax + 1;
-		int width = m_editGrid.height - yMin - m_editGrid.height + yMax + 1;
+		int newWidth = m_editGrid.width - xMin - m_editGrid.width + xMax + 1;
+		int newHeight = m_editGrid.height - yMin - m_editGrid.height + yMax + 1;
 
-		m_editGrid.grid = new ModuleTypes[height * width];
-		m_editGrid.modGrid = new int[height * width];
-		m_editGrid.width = height;
-		m_editGrid.height = width;
+		m_editGrid.grid = new ModuleTypes[newWidth * newHeight];
+		m_editGrid.modGrid = new int[newWidth * newHeight];
+		m_editGrid.width = newWidth;
+		m_editGrid.height = newHeight;
 
 		for(int j = yMin; j < currentHeight; j++)
 		{
-			if(j < width + yMin)
+			if(j < newHeight + yMin)
 			{
 				for(int i = xMin; i < currentWidth; i++)
 				{
-					if(i < height + xMin)
+					if(i < newWidth + xMin)
 					{
 						int x = i - xMin;
 						int y = j - yMin;
-						m_editGrid.grid[x + y * height] = savedGridCopy[i + j * currentWidth];
-						m_editGrid.modGrid[x + y * height] = savedModsCopy[i + j * currentWidth];
+						m_editGrid.grid[x + y * newWidth] = savedGridCopy[i + j * currentWidth];
+						m_editGrid.modGrid[x + y * newWidth] = savedModsCopy[i + j * currentWidth];
 					}
 				}
 			}
@@ -262,50 +261,50 @@ public class BlueprintUIHandler : MonoBehaviour
 			}
 		}
 
-		int height = m_editGrid.width;
-		int width = m_editGrid.height;
+		int newWidth = m_editGrid.width;
+		int newHeight = m_editGrid.height;
 		bool left = false;
 		bool bottom = false;
 
 		// A mod grid of the wrong length is replaced with an empty one.
 		if(m_editGrid.modGrid.Length != m_editGrid.grid.Length)
-			m_editGrid.modGrid = new int[height * width];
+			m_editGrid.modGrid = new int[newWidth * newHeight];
 
 		if(xMax == m_editGrid.width - 1)
-			height += 1;
+			newWidth += 1;
 		if(yMax == m_editGrid.height - 1)
-			width += 1;
+			newHeight += 1;
 		// With no filled cells xMin stays 99999 and xMax 0, so only the right and top sides grow.
 		if(xMin == 0)
 		{
-			height += 1;
+			newWidth += 1;
 			left = true;
 		}
 		if(yMin == 0)
 		{
-			width += 1;
+			newHeight += 1;
 			bottom = true;
 		}
 
-		if(height > m_editGrid.width || width > m_editGrid.height)
+		if(newWidth > m_editGrid.width || newHeight > m_editGrid.height)
 		{
 			var savedGridCopy = m_editGrid.grid;
 			var savedModsCopy = m_editGrid.modGrid;
-			int currentHeight = m_editGrid.width;
-			int currentWidth = m_editGrid.height;
+			int oldWidth = m_editGrid.width;
+			int oldHeight = m_editGrid.height;
 
-			m_editGrid.width = height;
-			m_editGrid.height = width;
-			m_editGrid.grid = new ModuleTypes[height * width];
-			m_editGrid.modGrid = new int[height * width];
+			m_editGrid.width = newWidth;
+			m_editGrid.height = newHeight;
+			m_editGrid.grid = new ModuleTypes[newWidth * newHeight];
+			m_editGrid.modGrid = new int[newWidth * newHeight];
 
-			for(int j = 0; j < currentWidth; j++)
+			for(int j = 0; j < oldHeight; j++)
 			{
-				if(j < width)
+				if(j < newHeight)
 				{
-					for(int i = 0; i < currentHeight; i++)
+					for(int i = 0; i < oldWidth; i++)
 					{
-						if(i < height)
+						if(i < newWidth)
 						{
 							int x = i;
 							int y = j;
@@ -315,8 +314,8 @@ public class BlueprintUIHandler : MonoBehaviour
 								y += 1;
 							if(left)
 								x += 1;
-							m_editGrid.grid[x + y * height] = savedGridCopy[i + j * currentHeight];
-							m_editGrid.modGrid[x + y * height] = savedModsCopy[i + j * currentHeight];
+							m_editGrid.grid[x + y * newWidth] = savedGridCopy[i + j * oldWidth];
+							m_editGrid.modGrid[x + y * newWidth] = savedModsCopy[i + j * oldWidth];
 						}
 					}
 				}

@@ -10,6 +10,6 @@ public class DamageCounter : NonPersistentSingleton<DamageCounter>
 		tmesh.transform.SetParent(transform);
 		tmesh.transform.position = pos;
 		// Keeps one decimal, rounding down: 12.37 gives FloorToInt(123.7) = 123, shown as 12.3.
-		tmesh.text = ((float)Mathf.FloorToInt(dmg * 10) / 10f).ToString();
+		tmesh.text = (Mathf.FloorToInt(dmg * 10) / 10f).ToString();
 	}
 }

@@ -20,10 +20,10 @@ public class DamageCounterText : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
 	{
-		var ppp = transform.position;
-		ppp.x += m_direction.x * Time.deltaTime * m_speed;
-		ppp.y += m_direction.y * Time.deltaTime * m_speed;
-		transform.position = ppp;
+		var position = transform.position;
+		position.x += m_direction.x * Time.deltaTime * m_speed;
+		position.y += m_direction.y * Time.deltaTime * m_speed;
+		transform.position = position;
 		transform.localScale = m_scale;
 	}
 }

@@ -88,7 +88,7 @@ public class DemonstrativeFlight : MonoBehaviour
 
     private Sequence DOPlaceShipOnScreen(Transform shipTransform, RectTransform placement, float duration)
     {
-        var sequnce = DOTween.Sequence();
+        var sequence = DOTween.Sequence();
 
         var destination = _camera.Camera.ScreenToWorldPoint(placement.position);
         destination.z = shipTransform.position.z;
@@ -99,8 +99,8 @@ public class DemonstrativeFlight : MonoBehaviour
 
         var scale = CalculateScale(shipSize, placement);
 
-        sequnce.Append(shipTransform.DOMove(destination, duration)).Join(_ship.Transform.DOScale(scale, duration));
-        return sequnce;
+        sequence.Append(shipTransform.DOMove(destination, duration)).Join(_ship.Transform.DOScale(scale, duration));
+        return sequence;
     }
 
     private float CalculateScale(Vector2 size, RectTransform fitInto) {

@@ -210,7 +210,7 @@ public class EnergyShield : DestryoableObject
         {
             // Places the points at 0°, 90°, 180° and 270° on a unit square: (1,0.5), (0.5,1),
             // (0,0.5), (0.5,0).
-            var radians = (float)i * Mathf.PI * 0.5f;
+            var radians = i * Mathf.PI * 0.5f;
             var position = new Vector2( ( 1.0f + Mathf.Cos( radians ) ) * 0.5f, ( 1.0f + Mathf.Sin( radians ) ) * 0.5f );
             SetShaderPosition( i, position );
             SetShaderAmount( i, amount );

@@ -122,12 +122,12 @@ public static class EnumExtension
 			return "No changes";
 		}
 
-		var values2 = "";
+		var result = "";
 
-		if (added.Count > 0) values2 += "+[" + string.Join(", ", added) + "]";
-		if (removed.Count > 0) values2 += " -[" + string.Join(", ", removed) + "]";
+		if (added.Count > 0) result += "+[" + string.Join(", ", added) + "]";
+		if (removed.Count > 0) result += " -[" + string.Join(", ", removed) + "]";
 
 		// Trim removes the leading space when only removals exist.
-		return values2.Trim();
+		return result.Trim();
 	}
 }

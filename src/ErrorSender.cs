@@ -57,7 +57,7 @@ public class ErrorSender : MonoBehaviour
     {
         var log = CreateLogString();
 
-        var login = new Dictionary<string, string>
+        var form = new Dictionary<string, string>
         {
             ["version"] = CustomScriptableObject<Settings>.Instance.applicationVersionHACK,
             ["code"] = CustomScriptableObject<Settings>.Instance.bundleVersionCode,
@@ -73,7 +73,7 @@ public class ErrorSender : MonoBehaviour
 
         if (playerId != null)
         {
-            login["playerID"] = playerId;
+            form["playerID"] = playerId;
         }
 
         var platform = GamesServiceManager.Instance.Platform;
@@ -81,22 +81,22 @@ public class ErrorSender : MonoBehaviour
         switch (platform)
         {
             case GamesServicePlatform.GooglePlayGames:
-                login["gpgs"] = GamesServiceManager.Instance.GetUserId();
+                form["gpgs"] = GamesServiceManager.Instance.GetUserId();
                 break;
             case GamesServicePlatform.GameCenter:
-                login["gc"] = GamesServiceManager.Instance.GetUserId();
+                form["gc"] = GamesServiceManager.Instance.GetUserId();
                 break;
         }
 
-        var loginRequest = new HTTPRequest(new Uri("https://game-backend.example/UploadClientError"),
+        var request = new HTTPRequest(new Uri("https://game-backend.example/UploadClientError"),
             HTTPMethods.Post);
 
-        foreach (var field in login)
+        foreach (var field in form)
         {
-            loginRequest.AddField(field.Key, field.Value);
+            request.AddField(field.Key, field.Value);
         }
 
-        loginRequest.Send();
+        request.Send();
     }
 
     private string CreateLogString()

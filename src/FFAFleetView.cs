@@ -42,14 +42,14 @@ public class FFAFleetView : MonoBehaviour
     {
         foreach (Image slotIcon in m_slotIcons)
         {
-            foreach (Transform i in slotIcon.transform.parent)
+            foreach (Transform child in slotIcon.transform.parent)
             {
-                if (i.name.Equals("Icon") || i.name.Equals("Flag"))
+                if (child.name.Equals("Icon") || child.name.Equals("Flag"))
                 {
                     continue;
                 }
 
-                Destroy(i.gameObject);
+                Destroy(child.gameObject);
             }
 
             slotIcon.sprite = NonPersistentSingleton<FFASetup>.Instance.EmptySlotIcon;

@@ -118,10 +118,10 @@ public class FriendsList : MonoBehaviour {
         {
             // Without friend data, a connect panel takes the list's place. It is shown only when
             // not logged in to Facebook.
-            var fbh = Instantiate(m_fbConnect, _friendsContainer, false);
+            var fbConnect = Instantiate(m_fbConnect, _friendsContainer, false);
             if (!FB.IsLoggedIn)
             {
-                fbh.gameObject.SetActive(true);
+                fbConnect.gameObject.SetActive(true);
             }
         }
 
@@ -144,7 +144,7 @@ public class FriendsList : MonoBehaviour {
         _claimFreindsCount.text = _friendService.RewardingFriends.ToString();
         _maxClaimFriendsCount.text = _friendService.MaxRewardingFriends.ToString();
         // Fraction of the bar filled. For example, 3 of 5 friends gives 0.6.
-        _claimFiller.fillAmount = (float) _friendService.RewardingFriends / (float) _friendService.MaxRewardingFriends;
+        _claimFiller.fillAmount = (float) _friendService.RewardingFriends / _friendService.MaxRewardingFriends;
     }
 
     private void ClaimAll()

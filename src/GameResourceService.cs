@@ -139,13 +139,13 @@ public class GameResourceService
     private RareType GetRareType(GameResource resource)
     {
         var resourceId = resource.ItemId.IsNullOrEmpty() ? resource.GameResourceType.ToString() : resource.ItemId; 
-        var shortage = _settings.GalaxyExploration.ResourcesVisualSettings
+        var visualSettings = _settings.GalaxyExploration.ResourcesVisualSettings
             ?.FirstOrDefault(x =>
             {
                 var visualId = x.Id.IsNullOrEmpty() ? x.GameResourceType.ToString() : x.Id;
                 return visualId == resourceId && x.GameResourceType == resource.GameResourceType;
             });
         
-        return shortage == null ? RareType.Common : shortage.RareType;
+        return visualSettings == null ? RareType.Common : visualSettings.RareType;
     }
 }

@@ -175,14 +175,14 @@ public class Leaderboard : NonPersistentSingleton<Leaderboard>
 
                 foreach (var bracket in brackets)
                 {
-                    var leaderLeaugeBreak = Instantiate(m_leagueTemplate);
-                    leaderLeaugeBreak.gameObject.SetActive(true);
+                    var leagueBreak = Instantiate(m_leagueTemplate);
+                    leagueBreak.gameObject.SetActive(true);
                     var nextLeague = _settings.LeagueConfig.GetNextLeague(bracket.league);
-                    leaderLeaugeBreak.transform.Find("Text").GetComponent<Text>().text =
+                    leagueBreak.transform.Find("Text").GetComponent<Text>().text =
                         _localizer.Convert(bracket.league.NameKey) + " (" + (bracket.league.MinRating + 1) + " - " + (nextLeague != null? ""+nextLeague.MinRating : "?") + ")";
-                    leaderLeaugeBreak.transform.Find("Icon").GetComponent<Image>().sprite = _settings.leagueIcons[_settings.LeagueConfig.Leagues.IndexOf(bracket.league)];
-                    leaderLeaugeBreak.transform.SetParent(m_playerList.transform, false);
-                    leaderLeaugeBreak.transform.SetAsLastSibling();
+                    leagueBreak.transform.Find("Icon").GetComponent<Image>().sprite = _settings.leagueIcons[_settings.LeagueConfig.Leagues.IndexOf(bracket.league)];
+                    leagueBreak.transform.SetParent(m_playerList.transform, false);
+                    leagueBreak.transform.SetAsLastSibling();
                     
                     foreach (var i in bracket.items)
                     {
@@ -191,10 +191,10 @@ public class Leaderboard : NonPersistentSingleton<Leaderboard>
                         i.transform.SetAsLastSibling();
                     }
 
-                    leaderLeaugeBreak = Instantiate(m_leagueEnd);
-                    leaderLeaugeBreak.gameObject.SetActive(true);
-                    leaderLeaugeBreak.transform.SetParent(m_playerList.transform, false);
-                    leaderLeaugeBreak.transform.SetAsLastSibling();
+                    leagueBreak = Instantiate(m_leagueEnd);
+                    leagueBreak.gameObject.SetActive(true);
+                    leagueBreak.transform.SetParent(m_playerList.transform, false);
+                    leagueBreak.transform.SetAsLastSibling();
                 }
                 
                 // Layout must be recalculated before setting normalizedPosition, or the scroll

@@ -23,10 +23,10 @@ public static class ListExtensions
 		}
 
 		// Range upper bound is exclusive here, giving an index from 0 to Count-1.
-		var maxIndex = random.Range(0, input.Count);
+		var randomIndex = random.Range(0, input.Count);
 
 		// ElementAt walks non-list collections, costing linear time per call.
-		return input is IList<T> list ? list[maxIndex] : input.ElementAt(maxIndex);
+		return input is IList<T> list ? list[randomIndex] : input.ElementAt(randomIndex);
 	}
 
 	/// Returns a random item from the list.

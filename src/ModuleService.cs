@@ -94,11 +94,11 @@ public class ModuleService
         // Fully upgraded means the level is above the highest configured upgrade level and every
         // upgradable parameter is at its cap; Max throws if UpgradeSettingsList is empty.
         var maxModuleLevel = module.UpgradeSettingsList.Max(x => x.ModuleLevel);
-        var maxParametersLevel = module.GetUpgradableParameters().All(x =>
+        var allParametersUpgraded = module.GetUpgradableParameters().All(x =>
             x.IsParameterFullyUpgraded(moduleData));
         
         // Saved player data wins over the prefab level; without data the prefab level is used.
-        return (moduleData?.Level ?? module.Level) > maxModuleLevel && maxParametersLevel;
+        return (moduleData?.Level ?? module.Level) > maxModuleLevel && allParametersUpgraded;
     }
 
     public bool IsModuleUpgradeAvailable(string moduleKey)
@@ -170,22 +170,22 @@ public class ModuleService
         if (IsModuleFullyUpgraded(module))
             return ParameterUpgradeState.Upgraded;
 
-        var parameterType = module.GetModuleParameter(moduleParameterType);
+        var parameter = module.GetModuleParameter(moduleParameterType);
 
         // A parameter without upgrade settings is a configuration error and throws rather than
         // getting a state.
-        var parameterSettings = parameterType.Settings.Upgrade ??
+        var parameterSettings = parameter.Settings.Upgrade ??
                                 throw new Exception($"Upgrade settings for parameter {moduleParameterType} " +
                                                     $"in module {module.ModuleKey} not exists");
 
-        if (!parameterType.IsRequiredModuleLevelAvailable(module.Level))
+        if (!parameter.IsRequiredModuleLevelAvailable(module.Level))
             return ParameterUpgradeState.Unavailable;
 
         var parameterState = ParameterUpgradeState.UpgradesNotExists;
-        var currentLevel = parameterType.Level;
+        var currentLevel = parameter.Level;
         // The level cap comes from the settings closest to the current module level; with none,
         // the cap is 0 and the parameter counts as Upgraded.
-        var maxLevel = SettingsForModuleLevel.GetClosestSettings(parameterType.Settings.Upgrade.SettingsForModuleLevels, module.Level)?.LevelsCount ?? 0;
+        var maxLevel = SettingsForModuleLevel.GetClosestSettings(parameter.Settings.Upgrade.SettingsForModuleLevels, module.Level)?.LevelsCount ?? 0;
 
         if (currentLevel < maxLevel)
             parameterState = ParameterUpgradeState.Available;

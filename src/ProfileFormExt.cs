@@ -141,7 +141,7 @@ public class ProfileFormExt : MonoBehaviour
 		{
 			// Fraction of the gap to the next league. Example: current min 1000, next 1500, rating
 			// 1200 gives 200/500 = 0.4.
-			float progress = (float)(_playerData.Rating - currentLeague.MinRating) / (float)(nextLeague.MinRating - currentLeague.MinRating);
+			float progress = (float)(_playerData.Rating - currentLeague.MinRating) / (nextLeague.MinRating - currentLeague.MinRating);
 			m_leagueProgress.fillAmount = progress;
 		}
 		if (currentLeagueIndex != -1)

@@ -221,7 +221,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>, IServerManager
         object responseValue;
         Dictionary<string, object> playerData = ParsePlayerData(playerDataJson);
 
-        if (playerData.TryGetValue("authResult", out responseValue))
+        if (playerData.TryGetValue(AuthResult.AuthResultKey, out responseValue))
         {
             AuthResult authResult = ParseAuthResult(responseValue.ToString());
             switch (authResult.AuthState)
@@ -230,7 +230,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>, IServerManager
                     // ActionOnSuccessCode 1 asks the client to sign out of the platform games
                     // service after a successful login, but only when that service allows a
                     // logout.
-                    if (authResult.ActionOnSuccessCode == 1 && GamesServiceManager.Instance.LogoutIsPossible())
+                    if (authResult.ActionOnSuccessCode == AuthResult.OnSuccessGameServiceLogout && GamesServiceManager.Instance.LogoutIsPossible())
                     {
                         GamesServiceManager.Instance.Logout();
                     }
@@ -786,19 +786,19 @@ public class ServerManager : BehaviourSingleton<ServerManager>, IServerManager
         }
 
         int nextRerollPrice = 0;
-        if (response.TryGetValue("nextRerollPrice", out var type))
+        if (response.TryGetValue("nextRerollPrice", out var value))
         {
-            nextRerollPrice = Convert.ToInt32(type);
+            nextRerollPrice = Convert.ToInt32(value);
         }
 
-        if (response.TryGetValue("rerollForAdCount", out type))
+        if (response.TryGetValue("rerollForAdCount", out value))
         {
-            _playerData.RerollForAdCount = Convert.ToInt32(type);
+            _playerData.RerollForAdCount = Convert.ToInt32(value);
         }
 
-        if (response.TryGetValue("rerollForAdCooldownEnd", out type))
+        if (response.TryGetValue("rerollForAdCooldownEnd", out value))
         {
-            _playerData.RerollForAdCooldownEnd = Convert.ToInt64(type);
+            _playerData.RerollForAdCooldownEnd = Convert.ToInt64(value);
         }
 
         // A missing rating is sent as 0 in EnemyShipLoaded.
@@ -882,7 +882,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>, IServerManager
         // code.
         if (_defaultLoginResolve.Equals(loginParams))
         {
-            if (_defaultLoginResolve.ConflictResolveCode == 0)
+            if (_defaultLoginResolve.ConflictResolveCode == AuthResult.ConflictNotResolved)
                 _defaultLoginResolve.ConflictResolveCode = conflictResolveCode;
 
             loginParams.ConflictResolveCode = _defaultLoginResolve.ConflictResolveCode;

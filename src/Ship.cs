@@ -362,7 +362,7 @@ public class Ship : UnityEngine.MonoBehaviour
 
     public IntVector2 GetCellPos(UnityEngine.Vector2 pos)
     {
-        UnityEngine.Vector2 val = (UnityEngine.Vector2)(Transform.InverseTransformPoint(pos.x, pos.y, 0f));
+        UnityEngine.Vector2 val = Transform.InverseTransformPoint(pos.x, pos.y, 0f);
         // Converts local space, where the centre is the origin, into grid indices. Positions
         // outside the hull are clamped to the nearest edge cell rather than rejected.
         val.x += _grid.GetLength(0) / 2f;
@@ -370,8 +370,8 @@ public class Ship : UnityEngine.MonoBehaviour
 
         return new IntVector2
         {
-            x = (int)UnityEngine.Mathf.Clamp(val.x, 0f, (float)(_grid.GetLength(0) - 1)),
-            y = (int)UnityEngine.Mathf.Clamp(val.y, 0f, (float)(_grid.GetLength(1) - 1))
+            x = (int)UnityEngine.Mathf.Clamp(val.x, 0f, _grid.GetLength(0) - 1),
+            y = (int)UnityEngine.Mathf.Clamp(val.y, 0f, _grid.GetLength(1) - 1)
         };
     }
 
@@ -629,23 +629,23 @@ public class Ship : UnityEngine.MonoBehaviour
     }
     public void StartBattle(int side, Battle.BattleType battleType)
     {
-        float no = GridSize.y / 10f;
-        m_offlineEffect.transform.localScale = new UnityEngine.Vector3(no, no, no);
-        int num = 0;
+        float offlineEffectScale = GridSize.y / 10f;
+        m_offlineEffect.transform.localScale = new UnityEngine.Vector3(offlineEffectScale, offlineEffectScale, offlineEffectScale);
+        int totalWarpPower = 0;
         foreach (ShipBuilding.Modules.WarpEngine m in _warpEngines)
         {
-            num += m.WarpPower;
+            totalWarpPower += m.WarpPower;
         }
         // Time between warps shrinks with total warp power: 40 slots and 8 warp power give 5 +
         // 40/8 = 10 s, plus a random 0 to 2 s. With no warp engines the division by zero gives
         // infinity, and UpdateWarp never counts down anyway.
-        _timeToWarp = 5f + (float)_totalModuleSlotCount / (float)num;
+        _timeToWarp = 5f + (float)_totalModuleSlotCount / totalWarpPower;
         _timeToWarp += UnityEngine.Random.Range(0f, 2f);
         _battleStarted = true;
         Side = side;
         // The layer mask is a single bit for the side's layer. Side 9 gives 1 << 9 = 512. Side
         // must stay a valid layer index, 0 to 31.
-        LayerMask = (UnityEngine.LayerMask)(int)UnityEngine.Mathf.Pow(2f, Side);
+        LayerMask = (int)UnityEngine.Mathf.Pow(2f, Side);
         gameObject.layer = Side;
         float companyRatingBonus = 1;
         // Only side 9, outside class battles, gets a league bonus. Leagues are scanned from the
@@ -664,10 +664,9 @@ public class Ship : UnityEngine.MonoBehaviour
                 }
             }
         }
-        ShipCell[,] grid = _grid;
         // Every cell, real or not, gets the battle layer so raycasts and collisions see the whole
         // grid on this side.
-        foreach (ShipCell cell in grid)
+        foreach (ShipCell cell in _grid)
         {
             ShipBuilding.Modules.Module module = cell.Module;
             cell.gameObject.layer = side;
@@ -744,13 +743,12 @@ public class Ship : UnityEngine.MonoBehaviour
     public void AddBurnerBoost(float movementBonus, float turnBonus, float duration)
     {
         Audio.AudioManager.Instance.Play(Audio.Channel.SoundEffectsGeneric, m_afterBurnerAudioClip);
-        Ship.TemporaryBoostData temporaryBoostData = new Ship.TemporaryBoostData
+        _speedBoosts.Add(new Ship.TemporaryBoostData
         {
             movementBonus = movementBonus,
             turnBonus = turnBonus,
             duration = duration
-        };
-        _speedBoosts.Add(temporaryBoostData);
+        });
     }
     
     private void UpdateSpeedBoosts()
@@ -1001,11 +999,11 @@ public class Ship : UnityEngine.MonoBehaviour
                 }
             }
         }
-        UnityEngine.Vector2 val = (UnityEngine.Vector2)(Transform.InverseTransformPoint(hitPosCopy.x, hitPosCopy.y, 0f));
+        UnityEngine.Vector2 val = Transform.InverseTransformPoint(hitPosCopy.x, hitPosCopy.y, 0f);
         val.x += _grid.GetLength(0) * 0.5f;
         val.y += _grid.GetLength(1) * 0.5f;
-        result.x = (int)UnityEngine.Mathf.Clamp(val.x, 0f, (float)(_grid.GetLength(0) - 1));
-        result.y = (int)UnityEngine.Mathf.Clamp(val.y, 0f, (float)(_grid.GetLength(1) - 1));
+        result.x = (int)UnityEngine.Mathf.Clamp(val.x, 0f, _grid.GetLength(0) - 1);
+        result.y = (int)UnityEngine.Mathf.Clamp(val.y, 0f, _grid.GetLength(1) - 1);
 
         return result;
     }
@@ -1024,12 +1022,11 @@ public class Ship : UnityEngine.MonoBehaviour
                 // first such shield with health and returns early. Lasers always bypass shields.
                 if (UnityEngine.Vector2.Distance(pos.ToVector2(), sm.Cell.GridPosition.ToVector2()) < radius && sm.IsEnabled)
                 {
-                    EnergyShield m = sm.Shield;
-                    if (m != null && m.gameObject.activeSelf && m.Health > 0)
+                    EnergyShield shield = sm.Shield;
+                    if (shield != null && shield.gameObject.activeSelf && shield.Health > 0)
                     {
-                        UnityEngine.Vector3 val = (UnityEngine.Vector3)(Transform.TransformPoint(pos.x, pos.y, 0f));
-                        m.FlashPosition(val);
-                        m.TakeDamage(dmg, armorFromDPS, dps);
+                        shield.FlashPosition(Transform.TransformPoint(pos.x, pos.y, 0f));
+                        shield.TakeDamage(dmg, armorFromDPS, dps);
                         return;
                     }
                 }
@@ -1037,12 +1034,12 @@ public class Ship : UnityEngine.MonoBehaviour
         }
         // The hit goes to a random closest cell that holds a module, so hits on empty or destroyed
         // cells still damage something nearby.
-        ShipBuilding.Modules.Module m2 = FindClosestModule(pos);
-        if (m2 != null)
+        ShipBuilding.Modules.Module module = FindClosestModule(pos);
+        if (module != null)
         {
             _damageReceivedTimer = m_healthAlphaFadeDelay;
-            FlashModuleCell(m2);
-            m2.TakeDamage(dmg, armorFromDPS, dps, isLaser);
+            FlashModuleCell(module);
+            module.TakeDamage(dmg, armorFromDPS, dps, isLaser);
         }
     }
 
@@ -1151,7 +1148,7 @@ public class Ship : UnityEngine.MonoBehaviour
             var isSpecial = diff[cellIndex.x, cellIndex.y];
             // Cells whose mod is neither applied nor previewed get no flags, so nothing can be
             // placed there.
-            cell.SetModuleFlags((ModuleTypes)(modded || modPreview ? Blueprint.grid[modGridIndex] : ModuleTypes.None), isSpecial);
+            cell.SetModuleFlags(modded || modPreview ? Blueprint.grid[modGridIndex] : ModuleTypes.None, isSpecial);
         });
     }
 
@@ -1603,16 +1600,16 @@ public class Ship : UnityEngine.MonoBehaviour
 
     private int GetPreviousUndoIndex(bool andChange)
     {
-        int num = _undoIndex - 1;
-        if (num < 0)
+        int undoIndex = _undoIndex - 1;
+        if (undoIndex < 0)
         {
-            num = _undoList.Count - 1;
+            undoIndex = _undoList.Count - 1;
         }
         if (andChange)
         {
-            _undoIndex = num;
+            _undoIndex = undoIndex;
         }
-        return num;
+        return undoIndex;
     }
 
     public void Undo()
@@ -1894,13 +1891,13 @@ public class Ship : UnityEngine.MonoBehaviour
             Rigidbody2D.velocity = UnityEngine.Vector2.zero;
             _currentTurnSpeed = 0;
         }
-        int num = 0;
+        int totalWarpPower = 0;
         foreach (ShipBuilding.Modules.WarpEngine m in _warpEngines)
         {
-            num += m.WarpPower;
+            totalWarpPower += m.WarpPower;
         }
         // The same formula as in StartBattle re-arms the timer after each jump.
-        _timeToWarp = 5f + (float)_totalModuleSlotCount / (float)num;
+        _timeToWarp = 5f + (float)_totalModuleSlotCount / totalWarpPower;
         _timeToWarp += UnityEngine.Random.Range(0f, 2f);
         m_warpEffect.RampDown();
         IsWarping = false;
@@ -1930,23 +1927,23 @@ public class Ship : UnityEngine.MonoBehaviour
                 Effect effect = m_finalDestructionExplosionSmall;
                 // The explosion size comes from grid area: 30 or more is medium, 60 large, 136
                 // giant, and anything smaller is small.
-                float mod = GridSize.x * GridSize.y;
-                if (mod >= 30)
+                float gridArea = GridSize.x * GridSize.y;
+                if (gridArea >= 30)
                 {
                     effect = m_finalDestructionExplosionMedium;
                 }
-                if (mod >= 60)
+                if (gridArea >= 60)
                 {
                     effect = m_finalDestructionExplosionLarge;
                 }
-                if (mod >= 136)
+                if (gridArea >= 136)
                 {
                     effect = m_finalDestructionExplosionGiant;
                 }
-                Effect ob = NonPersistentSingleton<EffectManager>.Instance.SpawnExplosion(10, effect, Transform.position);
-                if (ob)
+                Effect explosion = NonPersistentSingleton<EffectManager>.Instance.SpawnExplosion(10, effect, Transform.position);
+                if (explosion)
                 {
-                    ob.Follow = transform;
+                    explosion.Follow = transform;
                 }
                 _isDestroyExploding = true;
             }
@@ -1994,8 +1991,8 @@ public class Ship : UnityEngine.MonoBehaviour
     {
         if (isInBattle)
         {
-            UnityEngine.Vector2 v1 = (UnityEngine.Vector2)Transform.up;
-            UnityEngine.Vector2 v2 = (UnityEngine.Vector2)(_enemies[0].Transform.position - Transform.position);
+            UnityEngine.Vector2 v1 = Transform.up;
+            UnityEngine.Vector2 v2 = _enemies[0].Transform.position - Transform.position;
             // Signed angle from the ship's up vector to the enemy, from the cross product (sine)
             // and dot product (cosine) in Atan2. Positive means the enemy is counter-clockwise.
             // The result is in the range -180 to 180 degrees after conversion.

@@ -21,8 +21,7 @@ public class ShipBuildData
     {
         get
         {
-            var support = Supports;
-            return support?.FirstOrDefault();
+            return Supports?.FirstOrDefault();
         }
     }
 

@@ -121,10 +121,10 @@ public class ShipGraphics : MonoBehaviour
 
             for (var i = 1; i <= 8; i++)
             {
-                var mod1 = mod.GetSprites();
-                for (var index = 0; index < mod1.Length; index++)
+                var modSprites = mod.GetSprites();
+                for (var index = 0; index < modSprites.Length; index++)
                 {
-                    var m = mod1[index];
+                    var m = modSprites[index];
                     var obj = new GameObject($"OutlineMod{j + 1}#{i}");
                     var spRenderer = obj.AddComponent<SpriteRenderer>();
                     obj.AddComponent<OutlineOrthoOffset>().Init(i, ShipOutlineZ, _camera);

@@ -121,23 +121,23 @@ public class ShipMovementManager
         if (m_currentState != null)
             m_currentState.Exit();
         
-        float absolueAngleToEnemy = Mathf.Abs(relativeAngleToEnemy);
-        List<ShipMovementState> m_list = new List<ShipMovementState>();
+        float absoluteAngleToEnemy = Mathf.Abs(relativeAngleToEnemy);
+        List<ShipMovementState> candidates = new List<ShipMovementState>();
         
         foreach (StateItem stateItem in m_states)
         {
-            if (absolueAngleToEnemy >= stateItem.minAngle
-                && absolueAngleToEnemy <= stateItem.maxAngle
+            if (absoluteAngleToEnemy >= stateItem.minAngle
+                && absoluteAngleToEnemy <= stateItem.maxAngle
                 && distanceToEnemy >= stateItem.minDistance
                 && distanceToEnemy <= stateItem.maxDistance
                 && stateItem.state != m_beforeLastState)
-                    m_list.Add(stateItem.state);
+                    candidates.Add(stateItem.state);
         }
         
-        if (m_list.Count > 0)
+        if (candidates.Count > 0)
         {
             // Random.Range with int bounds excludes the upper bound, so every index can be picked.
-            m_currentState = m_list[UnityEngine.Random.Range(0, m_list.Count)];
+            m_currentState = candidates[UnityEngine.Random.Range(0, candidates.Count)];
             m_currentState.Enter();
             m_beforeLastState = m_lastState;
             m_lastState = m_currentState;
@@ -286,34 +286,32 @@ public class ShipMovementState
 
     public virtual void Exit() { }
 
-    protected float CalculateRelativeAngleToTargetLeading(Ship _owner, Ship _target)
+    protected float CalculateRelativeAngleToTargetLeading(Ship owner, Ship target)
     {
-        Vector2 shipDirection = _owner.Transform.up;
-        Vector2 vectorToEnemy = (_target.Transform.position + new Vector3(_target.Rigidbody2D.velocity.x, _target.Rigidbody2D.velocity.y, 0)) - _owner.Transform.position;
+        Vector2 shipDirection = owner.Transform.up;
+        Vector2 vectorToEnemy = (target.Transform.position + new Vector3(target.Rigidbody2D.velocity.x, target.Rigidbody2D.velocity.y, 0)) - owner.Transform.position;
         // Signed angle in degrees from the ship's up to the target moved one second ahead by its
         // velocity; positive means counterclockwise. Atan2 is within ±π, so the modulo leaves it
         // unchanged.
         return Mathf.Atan2(shipDirection.x * vectorToEnemy.y - vectorToEnemy.x * shipDirection.y, shipDirection.x * vectorToEnemy.x + shipDirection.y * vectorToEnemy.y) % (2f * Mathf.PI) * Mathf.Rad2Deg;
     }
     
-    protected float CalculateRelativeAngleToTarget(Ship _owner, Ship _target)
+    protected float CalculateRelativeAngleToTarget(Ship owner, Ship target)
     {
-        Vector2 shipDirection = _owner.transform.up;
-        Vector2 vectorToEnemy = (_target.transform.position) - _owner.transform.position;
+        Vector2 shipDirection = owner.transform.up;
+        Vector2 vectorToEnemy = (target.transform.position) - owner.transform.position;
         return Mathf.Atan2(shipDirection.x * vectorToEnemy.y - vectorToEnemy.x * shipDirection.y, shipDirection.x * vectorToEnemy.x + shipDirection.y * vectorToEnemy.y) % (2f * Mathf.PI) * Mathf.Rad2Deg;
     }
 
     protected Vector2 InverseVelocityVector(Ship owner)
     {
         // Thrust that opposes current velocity in local space; zero velocity normalizes to zero.
-        var output = -owner.Transform.InverseTransformDirection(owner.Rigidbody2D.velocity).normalized;
-        return output;
+        return -owner.Transform.InverseTransformDirection(owner.Rigidbody2D.velocity).normalized;
     }
     
     protected Vector2 RelativeVector(Ship owner, Ship target)
     {
-        var output = owner.Transform.InverseTransformDirection(target.Transform.position - owner.Transform.position).normalized;
-        return output;
+        return owner.Transform.InverseTransformDirection(target.Transform.position - owner.Transform.position).normalized;
     }
 }
 
@@ -352,11 +350,11 @@ public class StopTurnToEnemy : ShipMovementState
 
 public class TurnToEnemyWaitForward : ShipMovementState
 {
-    private bool m_breaking;
+    private bool m_braking;
 
-    public TurnToEnemyWaitForward(bool breaking, ShipMovementState nextState, System.Func<CompletionEvalData, bool> completionDelegate) : base(nextState, completionDelegate)
+    public TurnToEnemyWaitForward(bool braking, ShipMovementState nextState, System.Func<CompletionEvalData, bool> completionDelegate) : base(nextState, completionDelegate)
     {
-        m_breaking = breaking;
+        m_braking = braking;
     }
 
     public override void Update(Ship owner, Ship target, float relativeAngleToEnemy, float distanceToEnemy)
@@ -365,7 +363,7 @@ public class TurnToEnemyWaitForward : ShipMovementState
         // brakes or keeps the last direction.
         if (Mathf.Abs(relativeAngle) < 5)
             m_relativeDirection = Vector3.up;
-        else if (m_breaking)
+        else if (m_braking)
             m_relativeDirection = InverseVelocityVector(owner);
         m_relativeAngle = CalculateRelativeAngleToTargetLeading(owner, target);
         base.Update(owner, target, relativeAngleToEnemy, distanceToEnemy);

@@ -178,8 +178,7 @@ public class ShipService
 
     public void SetShips(string serializedData)
     {
-        var result = CustomSerializer.Deserialize<Dictionary<string, string>>(serializedData);
-        SetShips(result);
+        SetShips(CustomSerializer.Deserialize<Dictionary<string, string>>(serializedData));
     }
 
     public void SetShips(IDictionary<string, string> data)

@@ -25,7 +25,7 @@ public class SystemRandom : IRandom, IIntRandom, IFloatRandom
 			throw new ArgumentOutOfRangeException("minValue", $"{"minValue"} {minValue} is greater than {"maxValue"} {maxValue}");
 		}
 		float range = maxValue - minValue;
-		return (float)(_random.NextDouble() * (double)range + (double)minValue);
+		return (float)(_random.NextDouble() * range + minValue);
 	}
 
 	public int Range(int minValue, int maxValue)

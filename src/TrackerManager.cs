@@ -291,10 +291,9 @@ public class TrackerManager : BehaviourSingleton<TrackerManager>
 
 	private void SendTutorial5To7SlotFilled()
 	{
-		int count = _slotFilledCount;
 		// Reached on the sixth counted fill (five before it). Any other count at these cells sends
 		// nothing.
-		if (count == 5)
+		if (_slotFilledCount == 5)
 			DefaultTutorialEvent(TrackEventName.TE_Tutorial_Slot6Fill);
 	}
 
