@@ -24,12 +24,12 @@ namespace UI
       foreach (var achievement in Achievements.achievements)
       {
         // The template itself stays in the scene as a source and is hidden after the loop.
-        var newRecievement = Instantiate(m_achievementTemplate);
-        newRecievement.transform.SetParent(m_container, false);
-        var tilteText = newRecievement.transform.Find("Title").GetComponent<Text>();
-        var descText = newRecievement.transform.Find("Desc").GetComponent<Text>();
-        var backgroundImage = newRecievement.GetComponent<Image>();
-        tilteText.text = BehaviourSingleton<Localizer>.Instance.Convert(achievement.title);
+        var achievementItem = Instantiate(m_achievementTemplate);
+        achievementItem.transform.SetParent(m_container, false);
+        var titleText = achievementItem.transform.Find("Title").GetComponent<Text>();
+        var descText = achievementItem.transform.Find("Desc").GetComponent<Text>();
+        var backgroundImage = achievementItem.GetComponent<Image>();
+        titleText.text = BehaviourSingleton<Localizer>.Instance.Convert(achievement.title);
         descText.text = BehaviourSingleton<Localizer>.Instance.Convert(achievement.description);
         if (BehaviourSingleton<Achievements>.Instance.IsUnlocked(achievement.id))
         {

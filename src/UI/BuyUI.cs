@@ -119,13 +119,13 @@ namespace UI
 			// A null slot list from the tutorial data means every slot may be bought, otherwise
 			// only the listed indices.
 			var canBuy    = canBuySlots == null || canBuySlots.Contains(slot.Index);
-			var schemeRS  = _schemeService.GetShipResearchState(ship.Blueprint);
-			var isResched = schemeRS.IsFreeOrResearched;
-			if (isResched)
+			var researchState = _schemeService.GetShipResearchState(ship.Blueprint);
+			var isFreeOrResearched = researchState.IsFreeOrResearched;
+			if (isFreeOrResearched)
 			{
 				// The level requirement only blocks ships whose scheme state is free; a researched
 				// non-free ship can be bought at any player level.
-				var canBuySoft = ship.RequiredLevel <= _player.PlayerLevel || !schemeRS.IsFree;
+				var canBuySoft = ship.RequiredLevel <= _player.PlayerLevel || !researchState.IsFree;
 				if (!canBuySoft)
 				{
 					// Hard-currency purchase uses its own level cap, ShipLevelHard, and is also

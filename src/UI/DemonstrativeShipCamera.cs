@@ -33,7 +33,7 @@ namespace UI
 		/// </summary>
 		private float ConvertSizeToOrthoSize(float x, float y)
 		{
-			var aspect = (float)Screen.width / (float)Screen.height;
+			var aspect = (float)Screen.width / Screen.height;
 			x /= aspect;
 			return (x > y ? x : y) * 0.5f;
 		}

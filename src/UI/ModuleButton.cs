@@ -214,8 +214,7 @@ namespace UI
 
             ExecuteEvents.ExecuteHierarchy(_parent, e, ExecuteEvents.dragHandler);
 
-            var flowData = this._firstTimeFlow.data;
-            if (flowData.isSecondShipBuild && this.m_modulePrefab.name == "Ballistic1x2")
+            if (this.FlowData.isSecondShipBuild && this.m_modulePrefab.name == "Ballistic1x2")
                 this._helper.EndScalingSequence();
         }
 

@@ -92,11 +92,11 @@ namespace UI
 			List<string> unlockedList = _playerData.GetFakeTechUnlocks();
 			// Only modules whose asset name is in the unlock list are shown, ordered by required
 			// player level so early modules come first.
-			List<Module> list = (from x in _moduleDatabase.GetModulesOfCategory(_moduleMask)
-	                                    where unlockedList.Contains(((UnityEngine.Object) x).name)
+			List<Module> unlockedModules = (from x in _moduleDatabase.GetModulesOfCategory(_moduleMask)
+	                                    where unlockedList.Contains(x.name)
 	                                    orderby x.RequiredPlayerLevel
 	                                    select x).ToList();
-			foreach (Module module in list)
+			foreach (Module module in unlockedModules)
 			{
 				// ModuleData may be null when the player has no saved data for this module; it is
 				// passed on as is.
@@ -106,49 +106,50 @@ namespace UI
 			}
 			// More than 10 modules under the All mask splits into the three top-level groups
 			// rather than one long row.
-			if (list.Count > 10 && _moduleMask.HasFlag(ModuleCategories.All))
+			if (unlockedModules.Count > 10 && _moduleMask.HasFlag(ModuleCategories.All))
 			{
 				CreateSubcategory(0f, ModuleCategories.Weapons);
 				CreateSubcategory(1f, ModuleCategories.Defense);
 				CreateSubcategory(2f, ModuleCategories.Utility);
 			}
-			else if (list.Count > 10 && !BitmaskUtil.OnlyOneBitSet((int) _moduleMask))
+			else if (unlockedModules.Count > 10 && !BitmaskUtil.OnlyOneBitSet((int) _moduleMask))
 			{
-				// Masks 7, 56 and 448 test the low, middle and high three-bit groups; the first
-				// group with any bit set picks which three subcategories are made.
-				if (((int) _moduleMask & 7) > 0)
+				// The Weapons, Defense and Utility masks (7, 56 and 448) test the low, middle and high
+				// three-bit groups; the first group with any bit set picks which three subcategories
+				// are made.
+				if (((int) _moduleMask & (int) ModuleCategories.Weapons) > 0)
 				{
 					CreateSubcategory(0f, ModuleCategories.Ballistic);
 					CreateSubcategory(1f, ModuleCategories.Energy);
 					CreateSubcategory(2f, ModuleCategories.Missile);
 				}
-				else if (((int) _moduleMask & 56) > 0)
+				else if (((int) _moduleMask & (int) ModuleCategories.Defense) > 0)
 				{
 					CreateSubcategory(0f, ModuleCategories.Armor);
 					CreateSubcategory(1f, ModuleCategories.Shield);
 					CreateSubcategory(2f, ModuleCategories.System);
 				}
-				else if (((int) _moduleMask & 448) > 0)
+				else if (((int) _moduleMask & (int) ModuleCategories.Utility) > 0)
 				{
 					CreateSubcategory(0f, ModuleCategories.Engine);
 					CreateSubcategory(1f, ModuleCategories.Power);
 					CreateSubcategory(2f, ModuleCategories.Support);
 				}
 			}
-			else if (list.Count > 0)
+			else if (unlockedModules.Count > 0)
 			{
-				float num = 0f;
-				foreach (Module module2 in list)
+				float buttonCount = 0f;
+				foreach (Module module in unlockedModules)
 				{
 					ModuleButton moduleButton = _instantiator.Instantiate<ModuleButton>(_moduleButtonPrefab, _containerRectTransform);
-					moduleButton.SetModulePrefab(module2);
-					_modules[module2.ModuleKey] = moduleButton;
-					num += 1f;
+					moduleButton.SetModulePrefab(module);
+					_modules[module.ModuleKey] = moduleButton;
+					buttonCount += 1f;
 				}
 				// The container is made square-cell wide: with 4 buttons and a height of 80 it
 				// becomes 320 by 80.
 				float y = _containerRectTransform.sizeDelta.y;
-				_containerRectTransform.sizeDelta = new Vector2(num * y, y);
+				_containerRectTransform.sizeDelta = new Vector2(buttonCount * y, y);
 				// Keeps the back button after the module buttons so it stays at the end of the
 				// row.
 				_backButton.transform.SetAsLastSibling();
@@ -206,18 +207,18 @@ namespace UI
 			ModuleCategoryButton moduleCategoryButton = _instantiator.Instantiate<ModuleCategoryButton>(_categoryButtonPrefab, Transform);
 			moduleCategoryButton.title = _localizer.Convert(_moduleDatabase.GetCategoryName(mask), new object[0]);
 			moduleCategoryButton.category = moduleCategory;
-			RectTransform component = moduleCategoryButton.GetComponent<RectTransform>();
-			component.SetDefaultAnchors();
-			float num = rect.height * 1.5f;
+			RectTransform buttonTransform = moduleCategoryButton.GetComponent<RectTransform>();
+			buttonTransform.SetDefaultAnchors();
+			float backShift = rect.height * 1.5f;
 			// On screens narrower than 0.625 width per height, non-root panels shift their buttons
 			// a further 55 units left.
-			float num2 = (!IsRoot && Screen.width / (float) Screen.height < 0.625f) ? 55f : 0f;
+			float narrowScreenShift = (!IsRoot && Screen.width / (float) Screen.height < 0.625f) ? 55f : 0f;
 			// With height 100 and i = 1 and no shift: 100 - 150 = -50, so slot buttons step right
 			// by one height each from -150.
-			float num3 = i * rect.height - num - num2;
-			component.offsetMin = new Vector2(num3, -rect.height / 2f);
-			component.offsetMax = component.offsetMin + new Vector2(rect.height, rect.height);
-			component.localScale = new Vector3(1f, 1f, 1f);
+			float offsetX = i * rect.height - backShift - narrowScreenShift;
+			buttonTransform.offsetMin = new Vector2(offsetX, -rect.height / 2f);
+			buttonTransform.offsetMax = buttonTransform.offsetMin + new Vector2(rect.height, rect.height);
+			buttonTransform.localScale = new Vector3(1f, 1f, 1f);
 		}
 
 		public void SetupTransform(Rect parentRect)

@@ -177,11 +177,11 @@ namespace UI
 		{
 			if (!IsDraggingModule && _input.GetMouseButton(0) && !_buildCamera.IsPanningOrZooming && FlowData.canDragModulesOut)
 			{
-				Vector3 vector = Camera.ScreenToViewportPoint(_input.mousePosition);
-				_holdCircleTransform.anchorMin = vector;
-				_holdCircleTransform.anchorMax = vector;
+				Vector3 viewportPoint = Camera.ScreenToViewportPoint(_input.mousePosition);
+				_holdCircleTransform.anchorMin = viewportPoint;
+				_holdCircleTransform.anchorMax = viewportPoint;
 				// At 0.2 s held the fill is (0.2 - 0.1) / 0.2 = 0.5; values below 0 show nothing.
-				_holdCircleImage.fillAmount = (_mouseDownTimer - 0.1f) / 0.2f;
+				_holdCircleImage.fillAmount = (_mouseDownTimer - HoldDownThreshold) / HoldDownTime;
 			}
 			else
 			{
@@ -301,17 +301,17 @@ namespace UI
 
 		private void HandleDragging()
 		{
-			Vector3 vector = Camera.ScreenToWorldPoint(_input.mousePosition);
-			Vector3 vector2 = _draggedModule.GetSizeVector() - Vector2.one;
-			vector2 /= 2f;
-			Ray ray = new Ray(vector - vector2, Vector3.forward * 1000f);
+			Vector3 modulePosition = Camera.ScreenToWorldPoint(_input.mousePosition);
+			Vector3 cellOffset = _draggedModule.GetSizeVector() - Vector2.one;
+			cellOffset /= 2f;
+			Ray ray = new Ray(modulePosition - cellOffset, Vector3.forward * 1000f);
 			ShipCell shipCell = _cellRaycaster.RaycastCell(ray);
 			if (shipCell != null)
 			{
 				// Over a real cell the module snaps to the grid; otherwise it follows the pointer.
 				if (shipCell.IsReal)
 				{
-					vector = shipCell.Transform.position + vector2;
+					modulePosition = shipCell.Transform.position + cellOffset;
 				}
 				IntVector2 pos = shipCell.GridPosition;
 				IntVector2 size = _draggedModule.GetSize();
@@ -331,8 +331,8 @@ namespace UI
 				}
 			}
 			// z of -1 keeps the dragged module in front of the grid.
-			vector.z = -1f;
-			_draggedModule.Transform.position = vector;
+			modulePosition.z = -1f;
+			_draggedModule.Transform.position = modulePosition;
 			_buildCamera.OnModuleDrag();
 		}
 

@@ -85,8 +85,8 @@ namespace UI
                 // repairTime is multiplied by 60 to match the time left; cost scales with
                 // remaining time and rounds up, e.g. repairTime 10 gives 600, and 150 left of 600
                 // with repairCost 40 shows 10.
-                var standartRepairTime = (blueprint.repairTime * 60);
-                var factor = timeLeft / standartRepairTime;
+                var standardRepairTime = (blueprint.repairTime * 60);
+                var factor = timeLeft / standardRepairTime;
 
                 _costText.text = StringUtil.DotFormat(Mathf.CeilToInt(blueprint.repairCost * factor));
                 

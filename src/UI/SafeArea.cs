@@ -85,11 +85,11 @@ namespace UI
 
             var safeArea = GetSafeArea();
             var area = new Vector2(Screen.width, Screen.height);
-            var aspectFactor = _canvas.scaleFactor;
+            var scaleFactor = _canvas.scaleFactor;
             // Screen pixels to canvas units; e.g. a safe area starting at x 88 with scale 2 gives
             // a 44 inset. maxOffset is zero or negative.
-            var minOffset = safeArea.position / aspectFactor;
-            var maxOffset = (safeArea.max - area) / aspectFactor;
+            var minOffset = safeArea.position / scaleFactor;
+            var maxOffset = (safeArea.max - area) / scaleFactor;
 
             minOffset += _minOriginalOffset;
             maxOffset += _maxOriginalOffset;

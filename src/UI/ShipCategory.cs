@@ -111,7 +111,7 @@ namespace UI
             _shipyardUi.PositionShips(buying: true);
             _shipyardUi.ShowBuyUI();
             // An empty name is passed when no new ship is in this class.
-            _shipyardUi.ShopSlotWithShip(_shipToGoTo);
+            _shipyardUi.ShowSlotWithShip(_shipToGoTo);
             ShipPurchaseCategorySelector.Instance.HideInstant();
             _placementService.ShowShipClass(ShipClass, _player.PlayerLevel);
         }

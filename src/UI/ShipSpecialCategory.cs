@@ -70,7 +70,7 @@ namespace UI
             _shipyardUi.UpdateShips(_ships);
             _shipyardUi.PositionShips(buying: true);
             _shipyardUi.ShowBuyUI();
-            _shipyardUi.ShopSlotWithShip(_shipToGoTo);
+            _shipyardUi.ShowSlotWithShip(_shipToGoTo);
             ShipPurchaseCategorySelector.Instance.HideInstant();
         }
     }

@@ -156,7 +156,7 @@ namespace UI
 		/// GoBackToYard runs one frame after enabling, so it sees injected and started state.
 		/// </summary>
 		private void OnEnable() =>
-			StartCoroutine(Coroutine());
+			StartCoroutine(GoBackToYardNextFrame());
 
 		protected override void Awake()
 		{
@@ -455,13 +455,13 @@ namespace UI
 
         internal float CalculateOrthoSize(Vector2 size, RectTransform fitInto)
         {
-            Vector2 blds = fitInto.rect.size;
+            Vector2 boundsSize = fitInto.rect.size;
             // The result scales the ship size into the bounds rect, and the larger axis wins. With
             // a screen height of 1600, bounds of 400x800 and a ship of 8x4: 1600/800 = 2 and
             // 1600/400 = 4, so max(2*4, 4*8) = 32, halved to 16, then divided by the rect's scale
             // factor.
-            float orthoHeight = Screen.height / blds.y;
-            float orthoWidth = Screen.height / blds.x;
+            float orthoHeight = Screen.height / boundsSize.y;
+            float orthoWidth = Screen.height / boundsSize.x;
 
             return 0.5f * Mathf.Max(orthoHeight * size.y, orthoWidth * size.x) / fitInto.GetScaleFactor();
         }
@@ -822,7 +822,7 @@ namespace UI
 		public Dictionary<ShipClass, int> GetClassesInHangar() => _slots.Where(x => !x.IsEmpty)
 			.GroupBy(x => x.Class).ToDictionary(x => x.Key, y => y.Count());
 
-		internal void ShopSlotWithShip(string shipBpName)
+		internal void ShowSlotWithShip(string shipBpName)
 		{
 			int slotIndex = _slots.FindIndex(x => !x.IsEmpty && x.Main.GetRawName().Equals(shipBpName));
 			// If no filled slot holds that blueprint, slot 0 is shown.
@@ -832,7 +832,7 @@ namespace UI
 			ShowSlot(slotIndex);
 		}
 
-		private IEnumerator Coroutine()
+		private IEnumerator GoBackToYardNextFrame()
 		{
 			yield return null;
 			GoBackToYard();

@@ -43,7 +43,7 @@ namespace UI {
                 _animator.Play("SellButtonIn");
             }
 
-            StartCoroutine();
+            RestartCountdown();
         }
 
         private void OnDestroy() {
@@ -54,7 +54,7 @@ namespace UI {
             _shipTrialData = _shipTrialService.GetAvailableToTry();
 
             if (_shipTrialData != null) {
-                StartCoroutine();
+                RestartCountdown();
                 gameObject.SetActive(true);
             }
             else {
@@ -66,7 +66,7 @@ namespace UI {
         /// Restarts the countdown. Only runs when active in the hierarchy, because coroutines
         /// cannot start on inactive objects.
         /// </summary>
-        private void StartCoroutine() {
+        private void RestartCountdown() {
             if (gameObject.activeInHierarchy) {
                 if (_coroutine != null) {
                     StopCoroutine(_coroutine);

@@ -152,8 +152,8 @@ namespace UI.BattleSelection
             
             if (isLockedByLevel)
             {
-                var sting = StringUtil.GetColoredString(_settings.ClassBattles.RequiredLevel, Color.red);
-                _lockedByLevelText.text = _localizer.Convert("%CLASS_BATTLES_LOCKED_LEVEL%", sting);
+                var coloredLevel = StringUtil.GetColoredString(_settings.ClassBattles.RequiredLevel, Color.red);
+                _lockedByLevelText.text = _localizer.Convert("%CLASS_BATTLES_LOCKED_LEVEL%", coloredLevel);
             }
         }
 

@@ -30,7 +30,7 @@ namespace UI.BattleSelection
 
         [Inject] private readonly PlayerData _player;
         [Inject] private readonly Utils.Localization.Localizer _localizer;
-        [Inject] private readonly BlueprintDatabase _bd;
+        [Inject] private readonly BlueprintDatabase _blueprintDatabase;
         [Inject] private readonly MatchmakingService _matchmakingService;
 
         private readonly List<GameObject> _lines = new List<GameObject>();
@@ -92,7 +92,7 @@ namespace UI.BattleSelection
 
                 // The four columns are filled in the same order per class, so row i of each parent
                 // belongs to the same class.
-                AddLine(_classNameLine, _classNamesParent).Init(_bd.LocalizedClassName(cls).ToUpperInvariant());
+                AddLine(_classNameLine, _classNamesParent).Init(_blueprintDatabase.LocalizedClassName(cls).ToUpperInvariant());
                 // Shown as left/max, e.g. 0/3 in red once no free battles remain.
                 AddLine(_classBattleLine, _classPricesParent).Init($"{left}/{max}", left <= 0);
                 AddLine(_inHangarLine, _inHangarParent).Init(noInHangar ? "-" : number.ToString(), noInHangar);

@@ -134,9 +134,9 @@ namespace UI.BlackMarket
         /// </summary>
         private void UpdateAddonDescriptions()
         {
-            foreach (AddonDescriptionPanel addonDescri in _addonDescriptionPanels)
+            foreach (AddonDescriptionPanel existingPanel in _addonDescriptionPanels)
             {
-                addonDescri.gameObject.SetActive(false);
+                existingPanel.gameObject.SetActive(false);
             }
             
             for (var i = 0; i < Module.ModDescription.Count; i++)
@@ -164,11 +164,11 @@ namespace UI.BlackMarket
 
         private AddonDescriptionPanel CreateAddonDescription()
         {
-            var itemPanel = _instantiator.InstantiatePrefabForComponent<AddonDescriptionPanel>(_addonDescriptionPanelPrefab);
+            var addonDescriptionPanel = _instantiator.InstantiatePrefabForComponent<AddonDescriptionPanel>(_addonDescriptionPanelPrefab);
             
-            itemPanel.transform.SetParent(_addonDescriptions, false);
+            addonDescriptionPanel.transform.SetParent(_addonDescriptions, false);
             
-            return itemPanel;
+            return addonDescriptionPanel;
         }
 
         private void UpdateIcon()

@@ -28,12 +28,12 @@ namespace UI.Boosters
         private Module _module;
         private Modules.ModuleParameter _moduleParameter;
         private BoosterType _boosterType;
-        private Color _boostedlValueDefaultColor;
+        private Color _boostedValueDefaultColor;
 
         private void Awake()
         {
             // Remember the designer colour so unchanged values revert to it.
-            _boostedlValueDefaultColor = _boostedValue.color;
+            _boostedValueDefaultColor = _boostedValue.color;
 
             // Any selection change recomputes, since several boosters can combine.
             _boosterService.BoosterSelected += OnBoosterSelectionChanged;
@@ -123,7 +123,7 @@ namespace UI.Boosters
         private void PrintBoostedValue(int originalValue, int boostedValue, string postFix = "")
         {
             // The boosted value is coloured only when it differs from the original.
-            _boostedValue.text = StringUtil.GetColoredString($"{Mathf.Round(boostedValue)}{postFix}", originalValue == boostedValue ? _boostedlValueDefaultColor : _boostedValueDiffColor);
+            _boostedValue.text = StringUtil.GetColoredString($"{Mathf.Round(boostedValue)}{postFix}", originalValue == boostedValue ? _boostedValueDefaultColor : _boostedValueDiffColor);
         }
 
         private void OnBoosterSelectionChanged(BoosterSettings obj)

@@ -16,7 +16,7 @@ namespace UI.Controls
         [Inject] protected ServerManager ServerManager;
         [Inject] private PopupManager _popupManager;
         private Button _thisButton;
-        private bool _onLogining;
+        private bool _isLoggingIn;
         private bool _warningPopupShown;
 
         protected abstract Server.LoginType Type { get; }
@@ -42,14 +42,14 @@ namespace UI.Controls
         private void OnClick()
         {
             // Ignores taps while a login is running or the confirmation is already open.
-            if (_onLogining || ServerManager.IsLoginInProgress || _warningPopupShown)
+            if (_isLoggingIn || ServerManager.IsLoginInProgress || _warningPopupShown)
                 return;
             
             _warningPopupShown = true;
             _popupManager.ShowYesNoPopup("", "%SOCIAL_LOGIN_TIP%", "%OK%", "%CANCEL%", () =>
             {
                 // Set before SocialLogin so a fast completion event can clear it again.
-                _onLogining = true;
+                _isLoggingIn = true;
                 _popupManager.ShowLoadPopup();
                 if (_popup != null)
                     _popup.Close();
@@ -69,7 +69,7 @@ namespace UI.Controls
 
         private void OnLoginCompleted(SocialLoginEvent e)
         {
-            _onLogining = false;
+            _isLoggingIn = false;
             _popupManager.HideLoadPopup();
             // A cancelled login closes the load popup quietly; only a real failure shows the
             // message.

@@ -203,7 +203,7 @@ namespace UI.Controls
             if (_carouselItems.Count == 1)
                 return _carouselItems[0];
 
-            var value = float.MaxValue;
+            var closestDistance = float.MaxValue;
             T closest = default;
             var offset = _halfContentSize - _content.anchoredPosition.x;
 
@@ -211,9 +211,9 @@ namespace UI.Controls
             {
                 var item = _carouselItems[i];
                 var dist = Mathf.Abs(item.X - offset);
-                if (dist < value)
+                if (dist < closestDistance)
                 {
-                    value = dist;
+                    closestDistance = dist;
                     closest = item;
                 }
             }

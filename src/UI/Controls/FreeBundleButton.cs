@@ -69,7 +69,7 @@ namespace UI.Controls
             EventManager.Detach<HighlightFreePurchase>(FreePurchase);
         }
 
-        private void OnFreeButtonAvailable(Events.FreeBundleAvailableEvent friendsClaimAvailableEvent)
+        private void OnFreeButtonAvailable(Events.FreeBundleAvailableEvent e)
         {
             SetLocked(FreeBundleMonitor.FreeBundleLocked);
         }

@@ -58,7 +58,7 @@ namespace UI.Controls
         private void Awake()
         {
             _button = GetComponent<Button>();
-            _button.onClick.AddListener(OnCLick);
+            _button.onClick.AddListener(OnClick);
             _playerData.PlayerLevelChanged += OnPlayerLevelChanged;
             
             Refresh();
@@ -105,7 +105,7 @@ namespace UI.Controls
             Refresh();
         }
 
-        private void OnCLick()
+        private void OnClick()
         {
             _advertisingManager.ShowRewardedVideo(AfterShowActionCallback);
         }

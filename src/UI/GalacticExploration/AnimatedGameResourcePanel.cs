@@ -48,7 +48,7 @@ namespace UI.GalacticExploration
 			
 			_itemBlink.gameObject.SetActive(false);
 			_itemBlink.SetAlpha(1);
-			_itemBlink.transform.localScale = (Vector2)new Vector3(_itemBlinkStartScale, _itemBlinkStartScale);
+			_itemBlink.transform.localScale = new Vector3(_itemBlinkStartScale, _itemBlinkStartScale);
 			
 			if (_border != null)
 			{

@@ -218,9 +218,9 @@ namespace UI.ModuleParameterUpgrade
 			// when the state actually changed, which avoids redundant localisation work.
 			if (!(_module.ModuleKey != args.ModuleKey) && args.ParameterType == _moduleParameterType)
 			{
-				bool flag = !(_currentParameterState == args.ParameterState);
+				bool stateChanged = !(_currentParameterState == args.ParameterState);
 				_currentParameterState = args.ParameterState;
-				if (flag)
+				if (stateChanged)
 				{
 					RefreshStatus();
 				}
@@ -243,19 +243,19 @@ namespace UI.ModuleParameterUpgrade
 				// The comparison uses the formatted values when ParameterFormat exists, so the
 				// arrow follows what the player sees. Example: raw 10 to 12 formatted as 5 and 4
 				// points down.
-				float num = _moduleParameterVisualSettings.ParameterFormat?.Invoke(_module, _moduleParameter.NextLevelValue) ?? _moduleParameter.NextLevelValue;
-				float num2 = _moduleParameterVisualSettings.ParameterFormat?.Invoke(_module, _moduleParameter.Value) ?? _moduleParameter.Value;
+				float nextValue = _moduleParameterVisualSettings.ParameterFormat?.Invoke(_module, _moduleParameter.NextLevelValue) ?? _moduleParameter.NextLevelValue;
+				float currentValue = _moduleParameterVisualSettings.ParameterFormat?.Invoke(_module, _moduleParameter.Value) ?? _moduleParameter.Value;
 				// A zero difference counts as an increase, so unchanged values get the positive
 				// colour and an upright arrow.
-				bool flag = num - num2 >= 0f;
+				bool isIncrease = nextValue - currentValue >= 0f;
 				// For parameters where lower is better, the meaning flips: a drop from 12 to 10
 				// shows as positive.
-				bool flag2 = (_moduleParameterVisualSettings.InvertedDiffMeaning ? (!flag) : flag);
-				Color? color = (flag2 ? _moduleParameterDataFormatter.PositiveDiffColor : _moduleParameterDataFormatter.NegativeDiffColor);
+				bool isPositive = (_moduleParameterVisualSettings.InvertedDiffMeaning ? (!isIncrease) : isIncrease);
+				Color? color = (isPositive ? _moduleParameterDataFormatter.PositiveDiffColor : _moduleParameterDataFormatter.NegativeDiffColor);
 				_nextLevelValue.color = color ?? _defaultIndicatorColor;
 				_changesIndicator.color = color ?? _defaultIndicatorColor;
 				// Flipping Y by -1 points the same arrow sprite downward for a negative change.
-				_changesIndicator.transform.localScale = new Vector3(1f, flag2 ? 1 : (-1), 1f);
+				_changesIndicator.transform.localScale = new Vector3(1f, isPositive ? 1 : (-1), 1f);
 				_value.text = _moduleParameterDataFormatter.ApplyFormat(_moduleParameter.Value, _module, _moduleParameterVisualSettings);
 				_nextLevelValue.text = _moduleParameterDataFormatter.ApplyFormat(_moduleParameter.NextLevelValue, _module, _moduleParameterVisualSettings, color ?? _defaultIndicatorColor);
 			}

@@ -152,24 +152,24 @@ namespace UI.ModuleParameterUpgrade
 		/// </summary>
 		public void PickFirst()
 		{
-			bool flag = false;
-			ModuleParameterUpgradePanel moduleParameterUpgradePanel = null;
+			bool pickedAvailable = false;
+			ModuleParameterUpgradePanel firstToggledPanel = null;
 			foreach (ModuleParameterUpgradePanel moduleParameter in _moduleParameters)
 			{
-				if (moduleParameterUpgradePanel == null && moduleParameter.ParameterToggled)
+				if (firstToggledPanel == null && moduleParameter.ParameterToggled)
 				{
-					moduleParameterUpgradePanel = moduleParameter;
+					firstToggledPanel = moduleParameter;
 				}
 				if (!moduleParameter.ParameterToggled && moduleParameter.State == ParameterUpgradeState.Available)
 				{
-					flag = true;
+					pickedAvailable = true;
 					moduleParameter.ToggleOn();
 					break;
 				}
 			}
-			if (!flag && moduleParameterUpgradePanel != null)
+			if (!pickedAvailable && firstToggledPanel != null)
 			{
-				moduleParameterUpgradePanel.ToggleOn();
+				firstToggledPanel.ToggleOn();
 			}
 		}
 
@@ -205,19 +205,19 @@ namespace UI.ModuleParameterUpgrade
 			_moduleIcon.RefreshModificationText();
 			// Module upgrade counts as available only when every visible connector is enabled;
 			// hidden connectors are ignored, and with no visible connectors All is true.
-			bool flag = _moduleService.IsModuleUpgradeAvailable(_module) && _connectors.Where((AbstractConnector x) => x.Visible).All((AbstractConnector x) => x.Enabled);
-			bool flag2 = _moduleService.IsModuleFullyUpgraded(_module);
+			bool isUpgradeAvailable = _moduleService.IsModuleUpgradeAvailable(_module) && _connectors.Where((AbstractConnector x) => x.Visible).All((AbstractConnector x) => x.Enabled);
+			bool isFullyUpgraded = _moduleService.IsModuleFullyUpgraded(_module);
 			// Nothing changes unless either flag flipped, which keeps running tweens from
 			// restarting on every connector event.
-			if (_isModuleUpgradeAvailable == flag && _isModuleFullyUpgraded == flag2)
+			if (_isModuleUpgradeAvailable == isUpgradeAvailable && _isModuleFullyUpgraded == isFullyUpgraded)
 			{
 				return;
 			}
-			_isModuleFullyUpgraded = flag2;
-			_isModuleUpgradeAvailable = flag;
-			bool flag3 = _isModuleUpgradeAvailable && !_isModuleFullyUpgraded;
-			_upgradeIndicator.SetActive(flag3);
-			if (flag3)
+			_isModuleFullyUpgraded = isFullyUpgraded;
+			_isModuleUpgradeAvailable = isUpgradeAvailable;
+			bool showIndicator = _isModuleUpgradeAvailable && !_isModuleFullyUpgraded;
+			_upgradeIndicator.SetActive(showIndicator);
+			if (showIndicator)
 			{
 				_upgradeIndicator.transform.DOKill();
 				// Punch with one vibration, looped forever (-1); killed first so loops never
@@ -230,14 +230,14 @@ namespace UI.ModuleParameterUpgrade
 			}
 			_moduleOutline.DOKill();
 			// Outline shows both for an upgradable and for a fully upgraded module.
-			float b = ((_isModuleUpgradeAvailable || _isModuleFullyUpgraded) ? 1f : 0f);
+			float outlineScale = ((_isModuleUpgradeAvailable || _isModuleFullyUpgraded) ? 1f : 0f);
 			if (forced)
 			{
-				_moduleOutline.localScale = Vector3.one * b;
+				_moduleOutline.localScale = Vector3.one * outlineScale;
 			}
 			else
 			{
-				_moduleOutline.DOScale(b, _outlineDuration).Play();
+				_moduleOutline.DOScale(outlineScale, _outlineDuration).Play();
 			}
 		}
 
@@ -271,15 +271,15 @@ namespace UI.ModuleParameterUpgrade
 			// Descending by OrderInScheme: the highest order fills the first panel. Surplus panels
 			// are hidden; parameters beyond the panel count are not shown.
 			upgradableParameters.Sort((ModuleParameter x, ModuleParameter y) => y.Settings.Upgrade.OrderInScheme.CompareTo(x.Settings.Upgrade.OrderInScheme));
-			List<ModuleParameterType> list = upgradableParameters.Select((ModuleParameter x) => x.Type).ToList();
+			List<ModuleParameterType> parameterTypes = upgradableParameters.Select((ModuleParameter x) => x.Type).ToList();
 			for (int i = 0; i < _moduleParameters.Count; i++)
 			{
 				ModuleParameterUpgradePanel moduleParameterUpgradePanel = _moduleParameters[i];
-				bool flag = i < list.Count;
-				moduleParameterUpgradePanel.SetParameterVisible(flag);
-				if (flag)
+				bool hasParameter = i < parameterTypes.Count;
+				moduleParameterUpgradePanel.SetParameterVisible(hasParameter);
+				if (hasParameter)
 				{
-					ModuleParameterType moduleParameterType = list[i];
+					ModuleParameterType moduleParameterType = parameterTypes[i];
 					// The indexer throws if the provider lacks settings for an upgradable
 					// parameter.
 					ModuleParameterVisualSettings visualSettings = parameterSettingsList[moduleParameterType];

@@ -167,8 +167,7 @@ namespace UI.Popup
 
             // Portrait image
             string portraitId = string.IsNullOrEmpty(phraseSettings.PortraitId) ? "TutorialHead" : phraseSettings.PortraitImageId;
-			Sprite portraitSprite = _imageFactory.GetSprite(portraitId, "TutorialHead");
-			_portraitImage.sprite = portraitSprite;
+			_portraitImage.sprite = _imageFactory.GetSprite(portraitId, "TutorialHead");
 
             // A background that catches raycasts blocks the close-on-any-click mode.
             _closeByAnyClick = !phraseSettings.RaycastBackground;

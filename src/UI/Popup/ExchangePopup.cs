@@ -55,7 +55,7 @@ namespace UI.Popup
 
             // Packs are shown in reverse settings order. Disabled packs get no button at all.
             var packs = _settings.ExchangeSettings.Packs.AsEnumerable().Reverse().ToList();
-            var allAreBlocked = false;
+            var anyPackBlocked = false;
             foreach (var setting in packs)
             {
                 if (setting.IsPackDisabled)
@@ -65,14 +65,13 @@ namespace UI.Popup
                 var data = _player.ExchangeData.GetPackData(setting);
                 button.Init(setting, data);
                 // A pack counts as blocked only when it has a positive limit and its count has
-                // reached it. A limit of 0 never blocks. Because of the |=, one blocked pack is
-                // enough to show the reset line.
-                allAreBlocked |= data.Count > 0 && setting.Limit > 0 && data.Count >= setting.Limit;
+                // reached it. A limit of 0 never blocks.
+                anyPackBlocked |= data.Count > 0 && setting.Limit > 0 && data.Count >= setting.Limit;
             }
 
-            _resetLine.SetActive(allAreBlocked);
+            _resetLine.SetActive(anyPackBlocked);
 
-            if (allAreBlocked)
+            if (anyPackBlocked)
                 _countDownCoroutine = StartCoroutine(Countdown(_player.ExchangeData.NextResetTime));
         }
 

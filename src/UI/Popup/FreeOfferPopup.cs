@@ -42,12 +42,12 @@ namespace UI.Popup
 
             // The availability check drives the take button and the locked or unlocked graphics
             // together.
-            var form = _freeOfferService.IsFreeOfferAvailable(freeOfferSettings);
+            var isAvailable = _freeOfferService.IsFreeOfferAvailable(freeOfferSettings);
             _levelRequirement.text = $"{_localizer.Convert("%REQUIRE_LEVEL%")} {_freeOfferSettings.PlayerMinLevel}";
             _maxLevelRequirement.text = _localizer.Convert("%AVAILABLE_TILL_LEVEL%", _freeOfferSettings.PlayerMaxLevel);
-            _takeButton.interactable = form;
-            _lockedGraphic.SetActive(!form);
-            _unlockedGraphic.SetActive(form);
+            _takeButton.interactable = isAvailable;
+            _lockedGraphic.SetActive(!isAvailable);
+            _unlockedGraphic.SetActive(isAvailable);
             _shipGraphicRoot.SetActive(_freeOfferSettings.ShipExists);
 
             if (_freeOfferSettings.ShipExists)

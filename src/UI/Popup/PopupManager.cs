@@ -894,9 +894,7 @@ namespace UI.Popup
 			if (parent == null)
 				parent = _normalCanvas;
 
-			var popup = _instantiator.Instantiate(prefab, parent);
-
-			return popup;
+			return _instantiator.Instantiate(prefab, parent);
 		}
 
 		public T CreatePopup<T>(Transform parent = null) where T : Popup

@@ -169,8 +169,8 @@ namespace UI.Popup
         {
             // Ship-icon offers show the try button and wait for the demonstration flight to end
             // before the intro.
-            var ignoreDemonstration = specialOffer.Settings.Reward.MainIconType == Data.SpecialOffer.MainIconType.ShipId;
-            _tryShipButton.gameObject.SetActive(ignoreDemonstration);
+            var waitForDemonstration = specialOffer.Settings.Reward.MainIconType == Data.SpecialOffer.MainIconType.ShipId;
+            _tryShipButton.gameObject.SetActive(waitForDemonstration);
             
             _specialOffer = specialOffer;
 
@@ -205,7 +205,7 @@ namespace UI.Popup
                 StartCoroutine(FakePackSpending());
             }
 
-            if (!ignoreDemonstration)
+            if (!waitForDemonstration)
             {
                 PlayGUIIntro();
             }

@@ -59,9 +59,7 @@ namespace UI.Popup
                     StopTimer();
                     yield break;
                 }
-                var timeText = Utils.StringUtil.TimeToString(endsIn);
-
-                _tournamentEndTime.text = timeText;
+                _tournamentEndTime.text = Utils.StringUtil.TimeToString(endsIn);
 
                 yield return new WaitForSecondsRealtime(1f);
             }

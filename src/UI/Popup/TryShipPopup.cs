@@ -86,11 +86,11 @@ namespace UI.Popup
             {
                 case CheckSlotResult.Replaceable:
                     // The replace popup shows the trial durability for a try and 0 for a buy.
-                    var description = tryShip ? _settings.Durability : 0;
+                    var trialDurability = tryShip ? _settings.Durability : 0;
 
                     // The action runs only if the same slot is still selected when the player
                     // confirms.
-                    _shipService.ShowReplacePopup(() => RecheckSlot(slot, onConfirm), description);
+                    _shipService.ShowReplacePopup(() => RecheckSlot(slot, onConfirm), trialDurability);
                     break;
                 case CheckSlotResult.NonReplaceable:
                 case CheckSlotResult.Obtainable:

@@ -94,10 +94,9 @@ namespace UI.Reroll
             var w = width / aspect;
             var size = (w > height ? w : height) * 1.2f;
             
-            float size1 = ship.GridSize.y;
             // The camera is moved down by a third of the grid height; the ship is rotated 180
             // degrees.
-            _camera.transform.position = new Vector3(0, -size1 / 3, -15);
+            _camera.transform.position = new Vector3(0, -height / 3, -15);
             _camera.DOOrthoSize(size, 0.5f).Play();
 
             var shipName = ship.Blueprint.GetLocalizedFullName(" ");

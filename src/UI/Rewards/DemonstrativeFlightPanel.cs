@@ -18,7 +18,7 @@ namespace UI.Rewards
         /// <summary>
         /// Initialised with an empty handler so the event can be raised without a null check.
         /// </summary>
-        public event Action<Ship> DemonstrativeFlightEnded = blueprintId => { };
+        public event Action<Ship> DemonstrativeFlightEnded = ship => { };
 
         [SerializeField]
         private float _enginesPowerForShipAsMainReward = 1f;

@@ -76,8 +76,8 @@ namespace UI.Rewards
             var descriptions = module.ModDescription;
             for (var i = 0; i < descriptions.Count; i++)
             {
-                var description1 = descriptions[i];
-                description += _localizer.Convert(description1.DescriptionId) + " " + description1.Value;
+                var modDescription = descriptions[i];
+                description += _localizer.Convert(modDescription.DescriptionId) + " " + modDescription.Value;
 
                 if (i < descriptions.Count - 1)
                 {

@@ -72,10 +72,9 @@ namespace UI.Shop
 					break;
 				case SaleType.Antisale:
 					_background.color = _antisaleColor;
-					var oldPurchase = purchaseSettings;
 					// First() throws if no purchase has the override bundle id.
 					var newPurchase = _settings.Purchases.First(x => x.BundleId == purchaseOnSale.OverrideBundleId);
-					var oldHard = oldPurchase.Hard;
+					var oldHard = purchaseSettings.Hard;
 					var newHard = newPurchase.Hard;
 					_antisaleHard.text = $"{oldHard}";
 					// This is the ratio of new to old hard amount, rounded to 2 decimals with

@@ -128,9 +128,9 @@ namespace UI.TechTree {
             var firstRequiredPlayerLevel = -1;
             // Level -1 is included only once the first-time flow is complete; before that the scan
             // starts at level 1.
-            var state = _firstTimeFlow.IsCompleted() ? -1 : 1;
+            var startLevel = _firstTimeFlow.IsCompleted() ? -1 : 1;
 
-            for (int i = state; i <= 50; i++) {
+            for (int i = startLevel; i <= 50; i++) {
                 var modulesOfLevel = modules.Where(e => e.RequiredPlayerLevel == i).ToList();
 
                 // Levels with no modules get no row.

@@ -13,8 +13,8 @@ namespace UI.Tweens {
         /// </summary>
         public void MoveTo(Vector3 waypoint) {
             var tween = DOTween.Sequence()
-                .Append(transform.transform.DOMove(waypoint, _duration, false))
-                .Insert(0, transform.transform.DOScale(_endScale, _duration));
+                .Append(transform.DOMove(waypoint, _duration, false))
+                .Insert(0, transform.DOScale(_endScale, _duration));
             
             if (_destroyOnEnd) {
                 // When set, the object is destroyed only after both move and scale finish.
