@@ -51,8 +51,7 @@ namespace Campaign
         private CampaignActionData GetActionData(string campaign, string action)
         {
             var campaignData = GetCampaignData(campaign);
-            var campaignActionData = campaignData.Actions.FirstOrDefault(x => x.Id == action);
-            return campaignActionData;
+            return campaignData.Actions.FirstOrDefault(x => x.Id == action);
         }
 
         /// <summary>
@@ -83,9 +82,8 @@ namespace Campaign
         public string GetFirstModuleInRewards(CampaignSettings campaignSettings)
         {
             var completedActions = GetCompletedActions(campaignSettings.Id);
-            var firstModuleRewardName = campaignSettings.Rewards.Where(x => !completedActions.Contains(x.Id))
+            return campaignSettings.Rewards.Where(x => !completedActions.Contains(x.Id))
                 .FirstOrDefault(x => !string.IsNullOrEmpty(x.ModuleName))?.ModuleName;
-            return firstModuleRewardName;
         }
 
         public void ParseCampaignData(string input)

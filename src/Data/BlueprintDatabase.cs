@@ -113,8 +113,7 @@ namespace Data
 
         internal string LocalizedSpecialDescription(Blueprint blueprint)
         {
-            var color = VisualSettings.SpecialColor;
-            return _localizer.Convert(blueprint.SpecialDescription).GetColoredString(color);
+            return _localizer.Convert(blueprint.SpecialDescription).GetColoredString(VisualSettings.SpecialColor);
         }
 
         internal Sprite ClassIcon(ShipClass shipClass)

@@ -56,7 +56,7 @@ namespace Data
 		public long TimeOfNextRewardForFriends;
 		public long TimeOfLastGainedFreeBundle;
 		
-		private long _st;
+		private long _serverTimeOffset;
 		private int _softCurrency;
 		private int _hardCurrency;
 		private int _chips;
@@ -264,7 +264,7 @@ namespace Data
 		public long RerollForAdCooldownEnd { get; set; }
 
 		public int DaysInGame =>
-			CreationTime <= 0 || ServerTime <= CreationTime ? 0 : (int)((ServerTime - CreationTime) / 86400); // 86400 sec in 1 day
+			CreationTime <= 0 || ServerTime <= CreationTime ? 0 : (int)((ServerTime - CreationTime) / Services.TimeConsts.SecondsInDay);
 
 		private ShipSchemesData _shipSchemes = new ShipSchemesData();
 
@@ -285,17 +285,17 @@ namespace Data
 		{
 			// Only the offset is stored, so the clock keeps advancing with unscaled game time
 			// between server syncs; fractions of a second are dropped by the long cast.
-			get => _st + (long) Time.unscaledTime;
+			get => _serverTimeOffset + (long) Time.unscaledTime;
 			// Stores server time minus local uptime, e.g. setting 1000 at unscaledTime 12.7 stores
 			// 988, and reading at 20.1 gives 1008.
-			set => _st = value - (long) Time.unscaledTime;
+			set => _serverTimeOffset = value - (long) Time.unscaledTime;
 		}
 
 		/// <summary>
 		/// Same offset plus the fractional part of unscaledTime, for callers that need sub-second
 		/// precision.
 		/// </summary>
-		public decimal ServerTimeExact => _st + (decimal) Time.unscaledTime;
+		public decimal ServerTimeExact => _serverTimeOffset + (decimal) Time.unscaledTime;
 
 		public float MoneySpent { get; set; }
 

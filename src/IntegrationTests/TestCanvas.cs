@@ -189,10 +189,10 @@ namespace IntegrationTests
 				return;
 			}
 
-			var pos = TestInputModule.Instance.GetMState().buttonData;
+			var pointerData = TestInputModule.Instance.GetMState().buttonData;
 
-			var currentPosition = $"delta: {pos.delta}{Environment.NewLine}" +
-			                      $"Pos {pos.position}";
+			var currentPosition = $"delta: {pointerData.delta}{Environment.NewLine}" +
+			                      $"Pos {pointerData.position}";
 
 			if (TrackPosition)
 			{
@@ -201,7 +201,7 @@ namespace IntegrationTests
 
 			_currentPositionText.text = $"{currentPosition}{Environment.NewLine}Cursor: {Cursor.lockState}";
 
-			var currentPointer = GetPointer(pos);
+			var currentPointer = GetPointer(pointerData);
 
 			if (TrackPointer)
 			{

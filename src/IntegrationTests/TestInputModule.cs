@@ -35,8 +35,7 @@ namespace IntegrationTests
         public PointerInputModule.MouseButtonEventData GetMState()
         {
             var state = GetMousePointerEventData(0);
-            var leftData = state.GetButtonState(PointerEventData.InputButton.Left).eventData;
-            return leftData;
+            return state.GetButtonState(PointerEventData.InputButton.Left).eventData;
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Server
 				dictionary[PlayerIdParam] = PlayerId;
 			}
 
-			if (ConflictResolveCode != 0)
+			if (ConflictResolveCode != AuthResult.ConflictNotResolved)
 			{
 				dictionary[ConflictResolveCodeParam] = ConflictResolveCode.ToString();
 			}

@@ -70,8 +70,7 @@ namespace Campaign.UI
                 throw new Exception($"Campaign with mission {_campaignService.CurrentMission} is not exists");
             }
 
-            OpponentData enemyData = _campaignService.GetOpponentData(missionSettings);
-            Init(enemyData, missionSettings);
+            Init(_campaignService.GetOpponentData(missionSettings), missionSettings);
 
             ReplayRecordManager.Instance.Init();
         }

@@ -13,12 +13,12 @@ namespace Data.Boosters
         /// <summary>
         /// Hex colour without '#', used when Color is absent or does not parse.
         /// </summary>
-        private const string DEFAUL_COLOR_STRING = "23E3E4";
+        private const string DEFAULT_COLOR_STRING = "23E3E4";
 
         [JsonProperty("id")]
         public string Id;
         [JsonProperty("c")]
-        [ColorString(DEFAUL_COLOR_STRING)]
+        [ColorString(DEFAULT_COLOR_STRING)]
         public string Color;
         [JsonProperty("hc")]
         public int HardCost;
@@ -48,12 +48,12 @@ namespace Data.Boosters
                 return color;
             }
 
-            if (ColorUtility.TryParseHtmlString("#" + DEFAUL_COLOR_STRING, out color))
+            if (ColorUtility.TryParseHtmlString("#" + DEFAULT_COLOR_STRING, out color))
             {
                 return color;
             }
 
-            throw new System.Exception($"Can't parse color string '{Color}' nor default '{DEFAUL_COLOR_STRING}'");
+            throw new System.Exception($"Can't parse color string '{Color}' nor default '{DEFAULT_COLOR_STRING}'");
         }
 
         [JsonIgnore]

@@ -69,7 +69,7 @@ namespace Data.Fetchers
                 _playerData.SetLevelSilently(level);
                 return;
             }
-            _playerData.PlayerLevel = Convert.ToInt32(level);
+            _playerData.PlayerLevel = level;
         }
 
         public void FetchChips(Dictionary<string, object> dataMap)

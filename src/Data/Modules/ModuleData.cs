@@ -21,7 +21,7 @@ namespace Data.Modules
 		/// </summary>
 		public ModuleData()
 		{
-			Level = 1;
+			Level = ModuleSettings.MinModuleLevel;
 		}
 	}
 }

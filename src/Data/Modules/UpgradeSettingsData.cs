@@ -48,7 +48,7 @@ namespace Data.Modules
         public int RequiredModuleLevel;
 
         [JsonProperty("rpt")]
-        public ModuleParameterType RequiredParameterType = 0;
+        public ModuleParameterType RequiredParameterType = ModuleParameterType.None;
 
         [JsonProperty("l")]
         public List<ParameterSettingsForModuleLevel> SettingsForModuleLevels = new List<ParameterSettingsForModuleLevel>();

@@ -14,14 +14,14 @@ namespace IntegrationTests.Steps
     public class ClickMonoWithButtonStep<T> : TestStep where T : MonoBehaviour
     {
         private readonly IFinder<T> _finder;
-        private readonly bool _cheackAvailability;
+        private readonly bool _checkAvailability;
 
         protected override string InternalParams { get; } = string.Empty;
 
         public ClickMonoWithButtonStep(IFinder<T> finder, bool checkAvailability = true)
         {
             _finder = finder;
-            _cheackAvailability = checkAvailability;
+            _checkAvailability = checkAvailability;
             SetTimeout(10);
         }
 
@@ -44,7 +44,7 @@ namespace IntegrationTests.Steps
             Assert.IsTrue(button.isActiveAndEnabled && button.interactable,
                 LocalAssertMessage($"Button on '{typeof(T).GetRealTypeName()}' disabled or not interactable"));
 
-            yield return AddSubStep(new ClickMonoStep<Button>(button, _cheackAvailability));
+            yield return AddSubStep(new ClickMonoStep<Button>(button, _checkAvailability));
         }
     }
 }

@@ -25,9 +25,9 @@ namespace Server.Request
         {
             // One dictionary feeds both services, so the trial and ship state are refreshed from
             // the same response.
-            var responce = DeserializeDictionary(result);
-            _shipTrialService.SetTrialData(responce);
-            _shipService.SetShips(responce);
+            var response = DeserializeDictionary(result);
+            _shipTrialService.SetTrialData(response);
+            _shipService.SetShips(response);
         }
 
         public override void OnError(string error)

@@ -47,10 +47,10 @@ namespace Server.Request
             var rating = response.Rating;
             _matchmakingService.UpdateData(response.ClassBattleData);
 
-            // Null balances convert through ToInt. SetSoft and SetHard return the change, so a
-            // charge is negative and is negated into a cost.
-            var softCost = _player.SetSoft(((long?)response.NewSoft).ToInt());
-            var hardCost = _player.SetHard(((long?)response.NewHard).ToInt());
+            // SetSoft and SetHard return the change, so a charge is negative and is negated into
+            // a cost.
+            var softCost = _player.SetSoft(response.NewSoft.ToInt());
+            var hardCost = _player.SetHard(response.NewHard.ToInt());
             SendAnalytics(-softCost, -hardCost);
 
             EventManager.Send(new EnemyShipLoaded(response.Opponent, 0, rating));

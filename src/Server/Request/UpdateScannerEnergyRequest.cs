@@ -19,8 +19,7 @@ namespace Server.Request
 
         public override void OnComplete(string result)
         {
-            var galaxyExploration = Deserialize<GalaxyExplorationData>(result);
-            _playerData.GalaxyExplorationData = galaxyExploration;
+            _playerData.GalaxyExplorationData = Deserialize<GalaxyExplorationData>(result);
         }
         
         public override void OnError(string error)

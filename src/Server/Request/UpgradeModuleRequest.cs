@@ -34,7 +34,7 @@ namespace Server.Request
             _playerData.ModulesData = response.ModulesData;
             // The new level comes from the refreshed data; it falls back to 1 if the module is
             // missing from it.
-            int newModuleLvl = _playerData.ModulesData.Modules.FirstOrDefault(x => x.ModuleId == _module.ModuleKey)?.Level ?? 1;
+            int newModuleLvl = _playerData.ModulesData.Modules.FirstOrDefault(x => x.ModuleId == _module.ModuleKey)?.Level ?? MinModuleLevel;
             EventManager.Send(new ModuleUpgradeEvent(_module));
             SendAnalytics(newModuleLvl, - priceChange);
         }

@@ -51,8 +51,8 @@ namespace Tutorial.Scenarios
 
             // The locks, pointers and highlights look up elements by tutorial reference ids and
             // must stay in sync with those ids in the scene.
-            LockExceptRef("Tutorial_GMS");
-            TutorialManager.ShowPointer("Tutorial_GMS");
+            LockExceptRef(GameModeSelectionTutorial.Id);
+            TutorialManager.ShowPointer(GameModeSelectionTutorial.Id);
             popup.SetNewPhrase(_step2Phrase);
             yield return new WaitUntil(() => selection.Mode == BattleSelectionType.Class);
 

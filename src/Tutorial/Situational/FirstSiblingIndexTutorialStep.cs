@@ -23,19 +23,19 @@ namespace Tutorial.Situational
         /// </summary>
         private IEnumerator FindTargetAndSetFirstSiblingIndex()
         {
-            RectTransform next;
+            RectTransform target;
             
             do
             {
                 // Polls once per frame until the target exists; if the name never matches, the
                 // coroutine runs for as long as the object lives.
                 yield return new WaitForEndOfFrame();
-                next = GameObjectFinder.FindComponent<RectTransform>(_targetName, false, true);
-            } while(next == null);
+                target = GameObjectFinder.FindComponent<RectTransform>(_targetName, false, true);
+            } while(target == null);
             
             // Moves the target to the first sibling position under its parent, before the step
             // completes.
-            next.SetAsFirstSibling();
+            target.SetAsFirstSibling();
             CompleteStep();
         }
         #endregion

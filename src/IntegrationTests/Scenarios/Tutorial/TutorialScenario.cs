@@ -58,7 +58,7 @@ namespace IntegrationTests.Scenarios.Tutorial
         {
             var deviceName = PlayerPrefs.GetString(@"device");
 
-            if (string.IsNullOrEmpty(deviceName) || !deviceName.StartsWith("bot#"))
+            if (string.IsNullOrEmpty(deviceName) || !deviceName.StartsWith(BaseBotTest.BotDevice))
             {
                 PlayerPrefs.SetString(@"device", BaseBotTest.GenerateBotName());
                 PlayerPrefs.Save();

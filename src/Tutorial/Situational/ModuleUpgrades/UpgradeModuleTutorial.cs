@@ -53,7 +53,7 @@ namespace Tutorial.Situational.ModuleUpgrades
 
             // Flags the step to interrupt when the shown module's next upgrade costs more than the
             // tutorial module's in any currency.
-            if (!ModelIsCheaperThanTutorialModule(args.Module))
+            if (!ModuleIsCheaperThanTutorialModule(args.Module))
             {
                 _enableInterruptIfModuleIsCheaperThanTutorialModule.TutorialShouldBeInterrupted = true;
             }
@@ -63,14 +63,14 @@ namespace Tutorial.Situational.ModuleUpgrades
         #endregion
         
         #region Inner Processing
-        private bool ModelIsCheaperThanTutorialModule(Module module)
+        private bool ModuleIsCheaperThanTutorialModule(Module module)
         {
             // A module with no player record is treated as level 1.
-            var tutorialModuleData = _playerData.ModulesData.Modules.FirstOrDefault(x => x.ModuleId == "Ballistic1x2");
-            var tutorialModuleNextUpgradeSettings = _tutorialModule.GetUpgradeSettings(tutorialModuleData?.Level ?? 1);
+            var tutorialModuleData = _playerData.ModulesData.Modules.FirstOrDefault(x => x.ModuleId == UpgradeParametersTutorial.TutorialModule);
+            var tutorialModuleNextUpgradeSettings = _tutorialModule.GetUpgradeSettings(tutorialModuleData?.Level ?? ModuleSettings.MinModuleLevel);
             
             var playerModuleData = _playerData.ModulesData.Modules.FirstOrDefault(x => x.ModuleId == module.ModuleKey);
-            var playerModuleNextUpgradeSettings = module.GetUpgradeSettings(playerModuleData?.Level ?? 1);
+            var playerModuleNextUpgradeSettings = module.GetUpgradeSettings(playerModuleData?.Level ?? ModuleSettings.MinModuleLevel);
 
             // All three costs must be covered. Example: tutorial costs 100 soft and 0 hard, module
             // costs 80 soft and 1 hard, so the result is false.
