@@ -311,10 +311,10 @@ namespace Advertisement
                 return;
             }
 
-            var priority = Managers.FirstOrDefault(x => x.Type == CurrentPriority);
+            var preferredManager = Managers.FirstOrDefault(x => x.Type == CurrentPriority);
             // A non-preferred provider plays only once the preferred one has failed; otherwise it
             // waits as Ready for the preferred result or the timeout.
-            if (priority == null || priority.Status == AdManagerStatus.Failed)
+            if (preferredManager == null || preferredManager.Status == AdManagerStatus.Failed)
             {
                 PlayAd(managerType);
             }

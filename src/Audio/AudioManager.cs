@@ -332,11 +332,11 @@ namespace Audio
             }
         }
 
-        internal void SetSoundEnabled(bool p)
+        internal void SetSoundEnabled(bool isEnabled)
         {
             // 0 dB is full mixer volume and -80 dB is the mixer's silent floor; the mixer must
             // expose a parameter named "masterVolume".
-            _masterMixer.SetFloat("masterVolume", p ? 0.0f : -80f);
+            _masterMixer.SetFloat("masterVolume", isEnabled ? 0.0f : -80f);
         }
 
         internal void PlayButton()

@@ -7,10 +7,10 @@ namespace Cheats
     {
         public virtual void SetParent(Transform parent)
         {
-            var rectTranr = GetComponent<RectTransform>();
-            rectTranr.SetParent(parent);
+            var rectTransform = GetComponent<RectTransform>();
+            rectTransform.SetParent(parent);
             // SetParent keeps world scale, so local scale is reset to fit the new parent.
-            rectTranr.localScale = Vector3.one;
+            rectTransform.localScale = Vector3.one;
         }
 
         public void ApplySettings(CheatElementSettings settings)

@@ -198,11 +198,11 @@ namespace Extensions
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static void RaiseOnce(this UnityEvent input, Action callback)
         {
-            input.AddListener(Cll);
+            input.AddListener(OnRaised);
 
-            void Cll()
+            void OnRaised()
             {
-                input.RemoveListener(Cll);
+                input.RemoveListener(OnRaised);
                 callback?.Invoke();
             }
         }

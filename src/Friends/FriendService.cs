@@ -31,8 +31,7 @@ namespace Friends
 
 		public void CollectRewards()
 		{
-			var rewardingFriendsAmount = RewardingFriends;
-			_serverManager.Send(new CollectRewardForFriendsRequest(rewardingFriendsAmount));
+			_serverManager.Send(new CollectRewardForFriendsRequest(RewardingFriends));
 		}
 
 		public void SetFriends(List<FriendData> friends)

@@ -79,15 +79,13 @@ namespace Monitors
             foreach (ChestData chestData in abstractChestsService.GetNotRestoredChests())
             {
                 long timeLeft = abstractChestsService.TimeLeftForChestRestoration(chestData);
-                IEnumerator coroutine = DelayedCheckAvailableChests(timeLeft, abstractChestsService);
-                StartCoroutine(coroutine);
+                StartCoroutine(DelayedCheckAvailableChests(timeLeft, abstractChestsService));
             }
 
             foreach (ChestData chestData in abstractChestsService.GetNotExpiredChests())
             {
                 long timeLeft = abstractChestsService.TimeLeftForChestExpiration(chestData);
-                IEnumerator coroutine = DelayedCheckAvailableChests(timeLeft, abstractChestsService);
-                StartCoroutine(coroutine);
+                StartCoroutine(DelayedCheckAvailableChests(timeLeft, abstractChestsService));
             }
         }
 

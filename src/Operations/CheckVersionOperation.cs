@@ -1,4 +1,3 @@
-using System;
 using Server.Request;
 using Zenject;
 
@@ -15,8 +14,7 @@ namespace Operations
 
         protected override void StartOperationInternal()
         {
-            CheckVersionRequest checkVersionRequest = new CheckVersionRequest(new Action(CompleteOperation));
-            _serverManager.Send(checkVersionRequest);
+            _serverManager.Send(new CheckVersionRequest(CompleteOperation));
         }
     }
 }

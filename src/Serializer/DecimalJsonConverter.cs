@@ -42,10 +42,10 @@ namespace Serializer {
           return (bits[3] >> 16 & 0xFF) == 0;
         // Float and double are whole when truncation leaves them unchanged, for example 2.0f is
         // whole and 2.5f is not.
-        case float decimalValue:
-          return decimalValue == Math.Truncate(decimalValue);
-        case double decimalValue:
-          return decimalValue == Math.Truncate(decimalValue);
+        case float floatValue:
+          return floatValue == Math.Truncate(floatValue);
+        case double doubleValue:
+          return doubleValue == Math.Truncate(doubleValue);
         default:
           // Only decimal, float and double reach this converter through CanConvert.
           return false;

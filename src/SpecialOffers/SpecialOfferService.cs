@@ -137,22 +137,21 @@ namespace SpecialOffers
             var specialOfferSettings = _settings.SpecialOffers.GetSpecialOffer(bundleId);
             var shipIds = _shipyard.GetShipIds();
             
-            var rewardCanBeApplied = false;
+            var isBlocked = false;
             
             foreach (var modifyShipId in specialOfferSettings.Reward.ModifyShipIds)
                 if (modifyShipId == TopShipCode)
                 {
                     if (shipIds.Count == 0 && specialOfferSettings.Reward.ShipIds.Count == 0) // Player hasn't ships
-                        rewardCanBeApplied = true;
+                        isBlocked = true;
                 }
                 else if (!specialOfferSettings.Reward.ShipIds.Contains(modifyShipId) && !shipIds.Contains(modifyShipId))
                 {
-                    rewardCanBeApplied = true;
+                    isBlocked = true;
                     break;
                 }
 
-            // The flag marks a blocking case, so the result is its negation.
-            return !rewardCanBeApplied;
+            return !isBlocked;
         }
 
         public void ObtainSpecialOffer(string starterPackId)

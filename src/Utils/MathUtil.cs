@@ -31,10 +31,8 @@ namespace Utils {
     /// 0.
     /// </summary>
     public static int ShipPriceSoftToHardWithDiscount(Blueprint bp, long softAmount, long softCost, long hardCost) {
-      long softBaseCost = softCost;
-      long hardBaseCost = hardCost;
-      float discount = 1f - softAmount / (float) softBaseCost;
-      return Mathf.CeilToInt(hardBaseCost * discount);
+      float discount = 1f - softAmount / (float) softCost;
+      return Mathf.CeilToInt(hardCost * discount);
     }
   }
 }

@@ -16,8 +16,8 @@ namespace Utils {
       DontDestroyOnLoad(gameObject);
 
       Transform transform = GetComponent<Transform>();
-      foreach (GameObject singl in _singletones) {
-        GameObject go = _instantiator.InstantiatePrefab(singl);
+      foreach (GameObject prefab in _singletones) {
+        GameObject go = _instantiator.InstantiatePrefab(prefab);
         go.transform.SetParent(transform);
         go.transform.localPosition = Vector3.zero;
       }

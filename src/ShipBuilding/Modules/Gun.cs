@@ -194,9 +194,7 @@ namespace ShipBuilding.Modules
                     {
                         Vector2 forward = Transform.up;
                         Vector2 toTarget = enemy.Transform.position - Transform.position;
-                        // Despite the name this is the plain distance, which is why it is compared
-                        // with Range directly.
-                        float distanceToTargetSquared = toTarget.magnitude;
+                        float distanceToTarget = toTarget.magnitude;
                         // Atan2 of the cross and dot products gives the signed angle from forward
                         // to the target in the range -π..π; for example, a target straight to the
                         // left gives +90 degrees.
@@ -208,7 +206,7 @@ namespace ShipBuilding.Modules
                         
                         // InRange holds the result for the last enemy checked, not for every
                         // enemy.
-                        InRange = FireCone >= Mathf.Abs(angle) && distanceToTargetSquared <= Range;
+                        InRange = FireCone >= Mathf.Abs(angle) && distanceToTarget <= Range;
                         if (InRange)
                         {
                             Shoot(angle, absoluteAngle, enemy);

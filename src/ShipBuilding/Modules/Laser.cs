@@ -101,12 +101,12 @@ namespace ShipBuilding.Modules
 				if (m_transformToTrack != null) {
 					Vector3 turretUp = Transform.up;
 
-					Vector3 turretUpOrthogonalLeft = m_transformToTrack.position - Transform.position;
+					Vector3 toTarget = m_transformToTrack.position - Transform.position;
 
 					// Signed angle from turret up to the target: atan2 of the 2D cross and dot
 					// products, positive when the target lies counter-clockwise.
-					float angleToTurn = Mathf.Atan2(turretUp.x * turretUpOrthogonalLeft.y - turretUpOrthogonalLeft.x * turretUp.y,
-						turretUp.x * turretUpOrthogonalLeft.x + turretUp.y * turretUpOrthogonalLeft.y) % (2 * Mathf.PI);
+					float angleToTurn = Mathf.Atan2(turretUp.x * toTarget.y - toTarget.x * turretUp.y,
+						turretUp.x * toTarget.x + turretUp.y * toTarget.y) % (2 * Mathf.PI);
 
 					// A target up to twice the fire cone away is still followed with the beam
 					// clamped to the cone edge; beyond that the burst is ended this frame.

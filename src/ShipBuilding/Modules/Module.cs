@@ -279,7 +279,7 @@ namespace ShipBuilding.Modules
     {
       this._enemies = enemies;
       this.Health = this.MaxHealth;
-      ((Renderer)GetComponent<SpriteRenderer>()).enabled = false;
+      GetComponent<SpriteRenderer>().enabled = false;
     }
 
     public virtual void OnModulePlaced(bool isManual)
@@ -300,7 +300,7 @@ namespace ShipBuilding.Modules
       this._mkCanvas = UnityEngine.Object.Instantiate<ModuleCanvas>(
         CustomScriptableObject<ModuleDatabase>.Instance.CanvasPrefab, this.Transform);
       // Centres the label on the footprint, so a 3x1 module gets an offset of (1, 0).
-      this._mkCanvas.Init((Vector3)((this.Size - IntVector2.one) / 2f), this.Modification);
+      this._mkCanvas.Init((this.Size - IntVector2.one) / 2f, this.Modification);
     }
 
     public void SetColor(Color color)
@@ -341,17 +341,17 @@ namespace ShipBuilding.Modules
 
     public ModuleParameter GetModuleParameter(ModuleParameterType moduleParameterType)
     {
-      return this.Parameters.FirstOrDefault<ModuleParameter>((Func<ModuleParameter, bool>)(x => x.Type == moduleParameterType));
+      return this.Parameters.FirstOrDefault<ModuleParameter>(x => x.Type == moduleParameterType);
     }
 
     public List<ModuleParameter> GetUpgradableParameters()
     {
-      return this.Parameters.Where<ModuleParameter>((Func<ModuleParameter, bool>)(x =>
+      return this.Parameters.Where<ModuleParameter>(x =>
       {
         if (x.Settings.Upgrade != null)
           return !x.Settings.Upgrade.IsDefault;
         return false;
-      })).ToList<ModuleParameter>();
+      }).ToList<ModuleParameter>();
     }
 
     /// <summary>
@@ -360,20 +360,18 @@ namespace ShipBuilding.Modules
     /// </summary>
     public ModuleUpgradeSettings GetUpgradeSettings(int moduleLevel)
     {
-      if (this.UpgradeSettingsList.Exists((Predicate<ModuleUpgradeSettings>)
-        (x => x.ModuleLevel == moduleLevel)))
-        return this.UpgradeSettingsList.First<ModuleUpgradeSettings>((Func<ModuleUpgradeSettings, bool>)
-          (x => x.ModuleLevel == moduleLevel));
+      if (this.UpgradeSettingsList.Exists(x => x.ModuleLevel == moduleLevel))
+        return this.UpgradeSettingsList.First<ModuleUpgradeSettings>(x => x.ModuleLevel == moduleLevel);
       var moduleUpgradeSettings = new ModuleUpgradeSettings();
-      int num = int.MaxValue;
+      int smallestGap = int.MaxValue;
       foreach (ModuleUpgradeSettings upgradeSettings in this.UpgradeSettingsList)
       {
-        int num1 = moduleLevel - upgradeSettings.ModuleLevel;
+        int gap = moduleLevel - upgradeSettings.ModuleLevel;
         // Only entries strictly below the requested level count. For levels 1 and 4 with request
         // 5, the gaps are 4 and 1, so level 4 wins.
-        if (num > num1 && upgradeSettings.ModuleLevel < moduleLevel)
+        if (smallestGap > gap && upgradeSettings.ModuleLevel < moduleLevel)
         {
-          num = num1;
+          smallestGap = gap;
           moduleUpgradeSettings = upgradeSettings;
         }
       }
@@ -426,18 +424,18 @@ namespace ShipBuilding.Modules
         // The timer keeps falling below zero, so a later TemporaryOfflineTime assignment replaces
         // it rather than adding to it.
         this.TemporaryOfflineTime -= Time.deltaTime;
-        bool flag = true;
-        if ((double)this.TemporaryOfflineTime <= 0.0)
+        bool isOffline = true;
+        if (this.TemporaryOfflineTime <= 0f)
         {
-          flag = false;
+          isOffline = false;
           this.ModuleUpdate();
         }
 
         // SetModulePowered is only called when the powered state flips, not every frame.
-        if (this._lastOffline == flag)
+        if (this._lastOffline == isOffline)
           return;
-        this._lastOffline = flag;
-        this.Ship.SetModulePowered(this, flag);
+        this._lastOffline = isOffline;
+        this.Ship.SetModulePowered(this, isOffline);
       }
       else
         this.ShipOutOfBattle();
@@ -470,32 +468,32 @@ namespace ShipBuilding.Modules
       // The global multiplier is applied before armor, so armor is subtracted from the scaled
       // damage.
       float damage = dmg * BattleManager.Instance.DamageMultiplier;
-      float dps1 = dps * BattleManager.Instance.DamageMultiplier;
+      float scaledDps = dps * BattleManager.Instance.DamageMultiplier;
       // Modules that are already dead ignore further hits, so destruction is never reported twice.
-      if ((double)this.Health <= 0.0)
+      if (this.Health <= 0f)
         return;
       float directDmg;
-      if (armorFromDps && (double)dps1 > 0.0)
+      if (armorFromDps && scaledDps > 0f)
       {
-        float num = 0.0f;
+        float damageFactor = 0.0f;
         if (isLaser)
         {
-          num = this.Reflect;
+          damageFactor = this.Reflect;
         }
         else
         {
           // Armor scales down damage by the share of dps it absorbs. With dps 10 and armor 4, 60%
           // goes through. Armor at or above dps gives a negative factor, which the clamp below
           // turns into zero.
-          num = (dps1 - this.Armor) / dps1;
+          damageFactor = (scaledDps - this.Armor) / scaledDps;
         }
 
-        directDmg = Mathf.Max(0.0f, damage * num);
+        directDmg = Mathf.Max(0.0f, damage * damageFactor);
       }
       else
         directDmg = Mathf.Max(0.0f, damage - this.Armor);
 
-      base.TakeDamage(directDmg, armorFromDps, dps1, isLaser, isExplosive);
+      base.TakeDamage(directDmg, armorFromDps, scaledDps, isLaser, isExplosive);
       this.Health -= directDmg;
 
       EventManager.Send<ModuleDamagedEvent>(new ModuleDamagedEvent
@@ -504,7 +502,7 @@ namespace ShipBuilding.Modules
           damage = directDmg
         });
       // Sent once per module lifetime, the first time health drops under half of the maximum.
-      if (!this._damageHalfEventSent && (double)this.Health < (double)this.MaxHealth / 2.0)
+      if (!this._damageHalfEventSent && this.Health < this.MaxHealth / 2f)
       {
         this._damageHalfEventSent = true;
         EventManager.Send<ModuleLostHalfHealth>(new ModuleLostHalfHealth
@@ -513,7 +511,7 @@ namespace ShipBuilding.Modules
           });
       }
 
-      if ((double)this.Health > 0.0)
+      if (this.Health > 0f)
         return;
       this.Explode(true);
       EventManager.Send<ModuleDestroyedEvent>(new ModuleDestroyedEvent
@@ -521,13 +519,13 @@ namespace ShipBuilding.Modules
           module = this
         });
       this.Ship.ModuleDestroyed(this, true);
-      UnityEngine.Object.Destroy((UnityEngine.Object)this.gameObject);
+      UnityEngine.Object.Destroy(this.gameObject);
     }
 
     void Explode(bool doDamage)
     {
       // Modules with no explosion radius neither deal area damage nor show an effect.
-      if ((double)this.ExplosionRadius <= 0.0)
+      if (this.ExplosionRadius <= 0f)
         return;
       if ((UnityEngine.Object)this.m_explosionAudioClip != (UnityEngine.Object)null)
       {
@@ -540,11 +538,9 @@ namespace ShipBuilding.Modules
 
     public int GetHardCost(int soft)
     {
-      int cost = this.m_cost;
-      int hardCost = this.m_hardCost;
       // Hard currency still owed after paying part in soft. A cost of 100, a hard cost of 10 and
       // 40 soft paid give ceil(6) = 6. A cost of zero divides by zero.
-      return Mathf.CeilToInt(hardCost * (1f - (float)soft / (float)cost));
+      return Mathf.CeilToInt(this.m_hardCost * (1f - (float)soft / this.m_cost));
     }
 
     public virtual void SetSide(int value)
@@ -555,7 +551,7 @@ namespace ShipBuilding.Modules
     public void Bounce()
     {
       Vector3 punch = Vector3.one * -0.3f;
-      if ((double)this.Transform.localScale.x < 0.0)
+      if (this.Transform.localScale.x < 0f)
         punch.x *= -1f;
       // The punch shrinks the module briefly. Its x is mirrored when the module is flipped, so the
       // bounce still shrinks it.
@@ -566,7 +562,7 @@ namespace ShipBuilding.Modules
     {
       // Flips from the scale saved by SetScale, so SetScale must run before Flip or the module
       // collapses to zero scale.
-      this.Transform.localScale = new Vector3((float)multi * this._originalScale.x, this._originalScale.y,
+      this.Transform.localScale = new Vector3(multi * this._originalScale.x, this._originalScale.y,
         this._originalScale.z);
       if ((UnityEngine.Object)this._mkCanvas != (UnityEngine.Object)null)
         this._mkCanvas.Flip(multi);

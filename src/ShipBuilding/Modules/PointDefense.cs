@@ -90,7 +90,7 @@ namespace ShipBuilding.Modules
         {
             base.ModuleUpdate();
             this.m_shootTimer -= Time.deltaTime;
-            if ((double) this.m_shootTimer >= 0.0)
+            if (this.m_shootTimer >= 0f)
                 return;
             this._isHit = false;
             int count = Physics2D.CircleCastNonAlloc(this.Transform.position,
@@ -99,7 +99,7 @@ namespace ShipBuilding.Modules
             if (count <= 0)
                 return;
             this._isHit = true;
-            ExplodingProjectile component = null;
+            ExplodingProjectile target = null;
             for (int i = 0; i < count; i++)
             {
                 Collider2D collider = this._results[i].collider;
@@ -109,18 +109,18 @@ namespace ShipBuilding.Modules
                 if ((Object) candidate != (Object) null && candidate.side != this.Side &&
                     (candidate is Projectiles.Missile || candidate is Projectiles.Torpedo || candidate is Mine))
                 {
-                    component = candidate;
+                    target = candidate;
                     break;
                 }
             }
             // Friendly projectiles and colliders that are not exploding projectiles do not use up
             // the reload.
-            if ((Object) component == (Object) null || component.side == this.Side)
+            if ((Object) target == (Object) null || target.side == this.Side)
                 return;
-            switch (component)
+            switch (target)
             {
                 case Projectiles.Missile missile:
-                    if ((double) Random.value < (double) this.ShootDownChanceMissile)
+                    if (Random.value < this.ShootDownChanceMissile)
                     {
                         this.ShootBeam(this.Transform.position, missile.transform.position);
                         missile.Explode();
@@ -131,7 +131,7 @@ namespace ShipBuilding.Modules
                     this.m_shootTimer = this.ShootDelay;
                     break;
                 case Projectiles.Torpedo torpedo:
-                    if ((double) Random.value < (double) this.ShootDownChanceTorpedo)
+                    if (Random.value < this.ShootDownChanceTorpedo)
                     {
                         this.ShootBeam(this.Transform.position, torpedo.transform.position);
                         torpedo.Explode();
@@ -140,7 +140,7 @@ namespace ShipBuilding.Modules
                     this.m_shootTimer = this.ShootDelay;
                     break;
                 case Mine mine:
-                    if ((double) Random.value < (double) this.ShootDownChanceMine)
+                    if (Random.value < this.ShootDownChanceMine)
                     {
                         this.ShootBeam(this.Transform.position, mine.transform.position);
                         mine.Explode();

@@ -49,9 +49,9 @@ namespace ShipBuilding.Modules
             {
                 // The difference of two uniform values gives a spread in (-ShootSpread,
                 // ShootSpread) weighted toward zero.
-                var fuul = (UnityEngine.Random.value * ShootSpread) - (UnityEngine.Random.value * ShootSpread);
+                var randomSpread = (UnityEngine.Random.value * ShootSpread) - (UnityEngine.Random.value * ShootSpread);
                 var direction = (enemy.transform.position - Transform.position).normalized;
-                direction = Quaternion.Euler(0, 0, fuul) * direction;
+                direction = Quaternion.Euler(0, 0, randomSpread) * direction;
                 Scrap junk = (Scrap)NonPersistentSingleton<ProjectileCache>.Instance.Spawn(m_scrapPrefab, null);
                 junk.transform.position = Transform.position;
                 junk.SetSide(Side);

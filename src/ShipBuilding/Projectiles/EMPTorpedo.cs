@@ -15,14 +15,14 @@ namespace ShipBuilding.Projectiles
 			if (!gameObject.activeSelf)
 				return;
 
-			var insectShip = coll.GetComponent<Ship>();
-			if (insectShip && insectShip.Side != m_side)
+			var hitShip = coll.GetComponent<Ship>();
+			if (hitShip && hitShip.Side != m_side)
 			{
 				// The last argument is the torpedo's elapsed lifetime as an absolute value.
-				var cell = insectShip.GetCellPos(transform.up, transform.position, Mathf.Abs(m_aliveTime - m_lifeTime));
+				var cell = hitShip.GetCellPos(transform.up, transform.position, Mathf.Abs(m_aliveTime - m_lifeTime));
 				// The list is reused between hits to avoid allocations and must be cleared first.
 				_tempCells.Clear();
-				insectShip.GetCellsInAreaNonAlloc(_tempCells, cell, m_explosionRadius, false);
+				hitShip.GetCellsInAreaNonAlloc(_tempCells, cell, m_explosionRadius, false);
 				for (int i = 0; i < _tempCells.Count; i++)
 					_tempCells[i].Module.TemporaryOfflineTime = _offlineTime;
 				

@@ -38,12 +38,12 @@ namespace ShipBuilding.Projectiles
 
         private void OnTriggerStay2D(Collider2D coll)
         {
-            var torpedo = coll.gameObject.GetComponent<Mine>();
-            if (torpedo)
+            var otherMine = coll.gameObject.GetComponent<Mine>();
+            if (otherMine)
             {
                 // Each frame of overlap adds a unit vector pointing away from the other mine, so
                 // overlapping mines spread apart.
-                m_velocity += (Vector2)(transform.position - torpedo.transform.position).normalized;
+                m_velocity += (Vector2)(transform.position - otherMine.transform.position).normalized;
             }
         }
     }

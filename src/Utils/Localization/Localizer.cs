@@ -151,13 +151,13 @@ namespace Utils.Localization
             {
                 // Narrows the id to the span from the first '%' to the last, e.g. "Score:
                 // %POINTS%" becomes "%POINTS%", so keys embedded in surrounding text still match.
-                int iIdStartOfNeed = id.IndexOf('%');
-                int iIdEndOfNeed = id.LastIndexOf('%');
+                int keyStart = id.IndexOf('%');
+                int keyEnd = id.LastIndexOf('%');
 
                 // A single '%' or none leaves the id as given.
-                if (iIdStartOfNeed >= 0 && iIdEndOfNeed > 0 && iIdStartOfNeed < iIdEndOfNeed)
+                if (keyStart >= 0 && keyEnd > 0 && keyStart < keyEnd)
                 {
-                    id = id.Substring(iIdStartOfNeed, iIdEndOfNeed - iIdStartOfNeed + 1);
+                    id = id.Substring(keyStart, keyEnd - keyStart + 1);
                 }
             }
 

@@ -238,11 +238,10 @@ namespace Utils.Wrappers
             }
 
             var name = "";
-            var picureUri = new Uri(spriteUrl);
-            var linkNameText = linkName;
+            var pictureUri = new Uri(spriteUrl);
 
-            FB.FeedShare(name, new Uri(ShareFbUrl), linkNameText, caption, "", 
-                picureUri, "", null);
+            FB.FeedShare(name, new Uri(ShareFbUrl), linkName, caption, "", 
+                pictureUri, "", null);
         }
 
         private void InviteCallback(IResult result, Action onComplete)
