@@ -1,4 +1,5 @@
 using System.Collections;
+using Extensions;
 using NUnit.Framework;
 using UnityEngine;
 
@@ -46,9 +47,7 @@ namespace IntegrationTests.Steps
 			{
 				if (!t.gameObject.scene.IsValid())
 					continue;
-				var full = "";
-				for (var p = t; p != null; p = p.parent)
-					full = "/" + p.name + full;
+				var full = "/" + t.GetPath();
 				if (path.StartsWith("/") ? full == path : full.EndsWith("/" + path))
 					return t.gameObject;
 			}
