@@ -115,7 +115,7 @@ namespace ShipBuilding.Modules
             }
             // Friendly projectiles and colliders that are not exploding projectiles do not use up
             // the reload.
-            if ((Object) target == (Object) null || target.side == this.Side)
+            if ((Object) target == (Object) null)
                 return;
             switch (target)
             {
