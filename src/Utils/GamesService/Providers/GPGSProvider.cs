@@ -111,6 +111,8 @@ namespace Utils.GamesService.Providers
             ISavedGameMetadata meta = null;
             OpenSavedGame(saveName, (saveMeta, errorDesc) =>
             {
+                // Without metadata from the open, nothing is committed and onSaveCallback is never
+                // invoked.
                 if (saveMeta == null)
                 {
                     Debug.Log("GamesService: Error while open game save : " + errorDesc);
@@ -118,13 +120,6 @@ namespace Utils.GamesService.Providers
                 }
 
                 meta = saveMeta;
-
-                // Without metadata from the open, nothing is committed and onSaveCallback is never
-                // invoked.
-                if (meta == null)
-                {
-                    return;
-                }
 
                 // Played time is Time.time, the seconds since the app started, not total play time.
                 // For example, 90.5 is stored as 1 min 30.5 s.
