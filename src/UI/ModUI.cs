@@ -389,10 +389,9 @@ namespace UI
             // The event's mod index is turned into a single-bit mask. It is applied to both the
             // ship view and the slot data, and the flag says whether it goes to the support ship.
             var modPart = 1 << e.ModIndex;
-            var upgradeShipIndex = this._upgradeShipIndex;
-            this.CurrentSlot.GetShip(upgradeShipIndex).ApplyMod(modPart);
-            this.CurrentSlot.ApplyDataModMask(modPart, upgradeShipIndex > 0);
-            if (upgradeShipIndex != this._shipIndex)
+            this.CurrentSlot.GetShip(this._upgradeShipIndex).ApplyMod(modPart);
+            this.CurrentSlot.ApplyDataModMask(modPart, this._upgradeShipIndex > 0);
+            if (this._upgradeShipIndex != this._shipIndex)
                 return;
 
             this._purchaseButton.gameObject.SetActive(false);
