@@ -12,14 +12,13 @@ namespace UI
         [SerializeField] private Text _turnSpeed;
 
         /// <summary>
-        /// Slots excludes mod cells, while the mod slots field shows the total cell count as it
-        /// stands.
+        /// Slots excludes mod cells, which the mod slots field shows.
         /// </summary>
         public void SetShip(Ship ship)
         {
             _requiredLevel.text = $"{ship.Blueprint.requiredLevel}";
             _slots.text = $"{ship.Blueprint.TotalCellsCount - ship.Blueprint.ModCellsCount}";
-            _modSlots.text = $"{ship.Blueprint.TotalCellsCount}";
+            _modSlots.text = $"{ship.Blueprint.ModCellsCount}";
             _speed.text = $"{ship.Blueprint.baseMovementSpeed}";
             _turnSpeed.text = $"{ship.Blueprint.baseTurnSpeed}";
         }

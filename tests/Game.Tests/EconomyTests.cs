@@ -150,6 +150,7 @@ namespace Game.Tests
             Assert.IsTrue(game.WaitFor(() => game.Tree("SpecialOfferButton").Contains("_timeLeft \"47:59:")), "for its 48 hours");
             Open<UI.Popup.SpecialOfferPopup>(game, "SpecialOfferButton");
             StringAssert.Contains("_saleValue \"-70%\"", game.Tree("SpecialOfferPopup(Clone)"));
+            StringAssert.Contains("_modSlots \"2\"", game.Tree("SpecialOfferPopup(Clone)"), "the Hawk's two mod cells");
             int soft = Player.SoftCurrency, hard = Player.HardCurrency;
 
             game.Click("SpecialOfferPopup(Clone)/Yes");
