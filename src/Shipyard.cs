@@ -285,7 +285,8 @@ public class Shipyard : MonoBehaviour
 	{
 		int slot = CurrentActiveSlot;
 		var shipBlueprint = GetShipBlueprint(slot);
-		var timeRemaining = GetTimeToRepair(slot);
+		// A slot at zero durability with no timer running has the whole repair time ahead.
+		var timeRemaining = _timers.ContainsKey(slot) ? GetTimeToRepair(slot) : shipBlueprint.repairTime * 60;
 		// repairTime is taken to be in minutes. With 10 minutes and 300 s left, progress is 0.5,
 		// so a cost of 7 rounds up to 4.
 		var progress = timeRemaining / (shipBlueprint.repairTime * 60);
