@@ -70,6 +70,8 @@ namespace Tracking
                     return new Parameter(paramName, value.GetSValue());
                 case TrackValue.HETVType.eBool:
                     return new Parameter(paramName, (long)Convert.ToInt32(value.GetBValue()));
+                case TrackValue.HETVType.eArray:
+                    return new Parameter(paramName, string.Join(",", value.GetAValue()));
                 default:
                     throw new ArgumentOutOfRangeException();
             }
