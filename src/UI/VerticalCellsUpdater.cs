@@ -80,10 +80,7 @@ namespace UI {
         }
 
         public void PlayScan(TweenCallback onComplete) {
-            // A finished scan starts from its end anchors, not from the start.
-            if (!IsCompleted()) {
-                Reset();
-            }
+            Reset();
             
             _introTween = DOTween.Sequence()
                 .Join(_scanLine.DOAnchorMin(Vector2.zero, _scanLineDuration, false)
