@@ -25,7 +25,7 @@ namespace Server
 		public int ConflictResolveCode;
 
 		/// <summary>
-		/// Null strings, NONE enums and a zero resolve code are skipped, so the server never gets
+		/// Null strings, None enums and a zero resolve code are skipped, so the server never gets
 		/// empty or default values.
 		/// </summary>
 		public Dictionary<string, string> ToDictionary()
